@@ -1,0 +1,57 @@
+using System;
+using System.Security.Principal;
+using TALNENOR.DOT.Model;
+
+
+namespace TALNENOR.DOT.Model
+{
+	/// <summary>
+	/// Reference code record. Type, Key, Value, Description and RcdState are set by the caller. The
+	/// audit fields are readonly, so only a constructor can set them.
+	/// </summary>
+	public class DomCodeData
+	{
+	
+		public int ID;
+		public string Type;
+		public string Key;
+		public string Value;
+		public string Description;
+		public int RcdState;
+		public readonly bool IsDeletable;
+		public readonly string AddByWhom;
+		public readonly DateTime ModDt;
+		public readonly string ModByWhom;
+		public readonly DateTime DelDt;
+		public readonly string DelByWhom;
+		public readonly int ModToken=0;
+		public readonly DateTime AddDt=DateTime.Now;
+
+		/// <summary>
+		/// Rebuilds a stored record from the database. It sets the ID, the adder, the add time and
+		/// ModToken from the given values.
+		/// </summary>
+		public DomCodeData( int pDomCodeID, DateTime pAddDt, string pAddByWhom,
+			DateTime pModDt, string pModByWhom, DateTime pDelDt, string pDelByWhom, int pModToken )
+		{
+			ID = pDomCodeID;
+			AddDt = pAddDt;
+			AddByWhom = pAddByWhom;
+			AddDt = pAddDt;
+			AddByWhom = pAddByWhom;
+			AddDt = pAddDt;
+			AddByWhom = pAddByWhom;
+			ModToken = pModToken;
+		}
+		
+		/// <summary>
+		/// A new record takes the current Windows account as both adder and modifier.
+		/// </summary>
+		public DomCodeData()
+		{
+			AddByWhom = WindowsIdentity.GetCurrent().Name;
+			ModByWhom = WindowsIdentity.GetCurrent().Name;
+		}
+
+	}
+}

@@ -1,0 +1,14 @@
+using System.Threading.Tasks;
+
+namespace TALNENOR.DOT.TaskService.Task
+{
+	public interface IServiceTask
+	{
+        void ExecuteTask();
+        void ExecuteTask(string ConString);
+		/// <summary>
+		/// SQLTask reads this second string as the SQL command text.
+		/// </summary>
+		void ExecuteTask(string ConString, string pSettings);
+	}
+}

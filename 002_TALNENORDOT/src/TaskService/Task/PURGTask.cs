@@ -1,0 +1,74 @@
+using System;
+using System.Data;
+using System.Diagnostics;
+using Microsoft.Practices.EnterpriseLibrary.Data;
+using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
+using Microsoft.Practices.EnterpriseLibrary.Logging;
+
+
+namespace TALNENOR.DOT.TaskService.Task
+{
+    public class PURGTask : ServiceTaskBase, IServiceTask
+    {
+        #region Declarations
+        #region Variables
+
+        public string ErrorMsg = "";
+        public string DefaultRootFolder = @"C:\TALNENOR";
+        #endregion
+        #region Constructors / Destructors
+        public PURGTask() : base("PURGTask", "0.1") { }
+        #endregion
+        #region Method Declarations
+
+        public void ExecuteTask()
+        {
+            ExecuteTask("TALNENOR.DOT.TaskService", "");
+        }
+
+        public void ExecuteTask(string ConString)
+        {
+            ExecuteTask(ConString, "");
+        }
+
+        public void ExecuteTask(string ConString, string pSettings)
+        {
+            Debug.WriteLineIf(TheSwitch.TraceVerbose,"-->","PURGTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "ConString=" + ConString, "PURGTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "pSettings=" + pSettings, "PURGTask:ExecuteTask()");
+            int i = 0;
+
+            if (LogSwitch.TraceInfo) Logger.Write("Purge Task Executed.", "BackgroundTask", 3, 1, TraceEventType.Information, "Background Task Executed");
+            GetSettingsFromMap(pSettings);
+            try
+            {
+                Database db = DatabaseFactory.CreateDatabase(ConString);
+
+                string RootFolder = "";
+                string PurgeUSP = "";
+                
+                if (TaskSettings["RootFolder"] != null) RootFolder = TaskSettings["RootFolder"]; else RootFolder = DefaultRootFolder;
+
+                if (TaskSettings["PurgeUSP"] != null) 
+                {
+                    PurgeUSP = TaskSettings["PurgeUSP"];
+                    i = db.ExecuteNonQuery(CommandType.Text, PurgeUSP);
+                } 
+                
+                Debug.WriteLineIf(TheSwitch.TraceVerbose,"<--","PURGTask:ExecuteTask()");
+            }
+            catch (Exception ex)
+            {
+                ErrorMsg = ex.Message;
+                Debug.WriteLineIf(TheSwitch.TraceError,"An Error was encountered Executing PURG Task" + Environment.NewLine + "Error was:" + Environment.NewLine + ex.Message, "PURGTask:ExecuteTask()");
+                Debug.WriteLineIf(TheSwitch.TraceError,"<--","PURGTask:ExecuteTask()");
+                ex.Data.Add("Settings", pSettings);
+                bool rethrow = ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
+                if (rethrow) throw;
+            }
+
+        }
+        #endregion
+        #endregion
+    }
+}

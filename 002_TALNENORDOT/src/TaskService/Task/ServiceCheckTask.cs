@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.ServiceProcess;
+using System.Net.Mail;
+using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
+using Microsoft.Practices.EnterpriseLibrary.Logging;
+using TALNENOR.DOT.Common;
+
+
+using TALNENOR.DOT.Configuration;
+using TALNENOR.DOT.EmailSubSystem.Model.Interface;
+using TALNENOR.DOT.EmailSubSystem.Model;
+using System.Windows.Forms;
+
+namespace TALNENOR.DOT.TaskService.Task
+{
+    /// <summary>
+    /// Checks each listed Windows service on a server and emails template 26 for any service not in
+    /// the Running state.
+    /// </summary>
+    public class ServiceCheckTask : ServiceTaskBase, IServiceTask
+    {
+
+        public string ErrorMsg = "";
+
+        public ServiceCheckTask()
+            : base("ServiceCheckTask", "0.1")
+        {
+
+        }
+
+        public void ExecuteTask()
+        {
+            ExecuteTask("TALNENOR.DOT.TaskService", "");
+        }
+
+        public void ExecuteTask(string ConString)
+        {
+            ExecuteTask(ConString, "");
+        }
+
+        public void ExecuteTask(string ConString, string pSettings)
+        {
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "ServiceCheckTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "ConString=" + ConString, "ServiceCheckTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "pSettings=" + pSettings, "ServiceCheckTask:ExecuteTask()");
+
+            if (LogSwitch.TraceInfo) Logger.Write("Service Check Executed", "TALNENOR.DOT.TaskService.Task.ServiceCheckTask", 3, 1, TraceEventType.Information, "Background Task Executed");
+
+            GetSettingsFromMap(pSettings);
+
+            if (string.IsNullOrEmpty(TaskSettings["SERVER"]) || string.IsNullOrEmpty(TaskSettings["SERVICES"]) || string.IsNullOrEmpty(TaskSettings["EMAIL"]))
+                throw (new ApplicationException("One or more required setting are missing; Server, Services, Email"));
+
+            try
+            {
+                string myServer = TaskSettings["SERVER"];
+                string myServices = TaskSettings["SERVICES"];
+                // Names are not trimmed, so a space after a comma becomes part of the service
+                // name. That lookup fails and is logged inside the loop.
+                string[] mySplitServices = myServices.Split(',');
+                List<string> myServicesToCheck = new List<string>(mySplitServices);
+
+                string myEmails = TaskSettings["EMAIL"];
+                string[] mySplitEmails = myEmails.Split(',');
+                List<string> myAppEmails = new List<string>(mySplitEmails);
+
+                string myFromEmail = "";
+                if (TaskSettings["FROMEMAIL"] != null) myFromEmail = TaskSettings["FROMEMAIL"];
+                string myEmailServer = "mail.district.example";
+                if (TaskSettings["EMAILSERVER"] != null) myEmailServer = TaskSettings["EMAILSERVER"];
+
+                string TServerID = ConfigManager.GetSetting("TaskServerID");
+                if (string.IsNullOrEmpty(TServerID)) TServerID = "All";
+
+
+                foreach (string myService in myServicesToCheck)
+                {
+                    // Each service has its own try block, so one missing or unreachable service is
+                    // logged and the remaining services are still checked.
+                    try
+                    {
+                        // Status is read when the property is first used. Lines below read it
+                        // again and may get a newer value, such as Paused, Stopped or
+                        // StartPending.
+                        ServiceController serviceToCheck = new ServiceController(myService, myServer);
+
+                        Debug.WriteLineIf(TheSwitch.TraceVerbose, "Opened Service " + myService, "ServiceCheckTask:ExecuteTask()");
+                        Debug.WriteLineIf(TheSwitch.TraceVerbose, "Status: " + serviceToCheck.Status.ToString(), "ServiceCheckTask:ExecuteTask()");
+
+                        // Any state other than Running triggers the email, including StartPending
+                        // and Paused.
+                        if (serviceToCheck.Status != ServiceControllerStatus.Running)
+                        {
+                            EmailManager testmgr = new EmailManager();
+                            EmailTemplateData msgtemplate = testmgr.GetEmailTemplate(26);
+                            Debug.WriteLineIf(TheSwitch.TraceVerbose, "Email Template = " + msgtemplate.Title, "EventLogCheckTask:ExecuteTask()");
+
+                            MailMessage msgout = new MailMessage();
+                            if (!string.IsNullOrEmpty(msgtemplate.FromAddress))
+                                msgout.From = new MailAddress(msgtemplate.FromAddress);
+                            else
+                                msgout.From = new MailAddress(myFromEmail);
+
+                            foreach (string toAdd in myAppEmails)
+                            {
+                                msgout.To.Add(toAdd);
+                            }
+
+                            // Template recipients are added after the configured ones. An address
+                            // present in both lists is added twice.
+                            if (!string.IsNullOrEmpty(msgtemplate.ToAddress))
+                            {
+                                List<string> myMessageAddresses = new List<string>(msgtemplate.ToAddress.Split(','));
+                                foreach (string toAdd in myMessageAddresses)
+                                {
+                                    msgout.To.Add(toAdd);
+                                }
+                            }
+
+                            string s = msgtemplate.Subject;
+
+                            s = s.Replace("{Service}", myService);
+                            s = s.Replace("{Service.Status}", serviceToCheck.Status.ToString());
+                            s = s.Replace("{Service.Status}", serviceToCheck.Status.ToString());
+                            s = s.Replace("{Service.DisplayName}", serviceToCheck.DisplayName);
+                            s = s.Replace("{Service.ServiceName}", serviceToCheck.ServiceName);
+                            s = s.Replace("{TaskServerID}", TServerID);
+                            s = s.Replace("{ComputerName}", SystemInformation.ComputerName);
+
+                            msgout.Subject = s;
+
+                            Debug.WriteLineIf(TheSwitch.TraceVerbose, "FormatCode = '" + msgtemplate.FormatCode + "'", "EventLogCheckTask:ExecuteTask()");
+
+                            string Body = string.Empty;
+                            if (msgtemplate.FormatCode.Equals("HTML") || msgtemplate.FormatCode.Contains("HTML"))
+                            {
+                                Body = msgtemplate.BodyHTML;
+                                msgout.IsBodyHtml = true;
+                            }
+                            else
+                            {
+                                Body = msgtemplate.Body;
+                                msgout.IsBodyHtml = false;
+                            }
+
+                            // The body accepts {Server}, but the subject does not; a {Server} in
+                            // the subject is sent as written.
+                            Body = Body.Replace("{Server}", myServer);
+                            Body = Body.Replace("{Service}", myService);
+                            Body = Body.Replace("{Service.Status}", serviceToCheck.Status.ToString());
+                            Body = Body.Replace("{Service.DisplayName}", serviceToCheck.DisplayName);
+                            Body = Body.Replace("{Service.ServiceName}", serviceToCheck.ServiceName);
+                            Body = Body.Replace("{ComputerName}", SystemInformation.ComputerName);
+                            Body = Body.Replace("{TaskServerID}", TServerID);
+
+                            msgout.Body = Body;
+
+                            testmgr.SendEmailDirect(myEmailServer, msgout);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        string[] messageParts = { "An Error was encountered checking service status: ", myService, Environment.NewLine, "Error was:", Environment.NewLine, ex.Message };
+                        Logger.Write(string.Concat(messageParts), "TALNENOR.DOT.TaskService.Task.ServiceCheckTask", 1, 1, TraceEventType.Error, "Service Check Task Error");
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorMsg = ex.Message;
+
+                string[] messageParts = { "An Error was encountered in Service Check Task" , Environment.NewLine, "Error was:", Environment.NewLine, ex.Message };
+                Debug.WriteLineIf(TheSwitch.TraceVerbose, string.Concat(messageParts), "ServiceCheckTask:ExecuteTask()");
+
+                // Only failures outside the per-service loop get here, such as errors from
+                // splitting or reading the settings.
+                ex.Data.Add("Settings", pSettings);
+                bool rethrow = ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
+                if (rethrow)
+                {
+                    throw;
+                }
+            }
+            finally
+            {
+                Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", "ServiceCheckTask:ExecuteTask()");
+            }
+        }
+
+    }
+}

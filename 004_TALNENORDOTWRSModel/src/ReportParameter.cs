@@ -1,0 +1,923 @@
+using System;
+using System.Collections.Specialized;
+using System.Data;
+using System.Data.Common;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.Globalization;
+using System.Security.Principal;
+using Microsoft.Practices.EnterpriseLibrary.Data;
+using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
+using TALNENOR.DOT.Interfaces;
+using TALNENOR.DOT.Interfaces.WRS;
+using TALNENOR.DOT.Model;
+using TALNENOR.DOT.Util.Database;
+using TALNENOR.DOT.Validation;
+using TALNENOR.DOT.WRS.Model.Properties;
+
+namespace TALNENOR.DOT.WRS.Model
+{
+	/// <summary>
+	/// Business object that allows WRS Report Parameter data to be accessed from 
+	/// the Data Architecture API.  
+	/// </summary>
+	public class ReportParameter : BusinessObjectBase, IReportParameter
+	{
+		public ReportParameter()
+			: base("ReportParameter", 
+			"1.0", 
+			"TALNENOR.DOT.WRS.Model.ReportParameter.Switch")
+		{
+		}
+
+		public ReportParameter(string DBConnectionString)
+			: base("ReportParameter", 
+			"1.0", 
+			"TALNENOR.DOT.WRS.Model.ReportParameter.Switch",
+			DBConnectionString)
+		{
+		}
+
+		#region IReportParameter Members
+		public System.Data.DataTable GetAllReportParametersAsDataTable()
+		{
+			DataSet ds = GetAllReportParameters("");
+			return ds.Tables[0];
+		}
+		public DataSet GetAllReportParameters(string pByWhom)
+		{
+			return GetAllReportParameters("p_GetAllReportParameters", "", false, pByWhom);
+		}
+
+		public DataSet GetAllReportParameters(string pView, string pByWhom)
+		{
+			return GetAllReportParameters(pView, "", false, pByWhom);
+		}
+
+		public DataSet GetAllReportParameters(string pView, string pSearchFor, string pByWhom)
+		{
+			return GetAllReportParameters(pView, pSearchFor, false, pByWhom);
+		}
+		/// <summary>
+		/// Every overload lands here with report ID 0; whether 0 means "all reports" is decided by
+		/// the stored procedure, not by this class.
+		/// </summary>
+		public DataSet GetAllReportParameters(string pView, string pSearchFor, bool pShowAll, string pByWhom)
+		{
+			return GetAllReportParametersByReportID(pView, 0, pSearchFor, pShowAll, pByWhom);
+		}
+
+		public DataSet GetAllReportParametersByReportID(string pView, int pReportID, string pByWhom)
+		{
+			return GetAllReportParametersByReportID(pView, pReportID, "", false, pByWhom);
+		}
+		public DataSet GetAllReportParametersByReportID(string pView, int pReportID, string pSearchFor, string pByWhom)
+		{
+			return GetAllReportParametersByReportID(pView, pReportID, pSearchFor, false, pByWhom);
+		}
+		public DataSet GetAllReportParametersByReportID(int pReportID)
+		{
+			return GetAllReportParametersByReportID("p_GetAllReportParameters", pReportID, "", false, "");
+		}
+		/// <summary>
+		/// Stored procedure parameters are bound by name, so the names Report_ID, SearchFor, ByWhom
+		/// and ShowAll must match the procedure's declared parameters exactly.
+		/// </summary>
+		public DataSet GetAllReportParametersByReportID(string pView, int pReportID, string pSearchFor, bool pShowAll, string pByWhom)
+		{
+			string strAlgorithm = ClassName + ":GetAllReportParameters()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+
+			// Validation.
+			ValidationUtils.ArgumentConditionTrue(
+				(pSearchFor.Length <= 100),
+				"SearchFor",
+				"SearchFor string max length is 100!");
+
+			// The length check runs before this fallback, and a null pSearchFor throws there
+			// before any database work, so callers must pass an empty string rather than null.
+			if (String.IsNullOrEmpty(pView))
+			{
+				pView = "p_GetAllReportParameters";
+			}
+			// Stays null when the exception policy swallows a failure, so callers can receive null
+			// instead of a DataSet.
+			DataSet dsTeachers = null;
+			try
+			{
+				Database db = GetDatabase();
+				DbCommand dbCommand = db.GetStoredProcCommand(pView);
+				db.AddInParameter(
+					dbCommand, "Report_ID", DbType.Int32, pReportID);
+				db.AddInParameter(
+					dbCommand, "SearchFor", DbType.String, pSearchFor);
+				db.AddInParameter(
+					dbCommand, "ByWhom", DbType.String, pByWhom);
+				db.AddInParameter(
+					dbCommand, "ShowAll", DbType.Boolean, pShowAll);
+
+				// Execute the stored procedure.
+				dsTeachers = db.ExecuteDataSet(dbCommand);
+
+				Debug.WriteLineIf(
+					TheSwitch.TraceInfo,
+					"Table Count = " + dsTeachers.Tables.Count,
+					strAlgorithm);
+				// This reads Tables[0] without checking the count, so a procedure that returns no
+				// result set throws here and goes through the exception policy.
+				Debug.WriteLineIf(
+					TheSwitch.TraceInfo,
+					"Table[0] Row Count = " + dsTeachers.Tables[0].Rows.Count,
+					strAlgorithm);
+			}
+			catch (Exception e)
+			{
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				// The exception is rethrown only when the configured policy asks for it; otherwise
+				// execution falls through and returns whatever was assigned, possibly null.
+				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
+				{
+					throw;
+				}
+			}
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			return dsTeachers;
+		}
+
+		public ReportParameterData GetReportParameter(Int32 pReportParamID)
+		{
+			return GetReportParameter(pReportParamID, "");
+		}
+
+		/// <summary>
+		/// Returns null when no row is found or when the exception policy swallows an error, so
+		/// callers must check for null.
+		/// </summary>
+		public ReportParameterData GetReportParameter(Int32 pReportParamID, string pByWhom)
+		{
+			string strAlgorithm = ClassName + ":GetReportParameter()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			DataSet dsTeachers = null;
+			ReportParameterData teacher = null;
+			try
+			{
+				Database db = GetDatabase();
+				// The parameter ID is sent under the name Report_ID, so the procedure receives the
+				// parameter's own ID in a parameter named for a report.
+				string strView = "p_GetReportParameter";
+				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+
+				db.AddInParameter(
+					dbCommand, "Report_ID", DbType.Int32, pReportParamID);
+				db.AddInParameter(
+					dbCommand, "ByWhom", DbType.String, pByWhom);
+
+				// Execute the stored procedure.
+				dsTeachers = db.ExecuteDataSet(dbCommand);
+
+				Debug.WriteLineIf(
+					TheSwitch.TraceInfo,
+					"Table Count = " + dsTeachers.Tables.Count,
+					strAlgorithm);
+				// As in the list query, Tables[0] is read before the emptiness check below runs,
+				// so an empty result set throws here rather than returning null.
+				Debug.WriteLineIf(
+					TheSwitch.TraceInfo,
+					"Table[0] Row Count = " + dsTeachers.Tables[0].Rows.Count,
+					strAlgorithm);
+				if (dsTeachers.Tables.Count <= 0)
+				{
+					return null;
+				}
+				if (dsTeachers.Tables[0].Rows.Count <= 0)
+				{
+					return null;
+				}
+				// These defaults stand in for database NULLs; a NULL date becomes the current time
+				// rather than a sentinel value, so it cannot be told apart from a real timestamp.
+				Int32 reportID = 0;
+				DateTime addDt = DateTime.Now;
+				string addBy = "";
+				DateTime modDt = DateTime.Now;
+				string modBy = "";
+				DateTime delDt = DateTime.Now;
+				string delBy = "";
+				Int32 modToken = 0;
+				bool bIsDeletable = true;
+
+				// Report_ID is read into the constructor's ID argument and read again below into
+				// ReportID, so both fields carry the same column value.
+				reportID = Convert.ToInt32(dsTeachers.Tables[0].Rows[0]["Report_ID"]);
+				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["AddDt"]))
+				{
+					addDt = Convert.ToDateTime(dsTeachers.Tables[0].Rows[0]["AddDt"]);
+				}
+				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["AddByWhom"]))
+				{
+					addBy = dsTeachers.Tables[0].Rows[0]["AddByWhom"].ToString();
+				}
+				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["ModDt"]))
+				{
+					modDt = Convert.ToDateTime(dsTeachers.Tables[0].Rows[0]["ModDt"]);
+				}
+				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["ModByWhom"]))
+				{
+					modBy = dsTeachers.Tables[0].Rows[0]["ModByWhom"].ToString();
+				}
+				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["DelDt"]))
+				{
+					delDt = Convert.ToDateTime(dsTeachers.Tables[0].Rows[0]["DelDt"]);
+				}
+				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["DelByWhom"]))
+				{
+					delBy = dsTeachers.Tables[0].Rows[0]["DelByWhom"].ToString();
+				}
+				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["ModToken"]))
+				{
+					modToken = Convert.ToInt32(dsTeachers.Tables[0].Rows[0]["ModToken"]);
+				}
+				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["IsDeletable"]))
+				{
+					bIsDeletable = Convert.ToBoolean(dsTeachers.Tables[0].Rows[0]["IsDeletable"]);
+				}
+				// Audit fields and ModToken are readonly on the data class, so they can only be
+				// set through this constructor.
+				ReportParameterData reportData = new ReportParameterData(reportID, addDt, addBy, modDt, modBy, delDt, delBy, modToken, bIsDeletable);
+
+				DataRow row = dsTeachers.Tables[0].Rows[0];
+				reportData.ReportID = Convert.ToInt32(row["Report_ID"]);
+				// Unlike the audit columns, these columns have no null check; a NULL in an Int32
+				// column makes Convert throw, while a NULL string column becomes an empty string.
+				reportData.ParentParameterID = Convert.ToInt32(row["Parent_Param_ID"]);
+				reportData.Name = row["Name"].ToString();
+				reportData.Label = row["Label"].ToString();
+				reportData.UnCheckedLabel = row["UncheckedLabel"].ToString();
+				reportData.InputControlType = row["InputControlType"].ToString();
+				reportData.DataType = row["DataType"].ToString();
+				reportData.RowSequence = Convert.ToInt32(row["RowSequence"]);
+				reportData.ColSequence = Convert.ToInt32(row["ColSequence"]);
+				reportData.SQLString = row["SQLString"].ToString();
+				reportData.ParamConnectionString = row["ConnectionString"].ToString();
+				reportData.DefaultValue = row["DefaultValue"].ToString();
+
+				reportData.RecordState =
+					Convert.ToInt32(dsTeachers.Tables[0].Rows[0]["RcdState"]);
+
+				// Return the data class.
+				teacher = reportData;
+			}
+			catch (Exception e)
+			{
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
+				{
+					throw;
+				}
+			}
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			return teacher;
+		}
+
+		/// <summary>
+		/// Validation errors stop the call before any database work; callers learn about them only
+		/// by checking FieldErrors afterwards, since nothing is thrown.
+		/// </summary>
+		public void AddReport(ReportParameterData pReportData, string ByWhom)
+		{
+			string strAlgorithm = ClassName + ":AddReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			// Call the field validation method on the business data object.
+			pReportData.ValidateAllFields();
+
+			// Copy the field errors found (if any) to this class.
+			FieldErrors = new NameValueCollection(pReportData.FieldErrors);
+
+			if (FieldErrors.Count > 0)
+			{
+				LogFieldErrors("Report Data Field Validation Failure!");
+			}
+			else
+			{
+				try
+				{
+					// Create the database and stored procedure access objects.
+					Database db = GetDatabase();
+
+					string strView = "p_InsertReport";
+					DbCommand dbCommand = db.GetStoredProcCommand(strView);
+
+					// Command should include a return value variable.
+					DbParameter returnValue = dbCommand.CreateParameter();
+					// The return-value parameter must be added before the inputs so that
+					// ReturnValue direction binds to the procedure's RETURN status.
+					returnValue.ParameterName = "ReturnCode";
+					returnValue.DbType = DbType.Int32;
+					returnValue.Direction = ParameterDirection.ReturnValue;
+					dbCommand.Parameters.Add(returnValue);
+
+					// Parameters should also include an out parameter for the DB Table ID.
+					// This will provide the DAO code with the ID of the primary key inserted
+					// in the table from the auto-incrementing index.
+
+					// Add required input parameters.
+					db.AddInParameter(dbCommand, "Name", DbType.String,
+						pReportData.Name);
+					db.AddInParameter(dbCommand, "Description", DbType.String,
+						pReportData.Label);
+					// Only Name, Label (sent as Description) and ByWhom reach the procedure; the
+					// other parameter fields are not written by this insert.
+					db.AddInParameter(dbCommand, "ByWhom", DbType.String, ByWhom);
+
+					db.AddOutParameter(dbCommand, "RowsUpdated", DbType.Int32, 0);
+
+					// Add output parameters.
+					db.AddOutParameter(dbCommand, "InsertedID", DbType.Int32, 0);
+
+					// Execute the stored procedure.
+					db.ExecuteNonQuery(dbCommand);
+
+					// Gather return values.
+					Int32 retVal = 0;
+					// The return code is only traced, never checked, so a non-zero status from the
+					// procedure does not stop the call.
+					retVal = Convert.ToInt32(returnValue.Value);
+
+					Debug.WriteLineIf(TheSwitch.TraceInfo,
+						"ReturnCode = " + retVal,
+						strAlgorithm);
+
+					// Get the number of rows updated.
+					Int32 cntRowsUpdated = 0;
+					cntRowsUpdated =
+						Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+
+					Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
+						cntRowsUpdated, strAlgorithm);
+
+					// Assign the inserted ID to the pass in data object.
+					pReportData.ID =
+						Convert.ToInt32(db.GetParameterValue(dbCommand, "InsertedID"));
+
+				}
+					// This is an exception that the stored procedure raised in the database.
+				catch (SqlException sqlException)
+				{
+					Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+					// SQL Server reserves error numbers from 50000 upward for user-defined
+					// RAISERROR messages. Those are treated as business errors stored in
+					// FieldErrors under the number; lower numbers are system errors sent to the
+					// exception policy.
+					if (sqlException.Number < 50000)
+					{
+						if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
+						{
+							throw;
+						}
+					}
+					else
+					{
+						// Custom DB Error.
+						FieldErrors.Set(sqlException.Number.ToString(CultureInfo.CurrentCulture), sqlException.Message);
+						// Returning here skips the exit trace, and the caller sees the error only
+						// through FieldErrors.
+						return;
+					}
+
+				}
+				catch (Exception e)
+				{
+					Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+					if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
+					{
+						throw;
+					}
+				}
+				Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			}
+		}
+		/// <summary>
+		/// ModToken is passed so the procedure can reject changes made against a stale copy of the
+		/// row; any such rejection raised as a custom error ends up in FieldErrors.
+		/// </summary>
+		public void UpdateReport(ReportParameterData pReportData, string ByWhom)
+		{
+			string strAlgorithm = ClassName + ":UpdateReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			// Call the field validation method on the business data object.
+			pReportData.ValidateAllFields();
+
+			// Copy the field errors found (if any) to this class.
+			FieldErrors = new NameValueCollection(pReportData.FieldErrors);
+
+			if (FieldErrors.Count > 0)
+			{
+				LogFieldErrors("Report Data Field Validation Failure!");
+			}
+			else
+			{
+				try
+				{
+					// Create the database and stored procedure access objects.
+					Database db = GetDatabase();
+
+					string strView = "p_UpdateReport";
+					DbCommand dbCommand = db.GetStoredProcCommand(strView);
+
+					// Command should include a return value variable.
+					DbParameter returnValue = dbCommand.CreateParameter();
+					returnValue.ParameterName = "ReturnCode";
+					returnValue.DbType = DbType.Int32;
+					returnValue.Direction = ParameterDirection.ReturnValue;
+					dbCommand.Parameters.Add(returnValue);
+
+					// Add required input parameters.
+					db.AddInParameter(dbCommand, "ReportID", DbType.Int32,
+						pReportData.ID);
+					db.AddInParameter(dbCommand, "Name", DbType.String,
+						pReportData.Name);
+					db.AddInParameter(dbCommand, "Description", DbType.String,
+						pReportData.Label);
+
+					db.AddInParameter(dbCommand, "ByWhom", DbType.String,
+						ByWhom);
+					// The token comes from the value loaded by GetReportParameter; an object built
+					// with the parameterless constructor sends 0.
+					db.AddInParameter(dbCommand, "ModToken", DbType.Int32,
+						pReportData.ModToken);
+
+					db.AddOutParameter(dbCommand, "RowsUpdated", DbType.Int32, 0);
+
+					// Execute the stored procedure.
+					db.ExecuteNonQuery(dbCommand);
+
+					// Gather return values.
+					Int32 retVal = 0;
+					retVal = Convert.ToInt32(returnValue.Value);
+
+					Debug.WriteLineIf(TheSwitch.TraceInfo,
+						"ReturnCode = " + retVal,
+						strAlgorithm);
+
+					// Get the number of rows updated.
+					Int32 cntRowsUpdated = 0;
+					cntRowsUpdated =
+						Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+
+					Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
+						cntRowsUpdated, strAlgorithm);
+				}
+					// This is an exception that the stored procedure raised in the database.
+				catch (SqlException sqlException)
+				{
+					Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+					if (sqlException.Number < 50000)
+					{
+						if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
+						{
+							throw;
+						}
+					}
+					else
+					{
+						// Custom DB Error.
+						FieldErrors.Set(sqlException.Number.ToString(CultureInfo.CurrentCulture), sqlException.Message);
+						return;
+					}
+
+				}
+				catch (Exception e)
+				{
+					Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+					if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
+					{
+						throw;
+					}
+				}
+				Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			}
+		}
+		/// <summary>
+		/// No field validation runs here, and FieldErrors is not reset, so errors from an earlier
+		/// call on this instance can still be present.
+		/// </summary>
+		public void DeleteReport(ReportParameterData pReportData, string ByWhom)
+		{
+			string strAlgorithm = ClassName + ":DeleteReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			try
+			{
+				// Create the database and stored procedure access objects.
+				Database db = GetDatabase();
+
+				string strView = "p_DeleteReport";
+				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+
+				// Command should include a return value variable.
+				DbParameter returnValue = dbCommand.CreateParameter();
+				returnValue.ParameterName = "ReturnCode";
+				returnValue.DbType = DbType.Int32;
+				returnValue.Direction = ParameterDirection.ReturnValue;
+				dbCommand.Parameters.Add(returnValue);
+
+				// Add required input parameters.
+				db.AddInParameter(dbCommand, "ReportID", DbType.Int32,
+					pReportData.ID);
+				db.AddInParameter(dbCommand, "ByWhom", DbType.String,
+					ByWhom);
+				db.AddInParameter(dbCommand, "ModToken", DbType.Int32,
+					pReportData.ModToken);
+
+				db.AddOutParameter(dbCommand, "RowsUpdated", DbType.Int32, 0);
+				// Execute the stored procedure.
+				db.ExecuteNonQuery(dbCommand);
+
+				// Gather return values.
+				Int32 retVal = 0;
+				retVal = Convert.ToInt32(returnValue.Value);
+
+				Debug.WriteLineIf(TheSwitch.TraceInfo,
+					"ReturnCode = " + retVal,
+					strAlgorithm);
+
+				// Get the number of rows updated.
+				Int32 cntRowsUpdated = 0;
+				cntRowsUpdated =
+					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
+					cntRowsUpdated, strAlgorithm);
+			}
+				// This is an exception that the stored procedure raised in the database.
+			catch (SqlException sqlException)
+			{
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				if (sqlException.Number < 50000)
+				{
+					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
+					{
+						throw;
+					}
+				}
+				else
+				{
+					// Custom DB Error.
+					FieldErrors.Set(sqlException.Number.ToString(CultureInfo.CurrentCulture), sqlException.Message);
+					return;
+				}
+
+			}
+			catch (Exception e)
+			{
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
+				{
+					throw;
+				}
+			}
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+		}
+		/// <summary>
+		/// Only the ID and caller are sent; unlike DeleteReport, no ModToken is passed.
+		/// </summary>
+		public void UnDeleteReport(Int32 pReportID, string ByWhom)
+		{
+			string strAlgorithm = ClassName + ":UnDeleteReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			try
+			{
+				// Create the database and stored procedure access objects.
+				Database db = GetDatabase();
+
+				string strView = "p_UnDeleteReport";
+				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+
+				// Command should include a return value variable.
+				DbParameter returnValue = dbCommand.CreateParameter();
+				returnValue.ParameterName = "ReturnCode";
+				returnValue.DbType = DbType.Int32;
+				returnValue.Direction = ParameterDirection.ReturnValue;
+				dbCommand.Parameters.Add(returnValue);
+
+				// Add required input parameters.
+				db.AddInParameter(dbCommand, "ReportID", DbType.Int32,
+					pReportID);
+				db.AddInParameter(dbCommand, "ByWhom", DbType.String,
+					ByWhom);
+
+				db.AddOutParameter(dbCommand, "RowsUpdated", DbType.Int32, 0);
+
+				// Execute the stored procedure.
+				db.ExecuteNonQuery(dbCommand);
+
+				// Gather return values.
+				Int32 retVal = 0;
+				retVal = Convert.ToInt32(returnValue.Value);
+
+				Debug.WriteLineIf(TheSwitch.TraceInfo,
+					"ReturnCode = " + retVal,
+					strAlgorithm);
+
+				// Get the number of rows updated.
+				Int32 cntRowsUpdated = 0;
+				cntRowsUpdated =
+					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
+					cntRowsUpdated, strAlgorithm);
+			}
+				// This is an exception that the stored procedure raised in the database.
+			catch (SqlException sqlException)
+			{
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				if (sqlException.Number < 50000)
+				{
+					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
+					{
+						throw;
+					}
+				}
+				else
+				{
+					// Custom DB Error.
+					FieldErrors.Set(sqlException.Number.ToString(CultureInfo.CurrentCulture), sqlException.Message);
+					return;
+				}
+
+			}
+			catch (Exception e)
+			{
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
+				{
+					throw;
+				}
+			}
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+		}
+		/// <summary>
+		/// Returns the new report ID, or -1 when the procedure raised a custom error or the policy
+		/// swallowed an exception; callers should treat -1 as "no copy made".
+		/// </summary>
+		public Int32 DuplicateReport(ReportParameterData pReportData, string ByWhom)
+		{
+			string strAlgorithm = ClassName + ":DuplicateReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			Int32 cntNewProj = -1;
+			try
+			{
+				// Create the database and stored procedure access objects.
+				Database db = GetDatabase();
+
+				string strView = "p_DuplicateReport";
+				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+
+				// Command should include a return value variable.
+				DbParameter returnValue = dbCommand.CreateParameter();
+				returnValue.ParameterName = "ReturnCode";
+				returnValue.DbType = DbType.Int32;
+				returnValue.Direction = ParameterDirection.ReturnValue;
+				dbCommand.Parameters.Add(returnValue);
+
+				// Add required input parameters.
+				db.AddInParameter(dbCommand, "ReportID", DbType.Int32,
+					pReportData.ReportID);
+				db.AddInParameter(dbCommand, "ModToken", DbType.Int32,
+					pReportData.ModToken);
+				db.AddInParameter(dbCommand, "ByWhom", DbType.String,
+					ByWhom);
+				// Name and Label become the name and description of the copy.
+				db.AddInParameter(dbCommand, "NewProjName", DbType.String,
+					pReportData.Name);
+				db.AddInParameter(dbCommand, "NewProjDescr", DbType.String,
+					pReportData.Label);
+
+				db.AddOutParameter(dbCommand, "InsertedReportID", DbType.Int32, 0);
+				db.AddOutParameter(dbCommand, "ReportRowsAdded", DbType.Int32, 0);
+				db.AddOutParameter(dbCommand, "RoomRowsAdded", DbType.Int32, 0);
+				db.AddOutParameter(dbCommand, "EquipmentRowsAdded", DbType.Int32, 0);
+				// Execute the stored procedure.
+				db.ExecuteNonQuery(dbCommand);
+
+				// Gather return values.
+				Int32 retVal = 0;
+				retVal = Convert.ToInt32(returnValue.Value);
+
+				Debug.WriteLineIf(TheSwitch.TraceInfo,
+					"ReturnCode = " + retVal,
+					strAlgorithm);
+
+				// Read before the row counts so the new ID is already set even if a later
+				// conversion fails.
+				cntNewProj = Convert.ToInt32(db.GetParameterValue(dbCommand, "InsertedReportID"));
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "NewReportID = " + cntNewProj, strAlgorithm);
+
+				// Get the number of rows added.
+				Int32 cntReportRowsUpdated = 0;
+				cntReportRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "ReportRowsAdded"));
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Report Rows Added = " + cntReportRowsUpdated, strAlgorithm);
+
+				Int32 cntRoomRowsUpdated = 0;
+				cntRoomRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RoomRowsAdded"));
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Room Rows Added = " + cntRoomRowsUpdated, strAlgorithm);
+
+				Int32 cntEquipmentRowsUpdated = 0;
+				cntEquipmentRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "EquipmentRowsAdded"));
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Equipment Rows Added = " + cntEquipmentRowsUpdated, strAlgorithm);
+			}
+				// This is an exception that the stored procedure raised in the database.
+			catch (SqlException sqlException)
+			{
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				if (sqlException.Number < 50000)
+				{
+					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
+					{
+						throw;
+					}
+				}
+				else
+				{
+					// Custom DB Error.
+					FieldErrors.Set(sqlException.Number.ToString(CultureInfo.CurrentCulture), sqlException.Message);
+					return cntNewProj;
+				}
+
+			}
+			catch (Exception e)
+			{
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
+				{
+					throw;
+				}
+			}
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			return cntNewProj;
+		}
+		/// <summary>
+		/// ByWhom is the only input; the scope of what gets purged is decided entirely by the
+		/// stored procedure.
+		/// </summary>
+		public void PurgeReports(string ByWhom)
+		{
+			string strAlgorithm = ClassName + ":PurgeReports()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			try
+			{
+				// Create the database and stored procedure access objects.
+				Database db = GetDatabase();
+
+				string strView = "p_PurgeReports";
+				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+
+				// Command should include a return value variable.
+				DbParameter returnValue = dbCommand.CreateParameter();
+				returnValue.ParameterName = "ReturnCode";
+				returnValue.DbType = DbType.Int32;
+				returnValue.Direction = ParameterDirection.ReturnValue;
+				dbCommand.Parameters.Add(returnValue);
+
+				// Add required input parameters.
+				db.AddInParameter(dbCommand, "ByWhom", DbType.String,
+					ByWhom);
+
+				db.AddOutParameter(dbCommand, "RowsUpdated", DbType.Int32, 0);
+				// Execute the stored procedure.
+				db.ExecuteNonQuery(dbCommand);
+
+				// Gather return values.
+				Int32 retVal = 0;
+				retVal = Convert.ToInt32(returnValue.Value);
+
+				Debug.WriteLineIf(TheSwitch.TraceInfo,
+					"ReturnCode = " + retVal,
+					strAlgorithm);
+
+				// Get the number of rows updated.
+				Int32 cntRowsUpdated = 0;
+				cntRowsUpdated =
+					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
+					cntRowsUpdated, strAlgorithm);
+			}
+				// This is an exception that the stored procedure raised in the database.
+			catch (SqlException sqlException)
+			{
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				if (sqlException.Number < 50000)
+				{
+					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
+					{
+						throw;
+					}
+				}
+				else
+				{
+					// Custom DB Error.
+					FieldErrors.Set(sqlException.Number.ToString(CultureInfo.CurrentCulture), sqlException.Message);
+					return;
+				}
+
+			}
+			catch (Exception e)
+			{
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
+				{
+					throw;
+				}
+			}
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+		}
+		public void HideReport(Int32 pReportID, string ByWhom)
+		{
+			HideShowReport(pReportID, false, ByWhom);
+		}
+
+		public void ShowReport(Int32 pReportID, string ByWhom)
+		{
+			HideShowReport(pReportID, true, ByWhom);
+		}
+
+		/// <summary>
+		/// pShow true means show and false means hide, sent as ShowHide to the procedure.
+		/// </summary>
+		public void HideShowReport(Int32 pReportID, bool pShow, string ByWhom)
+		{
+			string strAlgorithm = ClassName + ":HideShowReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			try
+			{
+				// Create the database and stored procedure access objects.
+				Database db = GetDatabase();
+
+				string strView = "p_HideShowReport";
+				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+
+				// Command should include a return value variable.
+				DbParameter returnValue = dbCommand.CreateParameter();
+				returnValue.ParameterName = "ReturnCode";
+				returnValue.DbType = DbType.Int32;
+				returnValue.Direction = ParameterDirection.ReturnValue;
+				dbCommand.Parameters.Add(returnValue);
+
+				// Add required input parameters.
+				db.AddInParameter(dbCommand, "ReportID", DbType.Int32,
+					pReportID);
+				db.AddInParameter(dbCommand, "ShowHide", DbType.Boolean,
+					pShow);
+				db.AddInParameter(dbCommand, "ByWhom", DbType.String,
+					ByWhom);
+
+				db.AddOutParameter(dbCommand, "RowsUpdated", DbType.Int32, 0);
+				// Execute the stored procedure.
+				db.ExecuteNonQuery(dbCommand);
+
+				// Gather return values.
+				Int32 retVal = 0;
+				retVal = Convert.ToInt32(returnValue.Value);
+
+				Debug.WriteLineIf(TheSwitch.TraceInfo,
+					"ReturnCode = " + retVal,
+					strAlgorithm);
+
+				// Get the number of rows updated.
+				Int32 cntRowsUpdated = 0;
+				cntRowsUpdated =
+					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
+					cntRowsUpdated, strAlgorithm);
+			}
+				// This is an exception that the stored procedure raised in the database.
+			catch (SqlException sqlException)
+			{
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				if (sqlException.Number < 50000)
+				{
+					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
+					{
+						throw;
+					}
+				}
+				else
+				{
+					// Custom DB Error.
+					FieldErrors.Set(sqlException.Number.ToString(CultureInfo.CurrentCulture), sqlException.Message);
+				}
+
+			}
+			catch (Exception e)
+			{
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
+				{
+					throw;
+				}
+			}
+		}
+
+		#endregion
+	}
+}
