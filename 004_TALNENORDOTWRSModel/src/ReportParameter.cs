@@ -8,8 +8,6 @@ using System.Globalization;
 using System.Security.Principal;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
-using TALNENOR.DOT.Interfaces;
-using TALNENOR.DOT.Interfaces.WRS;
 using TALNENOR.DOT.Model;
 using TALNENOR.DOT.Util.Database;
 using TALNENOR.DOT.Validation;

@@ -105,7 +105,7 @@ namespace TALNENOR.DOT.WRS.Model
             try {
                 // The view uses the table's default order and no filter, so every row takes part
                 // in the distinct pass.
-                DataView dv = new DataView(pTable);
+                System.Data.DataView dv = new System.Data.DataView(pTable);
                 //we only need a couple of columns.
                 dt = dv.ToTable(true, pColumns);//specify first param as true for distinct
             } catch (Exception e) {

@@ -12,19 +12,6 @@ using TALNENOR.DOT.Validation;
 namespace TALNENOR.Model
 {
 	/// <summary>
-	/// Add, update and delete are part of the contract but the shown implementation refuses all
-	/// three.
-	/// </summary>
-	public interface IApplicationServiceProvider 
-	{
-		System.Data.DataSet GetAllApplicationServiceProviders();
-		ApplicationServiceProviderData GetApplicationServiceProviderByID(int ApplicationServiceProviderID);
-		ApplicationServiceProviderData GetApplicationServiceProviderByCode(string ApplicationServiceProviderCode);
-		void UpdateApplicationServiceProvider(ApplicationServiceProviderData pApplicationServiceProviderData);
-		void AddNewApplicationServiceProvider(ApplicationServiceProviderData pApplicationServiceProviderData);
-		void DeleteApplicationServiceProvider(int ApplicationServiceProviderID);
-	}
-	/// <summary>
 	/// ApplicationServiceProvider business object
 	/// </summary>
 	/// <MetaDataID>{e47d1ded-7f74-4829-a601-16ff06d28b2c}</MetaDataID>

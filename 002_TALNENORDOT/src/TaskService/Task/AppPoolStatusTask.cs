@@ -9,7 +9,6 @@ using Microsoft.Practices.EnterpriseLibrary.Logging;
 using TALNENOR.DOT.Common;
 
 using TALNENOR.DOT.Configuration;
-using TALNENOR.DOT.EmailSubSystem.Model.Interface;
 using TALNENOR.DOT.EmailSubSystem.Model;
 using System.Windows.Forms;
 

@@ -10,7 +10,6 @@ using System.Data.Common;
 using System.Configuration;
 using System.Net.Mail;
 using TALNENOR.DOT.EmailSubSystem.Model;
-using TALNENOR.DOT.EmailSubSystem.Model.Interface;
 
 
 namespace TALNENOR.DOT.TaskService.Task

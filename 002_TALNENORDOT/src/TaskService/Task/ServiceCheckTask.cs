@@ -10,7 +10,6 @@ using TALNENOR.DOT.Common;
 
 
 using TALNENOR.DOT.Configuration;
-using TALNENOR.DOT.EmailSubSystem.Model.Interface;
 using TALNENOR.DOT.EmailSubSystem.Model;
 using System.Windows.Forms;
 
