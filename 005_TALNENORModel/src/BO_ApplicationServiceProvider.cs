@@ -201,8 +201,7 @@ namespace TALNENOR.Model
 			int theToken = 0;
 			// Get Row Record State
 			int RcdState;
-			// Throws on DBNull; RcdState is read but not copied onto the returned object, so its
-			// RcdState stays 0.
+			// Throws on DBNull; copied onto the returned object below.
 			RcdState = Convert.ToInt32(row["RcdState"]);
 
 			// Get Add User and Date
@@ -228,6 +227,7 @@ namespace TALNENOR.Model
 				AddUID,AddDt,ModUID,ModDt,DelUID,DelDt,theToken,Deletable);
 			theData.Code = row["Code"].ToString();
 			theData.Name = row["Name"].ToString();
+			theData.RcdState = RcdState;
 			// Throws if the procedure returns only one table; an empty second table leaves
 			// ApplicationServices empty.
 			foreach( DataRow r in dsApplicationServiceProvider.Tables[1].Rows )
