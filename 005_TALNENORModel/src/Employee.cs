@@ -229,9 +229,8 @@ namespace TALNENOR.Model
 			try
 			{
 				// The directory lookup runs before the database lookup, and both must finish
-				// before merging. A missing directory record still yields the database record, but
-				// a missing database row with a present directory record reaches MergeUserData
-				// with a null EmployeeInfo.
+				// before merging. A missing directory record still yields the database record, and
+				// a missing database row yields null.
 				udInfo = GetUserInfo( pUserLogin, pByWhom, pAppRole );
 				edEmployeeInfo = GetEmployeeInfo( pUserLogin, pByWhom, pAppRole );
 				edResult = MergeUserData( edEmployeeInfo, udInfo );
@@ -421,9 +420,8 @@ namespace TALNENOR.Model
 					db.AddInParameter( cmdUser, "@userid", DbType.String, pUserLogin );
 					pUser_ID = Convert.ToInt32( db.ExecuteScalar( cmdUser ) );
 				}
-				// The section name passed here is "Groups", so this returns the same rows as
-				// GetAssignedCustomGroups for the same key.
-				dsCustomGroups = db.ExecuteDataSet( "p_SC_SelectSectionByUserkey", "Groups", pUser_ID );
+				// The "Sites" section is requested for the resolved user key.
+				dsCustomGroups = db.ExecuteDataSet( "p_SC_SelectSectionByUserkey", "Sites", pUser_ID );
 				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table Count = " + dsCustomGroups.Tables.Count.ToString(), ClassName + ":GetAssignedCustomSites()" );
 				Debug.WriteLineIf( TheSwitch.TraceInfo, "Row Count = " + dsCustomGroups.Tables[ 0 ].Rows.Count.ToString(), ClassName + ":GetAssignedCustomSites()" );
 			}
@@ -1170,20 +1168,22 @@ namespace TALNENOR.Model
 		private EmployeeData MergeUserData( EmployeeData EmployeeInfo, UserData ADInfo )
 		{
 			//if ADInfo is null, just return the employee info
-			if( ADInfo == null )
+			if( ADInfo == null || EmployeeInfo == null )
 			{
-				// With no directory record the database record is returned unchanged, and that
-				// record may itself be null when no employee row was found.
+				// With no directory record the database record is returned unchanged, and with no
+				// employee row the result is null.
 				return EmployeeInfo;
 			}
 
 			//replace all the active directory data.
 			EmployeeInfo.ADID = ADInfo.ADID;
-			// Every directory value overwrites the database value, including EmployeeID, even when
-			// the directory value is empty, so the directory is the source of truth for these
-			// fields after a merge.
+			// Every directory value below overwrites the database value, even when the directory
+			// value is empty, so the directory is the source of truth for these fields after a
+			// merge. EmployeeID keeps the database value.
 			EmployeeInfo.WISEID = ADInfo.WISEID;
-			EmployeeInfo.EmployeeID = ADInfo.EmployeeID;
+			EmployeeInfo.UserLastName = ADInfo.UserLastName;
+			EmployeeInfo.UserFirstName = ADInfo.UserFirstName;
+			EmployeeInfo.UserMI = ADInfo.UserMI;
 			EmployeeInfo.SSN = ADInfo.SSN;
 			EmployeeInfo.Type = ADInfo.Type;
 			EmployeeInfo.TypeCode = ADInfo.TypeCode;

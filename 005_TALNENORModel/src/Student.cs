@@ -189,9 +189,7 @@ namespace TALNENOR.Model
 
         /// <summary>
         /// Loads the directory account and the student record, in that order, and merges them. When
-        /// GetStudentInfo returns null and the directory lookup succeeds, MergeUserData
-        /// dereferences null. The resulting exception then goes through the exception policy, and
-        /// if swallowed the method returns null.
+        /// GetStudentInfo returns null the method returns null.
         /// </summary>
         public StudentData GetStudentFullInfo(string pPermNum, string pByWhom, string pAppRole)
         {
@@ -351,12 +349,12 @@ namespace TALNENOR.Model
 
         /// <summary>
         /// Overlays the directory account fields onto the student record and returns the same
-        /// instance. A null ADInfo leaves the student record unchanged. StudentInfo must not be
-        /// null when ADInfo is present, otherwise the first assignment throws.
+        /// instance. A null ADInfo leaves the student record unchanged, and a null StudentInfo
+        /// gives null.
         /// </summary>
         private StudentData MergeUserData(StudentData StudentInfo, UserData ADInfo)
         {
-            if (ADInfo == null) return StudentInfo;
+            if (ADInfo == null || StudentInfo == null) return StudentInfo;
             StudentInfo.ADID = ADInfo.ADID;
             StudentInfo.WISEID = ADInfo.WISEID;
             StudentInfo.EmployeeID = ADInfo.EmployeeID;
@@ -364,9 +362,6 @@ namespace TALNENOR.Model
             StudentInfo.UserFirstName = ADInfo.UserFirstName;
             StudentInfo.UserMI = ADInfo.UserMI;
             StudentInfo.UserMiddleName = ADInfo.UserMiddleName;
-            // The directory SSN replaces the SOCSECNUM value loaded from the student row, even
-            // when the directory value is null or empty.
-            StudentInfo.SSN = ADInfo.SSN;
             StudentInfo.Type = ADInfo.Type;
             StudentInfo.TypeCode = ADInfo.TypeCode;
             StudentInfo.WorkLocation = ADInfo.WorkLocation;

@@ -50,7 +50,7 @@ namespace TALNENOR.Model
         /// <param name="SwitchName"> String containing name of the switch that is to be used for Debug.Write Tracing</param>
         /// <param name="DefaultDBKey"> String containing name of the Database Connection string key in config file that is to be used</param>
         public User(String ObjName, String ObjVersion, String SwitchName, String DefaultDBKey) :
-            base(ObjName, ObjName, SwitchName, DefaultDBKey)
+            base(ObjName, ObjVersion, SwitchName, DefaultDBKey)
         {
         }
 
@@ -311,7 +311,7 @@ namespace TALNENOR.Model
             udata.IsHomeDirRequired = Convert.ToBoolean(row["is_homedir_required"]);
             udata.IsLockedOut = Convert.ToBoolean(row["is_account_locked_out"]);
             udata.IsPasswordNotRequired = Convert.ToBoolean(row["is_pwd_notreqd"]);
-            udata.IsPasswordChangable = Convert.ToBoolean(row["is_pwd_cant_change"]);
+            udata.IsPasswordChangable = !Convert.ToBoolean(row["is_pwd_cant_change"]);
             udata.IsTempDuplicateAccount = Convert.ToBoolean(row["is_temp_duplicate_account"]);
             udata.IsNormalAccount = Convert.ToBoolean(row["is_normal_account"]);
             udata.IsInterDomainTrustAccount = Convert.ToBoolean(row["is_interdomain_trust_account"]);
