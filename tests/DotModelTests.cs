@@ -20,13 +20,13 @@ namespace TALNENOR.Tests
 			return prefix + Guid.NewGuid().ToString("N").Substring(0, 20);
 		}
 
-		internal static void Sql(string text, params object[] values)
+		internal static object Sql(string text, params object[] values)
 		{
 			Database db = DatabaseFactory.CreateDatabase("TALNENOR.DOT.Model.DBConn");
 			var command = db.GetSqlStringCommand(text);
 			for (int i = 0; i < values.Length; i++)
 				db.AddInParameter(command, "@p" + i, DbType.String, values[i]);
-			db.ExecuteNonQuery(command);
+			return db.ExecuteScalar(command);
 		}
 
 		/// <summary>The one row a list holds, or null when it holds none.</summary>

@@ -28,8 +28,8 @@ namespace TALNENOR.DOT.Model
 		public readonly DateTime AddDt=DateTime.Now;
 
 		/// <summary>
-		/// Rebuilds a stored country record. It sets the ID, the adder, the add time and ModToken
-		/// from the given values.
+		/// Rebuilds a stored country record. It sets the ID, the add, modify and
+		/// delete values and ModToken from the given values.
 		/// </summary>
 		public CountryData( int pCountryID, DateTime pAddDt, string pAddByWhom,
 			DateTime pModDt, string pModByWhom, DateTime pDelDt, string pDelByWhom, int pModToken )
@@ -37,10 +37,10 @@ namespace TALNENOR.DOT.Model
 			ID = pCountryID;
 			AddDt = pAddDt;
 			AddByWhom = pAddByWhom;
-			AddDt = pAddDt;
-			AddByWhom = pAddByWhom;
-			AddDt = pAddDt;
-			AddByWhom = pAddByWhom;
+			ModDt = pModDt;
+			ModByWhom = pModByWhom;
+			DelDt = pDelDt;
+			DelByWhom = pDelByWhom;
 			ModToken = pModToken;
 		}
 		

@@ -126,8 +126,8 @@ namespace TALNENOR.DOT.Model
                 string modByWhom = "";
                 DateTime delDt = DateTime.Now;
                 string delByWhom = "";
-                // The null-checked ModToken is never used, because the constructor call and
-                // RcdState below read the column directly, and Convert.ToInt32 throws on DBNull.
+                // The null-checked ModToken is never used, because the constructor call below
+                // reads the column directly, and Convert.ToInt32 throws on DBNull.
                 int modToken = 0;
 
                 if (!DatabaseUtils.IsNull((theDataSet.Tables[0].Rows[0])["AddDt"])) addDt = Convert.ToDateTime((theDataSet.Tables[0].Rows[0])["AddDt"]);
@@ -152,7 +152,7 @@ namespace TALNENOR.DOT.Model
                 theDataViewData.Title = (theDataSet.Tables[0].Rows[0])["Title"].ToString();
                 theDataViewData.ProcName = (theDataSet.Tables[0].Rows[0])["ProcName"].ToString();
                 theDataViewData.Description = (theDataSet.Tables[0].Rows[0])["Descr"].ToString();
-                theDataViewData.RcdState = Convert.ToInt32((theDataSet.Tables[0].Rows[0])["ModToken"]);
+                theDataViewData.RcdState = Convert.ToInt32((theDataSet.Tables[0].Rows[0])["RcdState"]);
             }
             catch (Exception e)
             {

@@ -42,9 +42,6 @@ namespace TALNENOR.DOT.Model
 		public string Title;
 		public string ProcName;
 		public string Description;
-		/// <summary>
-		/// GetDataView fills this from the ModToken column, so it holds the same value as ModToken.
-		/// </summary>
 		public int RcdState;
 		public readonly int ModToken = 0;
 		/// <summary>

@@ -149,7 +149,7 @@ namespace TALNENOR.DOT.Model
                 DomCode.Key = DS.Tables[0].Rows[0]["CodeKey"].ToString();
                 DomCode.Value = DS.Tables[0].Rows[0]["CodeValue"].ToString();
                 DomCode.Description = DS.Tables[0].Rows[0]["Descr"].ToString();
-                DomCode.RcdState = Convert.ToInt32(DS.Tables[0].Rows[0]["ModToken"]);
+                DomCode.RcdState = Convert.ToInt32(DS.Tables[0].Rows[0]["RcdState"]);
 
                 retDomCode = DomCode;
             }
@@ -288,7 +288,7 @@ namespace TALNENOR.DOT.Model
                 City.Key = DS.Tables[0].Rows[0]["CodeKey"].ToString();
                 City.Value = DS.Tables[0].Rows[0]["CodeValue"].ToString();
                 City.Description = DS.Tables[0].Rows[0]["Descr"].ToString();
-                City.RcdState = Convert.ToInt32(DS.Tables[0].Rows[0]["ModToken"]);
+                City.RcdState = Convert.ToInt32(DS.Tables[0].Rows[0]["RcdState"]);
 
                 retCity = City;
             }
@@ -425,7 +425,7 @@ namespace TALNENOR.DOT.Model
                 State.Key = DS.Tables[0].Rows[0]["CodeKey"].ToString();
                 State.Value = DS.Tables[0].Rows[0]["CodeValue"].ToString();
                 State.Description = DS.Tables[0].Rows[0]["Descr"].ToString();
-                State.RcdState = Convert.ToInt32(DS.Tables[0].Rows[0]["ModToken"]);
+                State.RcdState = Convert.ToInt32(DS.Tables[0].Rows[0]["RcdState"]);
 
                 retState = State;
             }
@@ -540,7 +540,7 @@ namespace TALNENOR.DOT.Model
                 Country.Key = DS.Tables[0].Rows[0]["CodeKey"].ToString();
                 Country.Value = DS.Tables[0].Rows[0]["CodeValue"].ToString();
                 Country.Description = DS.Tables[0].Rows[0]["Descr"].ToString();
-                Country.RcdState = Convert.ToInt32(DS.Tables[0].Rows[0]["ModToken"]);
+                Country.RcdState = Convert.ToInt32(DS.Tables[0].Rows[0]["RcdState"]);
 
                 retCountry = Country;
             }
@@ -574,16 +574,16 @@ namespace TALNENOR.DOT.Model
 
             // Validate the .Type
             if (!(pDomCodeData.Type.Length <= 4 && pDomCodeData.Type.Length != 0))
-                FieldErrors.Set("Type", Properties.Resources.DataView_TypeValidation);
+                FieldErrors.Set("Type", Properties.Resources.DomCode_TypeValidation);
             // Validate the .Key
             if (!(pDomCodeData.Key.Length <= 4 && pDomCodeData.Key.Length != 0))
-                FieldErrors.Set("Key", Properties.Resources.DataView_TitleValidation);
+                FieldErrors.Set("Key", Properties.Resources.DomCode_KeyValidation);
             // Validate the .Value
             if (!(pDomCodeData.Value.Length <= 200))
                 FieldErrors.Set("Value", Properties.Resources.DomCode_ValueValidation);
             // Validate the .Description
             if (!(pDomCodeData.Description.Length <= 300))
-                FieldErrors.Set("Description", Properties.Resources.DataView_DescrValidation);
+                FieldErrors.Set("Description", Properties.Resources.DomCode_DescrValidation);
 
             // Check for a validation error
             if (FieldErrors.Count > 0)
@@ -798,16 +798,16 @@ namespace TALNENOR.DOT.Model
 
             // Validate the .Type
             if (!(pCityData.Type.Length <= 4 && pCityData.Type.Length != 0))
-                FieldErrors.Set("Type", Properties.Resources.DataView_TypeValidation);
+                FieldErrors.Set("Type", Properties.Resources.DomCode_TypeValidation);
             // Validate the .Key
             if (!(pCityData.Key.Length <= 4 && pCityData.Key.Length != 0))
-                FieldErrors.Set("Key", Properties.Resources.DataView_TitleValidation);
+                FieldErrors.Set("Key", Properties.Resources.DomCode_KeyValidation);
             // Validate the .Value
             if (!(pCityData.Value.Length <= 200))
                 FieldErrors.Set("Value", Properties.Resources.DomCode_ValueValidation);
             // Validate the .Description
             if (!(pCityData.Description.Length <= 300))
-                FieldErrors.Set("Description", Properties.Resources.DataView_DescrValidation);
+                FieldErrors.Set("Description", Properties.Resources.DomCode_DescrValidation);
 
             // Check for a validation error
             if (FieldErrors.Count > 0)
@@ -1009,16 +1009,16 @@ namespace TALNENOR.DOT.Model
 
             // Validate the .Type
             if (!(pStateData.Type.Length <= 4 && pStateData.Type.Length != 0))
-                FieldErrors.Set("Type", Properties.Resources.DataView_TypeValidation);
+                FieldErrors.Set("Type", Properties.Resources.DomCode_TypeValidation);
             // Validate the .Key
             if (!(pStateData.Key.Length <= 4 && pStateData.Key.Length != 0))
-                FieldErrors.Set("Key", Properties.Resources.DataView_TitleValidation);
+                FieldErrors.Set("Key", Properties.Resources.DomCode_KeyValidation);
             // Validate the .Value
             if (!(pStateData.Value.Length <= 200))
                 FieldErrors.Set("Value", Properties.Resources.DomCode_ValueValidation);
             // Validate the .Description
             if (!(pStateData.Description.Length <= 300))
-                FieldErrors.Set("Description", Properties.Resources.DataView_DescrValidation);
+                FieldErrors.Set("Description", Properties.Resources.DomCode_DescrValidation);
 
             // Check for a validation error
             if (FieldErrors.Count > 0)
@@ -1234,16 +1234,16 @@ namespace TALNENOR.DOT.Model
 
             // Validate the .Type
             if (!(pCountryData.Type.Length <= 4 && pCountryData.Type.Length != 0))
-                FieldErrors.Set("Type", Properties.Resources.DataView_TypeValidation);
+                FieldErrors.Set("Type", Properties.Resources.DomCode_TypeValidation);
             // Validate the .Key
             if (!(pCountryData.Key.Length <= 4 && pCountryData.Key.Length != 0))
-                FieldErrors.Set("Key", Properties.Resources.DataView_TitleValidation);
+                FieldErrors.Set("Key", Properties.Resources.DomCode_KeyValidation);
             // Validate the .Value
             if (!(pCountryData.Value.Length <= 200))
                 FieldErrors.Set("Value", Properties.Resources.DomCode_ValueValidation);
             // Validate the .Description
             if (!(pCountryData.Description.Length <= 300))
-                FieldErrors.Set("Description", Properties.Resources.DataView_DescrValidation);
+                FieldErrors.Set("Description", Properties.Resources.DomCode_DescrValidation);
 
             // Check for a validation error
             if (FieldErrors.Count > 0)
