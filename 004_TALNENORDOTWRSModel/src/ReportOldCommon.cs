@@ -158,15 +158,15 @@ namespace TALNENOR.DOT.WRS.Model
                 int displayFormat = 0;
                 bool displayAllDetail = true;
 
-                // ChangedDate and ChangedBy fill the create fields; the changed and display fields
+                // ChangedDate and ChangedBy fill the modified fields; the create and display fields
                 // keep their defaults of DateTime.Now and an empty string.
                 reportKey = Convert.ToInt32(reportDS.Tables[0].Rows[0]["Report_key"]);
                 if (!DatabaseUtils.IsNull(reportDS.Tables[0].Rows[0]["ChangedDate"]))
-                    createDate = Convert.ToDateTime(reportDS.Tables[0].Rows[0]["ChangedDate"]);
+                    changedDate = Convert.ToDateTime(reportDS.Tables[0].Rows[0]["ChangedDate"]);
                 if (!DatabaseUtils.IsNull(reportDS.Tables[0].Rows[0]["ChangedBy"]))
-                    createdBy = reportDS.Tables[0].Rows[0]["ChangedBy"].ToString();
+                    changedBy = reportDS.Tables[0].Rows[0]["ChangedBy"].ToString();
 
-                ReportData _reportData = new ReportData(reportKey, changedDate, changedBy, createDate, createdBy,
+                ReportData _reportData = new ReportData(reportKey, createDate, createdBy, changedDate, changedBy,
                                                         displayDate,
                                                         displayBy, displayFormat, displayAllDetail);
 

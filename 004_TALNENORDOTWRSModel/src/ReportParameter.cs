@@ -160,13 +160,11 @@ namespace TALNENOR.DOT.WRS.Model
 			try
 			{
 				Database db = GetDatabase();
-				// The parameter ID is sent under the name Report_ID, so the procedure receives the
-				// parameter's own ID in a parameter named for a report.
 				string strView = "p_GetReportParameter";
 				DbCommand dbCommand = db.GetStoredProcCommand(strView);
 
 				db.AddInParameter(
-					dbCommand, "Report_ID", DbType.Int32, pReportParamID);
+					dbCommand, "ReportParameter_ID", DbType.Int32, pReportParamID);
 				db.AddInParameter(
 					dbCommand, "ByWhom", DbType.String, pByWhom);
 
@@ -203,9 +201,7 @@ namespace TALNENOR.DOT.WRS.Model
 				Int32 modToken = 0;
 				bool bIsDeletable = true;
 
-				// Report_ID is read into the constructor's ID argument and read again below into
-				// ReportID, so both fields carry the same column value.
-				reportID = Convert.ToInt32(dsTeachers.Tables[0].Rows[0]["Report_ID"]);
+				reportID = Convert.ToInt32(dsTeachers.Tables[0].Rows[0]["ReportParameter_ID"]);
 				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["AddDt"]))
 				{
 					addDt = Convert.ToDateTime(dsTeachers.Tables[0].Rows[0]["AddDt"]);
@@ -301,7 +297,7 @@ namespace TALNENOR.DOT.WRS.Model
 					// Create the database and stored procedure access objects.
 					Database db = GetDatabase();
 
-					string strView = "p_InsertReport";
+					string strView = "p_InsertReportParameter";
 					DbCommand dbCommand = db.GetStoredProcCommand(strView);
 
 					// Command should include a return value variable.
@@ -318,12 +314,13 @@ namespace TALNENOR.DOT.WRS.Model
 					// in the table from the auto-incrementing index.
 
 					// Add required input parameters.
+					db.AddInParameter(dbCommand, "ReportID", DbType.Int32, pReportData.ReportID);
 					db.AddInParameter(dbCommand, "Name", DbType.String,
 						pReportData.Name);
 					db.AddInParameter(dbCommand, "Description", DbType.String,
 						pReportData.Label);
-					// Only Name, Label (sent as Description) and ByWhom reach the procedure; the
-					// other parameter fields are not written by this insert.
+					// Only ReportID, Name, Label (sent as Description) and ByWhom reach the procedure;
+					// the other parameter fields are not written by this insert.
 					db.AddInParameter(dbCommand, "ByWhom", DbType.String, ByWhom);
 
 					db.AddOutParameter(dbCommand, "RowsUpdated", DbType.Int32, 0);
@@ -418,7 +415,7 @@ namespace TALNENOR.DOT.WRS.Model
 					// Create the database and stored procedure access objects.
 					Database db = GetDatabase();
 
-					string strView = "p_UpdateReport";
+					string strView = "p_UpdateReportParameter";
 					DbCommand dbCommand = db.GetStoredProcCommand(strView);
 
 					// Command should include a return value variable.
@@ -429,7 +426,7 @@ namespace TALNENOR.DOT.WRS.Model
 					dbCommand.Parameters.Add(returnValue);
 
 					// Add required input parameters.
-					db.AddInParameter(dbCommand, "ReportID", DbType.Int32,
+					db.AddInParameter(dbCommand, "ReportParameterID", DbType.Int32,
 						pReportData.ID);
 					db.AddInParameter(dbCommand, "Name", DbType.String,
 						pReportData.Name);
@@ -507,7 +504,7 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_DeleteReport";
+				string strView = "p_DeleteReportParameter";
 				DbCommand dbCommand = db.GetStoredProcCommand(strView);
 
 				// Command should include a return value variable.
@@ -518,7 +515,7 @@ namespace TALNENOR.DOT.WRS.Model
 				dbCommand.Parameters.Add(returnValue);
 
 				// Add required input parameters.
-				db.AddInParameter(dbCommand, "ReportID", DbType.Int32,
+				db.AddInParameter(dbCommand, "ReportParameterID", DbType.Int32,
 					pReportData.ID);
 				db.AddInParameter(dbCommand, "ByWhom", DbType.String,
 					ByWhom);
@@ -586,7 +583,7 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_UnDeleteReport";
+				string strView = "p_UnDeleteReportParameter";
 				DbCommand dbCommand = db.GetStoredProcCommand(strView);
 
 				// Command should include a return value variable.
@@ -597,7 +594,7 @@ namespace TALNENOR.DOT.WRS.Model
 				dbCommand.Parameters.Add(returnValue);
 
 				// Add required input parameters.
-				db.AddInParameter(dbCommand, "ReportID", DbType.Int32,
+				db.AddInParameter(dbCommand, "ReportParameterID", DbType.Int32,
 					pReportID);
 				db.AddInParameter(dbCommand, "ByWhom", DbType.String,
 					ByWhom);
@@ -653,7 +650,7 @@ namespace TALNENOR.DOT.WRS.Model
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
 		}
 		/// <summary>
-		/// Returns the new report ID, or -1 when the procedure raised a custom error or the policy
+		/// Returns the new parameter's ID, or -1 when the procedure raised a custom error or the policy
 		/// swallowed an exception; callers should treat -1 as "no copy made".
 		/// </summary>
 		public Int32 DuplicateReport(ReportParameterData pReportData, string ByWhom)
@@ -666,7 +663,7 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_DuplicateReport";
+				string strView = "p_DuplicateReportParameter";
 				DbCommand dbCommand = db.GetStoredProcCommand(strView);
 
 				// Command should include a return value variable.
@@ -677,8 +674,8 @@ namespace TALNENOR.DOT.WRS.Model
 				dbCommand.Parameters.Add(returnValue);
 
 				// Add required input parameters.
-				db.AddInParameter(dbCommand, "ReportID", DbType.Int32,
-					pReportData.ReportID);
+				db.AddInParameter(dbCommand, "ReportParameterID", DbType.Int32,
+					pReportData.ID);
 				db.AddInParameter(dbCommand, "ModToken", DbType.Int32,
 					pReportData.ModToken);
 				db.AddInParameter(dbCommand, "ByWhom", DbType.String,
@@ -765,7 +762,7 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_PurgeReports";
+				string strView = "p_PurgeReportParameters";
 				DbCommand dbCommand = db.GetStoredProcCommand(strView);
 
 				// Command should include a return value variable.
@@ -850,7 +847,7 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_HideShowReport";
+				string strView = "p_HideShowReportParameter";
 				DbCommand dbCommand = db.GetStoredProcCommand(strView);
 
 				// Command should include a return value variable.
@@ -861,7 +858,7 @@ namespace TALNENOR.DOT.WRS.Model
 				dbCommand.Parameters.Add(returnValue);
 
 				// Add required input parameters.
-				db.AddInParameter(dbCommand, "ReportID", DbType.Int32,
+				db.AddInParameter(dbCommand, "ReportParameterID", DbType.Int32,
 					pReportID);
 				db.AddInParameter(dbCommand, "ShowHide", DbType.Boolean,
 					pShow);

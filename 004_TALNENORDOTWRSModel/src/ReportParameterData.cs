@@ -15,8 +15,8 @@ namespace TALNENOR.DOT.WRS.Model
 	public class ReportParameterData : BusinessDataClassBase
 	{
 		/// <summary>
-		/// ID is the key sent by update and delete, while ReportID is the key sent by duplicate and
-		/// the value set from the Report_ID column on load.
+		/// ID is the parameter's own key, sent by update, delete and the other writes; ReportID is the
+		/// report it belongs to, sent by the insert and set from the Report_ID column on load.
 		/// </summary>
 		public Int32 ID;
 		public Int32 ReportID;

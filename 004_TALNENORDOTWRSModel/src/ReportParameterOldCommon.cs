@@ -33,14 +33,14 @@ namespace TALNENOR.DOT.WRS.Model
 
         public DataTable GetAllReportParametersAsDataTable()
         {
-            // Delegates with an empty user ID, so it runs p_GetAllReportParameters for report key
-            // 0 and returns only the first result table.
+            // Delegates with an empty user ID, so it runs the by-report procedure for report key 0
+            // (every report) and returns only the first result table.
             return GetAllReportParameters("").Tables[0];
         }
 
         public DataSet GetAllReportParameters(string pUserID)
         {
-            return GetAllReportParameters("p_GetAllReportParameters", "", false, pUserID);
+            return GetAllReportParameters("p_SC_SelectReportParametersByReportkeyforWRS", "", false, pUserID);
         }
 
         public DataSet GetAllReportParameters(string pView, string pUserID)
