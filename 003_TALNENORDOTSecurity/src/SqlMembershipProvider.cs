@@ -654,7 +654,7 @@ namespace TALNENOR.DOT.Security
 
 				while (sqlDataReader.Read())
 				{
-					if (i >= startIndex)
+					if (i >= startIndex && i <= endIndex)
 					{
 						users.Add(GetUserFromReader(sqlDataReader));
 					} //if
@@ -699,7 +699,7 @@ namespace TALNENOR.DOT.Security
 			try
 			{
 				Database theDatabase = DatabaseFactory.CreateDatabase(_ConnectionStringName);
-				numOnline = (int)theDatabase.ExecuteScalar("UspMembership_GetUsersOnline");
+				numOnline = (int)theDatabase.ExecuteScalar("UspMembership_GetUsersOnline", new object[] { compareTime });
 			} //try
 			catch (Exception e)
 			{
@@ -840,7 +840,7 @@ namespace TALNENOR.DOT.Security
 			try
 			{
 				Database theDatabase = DatabaseFactory.CreateDatabase(_ConnectionStringName);
-				sqlDataReader = (SqlDataReader) theDatabase.ExecuteReader("UspMembership_GetUserByID", new object[] { userID });
+				sqlDataReader = (DbDataReader) theDatabase.ExecuteReader("UspMembership_GetUserByID", new object[] { userID });
 
 				if (sqlDataReader.HasRows)
 				{
@@ -1164,7 +1164,7 @@ namespace TALNENOR.DOT.Security
 
                 while (sqlDataReader.Read())	//Until the reading complete
                 {
-                    if (index >= startIndex)	//Create User
+                    if (index >= startIndex && index <= endIndex)	//Create User
                     {
                         MembershipUser u = GetUserFromReader(sqlDataReader);
                         users.Add(u);			//Add to the collection
@@ -1218,7 +1218,7 @@ namespace TALNENOR.DOT.Security
 
 				while (sqlDataReader.Read())				//Until the reading complete
 				{
-					if (index >= startIndex)			//Create User
+					if (index >= startIndex && index <= endIndex)			//Create User
 					{
 						MembershipUser u = GetUserFromReader(sqlDataReader);
 						users.Add(u);		//Add to the collection

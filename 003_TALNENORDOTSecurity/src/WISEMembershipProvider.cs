@@ -458,7 +458,7 @@ namespace TALNENOR.DOT.Security
             try
             {
                 Database DB = DatabaseFactory.CreateDatabase(_ConnectionStringName);
-                numberOfUsersOnline = (int)DB.ExecuteScalar("UspWiseMembership_GetUsersOnline");
+                numberOfUsersOnline = (int)DB.ExecuteScalar("UspWiseMembership_GetUsersOnline", compareTime);
             }
             catch (Exception e)
             {
@@ -609,7 +609,7 @@ namespace TALNENOR.DOT.Security
             try
             {
                 Database DB = DatabaseFactory.CreateDatabase(_ConnectionStringName);
-                sqlDataReader = (SqlDataReader)DB.ExecuteReader("UspWiseMembership_GetUserByID", userID);
+                sqlDataReader = (DbDataReader)DB.ExecuteReader("UspWiseMembership_GetUserByID", userID);
 
                 if (sqlDataReader.HasRows)
                 {
