@@ -28,6 +28,14 @@ namespace TALNENOR.Tests
 			return prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
 		}
 
+		private static byte[] HexToBytes(string hex)
+		{
+			byte[] bytes = new byte[hex.Length / 2];
+			for (int i = 0; i < bytes.Length; i++)
+				bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+			return bytes;
+		}
+
 		private static object Sql(string sql, params object[] values)
 		{
 			Database db = DatabaseFactory.CreateDatabase("TALNENOR.DOT.Security.DBConn");
@@ -87,14 +95,6 @@ namespace TALNENOR.Tests
 			Assert.True(Membership.DeleteUser(name));
 			Assert.Null(Membership.GetUser(name, false));
 			Assert.False(Membership.DeleteUser(name));
-		}
-
-		private static byte[] HexToBytes(string hex)
-		{
-			byte[] bytes = new byte[hex.Length / 2];
-			for (int i = 0; i < bytes.Length; i++)
-				bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
-			return bytes;
 		}
 
 		[Fact]
@@ -213,10 +213,10 @@ namespace TALNENOR.Tests
 		[Fact]
 		public void Membership_UserToBlock_IsRefusedThroughout()
 		{
-			Sql("DELETE FROM MembershipUsers WHERE UserName = 'guest'");
+			Sql("DELETE FROM MembershipUsers WHERE UserName = @p0", "guest");
 			Sql("INSERT INTO MembershipUsers (UserName, Email, Password, CreationDate, LastActivityDate, LastPasswordChangedDate) " +
-				"VALUES ('guest', 'guest@example.org', 'Pass#word1', NOW(), NOW(), NOW())");
-			object id = Sql("SELECT UserID FROM MembershipUsers WHERE UserName = 'guest'");
+				"VALUES (@p0, @p1, @p2, NOW(), NOW(), NOW())", "guest", "guest@example.org", "Pass#word1");
+			object id = Sql("SELECT UserID FROM MembershipUsers WHERE UserName = @p0", "guest");
 			MembershipCreateStatus status;
 			Assert.Null(Hashed.CreateUser("guest", "Pass#word1", NewName("g") + "@example.org", null, null, true, null, out status));
 			Assert.Equal(MembershipCreateStatus.InvalidPassword, status);
