@@ -49,26 +49,23 @@ namespace TALNENOR.DOT.EmailSubSystem
                     // below fails on any other type.
                     if (settings["Port"] == null)
                     {
-                        // Convert.ToInt16 limits the port to 32767 and throws above that, which
-                        // lands in the catch below.
-                        _Port = Convert.ToInt16(Mask.NullObject(settings["Port"], (Int16)0));
+                        _Port = Convert.ToInt32(Mask.NullObject(settings["Port"], (Int16)0));
                     }
                     else
                     {
-                        _Port = Convert.ToInt16(Mask.EmptyString((string)settings["Port"], "0"));
+                        _Port = Convert.ToInt32(Mask.EmptyString((string)settings["Port"], "0"));
                     }
 
                     // The SendTimeOut branch tests Port, so a null Port with a string SendTimeOut
                     // still takes the NullObject path.
                     if (settings["Port"] == null)
                     {
-                        // The timeout is in milliseconds and is capped at 32767 by the Int16
-                        // conversion, about 33 seconds.
-                        _SendTimeOut = Convert.ToInt16(Mask.NullObject(settings["SendTimeOut"], (Int16)0));
+                        // The timeout is in milliseconds.
+                        _SendTimeOut = Convert.ToInt32(Mask.NullObject(settings["SendTimeOut"], (Int16)0));
                     }
                     else
                     {
-                        _SendTimeOut = Convert.ToInt16(Mask.EmptyString((string)settings["SendTimeOut"], "0"));
+                        _SendTimeOut = Convert.ToInt32(Mask.EmptyString((string)settings["SendTimeOut"], "0"));
                     }
 
                     _FromEmailAddr = Mask.NullString((string)settings["FromEmailAddr"]);
@@ -148,13 +145,16 @@ namespace TALNENOR.DOT.EmailSubSystem
                 }
 
                 // The process's own credentials are used unless both a user name and a password
-                // are configured.
-                smtpClient.UseDefaultCredentials = true;
+                // are configured (Mono supports no default credentials, so it needs the account).
                 if (!string.IsNullOrEmpty(SysUser) &&
                     !string.IsNullOrEmpty(SysPwd))
                 {
                     smtpClient.UseDefaultCredentials = false;
                     smtpClient.Credentials = new System.Net.NetworkCredential(SysUser, SysPwd);
+                }
+                else
+                {
+                    smtpClient.UseDefaultCredentials = true;
                 }
                 smtpClient.Send(pMsg);
             }

@@ -91,9 +91,8 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
             // must match p_GetAllEmailTemplates.
             if (Type.Length > 1)
             {
-                // Type.ToString() on a string array yields the array's type name, not the joined
-                // codes, so this is the value the procedure receives for a multi-type request.
-                _DataSet = GetDataSet("p_GetAllEmailTemplates", "GetAllEmailTemplates", new object[] { "", Type.ToString(), pShowAll });
+                // The codes go to the procedure as one comma-separated list.
+                _DataSet = GetDataSet("p_GetAllEmailTemplates", "GetAllEmailTemplates", new object[] { "", string.Join(",", Type), pShowAll });
             }
             else
             {
