@@ -41,6 +41,7 @@ namespace TALNENOR.Tests
 		}
 	}
 
+	[Collection("Email")]
 	public class EmailSubSystemTests
 	{
 		private static readonly SmtpListener Smtp = SmtpListener.Default;

@@ -105,11 +105,11 @@ namespace TALNENOR.DOT.TaskService.Task
                                     Logger.Write("An Error was encountered sending email message: " + Email_ID.ToString() + " to " + ToEmail + Environment.NewLine + "Error was:" + Environment.NewLine + ex.Message, "TALNENOR.DOT.TaskService.Task.MailTask", 1, 1, TraceEventType.Error, "eMail Task Error");
                                 }
                             }
-                            TheMgr.UpdateEmailRecipientStatus(EmailRecp_ID, MsgError, ErrorMsg);
+                            TheMgr.UpdateEmailRecipientStatus(EmailRecp_ID, !MsgError, ErrorMsg);
                         }
 
                         Debug.WriteLineIf(TheSwitch.TraceVerbose, "Updating message " + Email_ID.ToString() + "  SQL = " + SQL, "MAILTask:ExecuteTask()");
-                        TheMgr.UpdateEmailStatus(Email_ID, MsgError);
+                        TheMgr.UpdateEmailStatus(Email_ID, !MsgError);
 
                     }
                     catch (Exception ex)

@@ -171,9 +171,9 @@ namespace  TALNENOR.DOT.TaskService.Task
             {
                 if (mapLine != "")
                 {
-                    // An entry without '=' throws IndexOutOfRangeException. A value that contains
-                    // '=' keeps only the text before its first '='.
-                    lineParts = mapLine.Split(new Char[] { '=' });
+                    // An entry without '=' throws IndexOutOfRangeException. The value is all the
+                    // text after the first '=', so it may hold '=' itself.
+                    lineParts = mapLine.Split(new Char[] { '=' }, 2);
                     // Keys are upper-cased, so lookups must use upper case. A repeated key keeps
                     // both values joined by a comma.
                     tempTaskSettings.Add(lineParts[0].ToUpper(), lineParts[1]);
