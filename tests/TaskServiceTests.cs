@@ -128,13 +128,14 @@ namespace TALNENOR.Tests
 		[Fact]
 		public void EventLogCheck_MailsTemplate27PerEntry_AndTemplate28OncePastTheLimit()
 		{
-			string marker = EmailRows.Marker(), source = "T" + marker.Substring(0, 12);
-			Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "eventlog-" + marker));
+			string marker = EmailRows.Marker(), source = "T" + marker.Substring(0, 12), store = Path.Combine(Path.GetTempPath(), "eventlog-" + marker);
+			Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + store);
 			EventLog.CreateEventSource(source, "Application");
 			for (int i = 1; i <= 4; i++) EventLog.WriteEntry(source, "entry " + i + " " + marker, EventLogEntryType.Error);
 			EventLog.WriteEntry(source, "warning " + marker, EventLogEntryType.Warning);
 
 			Run("EventLogCheck", "EVENTLOG=Application|SERVER=.|SOURCE=" + source + "|TYPE=Error|CATEGORY=Any|RETURNLIMIT=2" + Mail);
+			Directory.Delete(store, true);
 
 			string[] subjects = Array.ConvertAll(Smtp.Received(marker).ToArray(), m => m.Data.Split('\n')[3].Trim());
 			Assert.Equal(new[] { "Subject: Error from " + source + " in Application on .", "Subject: Error from " + source + " in Application on .", "Subject: More than 2 entries in Application on ." }, subjects);
