@@ -384,10 +384,8 @@ namespace TALNENOR.Model
             // "AD<DOMAIN>RoleProvider" entry in configuration.
             wMembershipProvider = string.Format("TALNENOR.DOT.AD{0}MembershipProvider", wDomain.ToUpper());
             wRoleProvider = string.Format("TALNENOR.DOT.AD{0}RoleProvider", wDomain.ToUpper());
-            // Removes the domain as the caller typed it, before upper-casing, and only with a
-            // ".com" suffix. Replace is case-sensitive. A different suffix or casing leaves the
-            // domain text in the login passed to the providers.
-            pUserLogin = pUserLogin.Replace(string.Format("@{0}.com", wDomain), "");
+            // Removes the domain as the caller typed it: everything from "@" on, or the "DOMAIN\" prefix.
+            if (pUserLogin.IndexOf("@") > 0) pUserLogin = pUserLogin.Substring(0, pUserLogin.IndexOf("@"));
             pUserLogin = pUserLogin.Replace(string.Format("{0}\\", wDomain), "");
 
             return ValidateUser(wMembershipProvider, wRoleProvider, pVendorCode, pAppCode, pUserLogin, pUserPassword, wDomain);
@@ -495,8 +493,7 @@ namespace TALNENOR.Model
             ApplicationServiceData userAppService = null;
             foreach (ApplicationServiceData app in asp.ApplicationServices)
             {
-                // The application code match ignores case here. GetUserRoles matches ordinally and
-                // is case-sensitive, so the same code can pass one method and fail the other.
+                // The application code match ignores case, here and in GetUserRoles.
                 if (app.Code.Equals(pAppCode, StringComparison.OrdinalIgnoreCase))
                 {
                     userAppService = app;
@@ -630,8 +627,8 @@ namespace TALNENOR.Model
             ApplicationServiceData userAppService = null;
             foreach (ApplicationServiceData app in asp.ApplicationServices)
             {
-                // Ordinal, case-sensitive match, unlike ValidateUser.
-                if (app.Code.Equals(pAppCode))
+                // Ignores case, as ValidateUser does.
+                if (app.Code.Equals(pAppCode, StringComparison.OrdinalIgnoreCase))
                 {
                     userAppService = app;
                     isFoundAuthAppCode = true;
