@@ -57,7 +57,7 @@ namespace TALNENOR.Tests
 			IEmailDeliverySystem es = EmailDeliverySystem.FromConfig();
 			Assert.IsType<SMTPEmailDeliverySystem>(es);
 			Assert.Equal("TaskService@localhost", es.FromEmailAddr);
-			string[] m = { EmailRows.Marker(), EmailRows.Marker(), EmailRows.Marker(), EmailRows.Marker(), EmailRows.Marker(), EmailRows.Marker() };
+			string[] m = { EmailRows.Marker(), EmailRows.Marker(), EmailRows.Marker(), EmailRows.Marker(), EmailRows.Marker(), EmailRows.Marker(), EmailRows.Marker() };
 
 			es.SendMail("to0@localhost", "s " + m[0], "b");
 			es.SendMail("to1@localhost", "s " + m[1], "<b>b</b>", "HTML");
@@ -65,6 +65,7 @@ namespace TALNENOR.Tests
 			es.SendMail("from3@localhost", "to3@localhost", "cc3@localhost", "", "s " + m[3], "b", "TEXT");
 			es.SendMail("from4@localhost", "to4@localhost", "", "bcc4@localhost", "", "s " + m[4], "b", "TEXT", true);
 			es.SendMail(new MailMessage("from5@localhost", "to5@localhost", "s " + m[5], "b"));
+			es.SendMail("from6@localhost", "to6@localhost", "", "", "reply6@localhost", "s " + m[6], "b", "TEXT");
 
 			Assert.Equal("TaskService@localhost", One(m[0]).From);
 			Assert.Contains("text/plain", One(m[0]).Data);
@@ -73,6 +74,9 @@ namespace TALNENOR.Tests
 			Assert.Equal(new[] { "to3@localhost", "cc3@localhost" }, One(m[3]).To);
 			Assert.Equal(new[] { "to4@localhost", "bcc4@localhost" }, One(m[4]).To);
 			Assert.Contains("Priority: urgent", One(m[4]).Data);
+			Assert.DoesNotContain("Reply-To:", One(m[4]).Data);
+			Assert.Contains("Reply-To: reply6@localhost", One(m[6]).Data);
+			Assert.DoesNotContain("Priority: urgent", One(m[6]).Data);
 			for (int i = 0; i < m.Length; i++) Assert.Equal("TALNENOR", One(m[i]).User);
 		}
 
@@ -121,6 +125,8 @@ namespace TALNENOR.Tests
 			Assert.Equal("TALNENOR", One(m0).User);
 			Assert.Contains("text/plain", One(m1).Data);
 			Assert.Contains("Priority: urgent", One(m1).Data);
+			Assert.Contains("Reply-To: reply@localhost", One(m1).Data);
+			Assert.Contains("From: \"From\" <from@localhost>", One(m0).Data);
 			Assert.Throws<FormatException>(() => mgr.SendEmailNow("not an address", "", "to@localhost", "s", "b", false));
 		}
 
@@ -164,6 +170,8 @@ namespace TALNENOR.Tests
 			Assert.Equal("a1,a2", titles(mgr.GetAllEmailTemplates(a, true)));
 			Assert.Equal("a1,b1", titles(mgr.GetAllEmailTemplates(new[] { a, b })));
 			Assert.Equal("a1,a2,b1", titles(mgr.GetAllEmailTemplates(new[] { b, a }, true)));
+			Assert.Equal("a2", titles(mgr.GetAllEmailTemplates(a, "2", true)));
+			Assert.Equal("b1", titles(mgr.GetAllEmailTemplates(new[] { a, b }, "b")));
 
 			mgr.HideEmailTemplate(a1);
 			Assert.Equal("", titles(mgr.GetAllEmailTemplates(a)));
@@ -177,8 +185,10 @@ namespace TALNENOR.Tests
 			Assert.Equal("b1", titles(mgr.GetAllEmailTemplates(b)));
 			mgr.DeleteEmailTemplate(b1);
 			mgr.DeleteEmailTemplate(26);
+			EmailRows.Sql("UPDATE EmailTemplate SET DelDt = NOW(), DelByWhom = 'someone else' WHERE EmailTemplate_ID = @p0", a2);
 			mgr.PurgeEmailTemplates();
 			Assert.Null(mgr.GetEmailTemplate(b1));
+			Assert.NotNull(mgr.GetEmailTemplate(a2));
 			Assert.NotNull(mgr.GetEmailTemplate(a1));
 			Assert.NotNull(mgr.GetEmailTemplate(26));
 		}

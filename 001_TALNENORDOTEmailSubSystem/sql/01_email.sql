@@ -93,13 +93,15 @@ DROP PROCEDURE IF EXISTS p_UpdateEmailMessageStatus;
 
 DELIMITER //
 
--- One type code, or a comma list of codes, or neither for all; hidden and deleted rows only when pShowAll.
-CREATE PROCEDURE p_GetAllEmailTemplates(IN pType VARCHAR(200), IN pTypes VARCHAR(4000), IN pShowAll BOOLEAN)
+-- One type code, or a comma list of codes, or neither for all; pSearchFor in the title or description
+-- (empty: no filter); hidden and deleted rows only when pShowAll.
+CREATE PROCEDURE p_GetAllEmailTemplates(IN pType VARCHAR(200), IN pTypes VARCHAR(4000), IN pSearchFor VARCHAR(200), IN pShowAll BOOLEAN)
 BEGIN
 	SELECT t.*, tt.TypeName
 	FROM EmailTemplate t LEFT JOIN EmailTemplateType tt ON tt.Type = t.Type
 	WHERE (pType = '' OR t.Type = pType)
 	  AND (pTypes = '' OR FIND_IN_SET(t.Type, pTypes) > 0)
+	  AND (IFNULL(pSearchFor, '') = '' OR t.Title LIKE CONCAT('%', pSearchFor, '%') OR t.Descr LIKE CONCAT('%', pSearchFor, '%'))
 	  AND (pShowAll OR (t.IsHidden = 0 AND t.DelDt IS NULL))
 	ORDER BY t.Title;
 END //
@@ -125,7 +127,7 @@ END //
 
 CREATE PROCEDURE p_PurgeEmailTemplates(IN pByWhom VARCHAR(100))
 BEGIN
-	DELETE FROM EmailTemplate WHERE DelDt IS NOT NULL;
+	DELETE FROM EmailTemplate WHERE DelDt IS NOT NULL AND DelByWhom = pByWhom;
 END //
 
 CREATE PROCEDURE p_HideShowEmailTemplate(IN pEmailTemplate_ID INT, IN pShow BOOLEAN, IN pByWhom VARCHAR(100))

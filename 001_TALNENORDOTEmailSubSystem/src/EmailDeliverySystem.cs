@@ -187,8 +187,13 @@ namespace TALNENOR.DOT.EmailSubSystem
             SendMail(pFrom, pTo, pCCTo, pBCTo, "", pSubject, pBody, pBodyFormat, false);
         }
 
+        public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat)
+        {
+            SendMail(pFrom, pTo, pCCTo, pBCTo, pReplyTo, pSubject, pBody, pBodyFormat, false);
+        }
+
         /// <summary>
-        /// pReplyTo is accepted but never applied to the message.
+        /// pReplyTo, when given, becomes the message's reply-to address.
         /// </summary>
         public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCTo,  string pReplyTo,  string pSubject, string pBody, string pBodyFormat,bool IsHighPriority)
         {
@@ -211,6 +216,11 @@ namespace TALNENOR.DOT.EmailSubSystem
                 {
                     MailAddress bc = new MailAddress(pBCTo);
                     msg.Bcc.Add(bc);
+                }
+
+                if (!string.IsNullOrEmpty(pReplyTo))
+                {
+                    msg.ReplyTo = new MailAddress(pReplyTo);
                 }
 
                 msg.Subject = pSubject;

@@ -92,13 +92,13 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
             if (Type.Length > 1)
             {
                 // The codes go to the procedure as one comma-separated list.
-                _DataSet = GetDataSet("p_GetAllEmailTemplates", "GetAllEmailTemplates", new object[] { "", string.Join(",", Type), pShowAll });
+                _DataSet = GetDataSet("p_GetAllEmailTemplates", "GetAllEmailTemplates", new object[] { "", string.Join(",", Type), SearchFor, pShowAll });
             }
             else
             {
                 // An empty array has no element 0 and throws here; the string-only overloads
                 // always pass a one-element array holding an empty string.
-                _DataSet = GetDataSet("p_GetAllEmailTemplates", "GetAllEmailTemplates", new object[] { Type[0], "", pShowAll });
+                _DataSet = GetDataSet("p_GetAllEmailTemplates", "GetAllEmailTemplates", new object[] { Type[0], "", SearchFor, pShowAll });
             }
             return _DataSet;
         }
@@ -375,16 +375,18 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
             try
             {
                 IEmailDeliverySystem es = EmailDeliverySystem.FromConfig();
+                // The display name travels with the address, as the delivery system parses it.
+                string from = new MailAddress(pFrom, pFromDisplayName).ToString();
 
                 if (pIsHTML)
                 {
                     // "HTML" and "TEXT" are the format codes the delivery system checks; anything
                     // other than "TEXT" is sent as HTML.
-                    es.SendMail(pFrom, pTo, "", "", pReplyTo, pSubject, pBody, "HTML", pIsHighPriority);
+                    es.SendMail(from, pTo, "", "", pReplyTo, pSubject, pBody, "HTML", pIsHighPriority);
                 }
                 else
                 {
-                    es.SendMail(pFrom, pTo, "", "", pReplyTo, pSubject, pBody, "TEXT", pIsHighPriority);
+                    es.SendMail(from, pTo, "", "", pReplyTo, pSubject, pBody, "TEXT", pIsHighPriority);
                 }
             }
             catch (Exception ex)
