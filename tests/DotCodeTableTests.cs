@@ -42,6 +42,9 @@ namespace TALNENOR.Tests
 			DataView other = new DataView();
 			other.UpdateDataView(read);
 			Assert.Equal("DataView has been Modified", other.FieldErrors["Token"]);
+			other.UpdateDataView(views.GetDataView(id));
+			Assert.Empty(other.FieldErrors);
+			Assert.Equal(again.ModToken + 1, views.GetDataView(id).ModToken);
 
 			views.HideDataView(id);
 			Assert.Null(Single(views.GetAllDataViews("", title)));
@@ -116,6 +119,10 @@ namespace TALNENOR.Tests
 			DomCode other = new DomCode();
 			update(other, read);
 			Assert.Equal(entity + " has been Modified", other.FieldErrors["Token"]);
+			// The same object saves the row it reads again: the refused save's error is gone.
+			update(other, get(other, id));
+			Assert.Empty(other.FieldErrors);
+			Assert.Equal((int)Field(again, "ModToken") + 1, Field(get(codes, id), "ModToken"));
 
 			hideShow(codes, id, false);
 			Assert.Null(Single(list(codes, value, false)));

@@ -65,6 +65,10 @@ namespace TALNENOR.Tests
 			Application other = new Application();
 			other.UpdateApplication(read);
 			Assert.Equal("Application has been Modified", other.FieldErrors["Token"]);
+			// The same object saves the row it reads again: the refused save's error is gone.
+			other.UpdateApplication(app.GetApplicationByID(id));
+			Assert.Empty(other.FieldErrors);
+			Assert.Equal(again.ModToken + 1, app.GetApplicationByID(id).ModToken);
 
 			app.DeleteApplication(id);
 			Assert.Null(Single(app.GetAllApplications("", name, true)));
@@ -83,6 +87,9 @@ namespace TALNENOR.Tests
 			Assert.Equal("Length over 4", app.FieldErrors["Type"]);
 			Assert.Equal("Length over 200", app.FieldErrors["URL"]);
 			Assert.Null(Single(app.GetAllApplications("", name, true)));
+			app.AddNewApplication(new ApplicationData { Name = name });
+			Assert.Empty(app.FieldErrors);
+			Assert.NotNull(Single(app.GetAllApplications("", name, true)));
 
 			Application update = new Application();
 			update.UpdateApplication(new ApplicationData { Name = "" });
@@ -138,6 +145,11 @@ namespace TALNENOR.Tests
 			Server other = new Server();
 			other.UpdateServer(read);
 			Assert.Equal("Server has been Modified", other.FieldErrors["Token"]);
+			read = server.GetServerByID(id);
+			read.Version = "2025";
+			other.UpdateServer(read);
+			Assert.Empty(other.FieldErrors);
+			Assert.Equal("2025", server.GetServerByID(id).Version);
 
 			Server invalid = new Server();
 			invalid.UpdateServer(new ServerData { Name = name, Note = new string('n', 251) });
@@ -165,6 +177,11 @@ namespace TALNENOR.Tests
 			Service other = new Service();
 			other.UpdateService(read);
 			Assert.Equal("Service has been Modified", other.FieldErrors["Token"]);
+			read = service.GetService(id);
+			read.Note = "moved";
+			other.UpdateService(read);
+			Assert.Empty(other.FieldErrors);
+			Assert.Equal("moved", service.GetService(id).Note);
 
 			service.DeleteService(id);
 			Assert.Null(Single(service.GetAllServices("", name, true)));
@@ -182,6 +199,8 @@ namespace TALNENOR.Tests
 		{
 			string name = Unique("Ws");
 			WebService ws = new WebService();
+			ws.AddNewWebService(new WebServiceData { Name = "" });
+			Assert.Equal("Length = 0 or > 50", ws.FieldErrors["Name"]);
 			ws.AddNewWebService(new WebServiceData { Name = name, URL = "http://test/ws", ProductionUrl = "http://prod/ws", MaintMsg = "down sunday" });
 			int id = Convert.ToInt32(Single(ws.GetAllWebServices("", name, false))["WebService_ID"]);
 
@@ -194,6 +213,11 @@ namespace TALNENOR.Tests
 			WebService other = new WebService();
 			other.UpdateWebService(read);
 			Assert.Equal("WebService has been Modified", other.FieldErrors["Token"]);
+			read = ws.GetWebServiceByID(id);
+			read.TestVersion = "3.2";
+			other.UpdateWebService(read);
+			Assert.Empty(other.FieldErrors);
+			Assert.Equal("3.2", ws.GetWebServiceByID(id).TestVersion);
 
 			ws.DeleteWebService(id);
 			Assert.Null(Single(ws.GetAllWebServices("", name, true)));

@@ -231,6 +231,12 @@ namespace TALNENOR.Tests
 			other.UpdateLocation(data);
 			Assert.Equal("Location has been Modified", other.FieldErrors["Token"]);
 			Assert.Equal("Renamed " + code, location.GetLocation(id).Name);
+			// The same object saves the row it reads again: the refused save's error is gone.
+			data = other.GetLocation(id);
+			data.Name = "Fixed " + code;
+			other.UpdateLocation(data);
+			Assert.Empty(other.FieldErrors);
+			Assert.Equal("Fixed " + code, location.GetLocation(id).Name);
 
 			location.DeleteLocation(id);
 			Assert.False(SchoolsDb.Has(location.GetAllLocations("SCHL", "HIGH"), "Location_ID", id));

@@ -192,6 +192,13 @@ namespace TALNENOR.Tests
 			parameters.AddReport(new ReportParameterData { ReportID = owner.ID, Name = "Year" }, who);
 			Assert.Contains("parameter with this name", parameters.FieldErrors["50000"]);
 			Assert.Single(Names(parameters.GetAllReportParametersByReportID(owner.ID)));
+
+			// The refused data, corrected, saves: its earlier errors are gone.
+			noName.Name = "Region";
+			noName.Label = "Region:";
+			parameters.AddReport(noName, who);
+			Assert.Empty(parameters.FieldErrors);
+			Assert.Equal(2, Names(parameters.GetAllReportParametersByReportID(owner.ID)).Count);
 		}
 
 		[Fact]

@@ -79,14 +79,14 @@ namespace TALNENOR.DOT.WRS.Model
 
 		#region Field Validation
 		/// <summary>
-		/// Errors accumulate in FieldErrors; nothing here clears earlier entries before the checks
-		/// run.
+		/// Earlier entries in FieldErrors are cleared before the checks run.
 		/// </summary>
 		public override void ValidateAllFields()
 		{
 			string strAlgorithm = ClassName + ":ValidateAllFields()";
 			System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
 
+			FieldErrors.Clear();
 			ValidateParameterName();
 			ValidateParameterLabel();
 		}

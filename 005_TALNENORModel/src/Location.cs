@@ -203,6 +203,7 @@ namespace TALNENOR.Model {
 			Database db;
 			int RowsAffected = 0;
 
+			FieldErrors.Clear();
 
 			// Code_OK also requires a non-empty Name, so an empty Name is reported under the
 			// "Code" key.

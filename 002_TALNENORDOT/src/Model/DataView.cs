@@ -188,6 +188,7 @@ namespace TALNENOR.DOT.Model
             // FieldErrors after the call to learn whether the save happened.
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", ClassName + ":UpdateDataView()");
             // validate fields. note, more extensive validation could be performed here using regex
+            FieldErrors.Clear();
             if (!(pDataViewData.Type.Length <= 4 && pDataViewData.Type.Length != 0))
                 FieldErrors.Set("Type", Properties.Resources.DataView_TypeValidation);
             // Only the upper bound is checked, so an empty Title passes, and a null Title, or any
@@ -211,8 +212,7 @@ namespace TALNENOR.DOT.Model
                     fieldErrorString = fieldErrorString + key + " - " + FieldErrors[key] + Environment.NewLine;
                 }
                 Logger.Write("DataView Data Field Validation Failure!" + Environment.NewLine + fieldErrorString, "Field Validation", 1, 10, TraceEventType.Warning, "DataView Field Validation");
-                // Returns without touching the database when any field error is present, including
-                // errors left over from an earlier call on this instance.
+                // Returns without touching the database when any field error is present.
                 return;
             }
 

@@ -573,6 +573,7 @@ namespace TALNENOR.DOT.Model
             Debug.WriteLineIf(this.TheSwitch.TraceVerbose, "-->", this.ClassName + ":UpdateDomCode()");
 
             // Validate the .Type
+            FieldErrors.Clear();
             if (!(pDomCodeData.Type.Length <= 4 && pDomCodeData.Type.Length != 0))
                 FieldErrors.Set("Type", Properties.Resources.DomCode_TypeValidation);
             // Validate the .Key
@@ -797,6 +798,7 @@ namespace TALNENOR.DOT.Model
             Debug.WriteLineIf(this.TheSwitch.TraceVerbose, "-->", this.ClassName + ":UpdateCity()");
 
             // Validate the .Type
+            FieldErrors.Clear();
             if (!(pCityData.Type.Length <= 4 && pCityData.Type.Length != 0))
                 FieldErrors.Set("Type", Properties.Resources.DomCode_TypeValidation);
             // Validate the .Key
@@ -1008,6 +1010,7 @@ namespace TALNENOR.DOT.Model
             Debug.WriteLineIf(this.TheSwitch.TraceVerbose, "-->", this.ClassName + ":UpdateState()");
 
             // Validate the .Type
+            FieldErrors.Clear();
             if (!(pStateData.Type.Length <= 4 && pStateData.Type.Length != 0))
                 FieldErrors.Set("Type", Properties.Resources.DomCode_TypeValidation);
             // Validate the .Key
@@ -1233,6 +1236,7 @@ namespace TALNENOR.DOT.Model
             Debug.WriteLineIf(this.TheSwitch.TraceVerbose, "-->", this.ClassName + ":UpdateCountry()");
 
             // Validate the .Type
+            FieldErrors.Clear();
             if (!(pCountryData.Type.Length <= 4 && pCountryData.Type.Length != 0))
                 FieldErrors.Set("Type", Properties.Resources.DomCode_TypeValidation);
             // Validate the .Key

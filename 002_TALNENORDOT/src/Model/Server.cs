@@ -189,6 +189,7 @@ namespace TALNENOR.DOT.Model
 
             #region Validation
 
+            FieldErrors.Clear();
             // Name is required and must be 1 to 50 characters long. A null Name throws here
             // instead of recording a field error.
             if (!(pServerData.Name.Length > 0 && pServerData.Name.Length <= 50))

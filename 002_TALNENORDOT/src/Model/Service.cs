@@ -183,6 +183,7 @@ namespace TALNENOR.DOT.Model
 		{
 			System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", ClassName + ":UpdateService()");
 
+			FieldErrors.Clear();
 			// Name is dereferenced without a null check, so a null Name throws here; the other
 			// fields may be null.
 			if ((pServiceData.Name.Length == 0) || (pServiceData.Name.Length > 50))
@@ -196,8 +197,6 @@ namespace TALNENOR.DOT.Model
 			if (pServiceData.Note != null && pServiceData.Note.Length > 250)
 				FieldErrors.Set("Note", "Length over 250");
 
-			// FieldErrors is not cleared in this method, so errors left from an earlier call on
-			// the same instance also block this save.
 			if (FieldErrors.Count > 0)
 			{
 				String strField = "";

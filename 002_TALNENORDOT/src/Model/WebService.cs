@@ -191,6 +191,7 @@ namespace TALNENOR.DOT.Model
       Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", ClassName + ":UpdateWebService()");
 
       // Validate web service information
+      FieldErrors.Clear();
       if (pWebServiceData.Name.Length == 0 || pWebServiceData.Name.Length > 50) FieldErrors.Set("Name", "Length = 0 or > 50");
       if (pWebServiceData.Description != null && pWebServiceData.Description.Length > 100) FieldErrors.Set("Description", "Length over 100");
       if (pWebServiceData.Type != null && pWebServiceData.Type.Length > 4) FieldErrors.Set("Type", "Length over 4");
@@ -200,8 +201,6 @@ namespace TALNENOR.DOT.Model
       if (pWebServiceData.URL != null && pWebServiceData.URL.Length > 200) FieldErrors.Set("URL", "Length over 200");
       if (pWebServiceData.ProductionUrl != null && pWebServiceData.ProductionUrl.Length > 200) FieldErrors.Set("ProductionUrl", "Length over 200");
       
-      // FieldErrors is not cleared in this method, so errors left from an earlier call on the same
-      // object also block this save.
       if (FieldErrors.Count > 0)
       {
         string errors = "";
@@ -276,6 +275,7 @@ namespace TALNENOR.DOT.Model
         public void AddNewWebService(WebServiceData pWebServiceData)
     {
       // Validate web service information
+      FieldErrors.Clear();
       if (pWebServiceData.Name.Length == 0 || pWebServiceData.Name.Length > 50) FieldErrors.Set("Name", "Length = 0 or > 50");
       if (pWebServiceData.Description != null && pWebServiceData.Description.Length > 100) FieldErrors.Set("Description", "Length over 100");
       if (pWebServiceData.Type != null && pWebServiceData.Type.Length > 4) FieldErrors.Set("Type", "Length over 4");
