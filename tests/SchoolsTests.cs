@@ -134,12 +134,15 @@ namespace TALNENOR.Tests
 				"SchoolTypes_ID", 3, "SchoolTypeDesc", "High School", "TargetSchools_ID", 5, "Is_In_District", false, "ZIPCode", "12345");
 			int summer = School("ELEM", "Summer " + u, "IS_SummerSchool", true, "SummerSchool_Label", "Summer", "HostSchools_ID", elem);
 			int closed = School("MDDL", "Closed " + u, "LastSchoolYear", "2001-2002");
+			int middle = School("MDDL", "Middle " + u);
 			School school = new School();
 
 			DataSet ds = school.GetAllHighSchools();
 			Assert.True(SchoolsDb.Has(ds, "Schools_ID", high) && !SchoolsDb.Has(ds, "Schools_ID", elem));
-			foreach (DataSet both in new[] { school.GetAllSecondarySchools(), school.GetAllSchools("ELEM,SRHI"), school.GetAllSchools() })
+			foreach (DataSet both in new[] { school.GetAllSchools("ELEM,SRHI"), school.GetAllSchools() })
 				Assert.True(SchoolsDb.Has(both, "Schools_ID", high) && SchoolsDb.Has(both, "Schools_ID", elem));
+			ds = school.GetAllSecondarySchools();
+			Assert.True(SchoolsDb.Has(ds, "Schools_ID", high) && SchoolsDb.Has(ds, "Schools_ID", middle) && !SchoolsDb.Has(ds, "Schools_ID", elem));
 			Assert.False(SchoolsDb.Has(school.GetAllElementarySchools(), "Schools_ID", summer));
 			ds = school.GetAllSchools("ELEM", true);
 			Assert.True(SchoolsDb.Has(ds, "Schools_ID", summer) && SchoolsDb.Has(ds, "Schools_ID", elem));
@@ -238,7 +241,14 @@ namespace TALNENOR.Tests
 			Assert.Empty(other.FieldErrors);
 			Assert.Equal("Fixed " + code, location.GetLocation(id).Name);
 
+			// Several types in one list: the school and an admin location, not a location of another type.
+			int admin = SchoolsDb.Insert("Locations", "Code", "A" + code, "Name", "Admin " + code, "Type", "ADMN", "AddByWhom", "test");
+			int warehouse = SchoolsDb.Insert("Locations", "Code", "W" + code, "Name", "Warehouse " + code, "Type", "WHSE", "AddByWhom", "test");
+			DataSet several = location.GetAllLocations(new[] { "SCHL", "ADMN" });
+			Assert.True(SchoolsDb.Has(several, "Location_ID", id) && SchoolsDb.Has(several, "Location_ID", admin) && !SchoolsDb.Has(several, "Location_ID", warehouse));
+
 			location.DeleteLocation(id);
+			Assert.False(SchoolsDb.Has(location.GetAllLocations(new[] { "SCHL", "ADMN" }), "Location_ID", id));
 			Assert.False(SchoolsDb.Has(location.GetAllLocations("SCHL", "HIGH"), "Location_ID", id));
 			Assert.True(SchoolsDb.Has(location.GetAllLocations("SCHL", "HIGH", true), "Location_ID", id));
 			Assert.Equal(-1, location.GetLocation(id).RcdState);
@@ -287,6 +297,9 @@ namespace TALNENOR.Tests
 			Assert.Null(asp.GetApplicationServiceProviderByCode(code + "X"));
 			Assert.Null(asp.GetApplicationServiceProviderByCode(null));
 			Assert.Null(asp.GetApplicationServiceProviderByCode(code + "D"));
+			Assert.True(asp.ValidateApplicationServiceProvider(code));
+			Assert.False(asp.ValidateApplicationServiceProvider(code + "D"));
+			Assert.False(asp.ValidateApplicationServiceProvider(code + "X"));
 		}
 	}
 }

@@ -114,5 +114,33 @@ namespace TALNENOR.Tests
 			Assert.Equal("User not Authorized to access Application", Assert.Throws<ApplicationException>(() => user.GetUserRoles("TALNENOR.DOT.SqlRoleProvider", db.Vendor, "ADM", "jdoe")).Message);
 			Assert.Equal("Invalid Application Code", Assert.Throws<ApplicationException>(() => user.GetUserRoles("TALNENOR.DOT.SqlRoleProvider", db.Vendor, "NONE", "jdoe")).Message);
 		}
+
+		/// <summary>The application codes of the login's open sessions of the vendor, in order.</summary>
+		private string OpenSessions(string login)
+		{
+			Database model = DatabaseFactory.CreateDatabase("TALNENOR.Model.User.DBConn");
+			DbCommand cmd = model.GetSqlStringCommand("SELECT IFNULL(GROUP_CONCAT(AppCode ORDER BY AppCode), '') FROM UserSession WHERE VendorCode = @p0 AND UserLogin = @p1 AND LogoutDt IS NULL");
+			model.AddInParameter(cmd, "@p0", DbType.String, db.Vendor);
+			model.AddInParameter(cmd, "@p1", DbType.String, login);
+			return (string)model.ExecuteScalar(cmd);
+		}
+
+		[Fact]
+		public void SignIn_RecordsAnOpenSession_AndLogoutUserEndsIt()
+		{
+			User user = new User();
+			user.LogoutUser(db.Vendor, "", db.NoDirectoryUser);
+			Assert.Equal("", OpenSessions(db.NoDirectoryUser));
+			user.ValidateUserViaSql(db.Vendor, "APP", db.NoDirectoryUser, "Pass#word1");
+			user.ValidateUserViaSql(db.Vendor, "RPT", db.NoDirectoryUser, "Pass#word1");
+			Assert.Throws<ApplicationException>(() => user.ValidateUserViaSql(db.Vendor, "ADM", db.NoDirectoryUser, "Pass#word1"));
+			user.GetUserRoles("TALNENOR.DOT.SqlRoleProvider", db.Vendor, "APP", db.NoDirectoryUser);
+			Assert.Equal("APP,RPT", OpenSessions(db.NoDirectoryUser));
+
+			user.LogoutUser(db.Vendor, "RPT", db.NoDirectoryUser);
+			Assert.Equal("APP", OpenSessions(db.NoDirectoryUser));
+			user.LogoutUser(db.Vendor, "", db.NoDirectoryUser);
+			Assert.Equal("", OpenSessions(db.NoDirectoryUser));
+		}
 	}
 }

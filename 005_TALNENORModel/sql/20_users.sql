@@ -1,10 +1,24 @@
 -- 005 TALNENOR.Model: user accounts (User.GetAllUsers, User.GetUserInfo). UserInfo holds one row per
 -- login (userid) with its directory attributes under the names User.MakeUserData reads; its user_key
 -- is also the key of the custom sections (21_employees.sql, Employee.GetAssignedCustom*).
+-- UserSession holds the sessions that User.ValidateUser opens and User.LogoutUser ends.
 
 DROP PROCEDURE IF EXISTS p_GetAllUsers;
 DROP PROCEDURE IF EXISTS p_GetUser;
+DROP PROCEDURE IF EXISTS p_AddUserSession;
+DROP PROCEDURE IF EXISTS p_LogoutUser;
 DROP TABLE IF EXISTS UserInfo;
+DROP TABLE IF EXISTS UserSession;
+
+CREATE TABLE UserSession (
+  UserSession_ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  VendorCode VARCHAR(50) NOT NULL,
+  AppCode VARCHAR(50) NOT NULL,
+  UserLogin VARCHAR(50) NOT NULL,
+  LoginDt DATETIME NOT NULL,
+  LogoutDt DATETIME NULL,
+  KEY IX_UserSession_UserLogin (UserLogin)
+);
 
 CREATE TABLE UserInfo (
   user_key INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -75,6 +89,20 @@ BEGIN
       OR (p_UserLogin = '' AND u.intEmployeeId = p_UserEmpId)
    ORDER BY u.user_key
    LIMIT 1;
+END //
+
+-- A successful sign-in opens a session.
+CREATE PROCEDURE p_AddUserSession(IN p_VendorCode VARCHAR(50), IN p_AppCode VARCHAR(50), IN p_UserLogin VARCHAR(50))
+BEGIN
+  INSERT INTO UserSession (VendorCode, AppCode, UserLogin, LoginDt) VALUES (p_VendorCode, p_AppCode, p_UserLogin, NOW());
+END //
+
+-- Ends the login's open sessions of the vendor: of the one application, or of all when the code is blank.
+CREATE PROCEDURE p_LogoutUser(IN p_VendorCode VARCHAR(50), IN p_AppCode VARCHAR(50), IN p_UserLogin VARCHAR(50))
+BEGIN
+  UPDATE UserSession SET LogoutDt = NOW()
+   WHERE VendorCode = p_VendorCode AND UserLogin = p_UserLogin AND LogoutDt IS NULL
+     AND (IFNULL(p_AppCode, '') = '' OR AppCode = p_AppCode);
 END //
 
 DELIMITER ;

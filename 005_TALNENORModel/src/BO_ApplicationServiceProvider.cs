@@ -251,8 +251,8 @@ namespace TALNENOR.Model
 		/// <returns></returns>
 		public bool ValidateApplicationServiceProvider(string pVendorCode)
 		{
-			// Always returns true; pVendorCode is not checked.
-			return true;
+			// A deleted or unknown code is not found.
+			return GetApplicationServiceProviderByCode(pVendorCode) != null;
 		}
 	}
 

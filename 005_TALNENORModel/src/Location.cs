@@ -58,6 +58,11 @@ namespace TALNENOR.Model {
 		
 		public DataSet GetAllLocations(string[] types){
 			DataSet ret_val=null;
+			// One call per type, merged into the first result.
+			foreach(string type in types){
+				DataSet ds=GetAllLocations(type,"",false);
+				if(ret_val==null) ret_val=ds; else if(ds!=null) ret_val.Merge(ds);
+			}
 			return ret_val;
 		}
 			

@@ -93,8 +93,8 @@ namespace TALNENOR.Model
 
 		public DataSet GetAllSecondarySchools()
 		{
-			// These two codes go through the multi-type path and are joined back into "ELEM,SRHI".
-			string[] TypeArray = { "ELEM", "SRHI" };
+			// The middle and senior high codes go through the multi-type path and are joined back into "MDDL,SRHI".
+			string[] TypeArray = { "MDDL", "SRHI" };
 			return GetAllSchools(TypeArray, false);
 		}
 

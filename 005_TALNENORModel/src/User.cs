@@ -587,6 +587,9 @@ namespace TALNENOR.Model
             }
             #endregion
 
+            // The sign-in is recorded as an open session of this login (LogoutUser ends it).
+            ExecuteNonQuery("p_AddUserSession", "ValidateUser", pVendorCode, pAppCode, pUserLogin);
+
             // The result has the form "GivenName,Surname,Email;Role1,Role2". If no directory
             // account was found, the part before ';' is empty, giving ";Role1,Role2". A user with
             // no remaining roles gets a trailing ';'. Callers split on ';' first and then on ','.
@@ -693,7 +696,10 @@ namespace TALNENOR.Model
         /// <param name="pUserLogin">String: identifies the user's login name.</param>
         public void LogoutUser(string pVendorCode, string pAppCode, string pUserLogin)
         {
-
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", ClassName + ":LogoutUser()");
+            // A blank application code ends the login's open sessions in every application of the vendor.
+            ExecuteNonQuery("p_LogoutUser", "LogoutUser", pVendorCode, pAppCode, pUserLogin);
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", ClassName + ":LogoutUser()");
         }
     }
 }
