@@ -13,7 +13,7 @@ namespace TALNENOR.Tests
 	/// <summary>
 	/// Part 003 through System.Web's Membership and Roles, as the example program configures them
 	/// (tests/App.config holds the same registrations, plus a Clear SqlMembershipProvider that
-	/// requires a question and answer).
+	/// requires a question and answer and an Encrypted one).
 	/// </summary>
 	public class SecurityTests
 	{
@@ -146,6 +146,19 @@ namespace TALNENOR.Tests
 			Assert.True(Hashed.ChangePasswordQuestionAndAnswer(name, "New#word2", "Pet?", "Rex"));
 			Assert.Equal("Pet?", Hashed.GetUser(name, false).PasswordQuestion);
 			Assert.NotEqual("Rex", Sql("SELECT PasswordAnswer FROM MembershipUsers WHERE UserName = @p0", name));
+		}
+
+		[Fact]
+		public void SqlMembership_ChangePassword_OfAnEncryptedPassword_SignsInWithTheNewOne()
+		{
+			MembershipProvider encrypted = Membership.Providers["TALNENOR.DOT.EncryptedSqlMembershipProvider"];
+			string name = NewName("enc");
+			Create(encrypted, name, "Enc#Pass1");
+			Assert.NotEqual("Enc#Pass1", Sql("SELECT Password FROM MembershipUsers WHERE UserName = @p0", name));
+			Assert.False(encrypted.ChangePassword(name, "wrong", "Enc#Pass2"));
+			Assert.True(encrypted.ChangePassword(name, "Enc#Pass1", "Enc#Pass2"));
+			Assert.False(encrypted.ValidateUser(name, "Enc#Pass1"));
+			Assert.True(encrypted.ValidateUser(name, "Enc#Pass2"));
 		}
 
 		[Fact]

@@ -61,6 +61,9 @@ namespace TALNENOR.Tests
 			Assert.Equal("about " + name, read.Description);
 			Assert.Equal(who, read.AddByWhom);
 			Assert.Equal(1, read.RecordState);
+			// The template is the stored Windows path relative to C:\REPORTS\, on any platform.
+			Sql("UPDATE Report SET Path = @p0 WHERE Report_ID = @p1", @"C:\REPORTS\PURCHASING\Buyers.rdl", added.ID);
+			Assert.Equal(@"PURCHASING\Buyers.rdl", report.GetReport(added.ID).ReportTemplate);
 
 			read.Name = name + "x";
 			report.UpdateReport(read, who);

@@ -64,10 +64,12 @@ BEGIN
   SELECT vResult;
 END //
 
+-- The provider checks the old password itself before the call (an encrypted one never compares equal
+-- here), so pOldPassword is not compared.
 CREATE PROCEDURE UspMembership_ChangePassword(IN pUserName VARCHAR(255), IN pOldPassword VARCHAR(255), IN pNewPassword VARCHAR(255))
 BEGIN
   UPDATE MembershipUsers SET Password = pNewPassword, LastPasswordChangedDate = NOW()
-   WHERE UserName = pUserName AND Password = pOldPassword;
+   WHERE UserName = pUserName;
 END //
 
 CREATE PROCEDURE UspMembership_ChangePasswordQuestionAnswer(IN pUserName VARCHAR(255), IN pPasswordQuestion VARCHAR(255), IN pPasswordAnswer VARCHAR(255))
