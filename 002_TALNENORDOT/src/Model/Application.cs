@@ -217,10 +217,10 @@ namespace TALNENOR.DOT.Model
 
 			// A null argument is ignored silently, and no field error is set.
 			if (pApplicationData == null) return;
+			FieldErrors.Clear();
 			// Name must not be null, because its Length is read without a null check. Lengths 1 to
 			// 50 pass: 0 and 51 are both flagged. The other fields may be null and are only
 			// length-checked when present.
-			FieldErrors.Clear();
 			if (pApplicationData.Name.Length == 0 || pApplicationData.Name.Length > 50) FieldErrors.Set("Name", "Length = 0 or > 50");
 			if (pApplicationData.Description != null && pApplicationData.Description.Length > 100) FieldErrors.Set("Description", "Length over 100");
 			if (pApplicationData.Type != null && pApplicationData.Type.Length > 4) FieldErrors.Set("Type", "Length over 4");
@@ -307,9 +307,9 @@ namespace TALNENOR.DOT.Model
 		{
 			// A null argument is ignored silently.
 			if (pApplicationData == null) return;
+			FieldErrors.Clear();
 			// Same rules as UpdateApplication: Name must be non-null and 1 to 50 characters long,
 			// and the other fields are checked only when not null.
-			FieldErrors.Clear();
 			if (pApplicationData.Name.Length == 0 || pApplicationData.Name.Length > 50) FieldErrors.Set("Name", "Length = 0 or > 50");
 			if (pApplicationData.Description != null && pApplicationData.Description.Length > 100) FieldErrors.Set("Description", "Length over 100");
 			if (pApplicationData.Type != null && pApplicationData.Type.Length > 4) FieldErrors.Set("Type", "Length over 4");

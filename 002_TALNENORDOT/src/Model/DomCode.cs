@@ -572,8 +572,8 @@ namespace TALNENOR.DOT.Model
         {
             Debug.WriteLineIf(this.TheSwitch.TraceVerbose, "-->", this.ClassName + ":UpdateDomCode()");
 
-            // Validate the .Type
             FieldErrors.Clear();
+            // Validate the .Type
             if (!(pDomCodeData.Type.Length <= 4 && pDomCodeData.Type.Length != 0))
                 FieldErrors.Set("Type", Properties.Resources.DomCode_TypeValidation);
             // Validate the .Key
@@ -797,8 +797,8 @@ namespace TALNENOR.DOT.Model
         {
             Debug.WriteLineIf(this.TheSwitch.TraceVerbose, "-->", this.ClassName + ":UpdateCity()");
 
-            // Validate the .Type
             FieldErrors.Clear();
+            // Validate the .Type
             if (!(pCityData.Type.Length <= 4 && pCityData.Type.Length != 0))
                 FieldErrors.Set("Type", Properties.Resources.DomCode_TypeValidation);
             // Validate the .Key
@@ -1009,8 +1009,8 @@ namespace TALNENOR.DOT.Model
         {
             Debug.WriteLineIf(this.TheSwitch.TraceVerbose, "-->", this.ClassName + ":UpdateState()");
 
-            // Validate the .Type
             FieldErrors.Clear();
+            // Validate the .Type
             if (!(pStateData.Type.Length <= 4 && pStateData.Type.Length != 0))
                 FieldErrors.Set("Type", Properties.Resources.DomCode_TypeValidation);
             // Validate the .Key
@@ -1235,8 +1235,8 @@ namespace TALNENOR.DOT.Model
         {
             Debug.WriteLineIf(this.TheSwitch.TraceVerbose, "-->", this.ClassName + ":UpdateCountry()");
 
-            // Validate the .Type
             FieldErrors.Clear();
+            // Validate the .Type
             if (!(pCountryData.Type.Length <= 4 && pCountryData.Type.Length != 0))
                 FieldErrors.Set("Type", Properties.Resources.DomCode_TypeValidation);
             // Validate the .Key
