@@ -37,7 +37,7 @@ namespace TALNENOR.Tests
 			ReportData data = new ReportData { Name = name, Description = "about " + name };
 			Report report = new Report();
 			report.AddReport(data, byWhom);
-			Assert.Equal(0, report.FieldErrors.Count);
+			Assert.Empty(report.FieldErrors);
 			return data;
 		}
 
@@ -95,7 +95,7 @@ namespace TALNENOR.Tests
 			report.PurgeReports(who);
 			Assert.Null(report.GetReport(copy));
 			Assert.NotNull(report.GetReport(added.ID));
-			Assert.Equal(0, report.FieldErrors.Count);
+			Assert.Empty(report.FieldErrors);
 		}
 
 		[Fact]
@@ -133,7 +133,7 @@ namespace TALNENOR.Tests
 
 			ReportParameterData added = new ReportParameterData { ReportID = owner.ID, Name = "Region", Label = "Region:" };
 			parameters.AddReport(added, who);
-			Assert.Equal(0, parameters.FieldErrors.Count);
+			Assert.Empty(parameters.FieldErrors);
 			Assert.True(added.ID > 0);
 
 			ReportParameterData read = parameters.GetReportParameter(added.ID);
@@ -168,7 +168,7 @@ namespace TALNENOR.Tests
 			parameters.DeleteReport(parameters.GetReportParameter(copy), who);
 			parameters.PurgeReports(who);
 			Assert.Null(parameters.GetReportParameter(copy));
-			Assert.Equal(0, parameters.FieldErrors.Count);
+			Assert.Empty(parameters.FieldErrors);
 
 			ReportData ownerNow = new Report().GetReport(owner.ID);
 			Assert.Equal(name, ownerNow.Name);
