@@ -64,6 +64,7 @@ namespace TALNENOR.Tests
 			// The template is the stored Windows path relative to C:\REPORTS\, on any platform.
 			Sql("UPDATE Report SET Path = @p0 WHERE Report_ID = @p1", @"C:\REPORTS\PURCHASING\Buyers.rdl", added.ID);
 			Assert.Equal(@"PURCHASING\Buyers.rdl", report.GetReport(added.ID).ReportTemplate);
+			Assert.Equal(@"\Buyers.rdl", new ReportData { ReportPath = @"C:\Reports\Buyers.rdl" }.ReportTemplate);
 
 			read.Name = name + "x";
 			report.UpdateReport(read, who);
@@ -279,6 +280,10 @@ namespace TALNENOR.Tests
 			ArgumentException missing = Assert.Throws<ArgumentException>(() => common.RunReport("", ConnectionString, p, "nobody"));
 			Assert.True(missing.Data.Contains("StoredProc: "));
 			Assert.Equal("nobody", missing.Data["ByWhom: "]);
+			// The password is cut from the logged connection string, whichever keyword names it.
+			Assert.Equal(ConnectionString.Remove(ConnectionString.IndexOf("Password=")), missing.Data["ConnString: "]);
+			missing = Assert.Throws<ArgumentException>(() => common.RunReport("", "Pwd=TALNENOR;Server=127.0.0.1", p, "nobody"));
+			Assert.Equal("", missing.Data["ConnString: "]);
 			SqlException unknown = Assert.Throws<SqlException>(() => common.RunReport("p_NoSuchReport", ConnectionString, p, "nobody"));
 			Assert.Equal("p_NoSuchReport", unknown.Data["StoredProc: "]);
 			Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM ReportLog WHERE UserID = 'nobody'")));
@@ -293,7 +298,9 @@ namespace TALNENOR.Tests
 			NewReport(name + "c", "someone else");
 			string sql = "select Name from Report where Name like concat(*ParentValue*, '%') and AddByWhom = *UserId* order by Name";
 
-			DataSet list = new ReportParameterOldCommon().GetReportParameterSelectList("Driver=SQL Server;" + ConnectionString.ToLower(), sql, who, name);
+			// The account's mixed-case password (db/setup) reaches the server as written.
+			string reader = "Driver=SQL Server;Server=127.0.0.1;Database=TALNENOR;User ID=WRSReader;Password=Wrs#Reader";
+			DataSet list = new ReportParameterOldCommon().GetReportParameterSelectList(reader, sql, who, name);
 			Assert.Equal(new[] { name + "a", name + "b" }, Names(list, "NAME"));
 		}
 

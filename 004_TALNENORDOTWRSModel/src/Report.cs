@@ -38,12 +38,13 @@ namespace TALNENOR.DOT.WRS.Model
         }
 
         /// <summary>
-        /// Passes an empty user ID, so the default view runs unfiltered by user. Tables[0] throws
-        /// if the call returned null because a handled exception was swallowed.
+        /// Passes an empty user ID, so the default view runs unfiltered by user. Returns null if
+        /// the call returned null because a handled exception was swallowed.
         /// </summary>
         public DataTable GetAllReportsAsDataTable()
         {
-            return GetAllReports("").Tables[0];
+            DataSet ds = GetAllReports("");
+            return ds == null ? null : ds.Tables[0];
         }
 
         public DataSet GetAllReports(string pUserID)
@@ -136,11 +137,10 @@ namespace TALNENOR.DOT.WRS.Model
                 db.AddInParameter(dbCommand, "ByWhom", DbType.String, pByWhom);
 
                 ds = db.ExecuteDataSet(dbCommand);
-                // The row-count trace runs before the table-count guard below, so zero tables
-                // throws here and is handled by the catch. The guard on the next lines can then
-                // only take effect when tracing is off.
+                // The row-count trace runs before the table-count guard below, so it reads
+                // Tables[0] only when there is one.
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count, mMethodName);
-                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count, mMethodName);
+                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + (ds.Tables.Count > 0 ? ds.Tables[0].Rows.Count : 0), mMethodName);
 
                 if (ds.Tables.Count <= 0)
                     return null;
@@ -386,13 +386,14 @@ namespace TALNENOR.DOT.WRS.Model
         }
 
         /// <summary>
-        /// Skips ValidateAllFields and does not reset FieldErrors. Errors left over from an earlier
-        /// call on this instance therefore stay visible after a successful delete.
+        /// Skips ValidateAllFields. FieldErrors is emptied first, so errors from an earlier call on
+        /// this instance do not make a successful delete look failed.
         /// </summary>
         public void DeleteReport(ReportData pReportData, string ByWhom)
         {
             string mMethodName = ClassName + ":" + "DeleteReport()";
             System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", mMethodName);
+            FieldErrors.Clear();
 
             try
             {
@@ -456,6 +457,7 @@ namespace TALNENOR.DOT.WRS.Model
         {
             string mMethodName = ClassName + ":" + "UnDeleteReport()";
             System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", mMethodName);
+            FieldErrors.Clear();
 
             try
             {
@@ -519,6 +521,7 @@ namespace TALNENOR.DOT.WRS.Model
         {
             string mMethodName = ClassName + ":" + "DuplicateReport()";
             System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", mMethodName);
+            FieldErrors.Clear();
 
             int returnReportID = -1;
 
@@ -602,6 +605,7 @@ namespace TALNENOR.DOT.WRS.Model
         {
             string mMethodName = ClassName + ":" + "PurgeReports()";
             System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", mMethodName);
+            FieldErrors.Clear();
 
             try
             {
@@ -673,6 +677,7 @@ namespace TALNENOR.DOT.WRS.Model
         {
             string mMethodName = ClassName + ":" + "HideShowReport()";
             System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", mMethodName);
+            FieldErrors.Clear();
 
             try
             {

@@ -71,8 +71,8 @@ namespace TALNENOR.DOT.WRS.Model
         /// <summary>
         /// Returns the path relative to C:\REPORTS\ and upper-cases only the directory part. For
         /// example, "c:\reports\sales\q1.rdl" gives "SALES\q1.rdl". A path outside that root keeps
-        /// its full upper-cased directory, and a name without a directory gives "\name". The stored
-        /// Windows path is split at its last '\' on any platform.
+        /// its full upper-cased directory, and a file in the root itself or a name without a directory
+        /// gives "\name". The stored Windows path is split at its last '\' on any platform.
         /// </summary>
         public string ReportTemplate 
         {
@@ -82,7 +82,7 @@ namespace TALNENOR.DOT.WRS.Model
                 {
                     string adjustedDir = ReportPath.Substring(0, Math.Max(ReportPath.LastIndexOf('\\'), 0)).ToUpper();
                     string replaceable = "C:\\REPORTS\\";
-                    string adjustedPath = adjustedDir.Replace(replaceable, "") + "\\" + ReportPath.Substring(ReportPath.LastIndexOf('\\') + 1);
+                    string adjustedPath = (adjustedDir + "\\").Replace(replaceable, "").TrimEnd('\\') + "\\" + ReportPath.Substring(ReportPath.LastIndexOf('\\') + 1);
                     return adjustedPath;
                 }
                 else

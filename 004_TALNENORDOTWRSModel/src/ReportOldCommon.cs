@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
@@ -34,7 +35,8 @@ namespace TALNENOR.DOT.WRS.Model
         {
             // An empty user ID is passed, so the rows returned depend on how the procedure treats
             // that value.
-            return GetAllReports("").Tables[0];
+            DataSet reportData = GetAllReports("");
+            return reportData == null ? null : reportData.Tables[0];
         }
 
         public DataSet GetAllReports(string pUserID)
@@ -140,11 +142,9 @@ namespace TALNENOR.DOT.WRS.Model
                 reportDS = db.ExecuteDataSet(dbCommand);
 
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + reportDS.Tables.Count.ToString(), guiAction);
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + reportDS.Tables[0].Rows.Count.ToString(),
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + (reportDS.Tables.Count > 0 ? reportDS.Tables[0].Rows.Count : 0).ToString(),
                                   guiAction);
-                // These checks come after Tables[0] has already been read for tracing, so an empty
-                // DataSet throws inside the try and goes to the exception policy instead of
-                // returning null here.
+                // An empty DataSet or an empty table returns null.
                 if (reportDS.Tables.Count <= 0) return null;
                 if (reportDS.Tables[0].Rows.Count <= 0) return null;
 
@@ -397,11 +397,11 @@ namespace TALNENOR.DOT.WRS.Model
                                              Dictionary<string, ReportParam> pParamColl, string ByWhom)
         {
             // remove password for security reasons
-            var passwordLocation = pConnectionString.IndexOf("PWD", StringComparison.OrdinalIgnoreCase);
-            // Everything from "PWD" to the end is cut off, so any settings after the password are
-            // lost too. A match at position 0 is left in place.
-            if (passwordLocation > 0)
-                pConnectionString = pConnectionString.Remove(passwordLocation);
+            var passwordLocation = Regex.Match(pConnectionString ?? "", "PWD|PASSWORD", RegexOptions.IgnoreCase);
+            // Everything from the first "PWD" or "PASSWORD" to the end is cut off, so any settings
+            // after the password are lost too.
+            if (passwordLocation.Success)
+                pConnectionString = pConnectionString.Remove(passwordLocation.Index);
             exData.Add("ConnString: ", pConnectionString);
             exData.Add("StoredProc: ", pStoredProcName);
 

@@ -40,7 +40,7 @@ namespace TALNENOR.DOT.WRS.Model
 		public System.Data.DataTable GetAllReportParametersAsDataTable()
 		{
 			DataSet ds = GetAllReportParameters("");
-			return ds.Tables[0];
+			return ds == null ? null : ds.Tables[0];
 		}
 		public DataSet GetAllReportParameters(string pByWhom)
 		{
@@ -175,11 +175,11 @@ namespace TALNENOR.DOT.WRS.Model
 					TheSwitch.TraceInfo,
 					"Table Count = " + dsTeachers.Tables.Count,
 					strAlgorithm);
-				// As in the list query, Tables[0] is read before the emptiness check below runs,
-				// so an empty result set throws here rather than returning null.
+				// Tables[0] is read only when there is one, so an empty result set reaches the
+				// emptiness check below and returns null.
 				Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
-					"Table[0] Row Count = " + dsTeachers.Tables[0].Rows.Count,
+					"Table[0] Row Count = " + (dsTeachers.Tables.Count > 0 ? dsTeachers.Tables[0].Rows.Count : 0),
 					strAlgorithm);
 				if (dsTeachers.Tables.Count <= 0)
 				{
@@ -492,13 +492,14 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 		}
 		/// <summary>
-		/// No field validation runs here, and FieldErrors is not reset, so errors from an earlier
-		/// call on this instance can still be present.
+		/// No field validation runs here. FieldErrors is emptied first, so errors from an earlier
+		/// call on this instance are gone.
 		/// </summary>
 		public void DeleteReport(ReportParameterData pReportData, string ByWhom)
 		{
 			string strAlgorithm = ClassName + ":DeleteReport()";
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			FieldErrors.Clear();
 			try
 			{
 				// Create the database and stored procedure access objects.
@@ -578,6 +579,7 @@ namespace TALNENOR.DOT.WRS.Model
 		{
 			string strAlgorithm = ClassName + ":UnDeleteReport()";
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			FieldErrors.Clear();
 			try
 			{
 				// Create the database and stored procedure access objects.
@@ -657,6 +659,7 @@ namespace TALNENOR.DOT.WRS.Model
 		{
 			string strAlgorithm = ClassName + ":DuplicateReport()";
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			FieldErrors.Clear();
 			Int32 cntNewProj = -1;
 			try
 			{
@@ -757,6 +760,7 @@ namespace TALNENOR.DOT.WRS.Model
 		{
 			string strAlgorithm = ClassName + ":PurgeReports()";
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			FieldErrors.Clear();
 			try
 			{
 				// Create the database and stored procedure access objects.
@@ -842,6 +846,7 @@ namespace TALNENOR.DOT.WRS.Model
 		{
 			string strAlgorithm = ClassName + ":HideShowReport()";
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			FieldErrors.Clear();
 			try
 			{
 				// Create the database and stored procedure access objects.

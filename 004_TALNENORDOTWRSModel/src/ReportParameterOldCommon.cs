@@ -8,6 +8,7 @@ using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using TALNENOR.DOT.Model;
 using TALNENOR.DOT.Validation;
 using TALNENOR.DOT.Util.Database;
+using TALNENOR.DOT.Util.Text;
 
 namespace TALNENOR.DOT.WRS.Model
 {
@@ -34,8 +35,9 @@ namespace TALNENOR.DOT.WRS.Model
         public DataTable GetAllReportParametersAsDataTable()
         {
             // Delegates with an empty user ID, so it runs the by-report procedure for report key 0
-            // (every report) and returns only the first result table.
-            return GetAllReportParameters("").Tables[0];
+            // (every report) and returns only the first result table, or null if the list is null.
+            DataSet ds = GetAllReportParameters("");
+            return ds == null ? null : ds.Tables[0];
         }
 
         public DataSet GetAllReportParameters(string pUserID)
@@ -128,29 +130,23 @@ namespace TALNENOR.DOT.WRS.Model
             string strMethodName = ClassName + ":GetReportParameterSelectList()";
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 
-            // Uppercasing first lets the Replace calls below match the keywords in any letter
-            // case, e.g. "Driver=SQL Server;" becomes "DRIVER=SQL SERVER;" and is stripped.
-            pConnectionString = pConnectionString.ToUpper();
-
             string strDriverString = "DRIVER=SQL SERVER;";
             string strProviderString = "PROVIDER=SQLOLEDB.1;";
 
             // The stored connection strings may carry ODBC or OLE DB keywords that SqlDatabase
-            // does not accept. Only these exact spellings, including the trailing semicolon, are
-            // removed.
-            pConnectionString = pConnectionString.Replace(strDriverString, "");
-            pConnectionString = pConnectionString.Replace(strProviderString, "");
+            // does not accept. Only these spellings, in any letter case and including the trailing
+            // semicolon, are removed; the rest, such as a mixed-case password, stays as written.
+            pConnectionString = StringUtils.ReplaceString(pConnectionString, strDriverString, "", true);
+            pConnectionString = StringUtils.ReplaceString(pConnectionString, strProviderString, "", true);
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->pConnectionString", pConnectionString);
-            // The whole query is uppercased so that the placeholders *UserID* and *ParentValue*
-            // are found in any case before substitution.
-            pSQLString = pSQLString.ToUpper();
-
+            // The placeholders *UserID* and *ParentValue* are found in any case; the rest of the
+            // query, such as its string literals, stays as written.
             //Replace some terms pSQLString with parameters.
-            pSQLString = pSQLString.Replace("*USERID*", "@USERID");
+            pSQLString = StringUtils.ReplaceString(pSQLString, "*USERID*", "@USERID", true);
             // Placeholders become named parameters instead of spliced text. User and parent values
             // reach the query only as parameter values.
-            pSQLString = pSQLString.Replace("*PARENTVALUE*", "@PARENTVALUE");
+            pSQLString = StringUtils.ReplaceString(pSQLString, "*PARENTVALUE*", "@PARENTVALUE", true);
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->pSQLString", pSQLString);
 
@@ -221,7 +217,7 @@ namespace TALNENOR.DOT.WRS.Model
                 ds = objDB.ExecuteDataSet(objCommand);
 
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count, strMethodName);
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count, strMethodName);
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + (ds.Tables.Count > 0 ? ds.Tables[0].Rows.Count : 0), strMethodName);
 
                 // No row means null rather than an empty object, so callers must check for null.
                 if (ds.Tables.Count <= 0)
