@@ -97,6 +97,20 @@ namespace TALNENOR.Tests
 		}
 
 		[Fact]
+		public void Settings_ATimeoutAbove32767msIsKept_AndOneThatFailsToConvertThrows()
+		{
+			string marker = EmailRows.Marker();
+			Hashtable settings = new Hashtable { { "EmailServer", "127.0.0.1" }, { "Port", Smtp.Port.ToString() }, { "SendTimeOut", "60000" }, { "FromEmailAddr", "long@localhost" }, { "SysUser", "u" }, { "SysPwd", "p" } };
+			SMTPEmailDeliverySystem es = new SMTPEmailDeliverySystem(settings);
+			es.SendMail("to@localhost", "s " + marker, "b");
+			Assert.Equal(60000, es.SendTimeOut);
+			Assert.Equal("long@localhost", One(marker).From);
+
+			settings["Port"] = Smtp.Port;
+			Assert.Throws<InvalidCastException>(() => new SMTPEmailDeliverySystem(settings));
+		}
+
+		[Fact]
 		public void SendToARefusedServer_ThrowsAndLogsTheError()
 		{
 			string marker = EmailRows.Marker();

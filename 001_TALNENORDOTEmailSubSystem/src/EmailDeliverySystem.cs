@@ -78,6 +78,7 @@ namespace TALNENOR.DOT.EmailSubSystem
                 }
                 catch(Exception)
                 {
+                    throw;
                 }             
             }
         }
@@ -156,13 +157,14 @@ namespace TALNENOR.DOT.EmailSubSystem
                 {
                     smtpClient.UseDefaultCredentials = true;
                 }
-                smtpClient.Send(pMsg);
+                using (smtpClient)
+                {
+                    smtpClient.Send(pMsg);
+                }
             }
             catch(Exception ex)
             {
-                // Reading pMsg.To[0] throws if the message has no recipient, which would hide the
-                // original error.
-                Logger.Write("An Error was encountered sending a email message: " + pMsg.From.Address + " to " + pMsg.To[0].Address + Environment.NewLine + "Error was:" + Environment.NewLine + ex.Message
+                Logger.Write("An Error was encountered sending a email message: " + pMsg.From + " to " + pMsg.To + Environment.NewLine + "Error was:" + Environment.NewLine + ex.Message
                               , "EmailDelivery", 1, 1, TraceEventType.Warning);
                 throw;
             }
@@ -242,7 +244,10 @@ namespace TALNENOR.DOT.EmailSubSystem
                     msg.IsBodyHtml = true;
                 }
 
-                SendMail(msg);
+                using (msg)
+                {
+                    SendMail(msg);
+                }
             }
             catch(Exception ex)
             {

@@ -51,9 +51,8 @@ namespace TALNENOR.DOT.EmailSubSystem
             config = (IDictionary)((ICloneable)config).Clone();
             typeKey = Mask.EmptyString(typeKey, "type");
             string typeSpec = Mask.NullString((string)config[typeKey]);
-            // Only the literal "type" key is removed, so a custom key such as "provider" stays in
-            // the settings passed on.
-            config.Remove("type");
+            // The type-name key (such as "provider") is not passed on as a setting.
+            config.Remove(typeKey);
             return Create(typeSpec, config);
         }
 

@@ -312,7 +312,10 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
 
             msg.IsBodyHtml = pIsHTML;
 
-            SendEmailDirect(pEmailServer, pPort, pSendTimeOut, pSystemUserID, pSystemUserPassword, msg);           
+            using (msg)
+            {
+                SendEmailDirect(pEmailServer, pPort, pSendTimeOut, pSystemUserID, pSystemUserPassword, msg);           
+            }
         }
 
         public void SendEmailDirect(string pEmailServer, MailMessage pMsg)
@@ -358,7 +361,10 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
                 smtpClient.Credentials = new NetworkCredential(pSystemUserID, pSystemUserPassword);
             }
 
-            smtpClient.Send(pMsg);
+            using (smtpClient)
+            {
+                smtpClient.Send(pMsg);
+            }
         }
 
         public void SendEmailNow(string pFrom, string pFromDisplayName, string pTo, string pSubject, string pBody, bool pIsHTML)

@@ -65,8 +65,11 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
         /// </summary>
         public EmailTemplateData()
         {
-            AddByWhom = WindowsIdentity.GetCurrent().Name;
-            ModByWhom = WindowsIdentity.GetCurrent().Name;
+            using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
+            {
+                AddByWhom = identity.Name;
+                ModByWhom = identity.Name;
+            }
         }
     }
 }
