@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Security.Principal;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using TALNENOR.DOT.Model;
@@ -224,6 +225,22 @@ namespace TALNENOR.Tests
 			ws.UnDeleteWebService(id);
 			Assert.NotNull(Single(ws.GetAllWebServices("", name, false)));
 			Assert.Null(ws.GetWebServiceByID(-1));
+		}
+
+		[Fact]
+		public void ObjectsBuiltOnAnotherConnection_ReadAndDeleteThere()
+		{
+			// That store lacks the catalogue: each call fails there instead of answering from the default one.
+			const string other = "TALNENOR.DOT.Model.OtherStore";
+			Assert.NotNull(new Application().GetApplicationByID(9));
+			Assert.Throws<SqlException>(() => new Application(other).GetApplicationByID(9));
+			Assert.Throws<SqlException>(() => new WebService(other).GetWebServiceByID(1));
+			Assert.Throws<SqlException>(() => new Server(other).GetAllServers());
+			Assert.Throws<SqlException>(() => new Server(other).GetServerByID(1));
+			Assert.Throws<SqlException>(() => new Service(other).GetAllServices());
+			Assert.Throws<SqlException>(() => new Service(other).GetService(1));
+			// A failed delete is not reported as done.
+			Assert.Throws<SqlException>(() => new Service(other).DeleteService(1));
 		}
 	}
 }

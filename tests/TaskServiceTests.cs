@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using TALNENOR.DOT.TaskService;
+using TALNENOR.DOT.TaskService.Task;
 using Xunit;
 
 namespace TALNENOR.Tests
@@ -57,6 +58,7 @@ namespace TALNENOR.Tests
 		{
 			string marker = EmailRows.Marker();
 			int id = EmailRows.Message("s " + marker, "HTML", "<b>b</b>", "not an address", "", "a@localhost");
+			int allSent = EmailRows.Message("s " + EmailRows.Marker(), "TEXT", "b", "b@localhost");
 
 			Run("MAIL", "");
 
@@ -70,7 +72,9 @@ namespace TALNENOR.Tests
 			Assert.True(Convert.ToBoolean(r.Rows[1]["IsSent"]));
 			Assert.True(Convert.ToBoolean(r.Rows[2]["IsSent"]));
 			Assert.Equal("", r.Rows[2]["ErrorMsg"]);
-			Assert.Equal(1, Convert.ToInt32(EmailRows.Sql("SELECT IsSent FROM EmailMessage WHERE Email_ID = @p0 AND ProcessedDt IS NOT NULL", id)));
+			// A message is marked sent only when no recipient failed, whichever came last.
+			Assert.Equal(0, Convert.ToInt32(EmailRows.Sql("SELECT IsSent FROM EmailMessage WHERE Email_ID = @p0 AND ProcessedDt IS NOT NULL", id)));
+			Assert.Equal(1, Convert.ToInt32(EmailRows.Sql("SELECT IsSent FROM EmailMessage WHERE Email_ID = @p0 AND ProcessedDt IS NOT NULL", allSent)));
 		}
 
 		[Fact]
@@ -144,6 +148,20 @@ namespace TALNENOR.Tests
 		}
 
 		[Fact]
+		public void EventLogCheck_ListsWithSpacesAfterCommas_AndNoFromEmail()
+		{
+			string marker = EmailRows.Marker(), source = "T" + marker.Substring(0, 12), store = Path.Combine(Path.GetTempPath(), "eventlog-" + marker);
+			Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + store);
+			EventLog.CreateEventSource(source, "Application");
+			EventLog.WriteEntry(source, "warning " + marker, EventLogEntryType.Warning);
+
+			Run("EventLogCheck", "EVENTLOG=Application|SERVER=.|SOURCE=Other, " + source + "|TYPE=Error, Warning|CATEGORY=Any|EMAIL=ops@localhost|EMAILSERVER=127.0.0.1");
+			Directory.Delete(store, true);
+
+			Assert.Equal("TaskService@localhost", Assert.Single(Smtp.Received(marker)).From);
+		}
+
+		[Fact]
 		public void ServiceCheck_MailsTemplate26ForAServiceThatDoesNotRunHere()
 		{
 			string marker = EmailRows.Marker();
@@ -156,6 +174,18 @@ namespace TALNENOR.Tests
 		}
 
 		[Fact]
+		public void ServiceCheck_ListWithSpacesAfterCommas_AndNoFromEmail()
+		{
+			string marker = EmailRows.Marker();
+
+			Run("ServiceCheck", "SERVER=host" + marker + "|SERVICES=svc" + marker + ", mariadbd|EMAIL=ops@localhost|EMAILSERVER=127.0.0.1");
+
+			SmtpListener.Message sent = Assert.Single(Smtp.Received(marker));
+			Assert.Equal("TaskService@localhost", sent.From);
+			Assert.Contains("Subject: svc" + marker + " is Stopped", sent.Data);
+		}
+
+		[Fact]
 		public void AppPoolStatus_MailsTemplate38ForAPoolThatDoesNotRunHere()
 		{
 			string marker = EmailRows.Marker();
@@ -165,6 +195,24 @@ namespace TALNENOR.Tests
 			SmtpListener.Message sent = Assert.Single(Smtp.Received(marker));
 			Assert.Contains("Subject: Application pool pool" + marker + " on host" + marker + " is Stopped", sent.Data);
 			Assert.Contains("(watching mariadbd,pool" + marker + ")", sent.Data);
+		}
+
+		[Fact]
+		public void AppPoolStatus_ListWithSpacesAfterCommas_AndNoFromEmail()
+		{
+			string marker = EmailRows.Marker();
+
+			Run("AppPoolStatus", "SERVER=host" + marker + "|APPPOOLS=pool" + marker + ", mariadbd|EMAIL=ops@localhost|EMAILSERVER=127.0.0.1");
+
+			SmtpListener.Message sent = Assert.Single(Smtp.Received(marker));
+			Assert.Equal("TaskService@localhost", sent.From);
+			Assert.Contains("Subject: Application pool pool" + marker + " on host" + marker + " is Stopped", sent.Data);
+		}
+
+		[Fact]
+		public void Tasks_EachObjectGetsItsOwnInstanceID()
+		{
+			Assert.NotEqual(new SQLTask().InstanceID, new MAILTask().InstanceID);
 		}
 	}
 }

@@ -19,7 +19,7 @@ namespace TALNENOR.DOT.TaskService.Task
 	/// <summary>
 	/// A service of this machine, by the name of its process.
 	/// </summary>
-	public class ServiceController
+	public class ServiceController : IDisposable
 	{
 		private readonly string _name;
 
@@ -35,6 +35,10 @@ namespace TALNENOR.DOT.TaskService.Task
 		public ServiceControllerStatus Status
 		{
 			get { return Process.GetProcessesByName(_name).Length > 0 ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped; }
+		}
+
+		public void Dispose()
+		{
 		}
 	}
 

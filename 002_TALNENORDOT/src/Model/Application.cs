@@ -84,7 +84,7 @@ namespace TALNENOR.DOT.Model
 
 			try
 			{
-				Database db = DatabaseFactory.CreateDatabase("TALNENOR.DOT.Model.DBConn");
+				Database db = GetDatabase();
 				dss = db.ExecuteDataSet("p_GetApplicationByID", applicationID);
 
 				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dss.Tables.Count.ToString(), this.ClassName + ":GetApplicationByID()");
@@ -404,6 +404,8 @@ namespace TALNENOR.DOT.Model
 			catch (Exception e)
 			{
 				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceError, e.Message, this.ClassName + ":DeleteApplication()");
+				// A SqlException was handled by the policy above already.
+				if (e is SqlException) throw;
 				bool rethrow = ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName);
 				if (rethrow)
 				{

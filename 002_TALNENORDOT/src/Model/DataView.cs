@@ -126,8 +126,6 @@ namespace TALNENOR.DOT.Model
                 string modByWhom = "";
                 DateTime delDt = DateTime.Now;
                 string delByWhom = "";
-                // The null-checked ModToken is never used, because the constructor call below
-                // reads the column directly, and Convert.ToInt32 throws on DBNull.
                 int modToken = 0;
 
                 if (!DatabaseUtils.IsNull((theDataSet.Tables[0].Rows[0])["AddDt"])) addDt = Convert.ToDateTime((theDataSet.Tables[0].Rows[0])["AddDt"]);
@@ -143,7 +141,7 @@ namespace TALNENOR.DOT.Model
                 theDataViewData = new DataViewData(
                     Convert.ToInt32((theDataSet.Tables[0].Rows[0])["DataView_ID"]),
                     addDt, addByWhom, modDt, modByWhom, delDt, delByWhom,
-                    Convert.ToInt32((theDataSet.Tables[0].Rows[0])["ModToken"])
+                    modToken
                 );
                 // Assign Additional Variables To Object
                 theDataViewData.Type = (theDataSet.Tables[0].Rows[0])["DataType"].ToString();

@@ -72,7 +72,7 @@ namespace TALNENOR.DOT.Model
 
             try
             {
-                Database db = DatabaseFactory.CreateDatabase("TALNENOR.DOT.Model.DBConn");
+                Database db = GetDatabase();
                 // Arguments go to p_GetServers by position: type, search text, then showAll.
                 // Reordering them changes what the procedure receives.
                 ds = db.ExecuteDataSet("p_GetServers", type, searchFor, showAll);
@@ -109,16 +109,16 @@ namespace TALNENOR.DOT.Model
 
             try
             {
-                Database db = DatabaseFactory.CreateDatabase("TALNENOR.DOT.Model.DBConn");
+                Database db = GetDatabase();
                 // The result is expected to hold one row in Tables[0]. Only the first row is read.
                 ds = db.ExecuteDataSet("p_GetServerByID", serverid);
 
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count.ToString(), ClassName + ":GetServerByID()");
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(), ClassName + ":GetServerByID()");
 
                 // An empty result gives null, not an exception, so callers must test for null.
                 if (ds.Tables.Count <= 0)
                     return null;
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(), ClassName + ":GetServerByID()");
 
                 if (ds.Tables[0].Rows.Count <= 0)
                     return null;
@@ -230,7 +230,7 @@ namespace TALNENOR.DOT.Model
 
             try
             {
-                Database db = DatabaseFactory.CreateDatabase("TALNENOR.DOT.Model.DBConn");
+                Database db = GetDatabase();
                 int rowsAffected = 0;
                 // One procedure serves both add and update. The current Windows account is sent as
                 // the user, and ModToken goes last so the procedure can reject a stale record.
@@ -294,7 +294,7 @@ namespace TALNENOR.DOT.Model
 
             try
             {
-                Database db = DatabaseFactory.CreateDatabase("TALNENOR.DOT.Model.DBConn");
+                Database db = GetDatabase();
                 rowsAffected = db.ExecuteNonQuery("p_DeleteServer", serverid);
 
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Affected = " + rowsAffected.ToString(), ClassName + ":DeleteServer()");

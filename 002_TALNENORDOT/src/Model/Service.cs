@@ -42,7 +42,7 @@ namespace TALNENOR.DOT.Model
 
 			try
 			{
-				Database db = DatabaseFactory.CreateDatabase("TALNENOR.DOT.Model.DBConn");
+				Database db = GetDatabase();
                 ds = db.ExecuteDataSet("p_GetAllServices", type, searchFor, showAll, System.Security.Principal.WindowsIdentity.GetCurrent().Name);
 
 				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count.ToString(), ClassName + ":GetAllServices()");
@@ -74,7 +74,7 @@ namespace TALNENOR.DOT.Model
 
 			try
 			{
-				Database db = DatabaseFactory.CreateDatabase("TALNENOR.DOT.Model.DBConn");
+				Database db = GetDatabase();
 				ds = db.ExecuteDataSet("p_GetDomCodes", codeType, searchFor, System.Security.Principal.WindowsIdentity.GetCurrent().Name, showAll);
 
 				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count.ToString(), ClassName + ":GetAllServiceTypes()");
@@ -106,7 +106,7 @@ namespace TALNENOR.DOT.Model
 
 			try
 			{
-				Database db = DatabaseFactory.CreateDatabase("TALNENOR.DOT.Model.DBConn");
+				Database db = GetDatabase();
                 ds = db.ExecuteDataSet("p_GetServiceByID", Serviceid, System.Security.Principal.WindowsIdentity.GetCurrent().Name);
 
 				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count.ToString(), ClassName + ":GetServiceByID()");
@@ -209,7 +209,7 @@ namespace TALNENOR.DOT.Model
 			{
 				try
 				{
-					Database db = DatabaseFactory.CreateDatabase("TALNENOR.DOT.Model.DBConn");
+					Database db = GetDatabase();
 					int rows = 0;
 					// Argument order must match the procedure's parameter order, because values
 					// are bound by position.
@@ -264,7 +264,7 @@ namespace TALNENOR.DOT.Model
 
 			try
 			{
-				Database db = DatabaseFactory.CreateDatabase("TALNENOR.DOT.Model.DBConn");
+				Database db = GetDatabase();
 				// No token is passed, so the conflict reported below comes from the procedure
 				// alone.
 				rows = db.ExecuteNonQuery("p_DeleteService", Serviceid);
@@ -274,12 +274,16 @@ namespace TALNENOR.DOT.Model
 			catch (System.Data.SqlClient.SqlException sqlex)
 			{
 				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceError, sqlex.Message, ClassName + ":UpdateService()");
-				// Any other SqlException falls out of this catch without being rethrown or passed
-				// to the policy, so the delete appears to succeed.
+				// Number 50000 becomes a field error; any other SqlException goes to the policy.
 				if (sqlex.Number == (50000))
 				{
 					FieldErrors.Set("Token", "Service has been Modified");
 					return;
+				}
+				bool rethrow = ExceptionPolicy.HandleException(sqlex, DefaultExceptionPolicyName);
+				if (rethrow)
+				{
+					throw;
 				}
 			}
 			catch (Exception ex)

@@ -71,9 +71,7 @@ namespace TALNENOR.DOT.Model
 
       try
       {
-        // Uses the fixed connection name, not GetDatabase, so a connection string given to the
-        // constructor is ignored here.
-        Database db = DatabaseFactory.CreateDatabase("TALNENOR.DOT.Model.DBConn");
+        Database db = GetDatabase();
         ds = db.ExecuteDataSet("p_GetWebServiceByID", WebServiceID);
 
         Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count.ToString(), ClassName + ":GetWebServiceByID()");
@@ -350,8 +348,8 @@ namespace TALNENOR.DOT.Model
         }
         catch (System.Data.SqlClient.SqlException sqlEx)
         {
-          // A concurrency error exits early and quietly; any other SQL error that is rethrown also
-          // passes through the outer handler, so the policy can run twice for it.
+          // A concurrency error exits early and quietly; any other SQL error goes to the policy
+          // here, and the outer handler passes a rethrown one on.
           if (sqlEx.Number == 50000)
           {
             FieldErrors.Set("Token", "Project has been Modified");
@@ -369,6 +367,8 @@ namespace TALNENOR.DOT.Model
       catch (Exception ex)
       {
         Debug.WriteLineIf(TheSwitch.TraceError, ex.Message, ClassName + ":DeleteWebService()");
+        // A SqlException was handled by the policy above already.
+        if (ex is System.Data.SqlClient.SqlException) throw;
 
         bool reThrow = ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
 

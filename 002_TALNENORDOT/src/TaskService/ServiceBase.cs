@@ -28,8 +28,8 @@ namespace TALNENOR.DOT.TaskService
 		public readonly string DBConnectionKey;
 		public readonly string SwitchKey;
 		public string TaskServerID = "All";
-		protected readonly int NextInstanceID = 0;
-		protected long ClassInstanceCount = 0;
+		protected static int NextInstanceID = 0;
+		protected static long ClassInstanceCount = 0;
 
 		public ServiceBase(string pSrvName) : this(pSrvName,_DefaultObjVersion,_DefaultObjSwitch,_DefaultObjDBKey,_DefaultObjPolicy){}
 		public ServiceBase(string pSrvName, string pObjVersion) : this(pSrvName,pObjVersion,_DefaultObjSwitch,_DefaultObjDBKey,_DefaultObjPolicy){}
@@ -78,7 +78,6 @@ namespace TALNENOR.DOT.TaskService
             WebAppRoot = pWebAppRoot;
             CompanyOrProductName = pCompanyOrProductName;
             TheSwitch = new TraceSwitch(SwitchKey, "TALNENOR.DOT.TaskService Switch");
-            TheSwitch.Level = System.Diagnostics.TraceLevel.Verbose;
             if (!String.IsNullOrEmpty(System.Configuration.ConfigurationManager.AppSettings["TaskServerID"])) TaskServerID = System.Configuration.ConfigurationManager.AppSettings["TaskServerID"];
         }
         #endregion

@@ -59,10 +59,9 @@ namespace TALNENOR.DOT.TaskService.Task
             {
                 string myServer = TaskSettings["SERVER"];
                 string myPools = TaskSettings["APPPOOLS"];
-                // The split does not trim, so "PoolA, PoolB" makes the second name " PoolB", and
-                // that WMI lookup fails. A failed lookup ends the loop for every pool after it.
+                // Names are trimmed, so "PoolA, PoolB" checks PoolB.
                 string[] mySplitPools = myPools.Split(',');
-                List<string> myAppPools = new List<string>(mySplitPools);
+                List<string> myAppPools = new List<string>(mySplitPools.Select(name => name.Trim()));
 
                 string myExcludePools = TaskSettings["EXCLUDEAPPPOOLS"];
                 // When no exclude list is given, "None" stands in so the split always gets a
@@ -75,11 +74,11 @@ namespace TALNENOR.DOT.TaskService.Task
                 string[] mySplitEmails = myEmails.Split(',');
                 List<string> myAppEmails = new List<string>(mySplitEmails);
 
-                // An empty From address is only usable when the template supplies its own
-                // FromAddress. Otherwise the MailAddress constructor throws when an alert is
-                // built.
+                // Without FROMEMAIL the alert comes from the e-mail section's FromEmailAddr,
+                // unless the template supplies its own FromAddress.
                 string myFromEmail = "";
                 if (TaskSettings["FROMEMAIL"] != null) myFromEmail = TaskSettings["FROMEMAIL"];
+                if (myFromEmail == "") myFromEmail = TALNENOR.DOT.EmailSubSystem.EmailDeliverySystem.FromConfig().FromEmailAddr;
                 string myEmailServer = "mail.district.example";
                 if (TaskSettings["EMAILSERVER"] != null) myEmailServer = TaskSettings["EMAILSERVER"];
 
@@ -108,95 +107,105 @@ namespace TALNENOR.DOT.TaskService.Task
 
                 foreach (string myPool in myAppPools)
                 {
-                    // The pool name goes into the WMI path as written, so a name containing a
-                    // single quote breaks the path.
-                    WMIObjClassPath = string.Format("ApplicationPool.Name='{0}'", myPool);
-                    using (ManagementObject WMIMainPool = new ManagementObject(WMIObjClassPath))
+                    // Each pool has its own try block, so one failed lookup or send is logged and the
+                    // remaining pools are still checked.
+                    try
                     {
-                        Debug.WriteLineIf(TheSwitch.TraceVerbose, "Opened Management Object!", "AppPoolStatusTask:ExecuteTask()");
-
-                        // The scope is set before the first method call, so the object binds to
-                        // the remote server rather than the local machine.
-                        WMIMainPool.Scope = scope;
-                        myAppPoolStatus = (uint)WMIMainPool.InvokeMethod("GetState", TheArgs);
-                        Debug.WriteLineIf(TheSwitch.TraceInfo, string.Format("App State = {0}", myAppPoolStatus), "AppPoolStatusTask:ExecuteTask()");
-
-                        // States 0 (Starting) and 1 (Started) count as healthy. Only 2, 3, 4 or
-                        // any other value leads to an email.
-                        if ((myAppPoolStatus == 1) || (myAppPoolStatus == 0)) continue;
-
-                        EmailManager testmgr = new EmailManager();
-                        // Template 38 is the app pool alert template; the subject and body
-                        // placeholders below depend on its text.
-                        EmailTemplateData msgtemplate = testmgr.GetEmailTemplate(38);
-                        Debug.WriteLineIf(TheSwitch.TraceVerbose, "Email Template = " + msgtemplate.Title, "AppPoolStatusTask:ExecuteTask()");
-
-                        MailMessage msgout = new MailMessage();
-                        if (!string.IsNullOrEmpty(msgtemplate.FromAddress))
-                            msgout.From = new MailAddress(msgtemplate.FromAddress);
-                        else
-                            msgout.From = new MailAddress(myFromEmail);
-
-                        foreach (string toAdd in myAppEmails)
+                        // The pool name goes into the WMI path as written, so a name containing a
+                        // single quote breaks the path.
+                        WMIObjClassPath = string.Format("ApplicationPool.Name='{0}'", myPool);
+                        using (ManagementObject WMIMainPool = new ManagementObject(WMIObjClassPath))
                         {
-                            msgout.To.Add(toAdd);
-                        }
+                            Debug.WriteLineIf(TheSwitch.TraceVerbose, "Opened Management Object!", "AppPoolStatusTask:ExecuteTask()");
 
-                        // Template recipients are added after the configured ones. An address
-                        // present in both lists is added twice.
-                        if (!string.IsNullOrEmpty(msgtemplate.ToAddress))
-                        {
-                            List<string> myMessageAddresses = new List<string>(msgtemplate.ToAddress.Split(','));
-                            foreach (string toAdd in myMessageAddresses)
+                            // The scope is set before the first method call, so the object binds to
+                            // the remote server rather than the local machine.
+                            WMIMainPool.Scope = scope;
+                            myAppPoolStatus = (uint)WMIMainPool.InvokeMethod("GetState", TheArgs);
+                            Debug.WriteLineIf(TheSwitch.TraceInfo, string.Format("App State = {0}", myAppPoolStatus), "AppPoolStatusTask:ExecuteTask()");
+
+                            // States 0 (Starting) and 1 (Started) count as healthy. Only 2, 3, 4 or
+                            // any other value leads to an email.
+                            if ((myAppPoolStatus == 1) || (myAppPoolStatus == 0)) continue;
+
+                            EmailManager testmgr = new EmailManager();
+                            // Template 38 is the app pool alert template; the subject and body
+                            // placeholders below depend on its text.
+                            EmailTemplateData msgtemplate = testmgr.GetEmailTemplate(38);
+                            Debug.WriteLineIf(TheSwitch.TraceVerbose, "Email Template = " + msgtemplate.Title, "AppPoolStatusTask:ExecuteTask()");
+
+                            MailMessage msgout = new MailMessage();
+                            if (!string.IsNullOrEmpty(msgtemplate.FromAddress))
+                                msgout.From = new MailAddress(msgtemplate.FromAddress);
+                            else
+                                msgout.From = new MailAddress(myFromEmail);
+
+                            foreach (string toAdd in myAppEmails)
                             {
                                 msgout.To.Add(toAdd);
                             }
+
+                            // Template recipients are added after the configured ones. An address
+                            // present in both lists is added twice.
+                            if (!string.IsNullOrEmpty(msgtemplate.ToAddress))
+                            {
+                                List<string> myMessageAddresses = new List<string>(msgtemplate.ToAddress.Split(','));
+                                foreach (string toAdd in myMessageAddresses)
+                                {
+                                    msgout.To.Add(toAdd);
+                                }
+                            }
+                            // Placeholders are plain, case-sensitive text replacements. Any
+                            // placeholder the template uses but is not listed here stays in the mail
+                            // unchanged.
+                            string s = msgtemplate.Subject;
+
+                            s = s.Replace("{Server}", myServer);
+                            s = s.Replace("{AppPools}", myPools);
+                            s = s.Replace("{pool.Name}", myPool);
+                            s = s.Replace("{pool.State}", GetStateDescription(myAppPoolStatus));
+                            s = s.Replace("{TaskServerID}", TServerID);
+                            s = s.Replace("{ComputerName}", SystemInformation.ComputerName);
+
+                            msgout.Subject = s;
+
+                            Debug.WriteLineIf(TheSwitch.TraceVerbose, "FormatCode = '" + msgtemplate.FormatCode + "'", "AppPoolStatusTask:ExecuteTask()");
+
+                            string Body = string.Empty;
+                            // Contains already covers Equals, so any FormatCode containing "HTML"
+                            // picks the HTML body. A null FormatCode throws here.
+                            if (msgtemplate.FormatCode.Equals("HTML") || msgtemplate.FormatCode.Contains("HTML"))
+                            {
+                                Body = msgtemplate.BodyHTML;
+                                msgout.IsBodyHtml = true;
+                            }
+                            else
+                            {
+                                Body = msgtemplate.Body;
+                                msgout.IsBodyHtml = false;
+                            }
+
+                            Debug.WriteLineIf(TheSwitch.TraceVerbose, "Body = " + Body, "AppPoolStatusTask:ExecuteTask()");
+
+                            Body = Body.Replace("{Server}", myServer);
+                            Body = Body.Replace("{AppPools}", myPools);
+                            Body = Body.Replace("{pool.Name}", myPool);
+                            Body = Body.Replace("{pool.State}", GetStateDescription(myAppPoolStatus));
+
+                            Body = Body.Replace("{TaskServerID}", TServerID);
+                            Body = Body.Replace("{ComputerName}", SystemInformation.ComputerName);
+
+                            Debug.WriteLineIf(TheSwitch.TraceVerbose, "Body = " + Body, "AppPoolStatusTask:ExecuteTask()");
+
+                            msgout.Body = Body;
+
+                            testmgr.SendEmailDirect(myEmailServer, msgout);
                         }
-                        // Placeholders are plain, case-sensitive text replacements. Any
-                        // placeholder the template uses but is not listed here stays in the mail
-                        // unchanged.
-                        string s = msgtemplate.Subject;
-
-                        s = s.Replace("{Server}", myServer);
-                        s = s.Replace("{AppPools}", myPools);
-                        s = s.Replace("{pool.Name}", myPool);
-                        s = s.Replace("{pool.State}", GetStateDescription(myAppPoolStatus));
-                        s = s.Replace("{TaskServerID}", TServerID);
-                        s = s.Replace("{ComputerName}", SystemInformation.ComputerName);
-
-                        msgout.Subject = s;
-
-                        Debug.WriteLineIf(TheSwitch.TraceVerbose, "FormatCode = '" + msgtemplate.FormatCode + "'", "AppPoolStatusTask:ExecuteTask()");
-
-                        string Body = string.Empty;
-                        // Contains already covers Equals, so any FormatCode containing "HTML"
-                        // picks the HTML body. A null FormatCode throws here.
-                        if (msgtemplate.FormatCode.Equals("HTML") || msgtemplate.FormatCode.Contains("HTML"))
-                        {
-                            Body = msgtemplate.BodyHTML;
-                            msgout.IsBodyHtml = true;
-                        }
-                        else
-                        {
-                            Body = msgtemplate.Body;
-                            msgout.IsBodyHtml = false;
-                        }
-
-                        Debug.WriteLineIf(TheSwitch.TraceVerbose, "Body = " + Body, "AppPoolStatusTask:ExecuteTask()");
-
-                        Body = Body.Replace("{Server}", myServer);
-                        Body = Body.Replace("{AppPools}", myPools);
-                        Body = Body.Replace("{pool.Name}", myPool);
-                        Body = Body.Replace("{pool.State}", GetStateDescription(myAppPoolStatus));
-
-                        Body = Body.Replace("{TaskServerID}", TServerID);
-                        Body = Body.Replace("{ComputerName}", SystemInformation.ComputerName);
-
-                        Debug.WriteLineIf(TheSwitch.TraceVerbose, "Body = " + Body, "AppPoolStatusTask:ExecuteTask()");
-
-                        msgout.Body = Body;
-
-                        testmgr.SendEmailDirect(myEmailServer, msgout);
+                    }
+                    catch (Exception ex)
+                    {
+                        string[] messageParts = { "An Error was encountered checking application pool status: ", myPool, Environment.NewLine, "Error was:", Environment.NewLine, ex.Message };
+                        Logger.Write(string.Concat(messageParts), "BackgroundTask", 1, 1, TraceEventType.Error, "App Pool Status Task Error");
                     }
                 }
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using TALNENOR.DOT.Configuration;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
@@ -65,6 +66,7 @@ namespace TALNENOR.DOT.TaskService.Task
             string EmailServer = "webmail.district.example";
 
             string ServerID;
+            EventLog TheEvents = null;
 
             if (LogSwitch.TraceInfo)  Logger.Write("EventLog Check Executed", "BackgroundTask", 3, 1, TraceEventType.Information, "Background Task Executed");
             GetSettingsFromMap(pSettings);
@@ -74,19 +76,19 @@ namespace TALNENOR.DOT.TaskService.Task
                 EventLogName = TaskSettings["EVENTLOG"];
                 Server = TaskSettings["SERVER"];
                 Source = TaskSettings["SOURCE"];
-                SourceList = new List<string>(Source.Split(','));
+                SourceList = new List<string>(Source.Split(',').Select(name => name.Trim()));
                 ExcludeSource = TaskSettings["EXCLUDESOURCE"];
                 if (ExcludeSource == null) ExcludeSource = "None";
-                ExcludeSourceList = new List<string>(ExcludeSource.Split(','));
+                ExcludeSourceList = new List<string>(ExcludeSource.Split(',').Select(name => name.Trim()));
 
                 Type = TaskSettings["TYPE"];
-                TypeList = new List<string>(Type.Split(','));             
+                TypeList = new List<string>(Type.Split(',').Select(name => name.Trim()));             
 
                 Category = TaskSettings["CATEGORY"];
-                CategoryList = new List<string>(Category.Split(','));
+                CategoryList = new List<string>(Category.Split(',').Select(name => name.Trim()));
                 ExcludeCategory = TaskSettings["EXCLUDECATEGORY"];
                 if (ExcludeCategory == null) ExcludeCategory = "None";
-                ExcludeCategoryList = new List<string>(ExcludeCategory.Split(','));
+                ExcludeCategoryList = new List<string>(ExcludeCategory.Split(',').Select(name => name.Trim()));
 
                 Exclude = TaskSettings["EXCLUDE"];
                 if (Exclude == null) Exclude = "None";
@@ -100,12 +102,13 @@ namespace TALNENOR.DOT.TaskService.Task
                 ReturnCount = 0;
 
                 if (TaskSettings["FROMEMAIL"] != null) FromEmail = TaskSettings["FROMEMAIL"];
+                if (FromEmail == "") FromEmail = TALNENOR.DOT.EmailSubSystem.EmailDeliverySystem.FromConfig().FromEmailAddr;
                 if (TaskSettings["EMAILSERVER"] != null) EmailServer = TaskSettings["EMAILSERVER"];
 
                 ServerID = ConfigManager.GetSetting("TaskServerID");
                 if (String.IsNullOrEmpty(ServerID)) ServerID = "All";
 
-                EventLog TheEvents = new EventLog(EventLogName, Server);
+                TheEvents = new EventLog(EventLogName, Server);
                 Debug.WriteLineIf(TheSwitch.TraceVerbose, "Opened Event Log!", "EventLogCheckTask:ExecuteTask()");
                 Debug.WriteLineIf(TheSwitch.TraceVerbose, "Entries: " + TheEvents.Entries.Count.ToString(), "EventLogCheckTask:ExecuteTask()");
                 for (int i = TheEvents.Entries.Count - 1; i >= 0; i--)
@@ -229,8 +232,8 @@ namespace TALNENOR.DOT.TaskService.Task
                     if (Email.IsBodyHtml)
                     {
                         Debug.WriteLineIf(TheSwitch.TraceVerbose, "Body is Html", "EventLogCheckTask:ExecuteTask()");
-                        Body = Body.Replace("{ent.Message}", ent.Message.Replace(Environment.NewLine, "<br>"));
-                        Body = Body.Replace("{ent.Message}", ent.Message.Replace("\n", "<br>"));
+                        string Message = ent.Message.Replace(Environment.NewLine, "<br>");
+                        Body = Body.Replace("{ent.Message}", Message.Replace("\n", "<br>"));
                         Body = Body.Replace("{ent.Data}", String.Join("<br>",ent.ReplacementStrings));             
                     }
                     else
@@ -262,6 +265,7 @@ namespace TALNENOR.DOT.TaskService.Task
             }
             finally
             {
+                if (TheEvents != null) TheEvents.Dispose();
                 Debug.WriteLineIf(TheSwitch.TraceVerbose,"<--","EventLogCheckTask:ExecuteTask()");
             }
         }

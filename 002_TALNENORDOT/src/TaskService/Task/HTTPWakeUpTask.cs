@@ -49,6 +49,7 @@ namespace TALNENOR.DOT.TaskService.Task
             if (string.IsNullOrEmpty(pUrl))
                 throw (new ApplicationException("URL command string is missing"));
 
+            HttpWebResponse response = null;
             try
             {
                 // The default is 100000 ms, which is 100 seconds. A non-numeric WakeUpTimeout
@@ -66,7 +67,7 @@ namespace TALNENOR.DOT.TaskService.Task
                 request.Credentials = CredentialCache.DefaultCredentials;
                 // GetResponse throws WebException for 4xx and 5xx replies and for timeouts, so
                 // only successful responses reach the logging below.
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
+                response = request.GetResponse() as HttpWebResponse;
 
                 Debug.WriteLineIf(TheSwitch.TraceInfo, string.Format("Response Status is {0}", response.StatusCode.ToString()), "HTTPWakeUpTask:ExecuteTask()");
                 Debug.WriteLineIf(TheSwitch.TraceInfo, string.Format("Content length is {0}", response.ContentLength), "HTTPWakeUpTask:ExecuteTask()");
@@ -90,7 +91,7 @@ namespace TALNENOR.DOT.TaskService.Task
                 if (ResponseSwitch.TraceWarning || ResponseSwitch.TraceVerbose)
                     Logger.Write(Responsebuffer.Substring(0, Math.Min(2000, Responsebuffer.Length)), "TALNENOR.DOT.Model.TaskService.Task.HTTPWakeUpTask", 1, 1, TraceEventType.Information, "HTTPWakeUpTask Response");
 
-                // These closes are skipped if anything above throws.
+                // If anything above throws, the finally below closes the response.
                 response.Close();
                 readStream.Close();
 
@@ -118,6 +119,10 @@ namespace TALNENOR.DOT.TaskService.Task
                 {
                     throw;
                 }
+            }
+            finally
+            {
+                if (response != null) response.Close();
             }
 
         }

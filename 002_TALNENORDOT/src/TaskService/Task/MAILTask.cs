@@ -69,6 +69,7 @@ namespace TALNENOR.DOT.TaskService.Task
                     try
                     {
                         Email_ID = Convert.ToInt32(TheRow["Email_ID"]);
+                        SendSuccess = true;
                         
                         FromEmail = TheRow["FromAddress"].ToString();
                         Subject = TheRow["Subject"].ToString();
@@ -109,7 +110,7 @@ namespace TALNENOR.DOT.TaskService.Task
                         }
 
                         Debug.WriteLineIf(TheSwitch.TraceVerbose, "Updating message " + Email_ID.ToString() + "  SQL = " + SQL, "MAILTask:ExecuteTask()");
-                        TheMgr.UpdateEmailStatus(Email_ID, !MsgError);
+                        TheMgr.UpdateEmailStatus(Email_ID, SendSuccess);
 
                     }
                     catch (Exception ex)

@@ -57,10 +57,9 @@ namespace TALNENOR.DOT.TaskService.Task
             {
                 string myServer = TaskSettings["SERVER"];
                 string myServices = TaskSettings["SERVICES"];
-                // Names are not trimmed, so a space after a comma becomes part of the service
-                // name. That lookup fails and is logged inside the loop.
+                // Names are trimmed, so "SvcA, SvcB" checks SvcB.
                 string[] mySplitServices = myServices.Split(',');
-                List<string> myServicesToCheck = new List<string>(mySplitServices);
+                List<string> myServicesToCheck = new List<string>(mySplitServices.Select(name => name.Trim()));
 
                 string myEmails = TaskSettings["EMAIL"];
                 string[] mySplitEmails = myEmails.Split(',');
@@ -68,6 +67,7 @@ namespace TALNENOR.DOT.TaskService.Task
 
                 string myFromEmail = "";
                 if (TaskSettings["FROMEMAIL"] != null) myFromEmail = TaskSettings["FROMEMAIL"];
+                if (myFromEmail == "") myFromEmail = TALNENOR.DOT.EmailSubSystem.EmailDeliverySystem.FromConfig().FromEmailAddr;
                 string myEmailServer = "mail.district.example";
                 if (TaskSettings["EMAILSERVER"] != null) myEmailServer = TaskSettings["EMAILSERVER"];
 
@@ -84,80 +84,81 @@ namespace TALNENOR.DOT.TaskService.Task
                         // Status is read when the property is first used. Lines below read it
                         // again and may get a newer value, such as Paused, Stopped or
                         // StartPending.
-                        ServiceController serviceToCheck = new ServiceController(myService, myServer);
-
-                        Debug.WriteLineIf(TheSwitch.TraceVerbose, "Opened Service " + myService, "ServiceCheckTask:ExecuteTask()");
-                        Debug.WriteLineIf(TheSwitch.TraceVerbose, "Status: " + serviceToCheck.Status.ToString(), "ServiceCheckTask:ExecuteTask()");
-
-                        // Any state other than Running triggers the email, including StartPending
-                        // and Paused.
-                        if (serviceToCheck.Status != ServiceControllerStatus.Running)
+                        using (ServiceController serviceToCheck = new ServiceController(myService, myServer))
                         {
-                            EmailManager testmgr = new EmailManager();
-                            EmailTemplateData msgtemplate = testmgr.GetEmailTemplate(26);
-                            Debug.WriteLineIf(TheSwitch.TraceVerbose, "Email Template = " + msgtemplate.Title, "EventLogCheckTask:ExecuteTask()");
+                            Debug.WriteLineIf(TheSwitch.TraceVerbose, "Opened Service " + myService, "ServiceCheckTask:ExecuteTask()");
+                            Debug.WriteLineIf(TheSwitch.TraceVerbose, "Status: " + serviceToCheck.Status.ToString(), "ServiceCheckTask:ExecuteTask()");
 
-                            MailMessage msgout = new MailMessage();
-                            if (!string.IsNullOrEmpty(msgtemplate.FromAddress))
-                                msgout.From = new MailAddress(msgtemplate.FromAddress);
-                            else
-                                msgout.From = new MailAddress(myFromEmail);
-
-                            foreach (string toAdd in myAppEmails)
+                            // Any state other than Running triggers the email, including StartPending
+                            // and Paused.
+                            if (serviceToCheck.Status != ServiceControllerStatus.Running)
                             {
-                                msgout.To.Add(toAdd);
-                            }
+                                EmailManager testmgr = new EmailManager();
+                                EmailTemplateData msgtemplate = testmgr.GetEmailTemplate(26);
+                                Debug.WriteLineIf(TheSwitch.TraceVerbose, "Email Template = " + msgtemplate.Title, "EventLogCheckTask:ExecuteTask()");
 
-                            // Template recipients are added after the configured ones. An address
-                            // present in both lists is added twice.
-                            if (!string.IsNullOrEmpty(msgtemplate.ToAddress))
-                            {
-                                List<string> myMessageAddresses = new List<string>(msgtemplate.ToAddress.Split(','));
-                                foreach (string toAdd in myMessageAddresses)
+                                MailMessage msgout = new MailMessage();
+                                if (!string.IsNullOrEmpty(msgtemplate.FromAddress))
+                                    msgout.From = new MailAddress(msgtemplate.FromAddress);
+                                else
+                                    msgout.From = new MailAddress(myFromEmail);
+
+                                foreach (string toAdd in myAppEmails)
                                 {
                                     msgout.To.Add(toAdd);
                                 }
+
+                                // Template recipients are added after the configured ones. An address
+                                // present in both lists is added twice.
+                                if (!string.IsNullOrEmpty(msgtemplate.ToAddress))
+                                {
+                                    List<string> myMessageAddresses = new List<string>(msgtemplate.ToAddress.Split(','));
+                                    foreach (string toAdd in myMessageAddresses)
+                                    {
+                                        msgout.To.Add(toAdd);
+                                    }
+                                }
+
+                                string s = msgtemplate.Subject;
+
+                                s = s.Replace("{Service}", myService);
+                                s = s.Replace("{Service.Status}", serviceToCheck.Status.ToString());
+                                s = s.Replace("{Service.Status}", serviceToCheck.Status.ToString());
+                                s = s.Replace("{Service.DisplayName}", serviceToCheck.DisplayName);
+                                s = s.Replace("{Service.ServiceName}", serviceToCheck.ServiceName);
+                                s = s.Replace("{TaskServerID}", TServerID);
+                                s = s.Replace("{ComputerName}", SystemInformation.ComputerName);
+
+                                msgout.Subject = s;
+
+                                Debug.WriteLineIf(TheSwitch.TraceVerbose, "FormatCode = '" + msgtemplate.FormatCode + "'", "EventLogCheckTask:ExecuteTask()");
+
+                                string Body = string.Empty;
+                                if (msgtemplate.FormatCode.Equals("HTML") || msgtemplate.FormatCode.Contains("HTML"))
+                                {
+                                    Body = msgtemplate.BodyHTML;
+                                    msgout.IsBodyHtml = true;
+                                }
+                                else
+                                {
+                                    Body = msgtemplate.Body;
+                                    msgout.IsBodyHtml = false;
+                                }
+
+                                // The body accepts {Server}, but the subject does not; a {Server} in
+                                // the subject is sent as written.
+                                Body = Body.Replace("{Server}", myServer);
+                                Body = Body.Replace("{Service}", myService);
+                                Body = Body.Replace("{Service.Status}", serviceToCheck.Status.ToString());
+                                Body = Body.Replace("{Service.DisplayName}", serviceToCheck.DisplayName);
+                                Body = Body.Replace("{Service.ServiceName}", serviceToCheck.ServiceName);
+                                Body = Body.Replace("{ComputerName}", SystemInformation.ComputerName);
+                                Body = Body.Replace("{TaskServerID}", TServerID);
+
+                                msgout.Body = Body;
+
+                                testmgr.SendEmailDirect(myEmailServer, msgout);
                             }
-
-                            string s = msgtemplate.Subject;
-
-                            s = s.Replace("{Service}", myService);
-                            s = s.Replace("{Service.Status}", serviceToCheck.Status.ToString());
-                            s = s.Replace("{Service.Status}", serviceToCheck.Status.ToString());
-                            s = s.Replace("{Service.DisplayName}", serviceToCheck.DisplayName);
-                            s = s.Replace("{Service.ServiceName}", serviceToCheck.ServiceName);
-                            s = s.Replace("{TaskServerID}", TServerID);
-                            s = s.Replace("{ComputerName}", SystemInformation.ComputerName);
-
-                            msgout.Subject = s;
-
-                            Debug.WriteLineIf(TheSwitch.TraceVerbose, "FormatCode = '" + msgtemplate.FormatCode + "'", "EventLogCheckTask:ExecuteTask()");
-
-                            string Body = string.Empty;
-                            if (msgtemplate.FormatCode.Equals("HTML") || msgtemplate.FormatCode.Contains("HTML"))
-                            {
-                                Body = msgtemplate.BodyHTML;
-                                msgout.IsBodyHtml = true;
-                            }
-                            else
-                            {
-                                Body = msgtemplate.Body;
-                                msgout.IsBodyHtml = false;
-                            }
-
-                            // The body accepts {Server}, but the subject does not; a {Server} in
-                            // the subject is sent as written.
-                            Body = Body.Replace("{Server}", myServer);
-                            Body = Body.Replace("{Service}", myService);
-                            Body = Body.Replace("{Service.Status}", serviceToCheck.Status.ToString());
-                            Body = Body.Replace("{Service.DisplayName}", serviceToCheck.DisplayName);
-                            Body = Body.Replace("{Service.ServiceName}", serviceToCheck.ServiceName);
-                            Body = Body.Replace("{ComputerName}", SystemInformation.ComputerName);
-                            Body = Body.Replace("{TaskServerID}", TServerID);
-
-                            msgout.Body = Body;
-
-                            testmgr.SendEmailDirect(myEmailServer, msgout);
                         }
                     }
                     catch (Exception ex)

@@ -66,8 +66,8 @@ namespace  TALNENOR.DOT.TaskService.Task
         {
         }
 
-        protected readonly int NextInstanceID = 0;
-        protected long ClassInstanceCount = 0;
+        protected static int NextInstanceID = 0;
+        protected static long ClassInstanceCount = 0;
         public string ConfigFile = "";
         public string WebAppRoot = "";
         public string CompanyOrProductName = "";
@@ -84,9 +84,9 @@ namespace  TALNENOR.DOT.TaskService.Task
             this.SwitchKey = pSwitchName;
             this.LogSwitchKey = _DefaultObjLogSwitch;
             // InstanceID takes NextInstanceID before the increment.
-            this.InstanceID = this.NextInstanceID;
-            this.NextInstanceID++;
-            this.ClassInstanceCount++;
+            this.InstanceID = NextInstanceID;
+            NextInstanceID++;
+            ClassInstanceCount++;
             // init() creates TheSwitch and LogSwitch. It must run in the constructor so derived
             // constructors can trace through the switches.
             this.init();
@@ -94,7 +94,7 @@ namespace  TALNENOR.DOT.TaskService.Task
 
         ~ServiceTaskBase()
         {
-            this.ClassInstanceCount--;
+            ClassInstanceCount--;
         }
 
         #endregion
