@@ -85,6 +85,22 @@ namespace TALNENOR.Tests
 			Assert.Contains("Code - Code max length is 10 characters", log);
 		}
 
+		private class Probe : BusinessObjectBase
+		{
+			public Probe() : base("Probe") { }
+			public bool Handle(Exception ex) { return HandleException(ex, "Handle", "info", DefaultExceptionPolicyName); }
+		}
+
+		[Fact]
+		public void HandleException_TagsAnExceptionHandledAtTwoLayers()
+		{
+			Exception ex = new Exception("original");
+			Probe probe = new Probe();
+			Assert.True(probe.Handle(ex));
+			Assert.True(probe.Handle(ex));
+			Assert.Equal("Probe", ex.Data["TALNENOR Class"]);
+		}
+
 		[Fact]
 		public void ThePolicyAdvice_DecidesBetweenRethrowAndNull()
 		{
@@ -297,6 +313,10 @@ namespace TALNENOR.Tests
 			Assert.Null(asp.GetApplicationServiceProviderByCode(code + "X"));
 			Assert.Null(asp.GetApplicationServiceProviderByCode(null));
 			Assert.Null(asp.GetApplicationServiceProviderByCode(code + "D"));
+			// a key naming another connection is the one read (here one not configured: the policy gives null)
+			Assert.Null(new ApplicationServiceProvider(SchoolsDb.Missing).GetApplicationServiceProviderByCode(code));
+			Assert.Null(new ApplicationServiceProvider(SchoolsDb.Missing).GetApplicationServiceProviderByID(id));
+			Assert.Null(new ApplicationServiceProvider(SchoolsDb.Missing).GetAllApplicationServiceProviders());
 			Assert.True(asp.ValidateApplicationServiceProvider(code));
 			Assert.False(asp.ValidateApplicationServiceProvider(code + "D"));
 			Assert.False(asp.ValidateApplicationServiceProvider(code + "X"));

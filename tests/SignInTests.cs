@@ -101,7 +101,7 @@ namespace TALNENOR.Tests
 		public void ValidateUserViaAD_TakesTheDomainFromTheLogin_AndStripsIt()
 		{
 			User user = new User();
-			foreach (string login in new[] { "EXAMPLEDOM\\jdoe", "exampledom\\jdoe", "jdoe@exampledom.test", "jdoe" })
+			foreach (string login in new[] { "EXAMPLEDOM\\jdoe", "exampledom\\jdoe", "jdoe@exampledom.test", "jdoe@exampledom", "jdoe" })
 				Assert.Equal(Jane + ";Staff", user.ValidateUserViaAD(db.Vendor, "APP", login, "Pass#word1"));
 		}
 

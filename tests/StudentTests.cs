@@ -65,6 +65,17 @@ namespace TALNENOR.Tests
 		}
 
 		[Fact]
+		public void AConnectionKeyGivenToTheConstructor_IsTheOneRead()
+		{
+			string perm = AddStudent("Moe");
+			Assert.Equal(perm, new Student("TALNENOR.Model.DBConn").GetStudentInfo(perm, "tester", "").PERMNumber);
+			// a key that names no configured connection: the policy gives null
+			Assert.Null(new Student(SchoolsDb.Missing).GetStudentInfo(perm, "tester", ""));
+			Assert.Null(new Student(SchoolsDb.Missing).GetStudentSummaryInfo(perm, "tester", ""));
+			Assert.Null(new Student(SchoolsDb.Missing).GetAllStudents("tester"));
+		}
+
+		[Fact]
 		public void GetStudentSummaryInfo_ReadsTheDemographicsAndContactsOnly()
 		{
 			string perm = AddStudent("Moe");

@@ -104,5 +104,16 @@ namespace TALNENOR.Tests
 			Assert.Null(user.GetUserInfo(PeopleRows.NewLogin(), "tester", ""));
 			Assert.Null(user.GetUserInfo(PeopleRows.NewId(), "tester", ""));
 		}
+
+		[Fact]
+		public void AConnectionKeyGivenToTheConstructor_IsTheOneRead()
+		{
+			string login = PeopleRows.NewLogin();
+			PeopleRows.Insert("UserInfo", "userid", login);
+			Assert.Equal(login, new User("TALNENOR.Model.DBConn").GetUserInfo(login, "tester", "").LoginName);
+			// a key that names no configured connection: the policy gives null
+			Assert.Null(new User(SchoolsDb.Missing).GetUserInfo(login, "tester", ""));
+			Assert.Null(new User(SchoolsDb.Missing).GetAllUsers("tester"));
+		}
 	}
 }

@@ -24,8 +24,8 @@ namespace TALNENOR.Model
 			:base("ApplicationServiceProvider","1.0","TALNENOR.Model.ApplicationServiceProvider.Switch","TALNENOR.Model.DBConn")
 		{}
 		/// <summary>
-		/// The argument is used as DBConnectionKey, a configured connection name, and only affects
-		/// the base-class helpers.
+		/// The argument is used as DBConnectionKey, the configured connection name that every lookup
+		/// reads.
 		/// </summary>
 		public ApplicationServiceProvider(string DBConnectionString)
 			:base("ApplicationServiceProvider","1.0","TALNENOR.Model.ApplicationServiceProvider.Switch",DBConnectionString)
@@ -58,9 +58,8 @@ namespace TALNENOR.Model
 			DataSet TheDataSet = null;
 			try 
 			{
-				// Uses the configured default database, not DBConnectionKey, as do the ByID and
-				// ByCode lookups.
-				Database TheDB = DatabaseFactory.CreateDatabase();
+				// Uses DBConnectionKey, as do the ByID and ByCode lookups.
+				Database TheDB = GetDatabase();
 				// Arguments must stay in the procedure's parameter order: type, search text,
 				// showAll.
 				TheDataSet = TheDB.ExecuteDataSet("p_GetAllApplicationServiceProviders",type,searchFor,showAll);
@@ -93,16 +92,14 @@ namespace TALNENOR.Model
 			DataSet TheDataSet = new DataSet();
 			try 
 			{
-				Database TheDB = DatabaseFactory.CreateDatabase();
+				Database TheDB = GetDatabase();
 				TheDataSet = TheDB.ExecuteDataSet("p_GetAppServiceProvider",ApplicationServiceProviderid);
 				Debug.WriteLineIf(TheSwitch.TraceInfo,"Table Count = " + TheDataSet.Tables.Count,
 					ClassName + ":GetApplicationServiceProviderByID()");
-				Debug.WriteLineIf(TheSwitch.TraceInfo,"Table[0] Row Count = " + TheDataSet.Tables[0].Rows.Count,
+				if (TheDataSet.Tables.Count > 0) Debug.WriteLineIf(TheSwitch.TraceInfo,"Table[0] Row Count = " + TheDataSet.Tables[0].Rows.Count,
 					ClassName + ":GetApplicationServiceProviderByID()");
 				// Null means "not found" here; an unknown id is not an error.
 				if (!(TheDataSet.Tables.Count > 0)) return null;
-				// These checks come after the row-count trace, which already reads Tables[0]; with
-				// no tables that trace throws and the error goes to the policy.
 				if (!(TheDataSet.Tables[0].Rows.Count > 0)) return null;
 				// Create Data Object
 				TheData = MakeApplicationServiceProviderData(TheDataSet);
@@ -130,11 +127,11 @@ namespace TALNENOR.Model
 			DataSet TheDataSet = new DataSet();
 			try 
 			{
-				Database TheDB = DatabaseFactory.CreateDatabase();
+				Database TheDB = GetDatabase();
 				TheDataSet = TheDB.ExecuteDataSet("p_GetAppServiceProviderByCode",ApplicationServiceProviderCode);
 				Debug.WriteLineIf(TheSwitch.TraceInfo,"Table Count = " + TheDataSet.Tables.Count,
 					ClassName + ":GetApplicationServiceProviderByCode()");
-				Debug.WriteLineIf(TheSwitch.TraceInfo,"Table[0] Row Count = " + TheDataSet.Tables[0].Rows.Count,
+				if (TheDataSet.Tables.Count > 0) Debug.WriteLineIf(TheSwitch.TraceInfo,"Table[0] Row Count = " + TheDataSet.Tables[0].Rows.Count,
 					ClassName + ":GetApplicationServiceProviderByCode()");
 				// Null means "not found" here; an unknown code is not an error.
 				if (!(TheDataSet.Tables.Count > 0)) return null;

@@ -28,8 +28,7 @@ namespace TALNENOR.Model
 		private const string _DefaultObjVersion = "Unknown";
 		private const string _DefaultObjSwitch = "TALNENOR.Model.Switch";
 		/// <summary>
-		/// Used as the connection key by every constructor overload that does not take a db key; it
-		/// is also the key recorded on handled exceptions.
+		/// Used as the connection key by every constructor overload that does not take a db key.
 		/// </summary>
 		private const string _DefaultObjDBKey = "TALNENOR.Model.DBConn";
 		private const string _DefaultObjPolicy = "TALNENOR.Model.Policy";
@@ -47,15 +46,14 @@ namespace TALNENOR.Model
 			"Business Object Switch");
 
 		/// <summary>
-		/// This is an instance field starting at 0, not a static counter, so each object reads its
-		/// own fresh value when assigning InstanceID.
+		/// Shared by all business objects, so each object gets the next InstanceID.
 		/// </summary>
-		protected readonly int NextInstanceID = 0;
+		protected static int NextInstanceID = 0;
 		/// <summary>
-		/// Per-instance field: the constructor increments it and the finalizer decrements it on the
-		/// same object.
+		/// Shared by all business objects: the constructor increments it and the finalizer
+		/// decrements it, so it counts the live objects.
 		/// </summary>
-		protected long ClassInstanceCount = 0;
+		protected static long ClassInstanceCount = 0;
 		private string SwitchKey = "";
         private string m_ClassVersion = "";
         private string m_ClassName = "";
@@ -301,14 +299,13 @@ namespace TALNENOR.Model
 		/// <returns>true if need to rethrow the exception</returns>
 		protected bool HandleException(Exception ex, string pMethod, string pAdditionalInfo, string pPolicy)
 		{
-			// IDictionary.Add throws ArgumentException on a duplicate key, so calling this twice
-			// on the same exception fails on this line.
-			ex.Data.Add("TALNENOR Info", pAdditionalInfo);
-			ex.Data.Add("TALNENOR Class", ClassName);
-			ex.Data.Add("TALNENOR Class Version", ClassVersion);
-			ex.Data.Add("TALNENOR Method", pMethod);
-			ex.Data.Add("TALNENOR DBKey", _DefaultObjDBKey);
-			ex.Data.Add("TALNENOR Policy", pPolicy);
+			// Set by key, so an exception handled again at another layer keeps the latest values.
+			ex.Data["TALNENOR Info"] = pAdditionalInfo;
+			ex.Data["TALNENOR Class"] = ClassName;
+			ex.Data["TALNENOR Class Version"] = ClassVersion;
+			ex.Data["TALNENOR Method"] = pMethod;
+			ex.Data["TALNENOR DBKey"] = DBConnectionKey;
+			ex.Data["TALNENOR Policy"] = pPolicy;
 			// Always returns true, so callers that test the result always rethrow.
 			return true;
 		}				
@@ -384,9 +381,8 @@ namespace TALNENOR.Model
 				TheDataSet = TheDB.ExecuteDataSet(pStoredProcName,pParameterValues);
 				Debug.WriteLineIf(TheSwitch.TraceInfo,"Table Count = " + TheDataSet.Tables.Count,
 					ClassName + ":" + pMethodName + "()");
-				// Throws when the procedure returns no result set; that error goes to the
-				// exception policy like a database failure.
-				Debug.WriteLineIf(TheSwitch.TraceInfo,"Table[0] Row Count = " + TheDataSet.Tables[0].Rows.Count,
+				// Traced only when the procedure returned a result set.
+				if (TheDataSet.Tables.Count > 0) Debug.WriteLineIf(TheSwitch.TraceInfo,"Table[0] Row Count = " + TheDataSet.Tables[0].Rows.Count,
 					ClassName + ":" + pMethodName + "()");
 			}
 			catch (Exception ex)

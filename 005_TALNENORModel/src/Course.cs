@@ -216,7 +216,7 @@ namespace TALNENOR.Model
                 ds = GetDatabase().ExecuteDataSet("p_GetCourse", pCourseID);
                 
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count.ToString(), ClassName + ":GetCourse()");
-                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(), ClassName + ":GetCourse()");
+                if (ds.Tables.Count > 0) System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(), ClassName + ":GetCourse()");
                 // A missing table or an empty result gives null, not an empty CourseData.
                 if (ds.Tables.Count <= 0) return null;
                 if (ds.Tables[0].Rows.Count <= 0) return null;

@@ -133,7 +133,7 @@ namespace TALNENOR.Model
 				// procedure.
 				dsUser = db.ExecuteDataSet( "p_GetEmployee", pUserLogin, 0, pByWhom, pAppRole );
 				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table Count = " + dsUser.Tables.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
-				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table[0] Row Count = " + dsUser.Tables[0].Rows.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
+				if( dsUser.Tables.Count > 0 ) Debug.WriteLineIf( TheSwitch.TraceInfo, "Table[0] Row Count = " + dsUser.Tables[0].Rows.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
 
 				// The procedure returning no table, or a table with no rows, means no such
 				// employee, and null is returned rather than an exception.
@@ -183,7 +183,7 @@ namespace TALNENOR.Model
 				// An empty login tells the procedure to select by employee number instead.
 				dsUser = db.ExecuteDataSet( "p_GetEmployee", "", pEmployeeID, pByWhom, pAppRole );
 				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table Count = " + dsUser.Tables.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
-				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table[0] Row Count = " + dsUser.Tables[0].Rows.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
+				if( dsUser.Tables.Count > 0 ) Debug.WriteLineIf( TheSwitch.TraceInfo, "Table[0] Row Count = " + dsUser.Tables[0].Rows.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
 
 				// A missing table or an empty result means no such employee, and null is returned.
 				if( dsUser.Tables.Count <= 0 )
@@ -473,7 +473,7 @@ namespace TALNENOR.Model
 				// convention as p_GetEmployee.
 				dsLeaveBalances = db.ExecuteDataSet( "p_GetEmployeeLeaveBalances", pUserLogin, 0, pByWhom, pAppRole );
 				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table Count = " + dsLeaveBalances.Tables.Count.ToString(), ClassName + ":GetLeaveBalances()" );
-				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table[0] Row Count = " + dsLeaveBalances.Tables[0].Rows.Count.ToString(), ClassName + ":GetLeaveBalances()" );
+				if( dsLeaveBalances.Tables.Count > 0 ) Debug.WriteLineIf( TheSwitch.TraceInfo, "Table[0] Row Count = " + dsLeaveBalances.Tables[0].Rows.Count.ToString(), ClassName + ":GetLeaveBalances()" );
 
 				// An empty result becomes null. The balance methods below turn that null into an
 				// ApplicationException.
@@ -531,7 +531,7 @@ namespace TALNENOR.Model
 				// An empty login makes the employee number the selector.
 				dsLeaveBalances = db.ExecuteDataSet( "p_GetEmployeeLeaveBalances", "", pEmployeeID, pByWhom, pAppRole );
 				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table Count = " + dsLeaveBalances.Tables.Count.ToString(), ClassName + ":GetLeaveBalances()" );
-				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table[0] Row Count = " + dsLeaveBalances.Tables[0].Rows.Count.ToString(), ClassName + ":GetLeaveBalances()" );
+				if( dsLeaveBalances.Tables.Count > 0 ) Debug.WriteLineIf( TheSwitch.TraceInfo, "Table[0] Row Count = " + dsLeaveBalances.Tables[0].Rows.Count.ToString(), ClassName + ":GetLeaveBalances()" );
 
 				if( dsLeaveBalances.Tables.Count <= 0 )
 				{
@@ -910,9 +910,8 @@ namespace TALNENOR.Model
 			bool bResult = false;
 			try
 			{
-				// This uses the default database from configuration rather than GetDatabase(), so
-				// it does not follow the connection string given to the constructor.
-				Database db = DatabaseFactory.CreateDatabase();
+				// GetDatabase() follows the connection key given to the constructor.
+				Database db = GetDatabase();
 				DbCommand cmd = db.GetStoredProcCommand( "p_ValidateEmpBenefit" );
 				Debug.WriteLineIf( TheSwitch.TraceVerbose, "Parameters " + cmd.Parameters.Count.ToString(), ClassName + ":IsBenefitEligible()" );
 				db.AddInParameter( cmd, "@p_username", DbType.String, pUserLogin );
@@ -946,7 +945,7 @@ namespace TALNENOR.Model
 			bool bResult = false;
 			try
 			{
-				Database db = DatabaseFactory.CreateDatabase();
+				Database db = GetDatabase();
 				DbCommand cmd = db.GetStoredProcCommand( "p_ValidateEmpBenefit" );
 				Debug.WriteLineIf( TheSwitch.TraceVerbose, "Parameters " + cmd.Parameters.Count.ToString(), ClassName + ":IsBenefitEligible()" );
 				// An empty login is passed so that the employee number selects the record. No

@@ -141,10 +141,7 @@ namespace TALNENOR.Model {
 
 				ds = db.ExecuteDataSet("p_GetLocation",pLocationID);
 				Debug.WriteLineIf(TheSwitch.TraceInfo,"Table Count = " + ds.Tables.Count.ToString(),ClassName + ":GetLocation()");
-				// This trace reads Tables[0] before the two checks below. An empty result
-				// therefore throws inside the try block and goes through the exception policy
-				// instead of reaching the guards.
-				Debug.WriteLineIf(TheSwitch.TraceInfo,"Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(),ClassName + ":GetLocation()");			
+				if(ds.Tables.Count>0) Debug.WriteLineIf(TheSwitch.TraceInfo,"Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(),ClassName + ":GetLocation()");			
 				if(ds.Tables.Count<=0) return null;
 				if(ds.Tables[0].Rows.Count<=0) return null;
 

@@ -323,7 +323,7 @@ namespace TALNENOR.Model
                     "Table Count = " + ds.Tables.Count.ToString(),
                     ClassName + ":GetSchool()"
                 );
-                System.Diagnostics.Debug.WriteLineIf(
+                if (ds.Tables.Count > 0) System.Diagnostics.Debug.WriteLineIf(
                     TheSwitch.TraceInfo,
                     "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(),
                     ClassName + ":GetSchool()"

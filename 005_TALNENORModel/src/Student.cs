@@ -19,9 +19,8 @@ namespace TALNENOR.Model
 		{
 		}
 	    /// <summary>
-	    /// The connection-string argument is handed to the base constructor only. The query methods
-	    /// here open the default database through DatabaseFactory.CreateDatabase(), not this
-	    /// string.
+	    /// The connection-string argument is the configured connection name that the query methods
+	    /// here open.
 	    /// </summary>
 	    public Student(string DBConnectionString) : base("Student", "1.0", "TALNENOR.Model.Student.Switch", DBConnectionString)
 		{
@@ -58,8 +57,8 @@ namespace TALNENOR.Model
             //Execute the procedure
             try
             {
-                // CreateDatabase() with no name uses the configured default database instance.
-                dbMyDatabase = DatabaseFactory.CreateDatabase();
+                // GetDatabase() uses the connection key given to the constructor.
+                dbMyDatabase = GetDatabase();
                 // Values are bound to the stored procedure's parameters by position, so this
                 // argument order must match the procedure's signature exactly.
                 dsUser = dbMyDatabase.ExecuteDataSet("p_GetAllStudents", pStuFirstName, pStuLastName, pStuPermNum, pStuSSN, pStuAddress, pPntFirstName, pPntLastName, pPntAddress, pPhone, pStuTestID, pByWhom);
@@ -103,7 +102,7 @@ namespace TALNENOR.Model
             //Execute the procedure
             try
             {
-                dbMyDatabase = DatabaseFactory.CreateDatabase();
+                dbMyDatabase = GetDatabase();
                 //  Create db objects and add params 
                 TimeOut = 300;
                 // Falls back to 300 seconds when the SQLTimeout key is absent. A key that is
@@ -114,11 +113,9 @@ namespace TALNENOR.Model
                 dbcmdUser.CommandTimeout = TimeOut;
                 dsUser = dbMyDatabase.ExecuteDataSet(dbcmdUser);
                 Trace.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dsUser.Tables.Count.ToString(), ClassName + ":GetStudentInfo()");
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + dsUser.Tables[0].Rows.Count.ToString(), ClassName + ":GetStudentInfo()");
+                if (dsUser.Tables.Count > 0) Trace.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + dsUser.Tables[0].Rows.Count.ToString(), ClassName + ":GetStudentInfo()");
 
-                // This check only runs after the trace lines above have already read Tables[0]. An
-                // empty result set therefore throws IndexOutOfRange there instead of returning
-                // null here.
+                // No result set or no row means no such student.
                 if (dsUser.Tables.Count <= 0) return null;
                 if (dsUser.Tables[0].Rows.Count <= 0) return null;
 
@@ -159,7 +156,7 @@ namespace TALNENOR.Model
             //Execute the procedure
             try
             {
-                dbMyDatabase = DatabaseFactory.CreateDatabase();
+                dbMyDatabase = GetDatabase();
 
                 // Create db Object
                 TimeOut = 300;
@@ -168,7 +165,7 @@ namespace TALNENOR.Model
                 dbcmdUser.CommandTimeout = TimeOut;
                 dsUser = dbMyDatabase.ExecuteDataSet(dbcmdUser);
                 Trace.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dsUser.Tables.Count.ToString(), ClassName + ":GetStudentSummaryInfo()");
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + dsUser.Tables[0].Rows.Count.ToString(), ClassName + ":GetStudentSummaryInfo()");
+                if (dsUser.Tables.Count > 0) Trace.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + dsUser.Tables[0].Rows.Count.ToString(), ClassName + ":GetStudentSummaryInfo()");
 
                 if (dsUser.Tables.Count <= 0) return null;
                 if (dsUser.Tables[0].Rows.Count <= 0) return null;

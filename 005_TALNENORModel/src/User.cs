@@ -93,9 +93,8 @@ namespace TALNENOR.Model
             Database db;
             try
             {
-                // Uses the default database from configuration, not the key passed to the
-                // constructor.
-                db = DatabaseFactory.CreateDatabase();
+                // Uses the connection key passed to the constructor.
+                db = GetDatabase();
                 // Arguments map by position to the procedure's parameters, so this order must
                 // match p_GetAllUsers.
                 ds = db.ExecuteDataSet("p_GetAllUsers",
@@ -139,15 +138,15 @@ namespace TALNENOR.Model
             Database db;
             try
             {
-                // Uses a fixed connection key, whatever key the constructor received.
-                db = GetDatabase("TALNENOR.Model.DBConn");
+                // Uses the connection key the constructor received.
+                db = GetDatabase();
 
                 // Looks up by login. The employee id is passed as 0, so the procedure must treat 0
                 // as "not given".
                 ds = db.ExecuteDataSet("p_GetUser", pUserLogin, 0, pByWhom, pAppRole);
 
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count.ToString(), ClassName + ":GetUserADInfo()");
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(), ClassName + ":GetUserADInfo()");
+                if (ds.Tables.Count > 0) Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(), ClassName + ":GetUserADInfo()");
 
                 // No table or no row means no such user, and the method returns null.
                 if (ds.Tables.Count <= 0) return null;
@@ -185,14 +184,14 @@ namespace TALNENOR.Model
             Database db;
             try
             {
-                db = GetDatabase("TALNENOR.Model.DBConn");
+                db = GetDatabase();
 
                 // Looks up by employee id, with an empty login as "not given". The argument order
                 // matches the login overload.
                 ds = db.ExecuteDataSet("p_GetUser", "", pUserEmpId, pByWhom, pAppRole);
 
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count.ToString(), ClassName + ":GetUserADInfo()");
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(), ClassName + ":GetUserADInfo()");
+                if (ds.Tables.Count > 0) Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(), ClassName + ":GetUserADInfo()");
 
                 if (ds.Tables.Count <= 0) return null;
                 if (ds.Tables[0].Rows.Count <= 0) return null;
@@ -370,6 +369,7 @@ namespace TALNENOR.Model
                 {
                     _p1 = _p1 + 1;
                     var _p2 = pUserLogin.IndexOf(".", _p1);
+                    if (_p2 < 0) _p2 = pUserLogin.Length;
                     _p2 = _p2 - _p1;
                     System.Diagnostics.Trace.WriteLine(string.Format("_p2 = {0}", _p2));
 
@@ -511,22 +511,28 @@ namespace TALNENOR.Model
             MembershipProvider mp = Membership.Providers[pMembershipProvider];
             // Credentials are checked before any directory lookup or role query, so a failed login
             // never reaches the directory.
-            if(!mp.ValidateUser(pUserLogin, pUserPassword)) throw new ApplicationException("UserLogin Password not Valid");
+            if(mp == null || !mp.ValidateUser(pUserLogin, pUserPassword)) throw new ApplicationException("UserLogin Password not Valid");
             var lstUser = new List<string>();
             // The directory lookup only supplies the display fields. A missing account is not an
             // error and leaves lstUser empty.
             var pc = new PrincipalContext(ContextType.Domain, pDomain);
-            var up = UserPrincipal.FindByIdentity(pc, IdentityType.SamAccountName, pUserLogin);
-            if(up != null)
+            try
             {
-                lstUser.Add(up.GivenName);
-                lstUser.Add(up.Surname);
-                lstUser.Add(up.EmailAddress);
-                // Disposing the principal and the context releases the directory connection.
-                // Neither is disposed if the lookup throws.
-                up.Dispose();
+                var up = UserPrincipal.FindByIdentity(pc, IdentityType.SamAccountName, pUserLogin);
+                if(up != null)
+                {
+                    lstUser.Add(up.GivenName);
+                    lstUser.Add(up.Surname);
+                    lstUser.Add(up.EmailAddress);
+                    // Disposing the principal and the context releases the directory connection; the
+                    // context is disposed even if the lookup throws.
+                    up.Dispose();
+                }
             }
-            pc.Dispose();
+            finally
+            {
+                pc.Dispose();
+            }
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Retrieving Roles for User from " + pRoleProvider + " ...", ClassName + ":ValidateUser()");
             RoleProvider rp = Roles.Providers[pRoleProvider];
