@@ -13,7 +13,7 @@ namespace TALNENOR.Tests
 	/// <summary>
 	/// Part 003 through System.Web's Membership and Roles, as the example program configures them
 	/// (tests/App.config holds the same registrations, plus a Clear SqlMembershipProvider that
-	/// requires a question and answer and an Encrypted one).
+	/// requires a question and answer, an Encrypted one, and two on a pool of two connections).
 	/// </summary>
 	public class SecurityTests
 	{
@@ -177,6 +177,7 @@ namespace TALNENOR.Tests
 			Assert.Single(page);
 			Assert.NotNull(page[prefix + "2"]);
 
+			Assert.Equal(2, Membership.FindUsersByEmail(prefix + "%@example.org", 0, 2, out total).Count);
 			page = Membership.FindUsersByEmail(prefix + "%@example.org", 1, 2, out total);
 			Assert.Equal(3, total);
 			Assert.Single(page);
@@ -246,6 +247,31 @@ namespace TALNENOR.Tests
 			Assert.False(Wise.ValidateUser("guest", "Pass#word1"));
 			Assert.Null(Wise.GetUser("guest", false));
 			Assert.Throws<ProviderException>(() => Wise.GetPassword("guest", null));
+		}
+
+		[Theory]
+		[InlineData("TALNENOR.DOT.SmallPoolSqlMembershipProvider")]
+		[InlineData("TALNENOR.DOT.SmallPoolWiseMembershipProvider")]
+		public void Membership_ReadsOfAUser_GiveTheirConnectionsBack(string providerName)
+		{
+			MembershipProvider provider = Membership.Providers[providerName];
+			string name = NewName("pool");
+			if (providerName.Contains("Wise"))
+				AddWiseUser(name, "Pass#word1");
+			else
+				Create(provider, name, "Pass#word1");
+			object id = provider.GetUser(name, false).ProviderUserKey;
+
+			// Three rounds on a pool of two connections.
+			for (int i = 0; i < 3; i++)
+			{
+				Assert.Equal(name, provider.GetUser(name, true).UserName);
+				Assert.Equal(name, provider.GetUser(id, true).UserName);
+				Assert.Equal("Pass#word1", provider.GetPassword(name, null));
+				Assert.Throws<MembershipPasswordException>(() => provider.GetPassword(name + "x", null));
+			}
+			for (int i = 0; i < 3; i++)
+				Assert.True(provider.ValidateUser(name, provider.ResetPassword(name, null)));
 		}
 
 		#endregion

@@ -362,7 +362,7 @@ namespace TALNENOR.DOT.Security
 			_PasswordAttemptWindow = Convert.ToInt32(GetConfigValue(config["passwordAttemptWindow"], "10"));
 
 			// Get the minimum number of non-alphanumeric characters.
-			_MinRequiredNonAlphanumericCharacters = Convert.ToInt32(GetConfigValue(config["minRequiredAlphaNumericCharacters"], "1"));
+			_MinRequiredNonAlphanumericCharacters = Convert.ToInt32(GetConfigValue(config["minRequiredNonalphanumericCharacters"], "1"));
 
 			// Get the minimum password length(7 by default).
 			_MinRequiredPasswordLength = Convert.ToInt32(GetConfigValue(config["minRequiredPasswordLength"], "7"));
@@ -764,6 +764,13 @@ namespace TALNENOR.DOT.Security
 			{
 				if (ExceptionPolicy.HandleException(e, "MembershipProvider")) throw;
 			} //catch
+			finally
+			{
+				if (dr != null)
+				{
+					dr.Close();
+				} //if
+			} //finally
 
 			if (RequiresQuestionAndAnswer && !CheckPassword(answer, passwordAnswer))
 			{
@@ -819,6 +826,13 @@ namespace TALNENOR.DOT.Security
 			{
 				if (ExceptionPolicy.HandleException(e, "MembershipProvider")) throw;
 			} //catch
+			finally
+			{
+				if (sqlDataReader != null)
+				{
+					sqlDataReader.Close();
+				} //if
+			} //finally
 		    Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", "SqlMembershipProvider:GetUser()");
 		    return u;
 		} //GetUser
@@ -862,6 +876,13 @@ namespace TALNENOR.DOT.Security
 			{
 				if (ExceptionPolicy.HandleException(e, "MembershipProvider")) throw;
 			} //catch
+			finally
+			{
+				if (sqlDataReader != null)
+				{
+					sqlDataReader.Close();
+				} //if
+			} //finally
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", "SqlMembershipProvider:GetUser()");
             return u;
 		} //GetUser
@@ -1011,6 +1032,13 @@ namespace TALNENOR.DOT.Security
 			{
 				if (ExceptionPolicy.HandleException(e1, "MembershipProvider")) throw;
 			} //catch
+			finally
+			{
+				if (sqlDataReader != null)
+				{
+					sqlDataReader.Close();
+				} //if
+			} //finally
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", "SqlMembershipProvider:ResetPassword()");
 
 			if (count > 0)

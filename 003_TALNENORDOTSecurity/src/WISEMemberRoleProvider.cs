@@ -190,9 +190,8 @@ namespace TALNENOR.DOT.Security
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseRoleProvider:RoleExists()");
 
-            // This comparison is ordinal and case-sensitive, unlike IsUserInRole, so "member"
-            // fails here while passing there. A null rolename throws NullReferenceException.
-            if (rolename.Equals(_SingleRoleName)) return true;
+            // Compared ignoring case, as IsUserInRole does. A null rolename throws NullReferenceException.
+            if (rolename.Equals(_SingleRoleName, StringComparison.OrdinalIgnoreCase)) return true;
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", "WiseRoleProvider:RoleExists()");
             return false;
         }

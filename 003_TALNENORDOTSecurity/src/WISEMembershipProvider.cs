@@ -243,7 +243,7 @@ namespace TALNENOR.DOT.Security
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "2", "WiseMembershipProvider:Initialize()");
             _PasswordAttemptWindow = Convert.ToInt32(GetConfigValue(config["passwordAttemptWindow"], "10"));
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "3", "WiseMembershipProvider:Initialize()");
-            _MinRequiredNonAlphanumericCharacters = Convert.ToInt32(GetConfigValue(config["minRequiredAlphaNumericCharacters"], "1"));
+            _MinRequiredNonAlphanumericCharacters = Convert.ToInt32(GetConfigValue(config["minRequiredNonalphanumericCharacters"], "1"));
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "4", "WiseMembershipProvider:Initialize()");
             _MinRequiredPasswordLength = Convert.ToInt32(GetConfigValue(config["minRequiredPasswordLength"], "7"));
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "5", "WiseMembershipProvider:Initialize()");
@@ -295,6 +295,10 @@ namespace TALNENOR.DOT.Security
             }
 
             _MachineKey = (MachineKeySection)WebConfigurationManager.GetSection("system.web/machineKey");
+            if (PasswordFormat == MembershipPasswordFormat.Hashed && _MachineKey.ValidationKey.Contains("AutoGenerate"))
+            {
+                throw new ProviderException("Hashed passwords are not supported with auto-generated keys.");
+            }
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Membership: OK... here we go!");
 
@@ -530,6 +534,13 @@ namespace TALNENOR.DOT.Security
             {
                 if (ExceptionPolicy.HandleException(e,"MembershipProvider")) throw;
             }
+            finally
+            {
+                if (sqlDataReader != null)
+                {
+                    sqlDataReader.Close();
+                }
+            }
 
             if (RequiresQuestionAndAnswer && !CheckPassword(answer, passwordAnswer))
             {
@@ -588,6 +599,13 @@ namespace TALNENOR.DOT.Security
 
                 if (ExceptionPolicy.HandleException(e,"MembershipProvider")) throw;
             }
+            finally
+            {
+                if (sqlDataReader != null)
+                {
+                    sqlDataReader.Close();
+                }
+            }
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", "WiseMembershipProvider:GetUser()");
             return membershipUser;
@@ -634,6 +652,13 @@ namespace TALNENOR.DOT.Security
             {
 
                 if (ExceptionPolicy.HandleException(e,"MembershipProvider")) throw;
+            }
+            finally
+            {
+                if (sqlDataReader != null)
+                {
+                    sqlDataReader.Close();
+                }
             }
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", "WiseMembershipProvider:GetUser()");
@@ -798,6 +823,13 @@ namespace TALNENOR.DOT.Security
             {
 
                 if (ExceptionPolicy.HandleException(e,"MembershipProvider")) throw;
+            }
+            finally
+            {
+                if (sqlDataReader != null)
+                {
+                    sqlDataReader.Close();
+                }
             }
 
 
