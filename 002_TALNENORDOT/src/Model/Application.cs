@@ -88,7 +88,7 @@ namespace TALNENOR.DOT.Model
 				dss = db.ExecuteDataSet("p_GetApplicationByID", applicationID);
 
 				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dss.Tables.Count.ToString(), this.ClassName + ":GetApplicationByID()");
-				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + dss.Tables[0].Rows.Count.ToString(), this.ClassName + ":GetApplicationByID()");
+				if (dss.Tables.Count > 0) System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + dss.Tables[0].Rows.Count.ToString(), this.ClassName + ":GetApplicationByID()");
 
 				// An empty result, whether no tables or no rows, yields null rather than an
 				// exception, so callers must check for null.

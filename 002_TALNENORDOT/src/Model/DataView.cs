@@ -111,9 +111,7 @@ namespace TALNENOR.DOT.Model
                 // Execute Stored Procedure
                 theDataSet = theDB.ExecuteDataSet("p_GetDataView", pDataViewID, WindowsIdentity.GetCurrent().Name);
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + theDataSet.Tables.Count.ToString(), ClassName + ":GetDataView()");
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + theDataSet.Tables[0].Rows.Count.ToString(), ClassName + ":GetDataView()");
-                // These checks run after the trace lines, which already read Tables[0], so an
-                // empty table set has thrown before reaching them.
+                if (theDataSet.Tables.Count > 0) Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + theDataSet.Tables[0].Rows.Count.ToString(), ClassName + ":GetDataView()");
                 if (theDataSet.Tables.Count <= 0) return null;
                 if (theDataSet.Tables[0].Rows.Count <= 0) return null;
 

@@ -109,7 +109,7 @@ namespace TALNENOR.DOT.Model
                 DS = db.ExecuteDataSet("p_GetDomCode", pDomCodeID, WindowsIdentity.GetCurrent().Name);
 
                 Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Table Count = " + DS.Tables.Count.ToString(), this.ClassName + ":GetDomCode()");
-                Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Table[0] Row Count = " + DS.Tables[0].Rows.Count.ToString(), this.ClassName + ":GetDomCode()");
+                if (DS.Tables.Count > 0) Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Table[0] Row Count = " + DS.Tables[0].Rows.Count.ToString(), this.ClassName + ":GetDomCode()");
 
                 // If we did not get back a record set
                 if (DS.Tables.Count < 1 || DS.Tables[0].Rows.Count < 1)
@@ -253,7 +253,7 @@ namespace TALNENOR.DOT.Model
 
                 DS = db.ExecuteDataSet("p_GetCity", pCityID, WindowsIdentity.GetCurrent().Name);
                 Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Table Count = " + DS.Tables.Count.ToString(), this.ClassName + ":GetCity()");
-                Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Table[0] Row Count = " + DS.Tables[0].Rows.Count.ToString(), this.ClassName + ":GetCity()");
+                if (DS.Tables.Count > 0) Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Table[0] Row Count = " + DS.Tables[0].Rows.Count.ToString(), this.ClassName + ":GetCity()");
 
                 // If we did not get back a record set
                 if (DS.Tables.Count < 1 || DS.Tables[0].Rows.Count < 1)
@@ -390,7 +390,7 @@ namespace TALNENOR.DOT.Model
 
                 DS = db.ExecuteDataSet("p_GetState", pStateID, WindowsIdentity.GetCurrent().Name);
                 Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Table Count = " + DS.Tables.Count.ToString(), this.ClassName + ":GetState()");
-                Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Table[0] Row Count = " + DS.Tables[0].Rows.Count.ToString(), this.ClassName + ":GetState()");
+                if (DS.Tables.Count > 0) Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Table[0] Row Count = " + DS.Tables[0].Rows.Count.ToString(), this.ClassName + ":GetState()");
 
                 // If we did not get back a record set
                 if (DS.Tables.Count < 1 || DS.Tables[0].Rows.Count < 1)
@@ -505,7 +505,7 @@ namespace TALNENOR.DOT.Model
 
                 DS = db.ExecuteDataSet("p_GetCountry", pCountryID, WindowsIdentity.GetCurrent().Name);
                 Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Table Count = " + DS.Tables.Count.ToString(), this.ClassName + ":GetCountry()");
-                Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Table[0] Row Count = " + DS.Tables[0].Rows.Count.ToString(), this.ClassName + ":GetCountry()");
+                if (DS.Tables.Count > 0) Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Table[0] Row Count = " + DS.Tables[0].Rows.Count.ToString(), this.ClassName + ":GetCountry()");
 
                 // If we did not get back a record set
                 if (DS.Tables.Count < 1 || DS.Tables[0].Rows.Count < 1)

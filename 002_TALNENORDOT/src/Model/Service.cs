@@ -110,9 +110,7 @@ namespace TALNENOR.DOT.Model
                 ds = db.ExecuteDataSet("p_GetServiceByID", Serviceid, System.Security.Principal.WindowsIdentity.GetCurrent().Name);
 
 				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count.ToString(), ClassName + ":GetServiceByID()");
-				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(), ClassName + ":GetServiceByID()");
-				// The row count trace above already indexes Tables[0], so an empty result set
-				// throws there before this guard is reached.
+				if (ds.Tables.Count > 0) System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(), ClassName + ":GetServiceByID()");
 				if ((ds.Tables.Count > 0) && (ds.Tables[0].Rows.Count > 0))
 				{
 					// Defaults stand in for null columns: a null CreatedDate becomes the load

@@ -75,7 +75,7 @@ namespace TALNENOR.DOT.Model
         ds = db.ExecuteDataSet("p_GetWebServiceByID", WebServiceID);
 
         Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count.ToString(), ClassName + ":GetWebServiceByID()");
-        Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(), ClassName + ":GetWebServiceByID()");
+        if (ds.Tables.Count > 0) Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(), ClassName + ":GetWebServiceByID()");
 
         // No row for the ID gives null, not an exception; callers must check for it.
         if (ds.Tables.Count <= 0) return null;
