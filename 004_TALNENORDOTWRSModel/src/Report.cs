@@ -140,7 +140,7 @@ namespace TALNENOR.DOT.WRS.Model
                 // The row-count trace runs before the table-count guard below, so it reads
                 // Tables[0] only when there is one.
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count, mMethodName);
-                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + (ds.Tables.Count > 0 ? ds.Tables[0].Rows.Count : 0), mMethodName);
+                if (ds.Tables.Count > 0) System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count, mMethodName);
 
                 if (ds.Tables.Count <= 0)
                     return null;

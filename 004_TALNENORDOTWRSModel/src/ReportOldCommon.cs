@@ -142,7 +142,7 @@ namespace TALNENOR.DOT.WRS.Model
                 reportDS = db.ExecuteDataSet(dbCommand);
 
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + reportDS.Tables.Count.ToString(), guiAction);
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + (reportDS.Tables.Count > 0 ? reportDS.Tables[0].Rows.Count : 0).ToString(),
+                if (reportDS.Tables.Count > 0) Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + reportDS.Tables[0].Rows.Count.ToString(),
                                   guiAction);
                 // An empty DataSet or an empty table returns null.
                 if (reportDS.Tables.Count <= 0) return null;

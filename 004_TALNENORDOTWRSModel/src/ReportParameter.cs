@@ -177,9 +177,9 @@ namespace TALNENOR.DOT.WRS.Model
 					strAlgorithm);
 				// Tables[0] is read only when there is one, so an empty result set reaches the
 				// emptiness check below and returns null.
-				Debug.WriteLineIf(
+				if (dsTeachers.Tables.Count > 0) Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
-					"Table[0] Row Count = " + (dsTeachers.Tables.Count > 0 ? dsTeachers.Tables[0].Rows.Count : 0),
+					"Table[0] Row Count = " + dsTeachers.Tables[0].Rows.Count,
 					strAlgorithm);
 				if (dsTeachers.Tables.Count <= 0)
 				{

@@ -217,7 +217,7 @@ namespace TALNENOR.DOT.WRS.Model
                 ds = objDB.ExecuteDataSet(objCommand);
 
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count, strMethodName);
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + (ds.Tables.Count > 0 ? ds.Tables[0].Rows.Count : 0), strMethodName);
+                if (ds.Tables.Count > 0) Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count, strMethodName);
 
                 // No row means null rather than an empty object, so callers must check for null.
                 if (ds.Tables.Count <= 0)
