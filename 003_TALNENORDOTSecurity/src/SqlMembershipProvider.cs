@@ -503,13 +503,13 @@ namespace TALNENOR.DOT.Security
 			else
 			{
 
-				int Count = 0;
+				int result = 0;
 
 				try
 				{
 					Database theDatabase = DatabaseFactory.CreateDatabase(_ConnectionStringName);
-					Count = (int)theDatabase.ExecuteScalar("UspMembership_ChangePasswordQuestionAnswer", new object[] { username, newPwdQuestion, newPwdAnswer == null ? null : EncodePassword(newPwdAnswer) });
-					if (Count != 0)
+					result = (int)theDatabase.ExecuteScalar("UspMembership_ChangePasswordQuestionAnswer", new object[] { username, newPwdQuestion, newPwdAnswer == null ? null : EncodePassword(newPwdAnswer) });
+					if (result != 0)
 						return false;
 				} //try
 				catch (Exception e1)
@@ -556,14 +556,14 @@ namespace TALNENOR.DOT.Security
 			if (u == null)
 			{
 				DateTime createDate = DateTime.Now;
-				int Count = 0;
+				int result = 0;
 
 				try
 				{
 					Database theDatabase = DatabaseFactory.CreateDatabase(_ConnectionStringName);
-					Count = (int)theDatabase.ExecuteScalar("UspMembership_AddUser", new object[] { username, EncodePassword(password), email, passwordQuestion, passwordAnswer == null ? null : EncodePassword(passwordAnswer), isApproved });
+					result = (int)theDatabase.ExecuteScalar("UspMembership_AddUser", new object[] { username, EncodePassword(password), email, passwordQuestion, passwordAnswer == null ? null : EncodePassword(passwordAnswer), isApproved });
 
-					if (Count == 0)
+					if (result == 0)
 					{
 						status = MembershipCreateStatus.Success;
 					} //if
