@@ -368,7 +368,7 @@ namespace TALNENOR.DOT.Security
 			_MinRequiredPasswordLength = Convert.ToInt32(GetConfigValue(config["minRequiredPasswordLength"], "7"));
 
 			// Get the regular expression to evaluate the strength of the password.
-			_PasswordStrengthRegularExpression = Convert.ToString(GetConfigValue(config["passwordStrengthRegularExpression"], string.Empty));
+			_PasswordStrengthRegularExpression = GetConfigValue(config["passwordStrengthRegularExpression"], string.Empty);
 
 			// Get whether password Reset is enabled(true by default).
 			_EnablePasswordReset = Convert.ToBoolean(GetConfigValue(config["enablePasswordReset"], "true"));

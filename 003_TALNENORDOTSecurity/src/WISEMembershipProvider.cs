@@ -247,7 +247,7 @@ namespace TALNENOR.DOT.Security
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "4", "WiseMembershipProvider:Initialize()");
             _MinRequiredPasswordLength = Convert.ToInt32(GetConfigValue(config["minRequiredPasswordLength"], "7"));
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "5", "WiseMembershipProvider:Initialize()");
-            _PasswordStrengthRegularExpression = Convert.ToString(GetConfigValue(config["passwordStrengthRegularExpression"], String.Empty));
+            _PasswordStrengthRegularExpression = GetConfigValue(config["passwordStrengthRegularExpression"], String.Empty);
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "6", "WiseMembershipProvider:Initialize()");
             _EnablePasswordReset = Convert.ToBoolean(GetConfigValue(config["enablePasswordReset"], "true"));
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "7", "WiseMembershipProvider:Initialize()");
