@@ -1314,12 +1314,10 @@ namespace TALNENOR.DOT.Security
 			if (sqlDataReader.GetValue(11) != DBNull.Value)
 				lastLockedOutDate = sqlDataReader.GetDateTime(11);
 
-			MembershipUser u = new MembershipUser(Name,
+			return new MembershipUser(Name,
                 username, providerUserKey, email, passwordQuestion, comment, isApproved,
 				isLockedOut, creationDate, lastLoginDate, lastActivityDate,
 				lastPasswordChangedDate, lastLockedOutDate);
-
-			return u;
 		} //GetUserFromReader
 
         #endregion

@@ -1075,7 +1075,7 @@ namespace TALNENOR.DOT.Security
                 lastLockedOutDate = sqlDataReader.GetDateTime(11);
             }
 
-            MembershipUser u = new MembershipUser(this.Name,
+            return new MembershipUser(this.Name,
                                            username,
                                            providerUserKey,
                                            email,
@@ -1088,7 +1088,6 @@ namespace TALNENOR.DOT.Security
                                            lastActivityDate,
                                            lastPasswordChangedDate,
                                            lastLockedOutDate);
-            return u;
         }
 
 
