@@ -368,7 +368,7 @@ namespace TALNENOR.DOT.Security
 			_MinRequiredPasswordLength = Convert.ToInt32(GetConfigValue(config["minRequiredPasswordLength"], "7"));
 
 			// Get the regular expression to evaluate the strength of the password.
-			_PasswordStrengthRegularExpression = Convert.ToString(GetConfigValue(config["passwordStrengthRegularExpression"], string.Empty));
+			_PasswordStrengthRegularExpression = GetConfigValue(config["passwordStrengthRegularExpression"], string.Empty);
 
 			// Get whether password Reset is enabled(true by default).
 			_EnablePasswordReset = Convert.ToBoolean(GetConfigValue(config["enablePasswordReset"], "true"));
@@ -503,13 +503,13 @@ namespace TALNENOR.DOT.Security
 			else
 			{
 
-				int Count = 0;
+				int result = 0;
 
 				try
 				{
 					Database theDatabase = DatabaseFactory.CreateDatabase(_ConnectionStringName);
-					Count = (int)theDatabase.ExecuteScalar("UspMembership_ChangePasswordQuestionAnswer", new object[] { username, newPwdQuestion, newPwdAnswer == null ? null : EncodePassword(newPwdAnswer) });
-					if (Count != 0)
+					result = (int)theDatabase.ExecuteScalar("UspMembership_ChangePasswordQuestionAnswer", new object[] { username, newPwdQuestion, newPwdAnswer == null ? null : EncodePassword(newPwdAnswer) });
+					if (result != 0)
 						return false;
 				} //try
 				catch (Exception e1)
@@ -556,14 +556,14 @@ namespace TALNENOR.DOT.Security
 			if (u == null)
 			{
 				DateTime createDate = DateTime.Now;
-				int Count = 0;
+				int result = 0;
 
 				try
 				{
 					Database theDatabase = DatabaseFactory.CreateDatabase(_ConnectionStringName);
-					Count = (int)theDatabase.ExecuteScalar("UspMembership_AddUser", new object[] { username, EncodePassword(password), email, passwordQuestion, passwordAnswer == null ? null : EncodePassword(passwordAnswer), isApproved });
+					result = (int)theDatabase.ExecuteScalar("UspMembership_AddUser", new object[] { username, EncodePassword(password), email, passwordQuestion, passwordAnswer == null ? null : EncodePassword(passwordAnswer), isApproved });
 
-					if (Count == 0)
+					if (result == 0)
 					{
 						status = MembershipCreateStatus.Success;
 					} //if
@@ -1314,12 +1314,10 @@ namespace TALNENOR.DOT.Security
 			if (sqlDataReader.GetValue(11) != DBNull.Value)
 				lastLockedOutDate = sqlDataReader.GetDateTime(11);
 
-			MembershipUser u = new MembershipUser(Name,
+			return new MembershipUser(Name,
                 username, providerUserKey, email, passwordQuestion, comment, isApproved,
 				isLockedOut, creationDate, lastLoginDate, lastActivityDate,
 				lastPasswordChangedDate, lastLockedOutDate);
-
-			return u;
 		} //GetUserFromReader
 
         #endregion
