@@ -25,9 +25,9 @@ namespace TALNENOR.DOT.WRS.Model
         {
         }
 
-        public ReportOldCommon(string DBConnectionString) : base("ReportOldCommon", "1.0",
-                                                            "TALNENOR.DOT.WRS.Model.ReportOldCommon.Switch",
-                                                            DBConnectionString)
+        public ReportOldCommon(string pDefaultDBKey) : base("ReportOldCommon", "1.0",
+                                                       "TALNENOR.DOT.WRS.Model.ReportOldCommon.Switch",
+                                                       pDefaultDBKey)
         {
         }
 

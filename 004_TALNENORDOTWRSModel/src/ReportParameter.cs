@@ -28,11 +28,11 @@ namespace TALNENOR.DOT.WRS.Model
 		{
 		}
 
-		public ReportParameter(string DBConnectionString)
+		public ReportParameter(string pDefaultDBKey)
 			: base("ReportParameter", 
 			"1.0", 
 			"TALNENOR.DOT.WRS.Model.ReportParameter.Switch",
-			DBConnectionString)
+			pDefaultDBKey)
 		{
 		}
 
