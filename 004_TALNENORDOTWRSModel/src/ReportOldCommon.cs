@@ -153,12 +153,12 @@ namespace TALNENOR.DOT.WRS.Model
                 string changedBy = "";
                 DateTime createDate = DateTime.Now;
                 string createdBy = "";
-                DateTime displayDate = DateTime.Now;
-                string displayBy = "";
-                int displayFormat = 0;
-                bool displayAllDetail = true;
+                DateTime deletedDate = DateTime.Now;
+                string deletedBy = "";
+                int modToken = 0;
+                bool isDeletable = true;
 
-                // ChangedDate and ChangedBy fill the modified fields; the create and display fields
+                // ChangedDate and ChangedBy fill the modified fields; the create and delete fields
                 // keep their defaults of DateTime.Now and an empty string.
                 reportKey = Convert.ToInt32(reportDS.Tables[0].Rows[0]["Report_key"]);
                 if (!DatabaseUtils.IsNull(reportDS.Tables[0].Rows[0]["ChangedDate"]))
@@ -167,8 +167,8 @@ namespace TALNENOR.DOT.WRS.Model
                     changedBy = reportDS.Tables[0].Rows[0]["ChangedBy"].ToString();
 
                 ReportData _reportData = new ReportData(reportKey, createDate, createdBy, changedDate, changedBy,
-                                                        displayDate,
-                                                        displayBy, displayFormat, displayAllDetail);
+                                                        deletedDate,
+                                                        deletedBy, modToken, isDeletable);
 
                 DataRow dataRow = reportDS.Tables[0].Rows[0];
                 _reportData.Name = dataRow["Name"].ToString();

@@ -226,17 +226,17 @@ namespace TALNENOR.DOT.WRS.Model
                 if (ds.Tables[0].Rows.Count <= 0)
                     return null;
 
-                // Only the key and the changed fields are read from the row. Creation and archive
+                // Only the key and the changed fields are read from the row. Creation and delete
                 // dates default to the current time and their authors to "".
                 int intID = 0;
                 DateTime dtCreationDate = DateTime.Now;
                 string strCreatedBy = "";
                 DateTime dtChangedDate = DateTime.Now;
                 string strChangedBy = "";
-                DateTime dtArchiveDate = DateTime.Now;
-                string strArchiveBy = "";
-                int intdeleteFlag = 0;
-                bool hasdata = true;
+                DateTime dtDeletedDate = DateTime.Now;
+                string strDeletedBy = "";
+                int intModToken = 0;
+                bool bIsDeletable = true;
 
 
                 intID = Convert.ToInt32(ds.Tables[0].Rows[0]["ReportParams_key"]);
@@ -247,7 +247,7 @@ namespace TALNENOR.DOT.WRS.Model
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["ChangedBy"]))
                     strChangedBy = ds.Tables[0].Rows[0]["ChangedBy"].ToString();
 
-                rd = new ReportParameterData( intID, dtCreationDate, strCreatedBy, dtChangedDate, strChangedBy, dtArchiveDate, strArchiveBy, intdeleteFlag, hasdata);
+                rd = new ReportParameterData( intID, dtCreationDate, strCreatedBy, dtChangedDate, strChangedBy, dtDeletedDate, strDeletedBy, intModToken, bIsDeletable);
 
                 // Sum up the details
                 DataRow dr = ds.Tables[0].Rows[0];
