@@ -100,7 +100,7 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			// Stays null when the exception policy swallows a failure, so callers can receive null
 			// instead of a DataSet.
-			DataSet dsTeachers = null;
+			DataSet dsReportParams = null;
 			try
 			{
 				Database db = GetDatabase();
@@ -115,17 +115,17 @@ namespace TALNENOR.DOT.WRS.Model
 					dbCommand, "ShowAll", DbType.Boolean, pShowAll);
 
 				// Execute the stored procedure.
-				dsTeachers = db.ExecuteDataSet(dbCommand);
+				dsReportParams = db.ExecuteDataSet(dbCommand);
 
 				Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
-					"Table Count = " + dsTeachers.Tables.Count,
+					"Table Count = " + dsReportParams.Tables.Count,
 					strAlgorithm);
 				// This reads Tables[0] without checking the count, so a procedure that returns no
 				// result set throws here and goes through the exception policy.
 				Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
-					"Table[0] Row Count = " + dsTeachers.Tables[0].Rows.Count,
+					"Table[0] Row Count = " + dsReportParams.Tables[0].Rows.Count,
 					strAlgorithm);
 			}
 			catch (Exception e)
@@ -139,7 +139,7 @@ namespace TALNENOR.DOT.WRS.Model
 				}
 			}
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
-			return dsTeachers;
+			return dsReportParams;
 		}
 
 		public ReportParameterData GetReportParameter(Int32 pReportParamID)
@@ -155,8 +155,8 @@ namespace TALNENOR.DOT.WRS.Model
 		{
 			string strAlgorithm = ClassName + ":GetReportParameter()";
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
-			DataSet dsTeachers = null;
-			ReportParameterData teacher = null;
+			DataSet dsReportParams = null;
+			ReportParameterData reportParamData = null;
 			try
 			{
 				Database db = GetDatabase();
@@ -169,29 +169,29 @@ namespace TALNENOR.DOT.WRS.Model
 					dbCommand, "ByWhom", DbType.String, pByWhom);
 
 				// Execute the stored procedure.
-				dsTeachers = db.ExecuteDataSet(dbCommand);
+				dsReportParams = db.ExecuteDataSet(dbCommand);
 
 				Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
-					"Table Count = " + dsTeachers.Tables.Count,
+					"Table Count = " + dsReportParams.Tables.Count,
 					strAlgorithm);
 				// Tables[0] is read only when there is one, so an empty result set reaches the
 				// emptiness check below and returns null.
-				if (dsTeachers.Tables.Count > 0) Debug.WriteLineIf(
+				if (dsReportParams.Tables.Count > 0) Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
-					"Table[0] Row Count = " + dsTeachers.Tables[0].Rows.Count,
+					"Table[0] Row Count = " + dsReportParams.Tables[0].Rows.Count,
 					strAlgorithm);
-				if (dsTeachers.Tables.Count <= 0)
+				if (dsReportParams.Tables.Count <= 0)
 				{
 					return null;
 				}
-				if (dsTeachers.Tables[0].Rows.Count <= 0)
+				if (dsReportParams.Tables[0].Rows.Count <= 0)
 				{
 					return null;
 				}
 				// These defaults stand in for database NULLs; a NULL date becomes the current time
 				// rather than a sentinel value, so it cannot be told apart from a real timestamp.
-				Int32 reportID = 0;
+				Int32 reportParamID = 0;
 				DateTime addDt = DateTime.Now;
 				string addBy = "";
 				DateTime modDt = DateTime.Now;
@@ -201,44 +201,44 @@ namespace TALNENOR.DOT.WRS.Model
 				Int32 modToken = 0;
 				bool bIsDeletable = true;
 
-				reportID = Convert.ToInt32(dsTeachers.Tables[0].Rows[0]["ReportParameter_ID"]);
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["AddDt"]))
+				reportParamID = Convert.ToInt32(dsReportParams.Tables[0].Rows[0]["ReportParameter_ID"]);
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["AddDt"]))
 				{
-					addDt = Convert.ToDateTime(dsTeachers.Tables[0].Rows[0]["AddDt"]);
+					addDt = Convert.ToDateTime(dsReportParams.Tables[0].Rows[0]["AddDt"]);
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["AddByWhom"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["AddByWhom"]))
 				{
-					addBy = dsTeachers.Tables[0].Rows[0]["AddByWhom"].ToString();
+					addBy = dsReportParams.Tables[0].Rows[0]["AddByWhom"].ToString();
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["ModDt"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["ModDt"]))
 				{
-					modDt = Convert.ToDateTime(dsTeachers.Tables[0].Rows[0]["ModDt"]);
+					modDt = Convert.ToDateTime(dsReportParams.Tables[0].Rows[0]["ModDt"]);
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["ModByWhom"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["ModByWhom"]))
 				{
-					modBy = dsTeachers.Tables[0].Rows[0]["ModByWhom"].ToString();
+					modBy = dsReportParams.Tables[0].Rows[0]["ModByWhom"].ToString();
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["DelDt"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["DelDt"]))
 				{
-					delDt = Convert.ToDateTime(dsTeachers.Tables[0].Rows[0]["DelDt"]);
+					delDt = Convert.ToDateTime(dsReportParams.Tables[0].Rows[0]["DelDt"]);
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["DelByWhom"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["DelByWhom"]))
 				{
-					delBy = dsTeachers.Tables[0].Rows[0]["DelByWhom"].ToString();
+					delBy = dsReportParams.Tables[0].Rows[0]["DelByWhom"].ToString();
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["ModToken"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["ModToken"]))
 				{
-					modToken = Convert.ToInt32(dsTeachers.Tables[0].Rows[0]["ModToken"]);
+					modToken = Convert.ToInt32(dsReportParams.Tables[0].Rows[0]["ModToken"]);
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["IsDeletable"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["IsDeletable"]))
 				{
-					bIsDeletable = Convert.ToBoolean(dsTeachers.Tables[0].Rows[0]["IsDeletable"]);
+					bIsDeletable = Convert.ToBoolean(dsReportParams.Tables[0].Rows[0]["IsDeletable"]);
 				}
 				// Audit fields and ModToken are readonly on the data class, so they can only be
 				// set through this constructor.
-				ReportParameterData reportData = new ReportParameterData(reportID, addDt, addBy, modDt, modBy, delDt, delBy, modToken, bIsDeletable);
+				ReportParameterData reportData = new ReportParameterData(reportParamID, addDt, addBy, modDt, modBy, delDt, delBy, modToken, bIsDeletable);
 
-				DataRow row = dsTeachers.Tables[0].Rows[0];
+				DataRow row = dsReportParams.Tables[0].Rows[0];
 				reportData.ReportID = Convert.ToInt32(row["Report_ID"]);
 				// Unlike the audit columns, these columns have no null check; a NULL in an Int32
 				// column makes Convert throw, while a NULL string column becomes an empty string.
@@ -255,10 +255,10 @@ namespace TALNENOR.DOT.WRS.Model
 				reportData.DefaultValue = row["DefaultValue"].ToString();
 
 				reportData.RecordState =
-					Convert.ToInt32(dsTeachers.Tables[0].Rows[0]["RcdState"]);
+					Convert.ToInt32(dsReportParams.Tables[0].Rows[0]["RcdState"]);
 
 				// Return the data class.
-				teacher = reportData;
+				reportParamData = reportData;
 			}
 			catch (Exception e)
 			{
@@ -269,7 +269,7 @@ namespace TALNENOR.DOT.WRS.Model
 				}
 			}
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
-			return teacher;
+			return reportParamData;
 		}
 
 		/// <summary>
@@ -660,7 +660,7 @@ namespace TALNENOR.DOT.WRS.Model
 			string strAlgorithm = ClassName + ":DuplicateReport()";
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
 			FieldErrors.Clear();
-			Int32 cntNewProj = -1;
+			Int32 newReportParamID = -1;
 			try
 			{
 				// Create the database and stored procedure access objects.
@@ -706,8 +706,8 @@ namespace TALNENOR.DOT.WRS.Model
 
 				// Read before the row counts so the new ID is already set even if a later
 				// conversion fails.
-				cntNewProj = Convert.ToInt32(db.GetParameterValue(dbCommand, "InsertedReportID"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "NewReportID = " + cntNewProj, strAlgorithm);
+				newReportParamID = Convert.ToInt32(db.GetParameterValue(dbCommand, "InsertedReportID"));
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "NewReportID = " + newReportParamID, strAlgorithm);
 
 				// Get the number of rows added.
 				Int32 cntReportRowsUpdated = 0;
@@ -737,7 +737,7 @@ namespace TALNENOR.DOT.WRS.Model
 				{
 					// Custom DB Error.
 					FieldErrors.Set(sqlException.Number.ToString(CultureInfo.CurrentCulture), sqlException.Message);
-					return cntNewProj;
+					return newReportParamID;
 				}
 
 			}
@@ -750,7 +750,7 @@ namespace TALNENOR.DOT.WRS.Model
 				}
 			}
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
-			return cntNewProj;
+			return newReportParamID;
 		}
 		/// <summary>
 		/// ByWhom is the only input; the scope of what gets purged is decided entirely by the
