@@ -262,11 +262,9 @@ namespace TALNENOR.DOT.WRS.Model
 
                 Database db = new Microsoft.Practices.EnterpriseLibrary.Data.Sql.SqlDatabase(pConnectionString);
 
-                string sSQL = pStoredProcName;
-
-                DbCommand cmd = db.GetStoredProcCommand(sSQL);
+                DbCommand cmd = db.GetStoredProcCommand(pStoredProcName);
                 // 1500 seconds, which is 25 minutes, for long-running reports.
-                cmd.CommandTimeout = Convert.ToInt32(Convert.ToInt32(1500));
+                cmd.CommandTimeout = 1500;
 
                 // The return-value parameter is added before DiscoverParameters; returnParm is
                 // read after the call, so it must stay the same object as the one in the command.
@@ -425,7 +423,7 @@ namespace TALNENOR.DOT.WRS.Model
             // name (for example one with spaces) throws here, after the report has already run.
             var paramListXml = new XElement("ParamList",
                                             from keyValue in pParamColl
-                                            select new XElement((XName)keyValue.Key,
+                                            select new XElement(keyValue.Key,
                                                                 new XElement("ParamName", keyValue.Value.ParamName),
                                                                 new XElement("ParamValue", keyValue.Value.ParamValue),
                                                                 new XElement("ParamDispValue",

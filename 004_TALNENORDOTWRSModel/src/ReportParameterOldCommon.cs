@@ -307,10 +307,7 @@ namespace TALNENOR.DOT.WRS.Model
 
         public int DuplicateReport(ReportParameterData pReportData, string ByWhom)
         {
-            // Variables
-            int id = 0;
-
-            return id;
+            return 0;
         }
 
         public void PurgeReports(string ByWhom)
