@@ -83,8 +83,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public DataSet GetAllReportParametersByReportID(string pView, int pReportID, string pSearchFor, bool pShowAll, string pByWhom)
 		{
-			string strAlgorithm = ClassName + ":GetAllReportParameters()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":GetAllReportParameters()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 
 			// Validation.
 			ValidationUtils.ArgumentConditionTrue(
@@ -120,17 +120,17 @@ namespace TALNENOR.DOT.WRS.Model
 				Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
 					"Table Count = " + dsReportParams.Tables.Count,
-					strAlgorithm);
+					strMethodName);
 				// This reads Tables[0] without checking the count, so a procedure that returns no
 				// result set throws here and goes through the exception policy.
 				Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
 					"Table[0] Row Count = " + dsReportParams.Tables[0].Rows.Count,
-					strAlgorithm);
+					strMethodName);
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				// The exception is rethrown only when the configured policy asks for it; otherwise
 				// execution falls through and returns whatever was assigned, possibly null.
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
@@ -138,7 +138,7 @@ namespace TALNENOR.DOT.WRS.Model
 					throw;
 				}
 			}
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 			return dsReportParams;
 		}
 
@@ -153,8 +153,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public ReportParameterData GetReportParameter(Int32 pReportParamID, string pByWhom)
 		{
-			string strAlgorithm = ClassName + ":GetReportParameter()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":GetReportParameter()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			DataSet dsReportParams = null;
 			ReportParameterData reportParamData = null;
 			try
@@ -174,13 +174,13 @@ namespace TALNENOR.DOT.WRS.Model
 				Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
 					"Table Count = " + dsReportParams.Tables.Count,
-					strAlgorithm);
+					strMethodName);
 				// Tables[0] is read only when there is one, so an empty result set reaches the
 				// emptiness check below and returns null.
 				if (dsReportParams.Tables.Count > 0) Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
 					"Table[0] Row Count = " + dsReportParams.Tables[0].Rows.Count,
-					strAlgorithm);
+					strMethodName);
 				if (dsReportParams.Tables.Count <= 0)
 				{
 					return null;
@@ -262,13 +262,13 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 				{
 					throw;
 				}
 			}
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 			return reportParamData;
 		}
 
@@ -278,8 +278,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public void AddReport(ReportParameterData pReportData, string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":AddReport()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":AddReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			// Call the field validation method on the business data object.
 			pReportData.ValidateAllFields();
 
@@ -339,7 +339,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo,
 						"ReturnCode = " + retVal,
-						strAlgorithm);
+						strMethodName);
 
 					// Get the number of rows updated.
 					Int32 cntRowsUpdated = 0;
@@ -347,7 +347,7 @@ namespace TALNENOR.DOT.WRS.Model
 						Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
-						cntRowsUpdated, strAlgorithm);
+						cntRowsUpdated, strMethodName);
 
 					// Assign the inserted ID to the pass in data object.
 					pReportData.ID =
@@ -357,7 +357,7 @@ namespace TALNENOR.DOT.WRS.Model
 					// This is an exception that the stored procedure raised in the database.
 				catch (SqlException sqlException)
 				{
-					Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+					Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 					// SQL Server reserves error numbers from 50000 upward for user-defined
 					// RAISERROR messages. Those are treated as business errors stored in
 					// FieldErrors under the number; lower numbers are system errors sent to the
@@ -381,13 +381,13 @@ namespace TALNENOR.DOT.WRS.Model
 				}
 				catch (Exception e)
 				{
-					Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+					Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 					if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 					{
 						throw;
 					}
 				}
-				Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 			}
 		}
 		/// <summary>
@@ -396,8 +396,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public void UpdateReport(ReportParameterData pReportData, string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":UpdateReport()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":UpdateReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			// Call the field validation method on the business data object.
 			pReportData.ValidateAllFields();
 
@@ -451,7 +451,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo,
 						"ReturnCode = " + retVal,
-						strAlgorithm);
+						strMethodName);
 
 					// Get the number of rows updated.
 					Int32 cntRowsUpdated = 0;
@@ -459,12 +459,12 @@ namespace TALNENOR.DOT.WRS.Model
 						Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
-						cntRowsUpdated, strAlgorithm);
+						cntRowsUpdated, strMethodName);
 				}
 					// This is an exception that the stored procedure raised in the database.
 				catch (SqlException sqlException)
 				{
-					Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+					Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 					if (sqlException.Number < 50000)
 					{
 						if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
@@ -482,13 +482,13 @@ namespace TALNENOR.DOT.WRS.Model
 				}
 				catch (Exception e)
 				{
-					Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+					Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 					if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 					{
 						throw;
 					}
 				}
-				Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 			}
 		}
 		/// <summary>
@@ -497,8 +497,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public void DeleteReport(ReportParameterData pReportData, string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":DeleteReport()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":DeleteReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			FieldErrors.Clear();
 			try
 			{
@@ -533,7 +533,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
-					strAlgorithm);
+					strMethodName);
 
 				// Get the number of rows updated.
 				Int32 cntRowsUpdated = 0;
@@ -541,12 +541,12 @@ namespace TALNENOR.DOT.WRS.Model
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
-					cntRowsUpdated, strAlgorithm);
+					cntRowsUpdated, strMethodName);
 			}
 				// This is an exception that the stored procedure raised in the database.
 			catch (SqlException sqlException)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 				if (sqlException.Number < 50000)
 				{
 					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
@@ -564,21 +564,21 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 				{
 					throw;
 				}
 			}
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 		}
 		/// <summary>
 		/// Only the ID and caller are sent; unlike DeleteReport, no ModToken is passed.
 		/// </summary>
 		public void UnDeleteReport(Int32 pReportID, string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":UnDeleteReport()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":UnDeleteReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			FieldErrors.Clear();
 			try
 			{
@@ -612,7 +612,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
-					strAlgorithm);
+					strMethodName);
 
 				// Get the number of rows updated.
 				Int32 cntRowsUpdated = 0;
@@ -620,12 +620,12 @@ namespace TALNENOR.DOT.WRS.Model
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
-					cntRowsUpdated, strAlgorithm);
+					cntRowsUpdated, strMethodName);
 			}
 				// This is an exception that the stored procedure raised in the database.
 			catch (SqlException sqlException)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 				if (sqlException.Number < 50000)
 				{
 					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
@@ -643,13 +643,13 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 				{
 					throw;
 				}
 			}
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 		}
 		/// <summary>
 		/// Returns the new parameter's ID, or -1 when the procedure raised a custom error or the policy
@@ -657,8 +657,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public Int32 DuplicateReport(ReportParameterData pReportData, string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":DuplicateReport()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":DuplicateReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			FieldErrors.Clear();
 			Int32 newReportParamID = -1;
 			try
@@ -702,30 +702,30 @@ namespace TALNENOR.DOT.WRS.Model
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
-					strAlgorithm);
+					strMethodName);
 
 				// Read before the row counts so the new ID is already set even if a later
 				// conversion fails.
 				newReportParamID = Convert.ToInt32(db.GetParameterValue(dbCommand, "InsertedReportID"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "NewReportID = " + newReportParamID, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "NewReportID = " + newReportParamID, strMethodName);
 
 				// Get the number of rows added.
 				Int32 cntReportRowsUpdated = 0;
 				cntReportRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "ReportRowsAdded"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "Report Rows Added = " + cntReportRowsUpdated, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Report Rows Added = " + cntReportRowsUpdated, strMethodName);
 
 				Int32 cntRoomRowsUpdated = 0;
 				cntRoomRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RoomRowsAdded"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "Room Rows Added = " + cntRoomRowsUpdated, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Room Rows Added = " + cntRoomRowsUpdated, strMethodName);
 
 				Int32 cntEquipmentRowsUpdated = 0;
 				cntEquipmentRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "EquipmentRowsAdded"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "Equipment Rows Added = " + cntEquipmentRowsUpdated, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Equipment Rows Added = " + cntEquipmentRowsUpdated, strMethodName);
 			}
 				// This is an exception that the stored procedure raised in the database.
 			catch (SqlException sqlException)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 				if (sqlException.Number < 50000)
 				{
 					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
@@ -743,13 +743,13 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 				{
 					throw;
 				}
 			}
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 			return newReportParamID;
 		}
 		/// <summary>
@@ -758,8 +758,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public void PurgeReports(string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":PurgeReports()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":PurgeReports()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			FieldErrors.Clear();
 			try
 			{
@@ -790,7 +790,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
-					strAlgorithm);
+					strMethodName);
 
 				// Get the number of rows updated.
 				Int32 cntRowsUpdated = 0;
@@ -798,12 +798,12 @@ namespace TALNENOR.DOT.WRS.Model
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
-					cntRowsUpdated, strAlgorithm);
+					cntRowsUpdated, strMethodName);
 			}
 				// This is an exception that the stored procedure raised in the database.
 			catch (SqlException sqlException)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 				if (sqlException.Number < 50000)
 				{
 					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
@@ -821,13 +821,13 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 				{
 					throw;
 				}
 			}
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 		}
 		public void HideReport(Int32 pReportID, string ByWhom)
 		{
@@ -844,8 +844,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public void HideShowReport(Int32 pReportID, bool pShow, string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":HideShowReport()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":HideShowReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			FieldErrors.Clear();
 			try
 			{
@@ -880,7 +880,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
-					strAlgorithm);
+					strMethodName);
 
 				// Get the number of rows updated.
 				Int32 cntRowsUpdated = 0;
@@ -888,12 +888,12 @@ namespace TALNENOR.DOT.WRS.Model
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
-					cntRowsUpdated, strAlgorithm);
+					cntRowsUpdated, strMethodName);
 			}
 				// This is an exception that the stored procedure raised in the database.
 			catch (SqlException sqlException)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 				if (sqlException.Number < 50000)
 				{
 					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
@@ -910,7 +910,7 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 				{
 					throw;

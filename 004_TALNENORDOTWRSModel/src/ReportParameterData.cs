@@ -83,8 +83,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public override void ValidateAllFields()
 		{
-			string strAlgorithm = ClassName + ":ValidateAllFields()";
-			System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":ValidateAllFields()";
+			System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 
 			FieldErrors.Clear();
 			ValidateParameterName();
