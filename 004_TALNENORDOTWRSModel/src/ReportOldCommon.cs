@@ -61,9 +61,9 @@ namespace TALNENOR.DOT.WRS.Model
         /// </summary>
         public DataSet GetAllReports(string pView, string pSearchFor, bool pShowAll, string pUserID)
         {
-            string guiAction = ClassName + ":GetAllReports()";
+            string strMethodName = ClassName + ":GetAllReports()";
 
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", guiAction);
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 
             ValidationUtils.ArgumentConditionTrue((pSearchFor.Length <= 100), "SearchFor",
                                                   "SearchFor string max length is 100!");
@@ -82,13 +82,13 @@ namespace TALNENOR.DOT.WRS.Model
 
                 reportData = db.ExecuteDataSet(dbCommand);
 
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + reportData.Tables.Count.ToString(), guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + reportData.Tables.Count.ToString(), strMethodName);
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + reportData.Tables[0].Rows.Count.ToString(),
-                                  guiAction);
+                                  strMethodName);
             }
             catch (Exception ex)
             {
-                Debug.WriteLineIf(TheSwitch.TraceError, ex.Message, guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceError, ex.Message, strMethodName);
 
                 // When the exception policy does not rethrow, the method returns null, so callers
                 // must check for null.
@@ -98,7 +98,7 @@ namespace TALNENOR.DOT.WRS.Model
                     throw;
             }
 
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", guiAction);
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 
             return reportData;
         }
@@ -123,9 +123,9 @@ namespace TALNENOR.DOT.WRS.Model
         /// <returns>ReportData</returns>
         public ReportData GetReport(int pReportID, string pByWhom)
         {
-            String guiAction = ClassName + ":GetReport()";
+            String strMethodName = ClassName + ":GetReport()";
 
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", guiAction);
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 
             DataSet reportDS = null;
             ReportData reportData = null;
@@ -141,9 +141,9 @@ namespace TALNENOR.DOT.WRS.Model
 
                 reportDS = db.ExecuteDataSet(dbCommand);
 
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + reportDS.Tables.Count.ToString(), guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + reportDS.Tables.Count.ToString(), strMethodName);
                 if (reportDS.Tables.Count > 0) Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + reportDS.Tables[0].Rows.Count.ToString(),
-                                  guiAction);
+                                  strMethodName);
                 // An empty DataSet or an empty table returns null.
                 if (reportDS.Tables.Count <= 0) return null;
                 if (reportDS.Tables[0].Rows.Count <= 0) return null;
@@ -187,13 +187,13 @@ namespace TALNENOR.DOT.WRS.Model
             }
             catch (Exception ex)
             {
-                Debug.WriteLineIf(TheSwitch.TraceError, ex.Message, guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceError, ex.Message, strMethodName);
                 bool rethrow = ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
                 if (rethrow)
                     throw;
             }
 
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", guiAction);
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 
             return reportData;
         }
@@ -241,9 +241,9 @@ namespace TALNENOR.DOT.WRS.Model
                                  Dictionary<string, ReportParam> pParamColl, string ByWhom)
         {
             DataSet outputDataSet = null;
-            string guiAction = ClassName + ":RunReport()";
+            string strMethodName = ClassName + ":RunReport()";
 
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", guiAction);
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
             try
             {
                 ValidationUtils.ArgumentNotNullOrEmpty(pStoredProcName, "pStoredProcName");
@@ -258,7 +258,7 @@ namespace TALNENOR.DOT.WRS.Model
                 string removeString2 = "PROVIDER=SQLOLEDB.1;";
                 pConnectionString = StringUtils.ReplaceString(pConnectionString, removeString2, "", true);
 
-                Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->pConnectionString", guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->pConnectionString", strMethodName);
 
                 Database db = new Microsoft.Practices.EnterpriseLibrary.Data.Sql.SqlDatabase(pConnectionString);
 
@@ -332,7 +332,7 @@ namespace TALNENOR.DOT.WRS.Model
                 // been read.
                 returnCode = Convert.ToInt32(returnParm.Value);
 
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode.ToString(), guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode.ToString(), strMethodName);
 
                 // The run is logged only after a successful execution, so failed runs are not
                 // recorded.
@@ -340,7 +340,7 @@ namespace TALNENOR.DOT.WRS.Model
             }
             catch (System.Data.SqlClient.SqlException sqlException)
             {
-                Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 
                 // Numbers from 50000 up are user-defined RAISERROR messages, and 201 means a
                 // required procedure parameter was not supplied; both are shown to the user as
@@ -363,7 +363,7 @@ namespace TALNENOR.DOT.WRS.Model
             }
             catch (ArgumentException argException)
             {
-                Debug.WriteLineIf(TheSwitch.TraceError, argException.Message, guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceError, argException.Message, strMethodName);
 
                 AddExceptionData(argException.Data, pStoredProcName, pConnectionString, pParamColl, ByWhom);
 
@@ -373,7 +373,7 @@ namespace TALNENOR.DOT.WRS.Model
             }
             catch (Exception ex)
             {
-                Debug.WriteLineIf(TheSwitch.TraceError, ex.Message, guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceError, ex.Message, strMethodName);
 
                 AddExceptionData(ex.Data, pStoredProcName, pConnectionString, pParamColl, ByWhom);
 
