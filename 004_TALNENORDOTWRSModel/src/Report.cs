@@ -263,9 +263,9 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int pSqlCode = 0;
-                pSqlCode = Convert.ToInt32(paramSqlCode.Value);
-                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + pSqlCode, mMethodName);
+                int returnCode = 0;
+                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
                 int rowsUpdated = 0;
                 rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
@@ -350,9 +350,9 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int pSqlCode = 0;
-                pSqlCode = Convert.ToInt32(paramSqlCode.Value);
-                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + pSqlCode, mMethodName);
+                int returnCode = 0;
+                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
                 int rowsUpdated = 0;
                 rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
@@ -417,9 +417,9 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int pSqlCode = 0;
-                pSqlCode = Convert.ToInt32(paramSqlCode.Value);
-                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + pSqlCode, mMethodName);
+                int returnCode = 0;
+                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
                 int rowsUpdated = 0;
                 rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
@@ -479,9 +479,9 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int pSqlCode = 0;
-                pSqlCode = Convert.ToInt32(paramSqlCode.Value);
-                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + pSqlCode, mMethodName);
+                int returnCode = 0;
+                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
                 int rowsUpdated = 0;
                 rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
@@ -551,9 +551,9 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int pSqlCode = 0;
-                pSqlCode = Convert.ToInt32(paramSqlCode.Value);
-                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + pSqlCode, mMethodName);
+                int returnCode = 0;
+                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
                 // InsertedReportID is read before the row counts, so a failure while reading those
                 // counts still leaves the new ID in returnReportID.
@@ -626,9 +626,9 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int pSqlCode = 0;
-                pSqlCode = Convert.ToInt32(paramSqlCode.Value);
-                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + pSqlCode, mMethodName);
+                int returnCode = 0;
+                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
                 int rowsUpdated = 0;
                 rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
@@ -701,9 +701,9 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int pSqlCode = 0;
-                pSqlCode = Convert.ToInt32(paramSqlCode.Value);
-                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + pSqlCode, mMethodName);
+                int returnCode = 0;
+                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
                 int rowsUpdated = 0;
                 rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
