@@ -81,11 +81,11 @@ namespace TALNENOR.DOT.WRS.Model
 
                 // The settings sheet is optional; without "Sheet2" the parameters are not written
                 // and the author is not set.
-                Worksheet worksheet1 = GetWorksheet(spreadSheet, "Sheet2");
-                if (worksheet1 != null)
+                Worksheet settingsWorksheet = GetWorksheet(spreadSheet, "Sheet2");
+                if (settingsWorksheet != null)
                 {
                     SetSheetName("Report Settings", "Sheet2", spreadSheet);
-                    SheetData sheet1 = worksheet1.GetFirstChild<SheetData>();
+                    SheetData settingsSheet = settingsWorksheet.GetFirstChild<SheetData>();
 
 
                     Row excelRow2 = new Row();
@@ -107,7 +107,7 @@ namespace TALNENOR.DOT.WRS.Model
                     excelRow2.AppendChild(cell2);
 
 
-                    sheet1.AppendChild(excelRow2);
+                    settingsSheet.AppendChild(excelRow2);
 
                     // Parameters are sorted by key, so the settings sheet has a stable order
                     // whatever the dictionary order is.
@@ -125,7 +125,7 @@ namespace TALNENOR.DOT.WRS.Model
                             spreadSheet.PackageProperties.Creator = reportParam.ParamValue.ToString();
                         }
                         //row 1 is the header row so start at row 2
-                        sheet1.AppendChild(createContentRow(reportParam, row));
+                        settingsSheet.AppendChild(createContentRow(reportParam, row));
                         row++;
                     }
                 }
