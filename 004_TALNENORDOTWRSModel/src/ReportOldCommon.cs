@@ -25,9 +25,9 @@ namespace TALNENOR.DOT.WRS.Model
         {
         }
 
-        public ReportOldCommon(string DBConnectionString) : base("ReportOldCommon", "1.0",
-                                                            "TALNENOR.DOT.WRS.Model.ReportOldCommon.Switch",
-                                                            DBConnectionString)
+        public ReportOldCommon(string pDefaultDBKey) : base("ReportOldCommon", "1.0",
+                                                       "TALNENOR.DOT.WRS.Model.ReportOldCommon.Switch",
+                                                       pDefaultDBKey)
         {
         }
 
@@ -61,9 +61,9 @@ namespace TALNENOR.DOT.WRS.Model
         /// </summary>
         public DataSet GetAllReports(string pView, string pSearchFor, bool pShowAll, string pUserID)
         {
-            string guiAction = ClassName + ":GetAllReports()";
+            string strMethodName = ClassName + ":GetAllReports()";
 
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", guiAction);
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 
             ValidationUtils.ArgumentConditionTrue((pSearchFor.Length <= 100), "SearchFor",
                                                   "SearchFor string max length is 100!");
@@ -82,13 +82,13 @@ namespace TALNENOR.DOT.WRS.Model
 
                 reportData = db.ExecuteDataSet(dbCommand);
 
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + reportData.Tables.Count.ToString(), guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + reportData.Tables.Count.ToString(), strMethodName);
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + reportData.Tables[0].Rows.Count.ToString(),
-                                  guiAction);
+                                  strMethodName);
             }
             catch (Exception ex)
             {
-                Debug.WriteLineIf(TheSwitch.TraceError, ex.Message, guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceError, ex.Message, strMethodName);
 
                 // When the exception policy does not rethrow, the method returns null, so callers
                 // must check for null.
@@ -98,7 +98,7 @@ namespace TALNENOR.DOT.WRS.Model
                     throw;
             }
 
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", guiAction);
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 
             return reportData;
         }
@@ -123,9 +123,9 @@ namespace TALNENOR.DOT.WRS.Model
         /// <returns>ReportData</returns>
         public ReportData GetReport(int pReportID, string pByWhom)
         {
-            String guiAction = ClassName + ":GetReport()";
+            String strMethodName = ClassName + ":GetReport()";
 
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", guiAction);
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 
             DataSet reportDS = null;
             ReportData reportData = null;
@@ -141,9 +141,9 @@ namespace TALNENOR.DOT.WRS.Model
 
                 reportDS = db.ExecuteDataSet(dbCommand);
 
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + reportDS.Tables.Count.ToString(), guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + reportDS.Tables.Count.ToString(), strMethodName);
                 if (reportDS.Tables.Count > 0) Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + reportDS.Tables[0].Rows.Count.ToString(),
-                                  guiAction);
+                                  strMethodName);
                 // An empty DataSet or an empty table returns null.
                 if (reportDS.Tables.Count <= 0) return null;
                 if (reportDS.Tables[0].Rows.Count <= 0) return null;
@@ -153,12 +153,12 @@ namespace TALNENOR.DOT.WRS.Model
                 string changedBy = "";
                 DateTime createDate = DateTime.Now;
                 string createdBy = "";
-                DateTime displayDate = DateTime.Now;
-                string displayBy = "";
-                int displayFormat = 0;
-                bool displayAllDetail = true;
+                DateTime deletedDate = DateTime.Now;
+                string deletedBy = "";
+                int modToken = 0;
+                bool isDeletable = true;
 
-                // ChangedDate and ChangedBy fill the modified fields; the create and display fields
+                // ChangedDate and ChangedBy fill the modified fields; the create and delete fields
                 // keep their defaults of DateTime.Now and an empty string.
                 reportKey = Convert.ToInt32(reportDS.Tables[0].Rows[0]["Report_key"]);
                 if (!DatabaseUtils.IsNull(reportDS.Tables[0].Rows[0]["ChangedDate"]))
@@ -167,8 +167,8 @@ namespace TALNENOR.DOT.WRS.Model
                     changedBy = reportDS.Tables[0].Rows[0]["ChangedBy"].ToString();
 
                 ReportData _reportData = new ReportData(reportKey, createDate, createdBy, changedDate, changedBy,
-                                                        displayDate,
-                                                        displayBy, displayFormat, displayAllDetail);
+                                                        deletedDate,
+                                                        deletedBy, modToken, isDeletable);
 
                 DataRow dataRow = reportDS.Tables[0].Rows[0];
                 _reportData.Name = dataRow["Name"].ToString();
@@ -187,13 +187,13 @@ namespace TALNENOR.DOT.WRS.Model
             }
             catch (Exception ex)
             {
-                Debug.WriteLineIf(TheSwitch.TraceError, ex.Message, guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceError, ex.Message, strMethodName);
                 bool rethrow = ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
                 if (rethrow)
                     throw;
             }
 
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", guiAction);
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 
             return reportData;
         }
@@ -241,9 +241,9 @@ namespace TALNENOR.DOT.WRS.Model
                                  Dictionary<string, ReportParam> pParamColl, string ByWhom)
         {
             DataSet outputDataSet = null;
-            string guiAction = ClassName + ":RunReport()";
+            string strMethodName = ClassName + ":RunReport()";
 
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", guiAction);
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
             try
             {
                 ValidationUtils.ArgumentNotNullOrEmpty(pStoredProcName, "pStoredProcName");
@@ -258,15 +258,13 @@ namespace TALNENOR.DOT.WRS.Model
                 string removeString2 = "PROVIDER=SQLOLEDB.1;";
                 pConnectionString = StringUtils.ReplaceString(pConnectionString, removeString2, "", true);
 
-                Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->pConnectionString", guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->pConnectionString", strMethodName);
 
                 Database db = new Microsoft.Practices.EnterpriseLibrary.Data.Sql.SqlDatabase(pConnectionString);
 
-                string sSQL = pStoredProcName;
-
-                DbCommand cmd = db.GetStoredProcCommand(sSQL);
+                DbCommand cmd = db.GetStoredProcCommand(pStoredProcName);
                 // 1500 seconds, which is 25 minutes, for long-running reports.
-                cmd.CommandTimeout = Convert.ToInt32(Convert.ToInt32(1500));
+                cmd.CommandTimeout = 1500;
 
                 // The return-value parameter is added before DiscoverParameters; returnParm is
                 // read after the call, so it must stay the same object as the one in the command.
@@ -334,7 +332,7 @@ namespace TALNENOR.DOT.WRS.Model
                 // been read.
                 returnCode = Convert.ToInt32(returnParm.Value);
 
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode.ToString(), guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode.ToString(), strMethodName);
 
                 // The run is logged only after a successful execution, so failed runs are not
                 // recorded.
@@ -342,7 +340,7 @@ namespace TALNENOR.DOT.WRS.Model
             }
             catch (System.Data.SqlClient.SqlException sqlException)
             {
-                Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 
                 // Numbers from 50000 up are user-defined RAISERROR messages, and 201 means a
                 // required procedure parameter was not supplied; both are shown to the user as
@@ -365,7 +363,7 @@ namespace TALNENOR.DOT.WRS.Model
             }
             catch (ArgumentException argException)
             {
-                Debug.WriteLineIf(TheSwitch.TraceError, argException.Message, guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceError, argException.Message, strMethodName);
 
                 AddExceptionData(argException.Data, pStoredProcName, pConnectionString, pParamColl, ByWhom);
 
@@ -375,7 +373,7 @@ namespace TALNENOR.DOT.WRS.Model
             }
             catch (Exception ex)
             {
-                Debug.WriteLineIf(TheSwitch.TraceError, ex.Message, guiAction);
+                Debug.WriteLineIf(TheSwitch.TraceError, ex.Message, strMethodName);
 
                 AddExceptionData(ex.Data, pStoredProcName, pConnectionString, pParamColl, ByWhom);
 
@@ -425,7 +423,7 @@ namespace TALNENOR.DOT.WRS.Model
             // name (for example one with spaces) throws here, after the report has already run.
             var paramListXml = new XElement("ParamList",
                                             from keyValue in pParamColl
-                                            select new XElement((XName)keyValue.Key,
+                                            select new XElement(keyValue.Key,
                                                                 new XElement("ParamName", keyValue.Value.ParamName),
                                                                 new XElement("ParamValue", keyValue.Value.ParamValue),
                                                                 new XElement("ParamDispValue",

@@ -28,11 +28,11 @@ namespace TALNENOR.DOT.WRS.Model
 		{
 		}
 
-		public ReportParameter(string DBConnectionString)
+		public ReportParameter(string pDefaultDBKey)
 			: base("ReportParameter", 
 			"1.0", 
 			"TALNENOR.DOT.WRS.Model.ReportParameter.Switch",
-			DBConnectionString)
+			pDefaultDBKey)
 		{
 		}
 
@@ -83,8 +83,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public DataSet GetAllReportParametersByReportID(string pView, int pReportID, string pSearchFor, bool pShowAll, string pByWhom)
 		{
-			string strAlgorithm = ClassName + ":GetAllReportParameters()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":GetAllReportParameters()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 
 			// Validation.
 			ValidationUtils.ArgumentConditionTrue(
@@ -100,7 +100,7 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			// Stays null when the exception policy swallows a failure, so callers can receive null
 			// instead of a DataSet.
-			DataSet dsTeachers = null;
+			DataSet dsReportParams = null;
 			try
 			{
 				Database db = GetDatabase();
@@ -115,22 +115,22 @@ namespace TALNENOR.DOT.WRS.Model
 					dbCommand, "ShowAll", DbType.Boolean, pShowAll);
 
 				// Execute the stored procedure.
-				dsTeachers = db.ExecuteDataSet(dbCommand);
+				dsReportParams = db.ExecuteDataSet(dbCommand);
 
 				Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
-					"Table Count = " + dsTeachers.Tables.Count,
-					strAlgorithm);
+					"Table Count = " + dsReportParams.Tables.Count,
+					strMethodName);
 				// This reads Tables[0] without checking the count, so a procedure that returns no
 				// result set throws here and goes through the exception policy.
 				Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
-					"Table[0] Row Count = " + dsTeachers.Tables[0].Rows.Count,
-					strAlgorithm);
+					"Table[0] Row Count = " + dsReportParams.Tables[0].Rows.Count,
+					strMethodName);
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				// The exception is rethrown only when the configured policy asks for it; otherwise
 				// execution falls through and returns whatever was assigned, possibly null.
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
@@ -138,8 +138,8 @@ namespace TALNENOR.DOT.WRS.Model
 					throw;
 				}
 			}
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
-			return dsTeachers;
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
+			return dsReportParams;
 		}
 
 		public ReportParameterData GetReportParameter(Int32 pReportParamID)
@@ -153,10 +153,10 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public ReportParameterData GetReportParameter(Int32 pReportParamID, string pByWhom)
 		{
-			string strAlgorithm = ClassName + ":GetReportParameter()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
-			DataSet dsTeachers = null;
-			ReportParameterData teacher = null;
+			string strMethodName = ClassName + ":GetReportParameter()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
+			DataSet dsReportParams = null;
+			ReportParameterData reportParamData = null;
 			try
 			{
 				Database db = GetDatabase();
@@ -169,29 +169,29 @@ namespace TALNENOR.DOT.WRS.Model
 					dbCommand, "ByWhom", DbType.String, pByWhom);
 
 				// Execute the stored procedure.
-				dsTeachers = db.ExecuteDataSet(dbCommand);
+				dsReportParams = db.ExecuteDataSet(dbCommand);
 
 				Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
-					"Table Count = " + dsTeachers.Tables.Count,
-					strAlgorithm);
+					"Table Count = " + dsReportParams.Tables.Count,
+					strMethodName);
 				// Tables[0] is read only when there is one, so an empty result set reaches the
 				// emptiness check below and returns null.
-				if (dsTeachers.Tables.Count > 0) Debug.WriteLineIf(
+				if (dsReportParams.Tables.Count > 0) Debug.WriteLineIf(
 					TheSwitch.TraceInfo,
-					"Table[0] Row Count = " + dsTeachers.Tables[0].Rows.Count,
-					strAlgorithm);
-				if (dsTeachers.Tables.Count <= 0)
+					"Table[0] Row Count = " + dsReportParams.Tables[0].Rows.Count,
+					strMethodName);
+				if (dsReportParams.Tables.Count <= 0)
 				{
 					return null;
 				}
-				if (dsTeachers.Tables[0].Rows.Count <= 0)
+				if (dsReportParams.Tables[0].Rows.Count <= 0)
 				{
 					return null;
 				}
 				// These defaults stand in for database NULLs; a NULL date becomes the current time
 				// rather than a sentinel value, so it cannot be told apart from a real timestamp.
-				Int32 reportID = 0;
+				Int32 reportParamID = 0;
 				DateTime addDt = DateTime.Now;
 				string addBy = "";
 				DateTime modDt = DateTime.Now;
@@ -201,44 +201,44 @@ namespace TALNENOR.DOT.WRS.Model
 				Int32 modToken = 0;
 				bool bIsDeletable = true;
 
-				reportID = Convert.ToInt32(dsTeachers.Tables[0].Rows[0]["ReportParameter_ID"]);
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["AddDt"]))
+				reportParamID = Convert.ToInt32(dsReportParams.Tables[0].Rows[0]["ReportParameter_ID"]);
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["AddDt"]))
 				{
-					addDt = Convert.ToDateTime(dsTeachers.Tables[0].Rows[0]["AddDt"]);
+					addDt = Convert.ToDateTime(dsReportParams.Tables[0].Rows[0]["AddDt"]);
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["AddByWhom"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["AddByWhom"]))
 				{
-					addBy = dsTeachers.Tables[0].Rows[0]["AddByWhom"].ToString();
+					addBy = dsReportParams.Tables[0].Rows[0]["AddByWhom"].ToString();
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["ModDt"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["ModDt"]))
 				{
-					modDt = Convert.ToDateTime(dsTeachers.Tables[0].Rows[0]["ModDt"]);
+					modDt = Convert.ToDateTime(dsReportParams.Tables[0].Rows[0]["ModDt"]);
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["ModByWhom"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["ModByWhom"]))
 				{
-					modBy = dsTeachers.Tables[0].Rows[0]["ModByWhom"].ToString();
+					modBy = dsReportParams.Tables[0].Rows[0]["ModByWhom"].ToString();
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["DelDt"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["DelDt"]))
 				{
-					delDt = Convert.ToDateTime(dsTeachers.Tables[0].Rows[0]["DelDt"]);
+					delDt = Convert.ToDateTime(dsReportParams.Tables[0].Rows[0]["DelDt"]);
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["DelByWhom"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["DelByWhom"]))
 				{
-					delBy = dsTeachers.Tables[0].Rows[0]["DelByWhom"].ToString();
+					delBy = dsReportParams.Tables[0].Rows[0]["DelByWhom"].ToString();
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["ModToken"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["ModToken"]))
 				{
-					modToken = Convert.ToInt32(dsTeachers.Tables[0].Rows[0]["ModToken"]);
+					modToken = Convert.ToInt32(dsReportParams.Tables[0].Rows[0]["ModToken"]);
 				}
-				if (!DatabaseUtils.IsNull(dsTeachers.Tables[0].Rows[0]["IsDeletable"]))
+				if (!DatabaseUtils.IsNull(dsReportParams.Tables[0].Rows[0]["IsDeletable"]))
 				{
-					bIsDeletable = Convert.ToBoolean(dsTeachers.Tables[0].Rows[0]["IsDeletable"]);
+					bIsDeletable = Convert.ToBoolean(dsReportParams.Tables[0].Rows[0]["IsDeletable"]);
 				}
 				// Audit fields and ModToken are readonly on the data class, so they can only be
 				// set through this constructor.
-				ReportParameterData reportData = new ReportParameterData(reportID, addDt, addBy, modDt, modBy, delDt, delBy, modToken, bIsDeletable);
+				ReportParameterData reportData = new ReportParameterData(reportParamID, addDt, addBy, modDt, modBy, delDt, delBy, modToken, bIsDeletable);
 
-				DataRow row = dsTeachers.Tables[0].Rows[0];
+				DataRow row = dsReportParams.Tables[0].Rows[0];
 				reportData.ReportID = Convert.ToInt32(row["Report_ID"]);
 				// Unlike the audit columns, these columns have no null check; a NULL in an Int32
 				// column makes Convert throw, while a NULL string column becomes an empty string.
@@ -255,21 +255,21 @@ namespace TALNENOR.DOT.WRS.Model
 				reportData.DefaultValue = row["DefaultValue"].ToString();
 
 				reportData.RecordState =
-					Convert.ToInt32(dsTeachers.Tables[0].Rows[0]["RcdState"]);
+					Convert.ToInt32(dsReportParams.Tables[0].Rows[0]["RcdState"]);
 
 				// Return the data class.
-				teacher = reportData;
+				reportParamData = reportData;
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 				{
 					throw;
 				}
 			}
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
-			return teacher;
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
+			return reportParamData;
 		}
 
 		/// <summary>
@@ -278,8 +278,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public void AddReport(ReportParameterData pReportData, string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":AddReport()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":AddReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			// Call the field validation method on the business data object.
 			pReportData.ValidateAllFields();
 
@@ -339,7 +339,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo,
 						"ReturnCode = " + retVal,
-						strAlgorithm);
+						strMethodName);
 
 					// Get the number of rows updated.
 					Int32 cntRowsUpdated = 0;
@@ -347,7 +347,7 @@ namespace TALNENOR.DOT.WRS.Model
 						Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
-						cntRowsUpdated, strAlgorithm);
+						cntRowsUpdated, strMethodName);
 
 					// Assign the inserted ID to the pass in data object.
 					pReportData.ID =
@@ -357,7 +357,7 @@ namespace TALNENOR.DOT.WRS.Model
 					// This is an exception that the stored procedure raised in the database.
 				catch (SqlException sqlException)
 				{
-					Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+					Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 					// SQL Server reserves error numbers from 50000 upward for user-defined
 					// RAISERROR messages. Those are treated as business errors stored in
 					// FieldErrors under the number; lower numbers are system errors sent to the
@@ -381,13 +381,13 @@ namespace TALNENOR.DOT.WRS.Model
 				}
 				catch (Exception e)
 				{
-					Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+					Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 					if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 					{
 						throw;
 					}
 				}
-				Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 			}
 		}
 		/// <summary>
@@ -396,8 +396,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public void UpdateReport(ReportParameterData pReportData, string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":UpdateReport()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":UpdateReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			// Call the field validation method on the business data object.
 			pReportData.ValidateAllFields();
 
@@ -451,7 +451,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo,
 						"ReturnCode = " + retVal,
-						strAlgorithm);
+						strMethodName);
 
 					// Get the number of rows updated.
 					Int32 cntRowsUpdated = 0;
@@ -459,12 +459,12 @@ namespace TALNENOR.DOT.WRS.Model
 						Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
-						cntRowsUpdated, strAlgorithm);
+						cntRowsUpdated, strMethodName);
 				}
 					// This is an exception that the stored procedure raised in the database.
 				catch (SqlException sqlException)
 				{
-					Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+					Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 					if (sqlException.Number < 50000)
 					{
 						if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
@@ -482,13 +482,13 @@ namespace TALNENOR.DOT.WRS.Model
 				}
 				catch (Exception e)
 				{
-					Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+					Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 					if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 					{
 						throw;
 					}
 				}
-				Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 			}
 		}
 		/// <summary>
@@ -497,8 +497,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public void DeleteReport(ReportParameterData pReportData, string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":DeleteReport()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":DeleteReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			FieldErrors.Clear();
 			try
 			{
@@ -533,7 +533,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
-					strAlgorithm);
+					strMethodName);
 
 				// Get the number of rows updated.
 				Int32 cntRowsUpdated = 0;
@@ -541,12 +541,12 @@ namespace TALNENOR.DOT.WRS.Model
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
-					cntRowsUpdated, strAlgorithm);
+					cntRowsUpdated, strMethodName);
 			}
 				// This is an exception that the stored procedure raised in the database.
 			catch (SqlException sqlException)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 				if (sqlException.Number < 50000)
 				{
 					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
@@ -564,21 +564,21 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 				{
 					throw;
 				}
 			}
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 		}
 		/// <summary>
 		/// Only the ID and caller are sent; unlike DeleteReport, no ModToken is passed.
 		/// </summary>
 		public void UnDeleteReport(Int32 pReportID, string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":UnDeleteReport()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":UnDeleteReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			FieldErrors.Clear();
 			try
 			{
@@ -612,7 +612,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
-					strAlgorithm);
+					strMethodName);
 
 				// Get the number of rows updated.
 				Int32 cntRowsUpdated = 0;
@@ -620,12 +620,12 @@ namespace TALNENOR.DOT.WRS.Model
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
-					cntRowsUpdated, strAlgorithm);
+					cntRowsUpdated, strMethodName);
 			}
 				// This is an exception that the stored procedure raised in the database.
 			catch (SqlException sqlException)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 				if (sqlException.Number < 50000)
 				{
 					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
@@ -643,13 +643,13 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 				{
 					throw;
 				}
 			}
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 		}
 		/// <summary>
 		/// Returns the new parameter's ID, or -1 when the procedure raised a custom error or the policy
@@ -657,10 +657,10 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public Int32 DuplicateReport(ReportParameterData pReportData, string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":DuplicateReport()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":DuplicateReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			FieldErrors.Clear();
-			Int32 cntNewProj = -1;
+			Int32 newReportParamID = -1;
 			try
 			{
 				// Create the database and stored procedure access objects.
@@ -702,30 +702,30 @@ namespace TALNENOR.DOT.WRS.Model
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
-					strAlgorithm);
+					strMethodName);
 
 				// Read before the row counts so the new ID is already set even if a later
 				// conversion fails.
-				cntNewProj = Convert.ToInt32(db.GetParameterValue(dbCommand, "InsertedReportID"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "NewReportID = " + cntNewProj, strAlgorithm);
+				newReportParamID = Convert.ToInt32(db.GetParameterValue(dbCommand, "InsertedReportID"));
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "NewReportID = " + newReportParamID, strMethodName);
 
 				// Get the number of rows added.
 				Int32 cntReportRowsUpdated = 0;
 				cntReportRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "ReportRowsAdded"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "Report Rows Added = " + cntReportRowsUpdated, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Report Rows Added = " + cntReportRowsUpdated, strMethodName);
 
 				Int32 cntRoomRowsUpdated = 0;
 				cntRoomRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RoomRowsAdded"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "Room Rows Added = " + cntRoomRowsUpdated, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Room Rows Added = " + cntRoomRowsUpdated, strMethodName);
 
 				Int32 cntEquipmentRowsUpdated = 0;
 				cntEquipmentRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "EquipmentRowsAdded"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "Equipment Rows Added = " + cntEquipmentRowsUpdated, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Equipment Rows Added = " + cntEquipmentRowsUpdated, strMethodName);
 			}
 				// This is an exception that the stored procedure raised in the database.
 			catch (SqlException sqlException)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 				if (sqlException.Number < 50000)
 				{
 					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
@@ -737,20 +737,20 @@ namespace TALNENOR.DOT.WRS.Model
 				{
 					// Custom DB Error.
 					FieldErrors.Set(sqlException.Number.ToString(CultureInfo.CurrentCulture), sqlException.Message);
-					return cntNewProj;
+					return newReportParamID;
 				}
 
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 				{
 					throw;
 				}
 			}
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
-			return cntNewProj;
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
+			return newReportParamID;
 		}
 		/// <summary>
 		/// ByWhom is the only input; the scope of what gets purged is decided entirely by the
@@ -758,8 +758,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public void PurgeReports(string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":PurgeReports()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":PurgeReports()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			FieldErrors.Clear();
 			try
 			{
@@ -790,7 +790,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
-					strAlgorithm);
+					strMethodName);
 
 				// Get the number of rows updated.
 				Int32 cntRowsUpdated = 0;
@@ -798,12 +798,12 @@ namespace TALNENOR.DOT.WRS.Model
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
-					cntRowsUpdated, strAlgorithm);
+					cntRowsUpdated, strMethodName);
 			}
 				// This is an exception that the stored procedure raised in the database.
 			catch (SqlException sqlException)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 				if (sqlException.Number < 50000)
 				{
 					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
@@ -821,13 +821,13 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 				{
 					throw;
 				}
 			}
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strAlgorithm);
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 		}
 		public void HideReport(Int32 pReportID, string ByWhom)
 		{
@@ -844,8 +844,8 @@ namespace TALNENOR.DOT.WRS.Model
 		/// </summary>
 		public void HideShowReport(Int32 pReportID, bool pShow, string ByWhom)
 		{
-			string strAlgorithm = ClassName + ":HideShowReport()";
-			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strAlgorithm);
+			string strMethodName = ClassName + ":HideShowReport()";
+			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 			FieldErrors.Clear();
 			try
 			{
@@ -880,7 +880,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
-					strAlgorithm);
+					strMethodName);
 
 				// Get the number of rows updated.
 				Int32 cntRowsUpdated = 0;
@@ -888,12 +888,12 @@ namespace TALNENOR.DOT.WRS.Model
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
-					cntRowsUpdated, strAlgorithm);
+					cntRowsUpdated, strMethodName);
 			}
 				// This is an exception that the stored procedure raised in the database.
 			catch (SqlException sqlException)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, sqlException.Message, strMethodName);
 				if (sqlException.Number < 50000)
 				{
 					if (ExceptionPolicy.HandleException(sqlException, DefaultExceptionPolicyName))
@@ -910,7 +910,7 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			catch (Exception e)
 			{
-				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strAlgorithm);
+				Debug.WriteLineIf(TheSwitch.TraceError, e.Message, strMethodName);
 				if (ExceptionPolicy.HandleException(e, DefaultExceptionPolicyName))
 				{
 					throw;
