@@ -18,12 +18,12 @@ namespace TALNENOR.DOT.Model
 	public class Application : BusinessObjectBase, IApplication
 	{
 		/// <summary>
-		/// Uses the named connection entry. The other constructor takes a connection string
+		/// Uses the named connection entry. The other constructor takes another connection name
 		/// instead; both pass the same trace switch name.
 		/// </summary>
 		public Application() : base("Application", "1.0", "TALNENOR.DOT.Model.Application.Switch", "TALNENOR.DOT.Model.DBConn")
 		{}
-		public Application(string DBConnectionString) : base("Application", "1.0", "TALNENOR.DOT.Model.Application.Switch", DBConnectionString)
+		public Application(string pDBConnectionKey) : base("Application", "1.0", "TALNENOR.DOT.Model.Application.Switch", pDBConnectionKey)
 		{}
 
 		//

@@ -20,15 +20,15 @@ namespace TALNENOR.DOT.Model
 
         # region DataView Constructor
         /// <summary>
-        /// Creates a new instance of the class, initializing base class to default connection string
+        /// Creates a new instance of the class, initializing base class to default connection name
         /// </summary>
         public DataView() : base("DataView", "1.0", "TALNENOR.DOT.Model.DataView.Switch")
         {
         }
         /// <summary>
-        /// Creates a new instance of the class, initializing base class to a non-default connection string
+        /// Creates a new instance of the class, initializing base class to a non-default connection name
         /// </summary>
-        public DataView(string DBConnectionString) : base("DataView", "1.0", "TALNENOR.DOT.Model.DataView.Switch", DBConnectionString)
+        public DataView(string pDBConnectionKey) : base("DataView", "1.0", "TALNENOR.DOT.Model.DataView.Switch", pDBConnectionKey)
         {
         }
         # endregion DataView Constructor

@@ -27,10 +27,10 @@ namespace TALNENOR.DOT.Model
         /// </summary>
         public DomCode() : base("DomCode", "1.1", "TALNENOR.DOT.Model.DomCode.Switch") {}
         /// <summary>
-        /// This constructor gives the base class an explicit connection string instead of relying
-        /// on configuration.
+        /// This constructor gives the base class an explicit connection name instead of the
+        /// default one.
         /// </summary>
-        public DomCode(string DBConnectionString) : base("DomCode", "1.1", "TALNENOR.DOT.Model.DomCode.Switch", DBConnectionString) { }
+        public DomCode(string pDBConnectionKey) : base("DomCode", "1.1", "TALNENOR.DOT.Model.DomCode.Switch", pDBConnectionKey) { }
         #endregion
 
         #region public DataSet GetAllDomCodes()

@@ -30,9 +30,9 @@ namespace TALNENOR.DOT.Model
         /// <summary>
         /// Public constructor overload.
         /// </summary>
-        /// <param name="DBConnectionString"></param>
-        public Server(string DBConnectionString)
-            : base("Server", "1.0", "TALNENOR.DOT.Model.Server.Switch", DBConnectionString)
+        /// <param name="pDBConnectionKey"></param>
+        public Server(string pDBConnectionKey)
+            : base("Server", "1.0", "TALNENOR.DOT.Model.Server.Switch", pDBConnectionKey)
         {
         }
 

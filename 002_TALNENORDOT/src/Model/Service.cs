@@ -17,7 +17,7 @@ namespace TALNENOR.DOT.Model
 		{
 		}
 
-		public Service(string DBConnectionString) : base("Service", "1.0", "TALNENOR.DOT.Model.Service.Switch", DBConnectionString)
+		public Service(string pDBConnectionKey) : base("Service", "1.0", "TALNENOR.DOT.Model.Service.Switch", pDBConnectionKey)
 		{
 		}
 

@@ -18,7 +18,7 @@ namespace TALNENOR.DOT.Model
     /// <summary> Default Constructor </summary>
     public WebService() : base("WebService", "1.0", "TALNENOR.DOT.Model.WebService.Switch", "TALNENOR.DOT.Model.DBConn") {}
 
-        public WebService(string DBConnectionString) : base("WebService", "1.0", "TALNENOR.DOT.Model.WebService.Switch", DBConnectionString) { }
+        public WebService(string pDBConnectionKey) : base("WebService", "1.0", "TALNENOR.DOT.Model.WebService.Switch", pDBConnectionKey) { }
 
         public DataSet GetAllWebServices()
     {
