@@ -32,9 +32,9 @@ namespace TALNENOR.DOT.TaskService.Task
             ExecuteTask("TALNENOR.DOT.TaskService", "");
         }
 
-        public void ExecuteTask(string ConString)
+        public void ExecuteTask(string pDBConnectionKey)
         {
-            ExecuteTask(ConString, "");
+            ExecuteTask(pDBConnectionKey, "");
         }
 
         /// <summary>
@@ -42,10 +42,10 @@ namespace TALNENOR.DOT.TaskService.Task
         /// required, and a missing one throws before the try block, so the exception policy never
         /// sees it.
         /// </summary>
-        public void ExecuteTask(string ConString, string pSettings)
+        public void ExecuteTask(string pDBConnectionKey, string pSettings)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "AppPoolStatusTask:ExecuteTask()");
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "ConString=" + ConString, "AppPoolStatusTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "pDBConnectionKey=" + pDBConnectionKey, "AppPoolStatusTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "pSettings=" + pSettings, "AppPoolStatusTask:ExecuteTask()");
 
             if (LogSwitch.TraceInfo) Logger.Write("App Pool Status Executed", "BackgroundTask", 3, 1, TraceEventType.Information, "Background Task Executed");

@@ -26,15 +26,15 @@ namespace TALNENOR.DOT.TaskService.Task
             ExecuteTask("TALNENOR.DOT.TaskService", "");
         }
 
-        public void ExecuteTask(string ConString)
+        public void ExecuteTask(string pDBConnectionKey)
         {
-            ExecuteTask(ConString, "");
+            ExecuteTask(pDBConnectionKey, "");
         }
 
-        public void ExecuteTask(string ConString, string pSettings)
+        public void ExecuteTask(string pDBConnectionKey, string pSettings)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose,"-->","EventLogCheckTask:ExecuteTask()");
-            Debug.WriteLineIf(TheSwitch.TraceVerbose,"ConString=" + ConString, "EventLogCheckTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose,"pDBConnectionKey=" + pDBConnectionKey, "EventLogCheckTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose,"pSettings=" + pSettings, "EventLogCheckTask:ExecuteTask()");
             string EventLogName;
             string Server;

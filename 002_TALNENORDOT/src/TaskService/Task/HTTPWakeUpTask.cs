@@ -29,19 +29,19 @@ namespace TALNENOR.DOT.TaskService.Task
             ExecuteTask("TALNENOR.DOT.TaskService", "");
         }
 
-        public void ExecuteTask(string ConString)
+        public void ExecuteTask(string pDBConnectionKey)
         {
-            ExecuteTask(ConString, "");
+            ExecuteTask(pDBConnectionKey, "");
         }
 
         /// <summary>
         /// Here the second argument is the URL itself, not a settings map. A missing URL throws
         /// outside the try block.
         /// </summary>
-        public void ExecuteTask(string ConString, string pUrl)
+        public void ExecuteTask(string pDBConnectionKey, string pUrl)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "HTTPWakeUpTask:ExecuteTask()");
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "ConString=" + ConString, "HTTPWakeUpTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "pDBConnectionKey=" + pDBConnectionKey, "HTTPWakeUpTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "pUrl=" + pUrl, "HTTPWakeUpTask:ExecuteTask()");
 
             if (LogSwitch.TraceInfo) Logger.Write("WakeUp Task Executed", "BackgroundTask", 3, 1, TraceEventType.Information, "Background Task Executed");

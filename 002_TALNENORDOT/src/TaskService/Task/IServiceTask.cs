@@ -5,10 +5,10 @@ namespace TALNENOR.DOT.TaskService.Task
 	public interface IServiceTask
 	{
         void ExecuteTask();
-        void ExecuteTask(string ConString);
+        void ExecuteTask(string pDBConnectionKey);
 		/// <summary>
 		/// SQLTask reads this second string as the SQL command text.
 		/// </summary>
-		void ExecuteTask(string ConString, string pSettings);
+		void ExecuteTask(string pDBConnectionKey, string pSettings);
 	}
 }

@@ -27,14 +27,14 @@ namespace TALNENOR.DOT.TaskService.Task
             ExecuteTask("TALNENOR.DOT.TaskService", "");
         }
 
-        public void ExecuteTask(string ConString)
+        public void ExecuteTask(string pDBConnectionKey)
         {
-            ExecuteTask(ConString, "");
+            ExecuteTask(pDBConnectionKey, "");
         }
 
-        public void ExecuteTask(string ConString, string Command)
+        public void ExecuteTask(string pDBConnectionKey, string pSettings)
         {
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "--> ConString=" + ConString, "MAILTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "--> pDBConnectionKey=" + pDBConnectionKey, "MAILTask:ExecuteTask()");
             int Email_ID = 0;
             int EmailRecp_ID = 0;
             int RetryCount = 0;
@@ -141,7 +141,7 @@ namespace TALNENOR.DOT.TaskService.Task
             }
             finally
             {
-                Debug.WriteLineIf(TheSwitch.TraceVerbose, "--> ConString=" + ConString, "MAILTask:ExecuteTask()");
+                Debug.WriteLineIf(TheSwitch.TraceVerbose, "--> pDBConnectionKey=" + pDBConnectionKey, "MAILTask:ExecuteTask()");
             }
         }
         #endregion

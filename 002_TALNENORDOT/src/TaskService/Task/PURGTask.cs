@@ -26,15 +26,15 @@ namespace TALNENOR.DOT.TaskService.Task
             ExecuteTask("TALNENOR.DOT.TaskService", "");
         }
 
-        public void ExecuteTask(string ConString)
+        public void ExecuteTask(string pDBConnectionKey)
         {
-            ExecuteTask(ConString, "");
+            ExecuteTask(pDBConnectionKey, "");
         }
 
-        public void ExecuteTask(string ConString, string pSettings)
+        public void ExecuteTask(string pDBConnectionKey, string pSettings)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose,"-->","PURGTask:ExecuteTask()");
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "ConString=" + ConString, "PURGTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "pDBConnectionKey=" + pDBConnectionKey, "PURGTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "pSettings=" + pSettings, "PURGTask:ExecuteTask()");
             int i = 0;
 
@@ -42,7 +42,7 @@ namespace TALNENOR.DOT.TaskService.Task
             GetSettingsFromMap(pSettings);
             try
             {
-                Database db = DatabaseFactory.CreateDatabase(ConString);
+                Database db = DatabaseFactory.CreateDatabase(pDBConnectionKey);
 
                 string RootFolder = "";
                 string PurgeUSP = "";

@@ -19,14 +19,14 @@ namespace TALNENOR.DOT.TaskService.Task
         {
             ExecuteTask("TALNENOR.DOT.TaskService", "");
         }
-        public void ExecuteTask(string ConString)
+        public void ExecuteTask(string pDBConnectionKey)
         {
-            ExecuteTask(ConString, "");
+            ExecuteTask(pDBConnectionKey, "");
         }
-		public void ExecuteTask(string ConString, string strSQL)
+		public void ExecuteTask(string pDBConnectionKey, string strSQL)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "SQLTask:ExecuteTask()");
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "ConString=" + ConString, "SQLTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "pDBConnectionKey=" + pDBConnectionKey, "SQLTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "strSQL=" + strSQL, "SQLTask:ExecuteTask()");
             int executecnt = 0;
             int CommandTimeout;
@@ -48,7 +48,7 @@ namespace TALNENOR.DOT.TaskService.Task
                 if (System.Configuration.ConfigurationManager.AppSettings["SQLTimeout"] != null)
                     CommandTimeout = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SQLTimeout"]);
 
-                db = DatabaseFactory.CreateDatabase(ConString);
+                db = DatabaseFactory.CreateDatabase(pDBConnectionKey);
                 dbCommand = db.GetSqlStringCommand(strSQL);
                 dbCommand.CommandTimeout = CommandTimeout;
 

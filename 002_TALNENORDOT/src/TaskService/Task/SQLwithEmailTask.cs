@@ -32,20 +32,20 @@ namespace TALNENOR.DOT.TaskService.Task
             ExecuteTask("TALNENOR.DOT.TaskService", "");
         }
 
-        public void ExecuteTask(string ConString)
+        public void ExecuteTask(string pDBConnectionKey)
         {
-            ExecuteTask(ConString, "");
+            ExecuteTask(pDBConnectionKey, "");
         }
 
-        public void ExecuteTask(string ConString, string pSettings)
+        public void ExecuteTask(string pDBConnectionKey, string pSettings)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "SQLwithEmailTask:ExecuteTask()");
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "ConString=" + ConString, "SQLwithEmailTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "pDBConnectionKey=" + pDBConnectionKey, "SQLwithEmailTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "pSettings=" + pSettings, "SQLwithEmailTask:ExecuteTask()");
 
             if (LogSwitch.TraceInfo) Logger.Write("SQL with Email Task Executed", "BackgroundTask", 3, 1, TraceEventType.Information, "Background Task Executed");
 
-            // SQL and Email are required. ConString names the Enterprise Library database entry to
+            // SQL and Email are required. pDBConnectionKey names the Enterprise Library database entry to
             // run against.
             GetSettingsFromMap(pSettings);
 
@@ -71,9 +71,9 @@ namespace TALNENOR.DOT.TaskService.Task
                 string myEmailServer = "mail.district.example";
                 if (TaskSettings["EMAILSERVER"] != null) myEmailServer = TaskSettings["EMAILSERVER"];
 
-                // CreateDatabase resolves ConString by name from the data configuration. An
+                // CreateDatabase resolves pDBConnectionKey by name from the data configuration. An
                 // unknown name throws before any query runs.
-                Database db = DatabaseFactory.CreateDatabase(ConString);
+                Database db = DatabaseFactory.CreateDatabase(pDBConnectionKey);
                 DbCommand RunSQLCmd = db.GetSqlStringCommand(SQL);
 
                 // Extend timeout on long running SQL
