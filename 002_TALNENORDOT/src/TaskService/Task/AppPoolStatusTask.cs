@@ -128,10 +128,10 @@ namespace TALNENOR.DOT.TaskService.Task
                             // any other value leads to an email.
                             if ((myAppPoolStatus == 1) || (myAppPoolStatus == 0)) continue;
 
-                            EmailManager testmgr = new EmailManager();
+                            EmailManager TheMgr = new EmailManager();
                             // Template 38 is the app pool alert template; the subject and body
                             // placeholders below depend on its text.
-                            EmailTemplateData msgtemplate = testmgr.GetEmailTemplate(38);
+                            EmailTemplateData msgtemplate = TheMgr.GetEmailTemplate(38);
                             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Email Template = " + msgtemplate.Title, "AppPoolStatusTask:ExecuteTask()");
 
                             MailMessage msgout = new MailMessage();
@@ -199,7 +199,7 @@ namespace TALNENOR.DOT.TaskService.Task
 
                             msgout.Body = Body;
 
-                            testmgr.SendEmailDirect(myEmailServer, msgout);
+                            TheMgr.SendEmailDirect(myEmailServer, msgout);
                         }
                     }
                     catch (Exception ex)

@@ -55,7 +55,7 @@ namespace TALNENOR.DOT.TaskService.Task
             string Exclude;
             List<string> ExcludeList;
 
-            string EmailTov;
+            string EmailTo;
             List<string> EmailList;
 
             int TimeFrame = 1;
@@ -94,8 +94,8 @@ namespace TALNENOR.DOT.TaskService.Task
                 if (Exclude == null) Exclude = "None";
                 ExcludeList = new List<string>(Exclude.Split(','));
 
-                EmailTov = TaskSettings["EMAIL"];
-                EmailList = new List<string>(EmailTov.Split(','));
+                EmailTo = TaskSettings["EMAIL"];
+                EmailList = new List<string>(EmailTo.Split(','));
 
                 if (TaskSettings["TIMEFRAME"] != null) TimeFrame = Convert.ToInt32(TaskSettings["TIMEFRAME"]);
                 if (TaskSettings["RETURNLIMIT"] != null) ReturnLimit = Convert.ToInt32(TaskSettings["RETURNLIMIT"]);

@@ -115,8 +115,8 @@ namespace TALNENOR.DOT.TaskService.Task
                     msgout.IsBodyHtml = true;
                     msgout.Body = emailBody;
 
-                    EmailManager testmgr = new EmailManager();
-                    testmgr.SendEmailDirect(myEmailServer, msgout);
+                    EmailManager TheMgr = new EmailManager();
+                    TheMgr.SendEmailDirect(myEmailServer, msgout);
 
                 }
             }

@@ -93,8 +93,8 @@ namespace TALNENOR.DOT.TaskService.Task
                             // and Paused.
                             if (serviceToCheck.Status != ServiceControllerStatus.Running)
                             {
-                                EmailManager testmgr = new EmailManager();
-                                EmailTemplateData msgtemplate = testmgr.GetEmailTemplate(26);
+                                EmailManager TheMgr = new EmailManager();
+                                EmailTemplateData msgtemplate = TheMgr.GetEmailTemplate(26);
                                 Debug.WriteLineIf(TheSwitch.TraceVerbose, "Email Template = " + msgtemplate.Title, "EventLogCheckTask:ExecuteTask()");
 
                                 MailMessage msgout = new MailMessage();
@@ -157,7 +157,7 @@ namespace TALNENOR.DOT.TaskService.Task
 
                                 msgout.Body = Body;
 
-                                testmgr.SendEmailDirect(myEmailServer, msgout);
+                                TheMgr.SendEmailDirect(myEmailServer, msgout);
                             }
                         }
                     }
