@@ -44,8 +44,8 @@ namespace TALNENOR.DOT.Model
 		/// <summary>
 		/// Adds the new DataView.
 		/// </summary>
-		/// <param name="pDomDataView">The p dom data view.</param>
-		void AddDataView(DataViewData pDomDataView);
+		/// <param name="pDataViewData">The p data view data.</param>
+		void AddDataView(DataViewData pDataViewData);
 		/// <summary>
 		/// Updates the DataView.
 		/// </summary>
