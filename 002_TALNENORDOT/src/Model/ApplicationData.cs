@@ -113,8 +113,8 @@ namespace TALNENOR.DOT.Model {
     /// </summary>
     public ApplicationData()
     {
-      AddByWhom = System.Security.Principal.WindowsIdentity.GetCurrent().Name;;
-      ModByWhom = System.Security.Principal.WindowsIdentity.GetCurrent().Name;;
+      AddByWhom = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
+      ModByWhom = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
     }
 
   }

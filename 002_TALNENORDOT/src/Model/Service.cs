@@ -116,11 +116,11 @@ namespace TALNENOR.DOT.Model
 					// Defaults stand in for null columns: a null CreatedDate becomes the load
 					// time, while null modified or deleted dates become DateTime.MinValue.
 					DateTime CreatedDate = DateTime.Now;
-					String CreatedBy = ("");
+					String CreatedBy = "";
 					DateTime ModifiedDate = DateTime.MinValue;
-					String ModifiedBy = ("");
+					String ModifiedBy = "";
 					DateTime DeletedDate = DateTime.MinValue;
-					String DeletedBy = ("");
+					String DeletedBy = "";
 					String Type = "";
 					String Version = "";
 					String Description = "";
@@ -224,7 +224,7 @@ namespace TALNENOR.DOT.Model
 					// Error number 50000 is what a user-raised error without a message number
 					// reports; here it is read as a concurrency conflict and turned into a field
 					// error instead of an exception.
-					if (sqlex.Number == (50000))
+					if (sqlex.Number == 50000)
 						FieldErrors.Set("Token", "Service has been Modified");
 					else
 						throw;
@@ -273,7 +273,7 @@ namespace TALNENOR.DOT.Model
 			{
 				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceError, sqlex.Message, ClassName + ":UpdateService()");
 				// Number 50000 becomes a field error; any other SqlException goes to the policy.
-				if (sqlex.Number == (50000))
+				if (sqlex.Number == 50000)
 				{
 					FieldErrors.Set("Token", "Service has been Modified");
 					return;

@@ -61,8 +61,8 @@ namespace TALNENOR.DOT.Model
     /// </summary>
     public WebServiceData()
     {
-      AddByWhom = WindowsIdentity.GetCurrent().Name;;
-      ModByWhom = WindowsIdentity.GetCurrent().Name;;
+      AddByWhom = WindowsIdentity.GetCurrent().Name;
+      ModByWhom = WindowsIdentity.GetCurrent().Name;
     }
 
   }
