@@ -301,9 +301,7 @@ namespace TALNENOR.DOT.Model
       {
         Database db = GetDatabase();
 
-        int RowsAffected = 0;
-
-        RowsAffected = db.ExecuteNonQuery
+        db.ExecuteNonQuery
         (
          "p_AddWebService", pWebServiceData.Name,
          pWebServiceData.Description, pWebServiceData.Type,

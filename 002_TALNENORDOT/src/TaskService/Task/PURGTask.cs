@@ -36,7 +36,6 @@ namespace TALNENOR.DOT.TaskService.Task
             Debug.WriteLineIf(TheSwitch.TraceVerbose,"-->","PURGTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "pDBConnectionKey=" + pDBConnectionKey, "PURGTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "pSettings=" + pSettings, "PURGTask:ExecuteTask()");
-            int i = 0;
 
             if (LogSwitch.TraceInfo) Logger.Write("Purge Task Executed.", "BackgroundTask", 3, 1, TraceEventType.Information, "Background Task Executed");
             GetSettingsFromMap(pSettings);
@@ -52,7 +51,7 @@ namespace TALNENOR.DOT.TaskService.Task
                 if (TaskSettings["PurgeUSP"] != null) 
                 {
                     PurgeUSP = TaskSettings["PurgeUSP"];
-                    i = db.ExecuteNonQuery(CommandType.Text, PurgeUSP);
+                    db.ExecuteNonQuery(CommandType.Text, PurgeUSP);
                 } 
                 
                 Debug.WriteLineIf(TheSwitch.TraceVerbose,"<--","PURGTask:ExecuteTask()");

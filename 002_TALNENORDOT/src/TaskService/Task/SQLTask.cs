@@ -28,7 +28,6 @@ namespace TALNENOR.DOT.TaskService.Task
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "SQLTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "pDBConnectionKey=" + pDBConnectionKey, "SQLTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "strSQL=" + strSQL, "SQLTask:ExecuteTask()");
-            int executecnt = 0;
             int CommandTimeout;
             Database db;
             System.Data.Common.DbCommand dbCommand;
@@ -52,7 +51,7 @@ namespace TALNENOR.DOT.TaskService.Task
                 dbCommand = db.GetSqlStringCommand(strSQL);
                 dbCommand.CommandTimeout = CommandTimeout;
 
-                executecnt = db.ExecuteNonQuery(dbCommand);
+                db.ExecuteNonQuery(dbCommand);
 
                 Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", "SQLTask:ExecuteTask()");
             }
