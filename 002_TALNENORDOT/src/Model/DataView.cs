@@ -126,29 +126,29 @@ namespace TALNENOR.DOT.Model
                 string delByWhom = "";
                 int modToken = 0;
 
-                if (!DatabaseUtils.IsNull((theDataSet.Tables[0].Rows[0])["AddDt"])) addDt = Convert.ToDateTime((theDataSet.Tables[0].Rows[0])["AddDt"]);
-                if (!DatabaseUtils.IsNull((theDataSet.Tables[0].Rows[0])["AddByWhom"])) addByWhom = (theDataSet.Tables[0].Rows[0])["AddByWhom"].ToString();
-                if (!DatabaseUtils.IsNull((theDataSet.Tables[0].Rows[0])["ModDt"])) modDt = Convert.ToDateTime((theDataSet.Tables[0].Rows[0])["ModDt"]);
-                if (!DatabaseUtils.IsNull((theDataSet.Tables[0].Rows[0])["ModByWhom"])) modByWhom = (theDataSet.Tables[0].Rows[0])["ModByWhom"].ToString();
-                if (!DatabaseUtils.IsNull((theDataSet.Tables[0].Rows[0])["DelDt"])) delDt = Convert.ToDateTime((theDataSet.Tables[0].Rows[0])["DelDt"]);
-                if (!DatabaseUtils.IsNull((theDataSet.Tables[0].Rows[0])["DelByWhom"])) delByWhom = (theDataSet.Tables[0].Rows[0])["DelByWhom"].ToString();
-                if (!DatabaseUtils.IsNull((theDataSet.Tables[0].Rows[0])["ModToken"])) modToken = Convert.ToInt32((theDataSet.Tables[0].Rows[0])["ModToken"]);
+                if (!DatabaseUtils.IsNull(theDataSet.Tables[0].Rows[0]["AddDt"])) addDt = Convert.ToDateTime(theDataSet.Tables[0].Rows[0]["AddDt"]);
+                if (!DatabaseUtils.IsNull(theDataSet.Tables[0].Rows[0]["AddByWhom"])) addByWhom = theDataSet.Tables[0].Rows[0]["AddByWhom"].ToString();
+                if (!DatabaseUtils.IsNull(theDataSet.Tables[0].Rows[0]["ModDt"])) modDt = Convert.ToDateTime(theDataSet.Tables[0].Rows[0]["ModDt"]);
+                if (!DatabaseUtils.IsNull(theDataSet.Tables[0].Rows[0]["ModByWhom"])) modByWhom = theDataSet.Tables[0].Rows[0]["ModByWhom"].ToString();
+                if (!DatabaseUtils.IsNull(theDataSet.Tables[0].Rows[0]["DelDt"])) delDt = Convert.ToDateTime(theDataSet.Tables[0].Rows[0]["DelDt"]);
+                if (!DatabaseUtils.IsNull(theDataSet.Tables[0].Rows[0]["DelByWhom"])) delByWhom = theDataSet.Tables[0].Rows[0]["DelByWhom"].ToString();
+                if (!DatabaseUtils.IsNull(theDataSet.Tables[0].Rows[0]["ModToken"])) modToken = Convert.ToInt32(theDataSet.Tables[0].Rows[0]["ModToken"]);
 
                 // The audit fields and ModToken are readonly on DataViewData, so they can only be
                 // set through this constructor and not assigned afterwards.
                 theDataViewData = new DataViewData(
-                    Convert.ToInt32((theDataSet.Tables[0].Rows[0])["DataView_ID"]),
+                    Convert.ToInt32(theDataSet.Tables[0].Rows[0]["DataView_ID"]),
                     addDt, addByWhom, modDt, modByWhom, delDt, delByWhom,
                     modToken
                 );
                 // Assign Additional Variables To Object
-                theDataViewData.Type = (theDataSet.Tables[0].Rows[0])["DataType"].ToString();
+                theDataViewData.Type = theDataSet.Tables[0].Rows[0]["DataType"].ToString();
                 // ToString gives an empty string for DBNull, so a missing Title or ProcName later
                 // passes the length checks in UpdateDataView.
-                theDataViewData.Title = (theDataSet.Tables[0].Rows[0])["Title"].ToString();
-                theDataViewData.ProcName = (theDataSet.Tables[0].Rows[0])["ProcName"].ToString();
-                theDataViewData.Description = (theDataSet.Tables[0].Rows[0])["Descr"].ToString();
-                theDataViewData.RcdState = Convert.ToInt32((theDataSet.Tables[0].Rows[0])["RcdState"]);
+                theDataViewData.Title = theDataSet.Tables[0].Rows[0]["Title"].ToString();
+                theDataViewData.ProcName = theDataSet.Tables[0].Rows[0]["ProcName"].ToString();
+                theDataViewData.Description = theDataSet.Tables[0].Rows[0]["Descr"].ToString();
+                theDataViewData.RcdState = Convert.ToInt32(theDataSet.Tables[0].Rows[0]["RcdState"]);
             }
             catch (Exception e)
             {
