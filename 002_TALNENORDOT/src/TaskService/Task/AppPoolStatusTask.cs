@@ -32,9 +32,9 @@ namespace TALNENOR.DOT.TaskService.Task
             ExecuteTask("TALNENOR.DOT.TaskService", "");
         }
 
-        public void ExecuteTask(string ConString)
+        public void ExecuteTask(string pDBConnectionKey)
         {
-            ExecuteTask(ConString, "");
+            ExecuteTask(pDBConnectionKey, "");
         }
 
         /// <summary>
@@ -42,10 +42,10 @@ namespace TALNENOR.DOT.TaskService.Task
         /// required, and a missing one throws before the try block, so the exception policy never
         /// sees it.
         /// </summary>
-        public void ExecuteTask(string ConString, string pSettings)
+        public void ExecuteTask(string pDBConnectionKey, string pSettings)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "AppPoolStatusTask:ExecuteTask()");
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "ConString=" + ConString, "AppPoolStatusTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "pDBConnectionKey=" + pDBConnectionKey, "AppPoolStatusTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "pSettings=" + pSettings, "AppPoolStatusTask:ExecuteTask()");
 
             if (LogSwitch.TraceInfo) Logger.Write("App Pool Status Executed", "BackgroundTask", 3, 1, TraceEventType.Information, "Background Task Executed");
@@ -128,10 +128,10 @@ namespace TALNENOR.DOT.TaskService.Task
                             // any other value leads to an email.
                             if ((myAppPoolStatus == 1) || (myAppPoolStatus == 0)) continue;
 
-                            EmailManager testmgr = new EmailManager();
+                            EmailManager TheMgr = new EmailManager();
                             // Template 38 is the app pool alert template; the subject and body
                             // placeholders below depend on its text.
-                            EmailTemplateData msgtemplate = testmgr.GetEmailTemplate(38);
+                            EmailTemplateData msgtemplate = TheMgr.GetEmailTemplate(38);
                             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Email Template = " + msgtemplate.Title, "AppPoolStatusTask:ExecuteTask()");
 
                             MailMessage msgout = new MailMessage();
@@ -199,7 +199,7 @@ namespace TALNENOR.DOT.TaskService.Task
 
                             msgout.Body = Body;
 
-                            testmgr.SendEmailDirect(myEmailServer, msgout);
+                            TheMgr.SendEmailDirect(myEmailServer, msgout);
                         }
                     }
                     catch (Exception ex)

@@ -26,23 +26,22 @@ namespace TALNENOR.DOT.TaskService.Task
             ExecuteTask("TALNENOR.DOT.TaskService", "");
         }
 
-        public void ExecuteTask(string ConString)
+        public void ExecuteTask(string pDBConnectionKey)
         {
-            ExecuteTask(ConString, "");
+            ExecuteTask(pDBConnectionKey, "");
         }
 
-        public void ExecuteTask(string ConString, string pSettings)
+        public void ExecuteTask(string pDBConnectionKey, string pSettings)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose,"-->","PURGTask:ExecuteTask()");
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "ConString=" + ConString, "PURGTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "pDBConnectionKey=" + pDBConnectionKey, "PURGTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "pSettings=" + pSettings, "PURGTask:ExecuteTask()");
-            int i = 0;
 
             if (LogSwitch.TraceInfo) Logger.Write("Purge Task Executed.", "BackgroundTask", 3, 1, TraceEventType.Information, "Background Task Executed");
             GetSettingsFromMap(pSettings);
             try
             {
-                Database db = DatabaseFactory.CreateDatabase(ConString);
+                Database db = DatabaseFactory.CreateDatabase(pDBConnectionKey);
 
                 string RootFolder = "";
                 string PurgeUSP = "";
@@ -52,7 +51,7 @@ namespace TALNENOR.DOT.TaskService.Task
                 if (TaskSettings["PurgeUSP"] != null) 
                 {
                     PurgeUSP = TaskSettings["PurgeUSP"];
-                    i = db.ExecuteNonQuery(CommandType.Text, PurgeUSP);
+                    db.ExecuteNonQuery(CommandType.Text, PurgeUSP);
                 } 
                 
                 Debug.WriteLineIf(TheSwitch.TraceVerbose,"<--","PURGTask:ExecuteTask()");

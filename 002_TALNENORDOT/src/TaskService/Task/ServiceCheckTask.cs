@@ -35,15 +35,15 @@ namespace TALNENOR.DOT.TaskService.Task
             ExecuteTask("TALNENOR.DOT.TaskService", "");
         }
 
-        public void ExecuteTask(string ConString)
+        public void ExecuteTask(string pDBConnectionKey)
         {
-            ExecuteTask(ConString, "");
+            ExecuteTask(pDBConnectionKey, "");
         }
 
-        public void ExecuteTask(string ConString, string pSettings)
+        public void ExecuteTask(string pDBConnectionKey, string pSettings)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "ServiceCheckTask:ExecuteTask()");
-            Debug.WriteLineIf(TheSwitch.TraceVerbose, "ConString=" + ConString, "ServiceCheckTask:ExecuteTask()");
+            Debug.WriteLineIf(TheSwitch.TraceVerbose, "pDBConnectionKey=" + pDBConnectionKey, "ServiceCheckTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "pSettings=" + pSettings, "ServiceCheckTask:ExecuteTask()");
 
             if (LogSwitch.TraceInfo) Logger.Write("Service Check Executed", "TALNENOR.DOT.TaskService.Task.ServiceCheckTask", 3, 1, TraceEventType.Information, "Background Task Executed");
@@ -93,8 +93,8 @@ namespace TALNENOR.DOT.TaskService.Task
                             // and Paused.
                             if (serviceToCheck.Status != ServiceControllerStatus.Running)
                             {
-                                EmailManager testmgr = new EmailManager();
-                                EmailTemplateData msgtemplate = testmgr.GetEmailTemplate(26);
+                                EmailManager TheMgr = new EmailManager();
+                                EmailTemplateData msgtemplate = TheMgr.GetEmailTemplate(26);
                                 Debug.WriteLineIf(TheSwitch.TraceVerbose, "Email Template = " + msgtemplate.Title, "EventLogCheckTask:ExecuteTask()");
 
                                 MailMessage msgout = new MailMessage();
@@ -157,7 +157,7 @@ namespace TALNENOR.DOT.TaskService.Task
 
                                 msgout.Body = Body;
 
-                                testmgr.SendEmailDirect(myEmailServer, msgout);
+                                TheMgr.SendEmailDirect(myEmailServer, msgout);
                             }
                         }
                     }
