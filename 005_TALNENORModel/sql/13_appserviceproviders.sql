@@ -1,4 +1,4 @@
--- Application service providers (BO_ApplicationServiceProvider.cs): the list, and one provider by
+-- Application service providers (ApplicationServiceProvider.cs): the list, and one provider by
 -- id or by code with its application services in a second result set. RcdState -1 marks a
 -- deleted row: listed only with showAll, never read as one provider or service.
 DROP TABLE IF EXISTS ApplicationServices;
