@@ -27,8 +27,8 @@ namespace TALNENOR.Model
 		/// The argument is used as DBConnectionKey, the configured connection name that every lookup
 		/// reads.
 		/// </summary>
-		public ApplicationServiceProvider(string DBConnectionString)
-			:base("ApplicationServiceProvider","1.0","TALNENOR.Model.ApplicationServiceProvider.Switch",DBConnectionString)
+		public ApplicationServiceProvider(string pDBConnectionKey)
+			:base("ApplicationServiceProvider","1.0","TALNENOR.Model.ApplicationServiceProvider.Switch",pDBConnectionKey)
 		{}
 		/// <summary>
 		/// GetAllApplicationServiceProviders

@@ -335,11 +335,11 @@ namespace TALNENOR.Model
 		/// Get a database connection using DAAB
 		/// </summary>
 		/// <returns></returns>
-		protected Database GetDatabase(string DBConnectionString)
+		protected Database GetDatabase(string pDBConnectionKey)
 		{
-			// Despite the parameter name, DAAB treats this value as a connection-string name from
+			// DAAB treats this value as a connection-string name from
 			// configuration, not a raw connection string.
-			Database TheDB = DatabaseFactory.CreateDatabase(DBConnectionString);
+			Database TheDB = DatabaseFactory.CreateDatabase(pDBConnectionKey);
 			return TheDB;
 		}
 		/// <summary>
@@ -360,12 +360,12 @@ namespace TALNENOR.Model
 		/// Method: GetDataSetFrom
 		/// Executes stored proc and returns DataSet
 		/// </summary>
-		/// <param name="pDBConnString"></param>
+		/// <param name="pDBConnectionKey"></param>
 		/// <param name="pStoredProcName"></param>
 		/// <param name="pMethodName"></param>
 		/// <param name="pParameterValues"></param>
 		/// <returns></returns>
-		public DataSet GetDataSetFrom(string pDBConnString, string pStoredProcName, string pMethodName, params object[] pParameterValues ) 
+		public DataSet GetDataSetFrom(string pDBConnectionKey, string pStoredProcName, string pMethodName, params object[] pParameterValues ) 
 		{
 			// If the policy handles an error without asking for a rethrow, callers receive this
 			// empty DataSet rather than null.
@@ -374,8 +374,8 @@ namespace TALNENOR.Model
 			{
 				Database TheDB;
 				// Null or empty means "use this object's DBConnectionKey".
-				TheDB = string.IsNullOrEmpty(pDBConnString) ? 
-					GetDatabase() : GetDatabase(pDBConnString);
+				TheDB = string.IsNullOrEmpty(pDBConnectionKey) ? 
+					GetDatabase() : GetDatabase(pDBConnectionKey);
 				// DAAB matches the parameter values to the procedure's parameters by position, so
 				// their order must follow the stored procedure signature.
 				TheDataSet = TheDB.ExecuteDataSet(pStoredProcName,pParameterValues);
@@ -413,12 +413,12 @@ namespace TALNENOR.Model
 		/// <summary>
 		/// Method: ExecuteNonQueryOn
 		/// </summary>
-		/// <param name="pDBConnString"></param>
+		/// <param name="pDBConnectionKey"></param>
 		/// <param name="pStoredProcName"></param>
 		/// <param name="pMethodName"></param>
 		/// <param name="pParameterValues"></param>
 		/// <returns></returns>
-		public int ExecuteNonQueryOn( string pDBConnString, string pStoredProcName, string pMethodName, params object[] pParameterValues ) 
+		public int ExecuteNonQueryOn( string pDBConnectionKey, string pStoredProcName, string pMethodName, params object[] pParameterValues ) 
 		{
 			// Returned as 0 when the policy swallows an error, which looks the same as "no rows
 			// affected".
@@ -426,8 +426,8 @@ namespace TALNENOR.Model
 			try
 			{
 				Database TheDB;
-				TheDB = string.IsNullOrEmpty(pDBConnString) ?
-					GetDatabase() : GetDatabase(pDBConnString);
+				TheDB = string.IsNullOrEmpty(pDBConnectionKey) ?
+					GetDatabase() : GetDatabase(pDBConnectionKey);
 				// The count depends on the procedure; with SET NOCOUNT ON, SQL Server reports -1.
 				iret = TheDB.ExecuteNonQuery(pStoredProcName,pParameterValues);
 				Debug.WriteLineIf(TheSwitch.TraceInfo,"Rows Affected = " + iret,

@@ -28,9 +28,9 @@ namespace TALNENOR.Model
 				/// <summary>
 				/// Constructor that accepts a database connection string
 				/// </summary>
-				/// <param name="DBConnectionString"></param>
-				public Course(string DBConnectionString)
-            : base("Course", Course._ObjectVersion, "TALNENOR.Model.Switch", DBConnectionString)
+				/// <param name="pDBConnectionKey"></param>
+				public Course(string pDBConnectionKey)
+            : base("Course", Course._ObjectVersion, "TALNENOR.Model.Switch", pDBConnectionKey)
         { }
 
         //***************************************

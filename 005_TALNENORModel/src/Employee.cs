@@ -26,8 +26,8 @@ namespace TALNENOR.Model
 		/// The caller-supplied string replaces the default connection key used by the parameterless
 		/// constructor.
 		/// </summary>
-		public Employee( string DBConnectionString )
-            : base( "Employee", "1.0", "TALNENOR.Model.Employee.Switch", DBConnectionString )
+		public Employee( string pDBConnectionKey )
+            : base( "Employee", "1.0", "TALNENOR.Model.Employee.Switch", pDBConnectionKey )
 		{
 		}
 

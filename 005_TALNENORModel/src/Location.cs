@@ -41,7 +41,7 @@ namespace TALNENOR.Model {
 
 		public Location() : base("Location",_ObjectVersion,"TALNENOR.Model.Switch"){}
 
-		public Location(string DBConnectionString) : base("Location",_ObjectVersion,"TALNENOR.Model.Switch",DBConnectionString){}
+		public Location(string pDBConnectionKey) : base("Location",_ObjectVersion,"TALNENOR.Model.Switch",pDBConnectionKey){}
 		#endregion
 
 		#region Public Methods (DA Layer) Calls to Server

@@ -37,7 +37,7 @@ namespace TALNENOR.Model {
 		public Report() : base("Report","1.0","TALNENOR.Model.Report.Switch"){
 		}
 
-		public Report(string DBConnectionString) : base("Report","1.0","TALNENOR.Model.Report.Switch",DBConnectionString){
+		public Report(string pDBConnectionKey) : base("Report","1.0","TALNENOR.Model.Report.Switch",pDBConnectionKey){
 		}
 
 		/// <summary>

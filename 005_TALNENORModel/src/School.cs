@@ -27,8 +27,8 @@ namespace TALNENOR.Model
 		/// <summary>
 		/// Constructor that accepts a database connection string
 		/// </summary>
-		/// <param name="DBConnectionString"></param>
-		public School(string DBConnectionString) : base("School", _ObjectVersion, "TALNENOR.Model.Switch", DBConnectionString) {}
+		/// <param name="pDBConnectionKey"></param>
+		public School(string pDBConnectionKey) : base("School", _ObjectVersion, "TALNENOR.Model.Switch", pDBConnectionKey) {}
 
         //*** GET ALL SCHOOLS (CURRENT SESSION) ***
         public DataSet GetAllSchools()

@@ -22,7 +22,7 @@ namespace TALNENOR.Model
 	    /// The connection-string argument is the configured connection name that the query methods
 	    /// here open.
 	    /// </summary>
-	    public Student(string DBConnectionString) : base("Student", "1.0", "TALNENOR.Model.Student.Switch", DBConnectionString)
+	    public Student(string pDBConnectionKey) : base("Student", "1.0", "TALNENOR.Model.Student.Switch", pDBConnectionKey)
 		{
 		}
 

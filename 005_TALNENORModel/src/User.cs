@@ -28,9 +28,9 @@ namespace TALNENOR.Model
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="DBConnectionString"> String containing name of the Database Connection string key in config file that is to be used</param>
-        public User(String DBConnectionString)
-            : base("User", "1.0", "TALNENOR.Model.User.Switch", DBConnectionString)
+        /// <param name="pDBConnectionKey"> String containing name of the Database Connection string key in config file that is to be used</param>
+        public User(String pDBConnectionKey)
+            : base("User", "1.0", "TALNENOR.Model.User.Switch", pDBConnectionKey)
         {
         }
         /// <summary>
