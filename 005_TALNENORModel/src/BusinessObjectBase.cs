@@ -225,20 +225,20 @@ namespace TALNENOR.Model
 		/// Copies values from SP return dataset into 
 		/// the m_Fields collection
 		/// </summary>
-		/// <param name="TinkerDs"></param>
-		protected void UpdateFieldsCollection(DataSet TinkerDs)
+		/// <param name="pDataSet"></param>
+		protected void UpdateFieldsCollection(DataSet pDataSet)
 		{
 			// Copies only the first row of the first table; extra rows and tables are ignored.
 			string pkey = null;
 			string pval = null;
 			// Throws if the DataSet has no tables or the first table has no rows, since Rows[0] is
 			// read for each column.
-			for (int i = 0; i <= TinkerDs.Tables[0].Columns.Count-1; i++)
+			for (int i = 0; i <= pDataSet.Tables[0].Columns.Count-1; i++)
 			{
-				pkey = TinkerDs.Tables[0].Columns[i].ColumnName;
+				pkey = pDataSet.Tables[0].Columns[i].ColumnName;
 				// DBNull becomes an empty string through ToString(), so null and empty values
 				// cannot be told apart afterwards.
-				pval = TinkerDs.Tables[0].Rows[0][i].ToString();
+				pval = pDataSet.Tables[0].Rows[0][i].ToString();
 				// Set replaces any earlier value for the column instead of appending, so a column
 				// name repeated in the result keeps only the last value.
 				Fields.Set(pkey,pval);
