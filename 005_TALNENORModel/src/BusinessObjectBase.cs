@@ -316,8 +316,7 @@ namespace TALNENOR.Model
 		protected Database GetDefaultDatabase()
 		{
 			// Uses the database marked as default in configuration, ignoring DBConnectionKey.
-			Database TheDB = DatabaseFactory.CreateDatabase();
-			return TheDB;
+			return DatabaseFactory.CreateDatabase();
 		}
 
 		/// <summary>
@@ -327,8 +326,7 @@ namespace TALNENOR.Model
 		protected Database GetDatabase()
 		{
 			// Resolves DBConnectionKey, which is set once in the constructor.
-			Database TheDB = DatabaseFactory.CreateDatabase(DBConnectionKey);
-			return TheDB;
+			return DatabaseFactory.CreateDatabase(DBConnectionKey);
 		}
 
 		/// <summary>
@@ -339,8 +337,7 @@ namespace TALNENOR.Model
 		{
 			// DAAB treats this value as a connection-string name from
 			// configuration, not a raw connection string.
-			Database TheDB = DatabaseFactory.CreateDatabase(pDBConnectionKey);
-			return TheDB;
+			return DatabaseFactory.CreateDatabase(pDBConnectionKey);
 		}
 		/// <summary>
 		/// Method: GetDataSet
