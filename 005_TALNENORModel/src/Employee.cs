@@ -983,29 +983,29 @@ namespace TALNENOR.Model
 			// The caller must have checked that table 0 has at least one row. Only that first row
 			// is read.
 			DataRow drInfo = dsUser.Tables[ 0 ].Rows[ 0 ];
-			DateTime dtModifiedDate = DateTime.Now;
-			string sModifiedBy = "";
 			DateTime dtCreatedDate = DateTime.Now;
+			string sModifiedBy = "";
+			DateTime dtModifiedDate = DateTime.Now;
 			string sCreatedBy = "";
-			DateTime dtWebCreatedDate = DateTime.Now;
-			string sWebCreatedBy = "";
+			DateTime dtDeletedDate = DateTime.Now;
+			string sDeletedBy = "";
 			int sEntityStatus = 0;
-			int iUserKey = 0;
+			int iToken = 0;
 
 			// The audit fields are fixed values and do not come from the row: status 1, "System"
-			// as creator and modifier, and user key 1.
+			// as creator and modifier, and token 1.
 			sEntityStatus = 1;
 			sCreatedBy = "System";
 			if( !DatabaseUtils.IsNull( drInfo[ "CREATION_DATE" ] ) )
-				dtModifiedDate = Convert.ToDateTime( drInfo[ "CREATION_DATE" ] );
+				dtCreatedDate = Convert.ToDateTime( drInfo[ "CREATION_DATE" ] );
 			sModifiedBy = "System";
-			iUserKey = 1;
-			bool bIsModified = false;
+			iToken = 1;
+			bool bIsDeletable = false;
 
 
-			// The constructor receives sWebCreatedBy as "" and the created and web-created dates
+			// The constructor receives sDeletedBy as "" and the modified and deleted dates
 			// as the time of the call.
-			EmployeeData edResult = new EmployeeData( Convert.ToInt32( drInfo[ "EMPLOYEE" ] ), sCreatedBy, dtModifiedDate, sModifiedBy, dtCreatedDate, sWebCreatedBy, dtWebCreatedDate, iUserKey, bIsModified );
+			EmployeeData edResult = new EmployeeData( Convert.ToInt32( drInfo[ "EMPLOYEE" ] ), sCreatedBy, dtCreatedDate, sModifiedBy, dtModifiedDate, sDeletedBy, dtDeletedDate, iToken, bIsDeletable );
 
 			edResult.EmployeeID = Convert.ToInt32( drInfo[ "EMPLOYEE" ].ToString() );
 			edResult.EmployeeFirstName = drInfo[ "FIRST_NAME" ].ToString().Trim();
