@@ -246,40 +246,38 @@ namespace TALNENOR.Model
             // Assumes at least one row. The callers check the row count before calling.
             DataRow row = dsUser.Tables[0].Rows[0];
             // Audit times default to the current time when the column is null.
-            DateTime _when = DateTime.Now;
-            string _who = "";
+            DateTime whenCreated = DateTime.Now;
+            string whoCreated = "";
             DateTime whenChanged = DateTime.Now;
             string whoChanged = "";
 
             DateTime whenDeleted = DateTime.Now;
             string whoDeleted = "";
 
-            int seq;
-            int status_beginDate = 0;
-            bool isSystemData;
+            int token = 0;
+            bool isDeletable;
 
-            seq = 1;
             // The creator and changer are always recorded as "System". They are not read from the
             // row.
-            _who = "System";
-            if (!DatabaseUtils.IsNull(row["whenCreated"])) _when = Convert.ToDateTime(row["whenCreated"]);
+            whoCreated = "System";
+            if (!DatabaseUtils.IsNull(row["whenCreated"])) whenCreated = Convert.ToDateTime(row["whenCreated"]);
 
             whoChanged = "System";
             if (!DatabaseUtils.IsNull(row["whenChanged"])) whenChanged = Convert.ToDateTime(row["whenChanged"]);
 
-            status_beginDate = 1;
-            isSystemData = false;
+            token = 1;
+            isDeletable = false;
 
             // seq must be non-null; Convert.ToInt32 throws on DBNull.
             UserData udata = new UserData(Convert.ToInt32(row["seq"]),
-                                          _who,
-                                          _when,
+                                          whoCreated,
+                                          whenCreated,
                                           whoChanged,
                                           whenChanged,
                                           whoDeleted,
                                           whenDeleted,
-                                          status_beginDate,
-                                          isSystemData);
+                                          token,
+                                          isDeletable);
 
 
             // These three columns are read without a null check. DBNull becomes "" through
