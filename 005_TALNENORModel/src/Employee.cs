@@ -79,11 +79,11 @@ namespace TALNENOR.Model
 			ValidationUtils.ArgumentNotNullOrEmpty( pByWhom, "pByWhom" );
 
 			DataSet ds = null;
-			var dbname = "";
+			var connectionString = "";
 			try
 			{
 				var db = GetDatabase();
-				dbname = db.ConnectionString;
+				connectionString = db.ConnectionString;
 				// The arguments are matched to the procedure's parameters by position, so their
 				// order must follow the procedure's declaration.
 				ds = db.ExecuteDataSet( "p_GetAllEmployees", pFirstName, pLastName, pEmployeeID, pSSN, pAddress, pByWhom );
@@ -92,10 +92,10 @@ namespace TALNENOR.Model
 			}
 			catch( Exception ex )
 			{
-				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, dbname, DBConnectionKey ), ClassName + ":GetAllEmployees()" );
+				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, connectionString, DBConnectionKey ), ClassName + ":GetAllEmployees()" );
 				// Data.Add throws if the key already exists, so this relies on the exception not
 				// having passed through a handler that added "Connection String" before.
-				ex.Data.Add( "Connection String", dbname );
+				ex.Data.Add( "Connection String", connectionString );
 				// HandleException returns true when the configured policy asks for a rethrow.
 				// Otherwise the exception is swallowed and the method returns whatever ds held,
 				// which may be null.
@@ -303,14 +303,14 @@ namespace TALNENOR.Model
 			ValidationUtils.ArgumentConditionTrue( pUserLogin == null || pUserLogin.Length <= 10, "pUserLogin", "Employee Login string max length is 10!" );
 
 			DataSet dsCustomRoles = null;
-			var dbname = "";
+			var connectionString = "";
 			try
 			{
 				// The custom roles, groups and sites come from the database under the
 				// "TALNENOR.Model.Custom.DBConn" key, not the class's own key. The DBConnectionKey
 				// logged on failure is still the class key.
 				var db = GetDatabase( "TALNENOR.Model.Custom.DBConn" );
-				dbname = db.ConnectionString;
+				connectionString = db.ConnectionString;
 				if( pUserLogin != null )
 				{
 					// A login given here takes precedence. The caller's pUser_ID is replaced by
@@ -328,8 +328,8 @@ namespace TALNENOR.Model
 			}
 			catch( Exception ex )
 			{
-				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, dbname, DBConnectionKey ), ClassName + ":GetAssignedCustomRoles()" );
-				ex.Data.Add( "Connection String", dbname );
+				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, connectionString, DBConnectionKey ), ClassName + ":GetAssignedCustomRoles()" );
+				ex.Data.Add( "Connection String", connectionString );
 				if( ExceptionPolicy.HandleException( ex, DefaultExceptionPolicyName ) )
 				{
 					throw;
@@ -359,11 +359,11 @@ namespace TALNENOR.Model
 			ValidationUtils.ArgumentConditionTrue( pUserLogin == null || pUserLogin.Length <= 10, "pUserLogin", "Employee Login string max length is 10!" );
 
 			DataSet dsCustomGroups = null;
-			var dbname = "";
+			var connectionString = "";
 			try
 			{
 				var db = GetDatabase( "TALNENOR.Model.Custom.DBConn" );
-				dbname = db.ConnectionString;
+				connectionString = db.ConnectionString;
 				if( pUserLogin != null )
 				{
 					// A non-null login overrides pUser_ID with the looked-up user_key, which is 0
@@ -379,8 +379,8 @@ namespace TALNENOR.Model
 			}
 			catch( Exception ex )
 			{
-				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, dbname, DBConnectionKey ), ClassName + ":GetAssignedCustomGroups()" );
-				ex.Data.Add( "Connection String", dbname );
+				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, connectionString, DBConnectionKey ), ClassName + ":GetAssignedCustomGroups()" );
+				ex.Data.Add( "Connection String", connectionString );
 				if( ExceptionPolicy.HandleException( ex, DefaultExceptionPolicyName ) )
 				{
 					throw;
@@ -407,11 +407,11 @@ namespace TALNENOR.Model
 			ValidationUtils.ArgumentConditionTrue( pUserLogin == null || pUserLogin.Length <= 10, "pUserLogin", "Employee Login string max length is 10!" );
 
 			DataSet dsCustomGroups = null;
-			var dbname = "";
+			var connectionString = "";
 			try
 			{
 				var db = GetDatabase( "TALNENOR.Model.Custom.DBConn" );
-				dbname = db.ConnectionString;
+				connectionString = db.ConnectionString;
 				if( pUserLogin != null )
 				{
 					// A non-null login overrides pUser_ID with the looked-up user_key, which is 0
@@ -427,8 +427,8 @@ namespace TALNENOR.Model
 			}
 			catch( Exception ex )
 			{
-				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, dbname, DBConnectionKey ), ClassName + ":GetAssignedCustomSites()" );
-				ex.Data.Add( "Connection String", dbname );
+				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, connectionString, DBConnectionKey ), ClassName + ":GetAssignedCustomSites()" );
+				ex.Data.Add( "Connection String", connectionString );
 				if( ExceptionPolicy.HandleException( ex, DefaultExceptionPolicyName ) )
 				{
 					throw;
