@@ -406,7 +406,7 @@ namespace TALNENOR.Model
 			ValidationUtils.ArgumentNotNegative( pUser_ID, "pUser_ID" );
 			ValidationUtils.ArgumentConditionTrue( pUserLogin == null || pUserLogin.Length <= 10, "pUserLogin", "Employee Login string max length is 10!" );
 
-			DataSet dsCustomGroups = null;
+			DataSet dsCustomSites = null;
 			var connectionString = "";
 			try
 			{
@@ -421,9 +421,9 @@ namespace TALNENOR.Model
 					pUser_ID = Convert.ToInt32( db.ExecuteScalar( cmdUser ) );
 				}
 				// The "Sites" section is requested for the resolved user key.
-				dsCustomGroups = db.ExecuteDataSet( "p_SC_SelectSectionByUserkey", "Sites", pUser_ID );
-				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table Count = " + dsCustomGroups.Tables.Count.ToString(), ClassName + ":GetAssignedCustomSites()" );
-				Debug.WriteLineIf( TheSwitch.TraceInfo, "Row Count = " + dsCustomGroups.Tables[ 0 ].Rows.Count.ToString(), ClassName + ":GetAssignedCustomSites()" );
+				dsCustomSites = db.ExecuteDataSet( "p_SC_SelectSectionByUserkey", "Sites", pUser_ID );
+				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table Count = " + dsCustomSites.Tables.Count.ToString(), ClassName + ":GetAssignedCustomSites()" );
+				Debug.WriteLineIf( TheSwitch.TraceInfo, "Row Count = " + dsCustomSites.Tables[ 0 ].Rows.Count.ToString(), ClassName + ":GetAssignedCustomSites()" );
 			}
 			catch( Exception ex )
 			{
@@ -436,7 +436,7 @@ namespace TALNENOR.Model
 			}
 
 			Trace.WriteLineIf( TheSwitch.TraceVerbose, "<--", ClassName + ":GetAssignedCustomSites()" );
-			return dsCustomGroups;
+			return dsCustomSites;
 		}
 
 		/// <summary>
