@@ -183,7 +183,7 @@ namespace TALNENOR.Model {
 		
 		EmployeeData GetEmployeeInfo(int pEmployeeID, string pByWhom, string pAppRole);
 		
-		EmployeeData GetEmployeeFullInfo(string pEmployeeID, string pByWhom, string pAppRole);
+		EmployeeData GetEmployeeFullInfo(string pUserLogin, string pByWhom, string pAppRole);
 
 		EmployeeData  GetEmployeeFullInfo(int pEmployeeID, string pByWhom, string pAppRole);
 
@@ -340,7 +340,7 @@ namespace TALNENOR.Model {
 		/// Report sends this two-string call to the three-string overload, which treats the first
 		/// argument as the view, not as search text.
 		/// </summary>
-		DataSet GetAllReports(string SearchFor, string pByWhom);
+		DataSet GetAllReports(string pView, string pByWhom);
 
 		DataSet GetAllReports(string pView, string SearchFor, string pByWhom);
 

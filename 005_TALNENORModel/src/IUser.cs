@@ -15,10 +15,10 @@ namespace TALNENOR.Model
     {
         DataSet GetAllUsers(string pByWhom);
         /// <summary>
-        /// Overload of GetAllUsers that narrows the list by name, employee ID, SSN, email and phone
+        /// Overload of GetAllUsers that narrows the list by name, employee ID, login, email and phone
         /// as well as pByWhom.
         /// </summary>
-        DataSet GetAllUsers(string pFirstName, string pLastName, string pEmployeeID, string pSSN, string pEmailAddress, string pPhone, string pByWhom);
+        DataSet GetAllUsers(string pFirstName, string pLastName, string pEmployeeID, string pLoginName, string pEmailAddress, string pPhone, string pByWhom);
         void AddNewUser(UserData User);
         void UpdateUser(UserData User);
         void DeleteUser(int Userid);
