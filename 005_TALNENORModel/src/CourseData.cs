@@ -37,7 +37,7 @@ namespace TALNENOR.Model
         /// <summary>
         /// Constructor for setting the fields of the class.
         /// </summary>
-        /// <param name="pCourseSessions_ID"></param>
+        /// <param name="pCourses_ID"></param>
         /// <param name="pAddDt"></param>
         /// <param name="pAddByWhom"></param>
         /// <param name="pModDt"></param>
@@ -46,12 +46,12 @@ namespace TALNENOR.Model
         /// <param name="pDelByWhom"></param>
         /// <param name="pModToken"></param>
         /// <param name="pIsDeletable"></param>
-        public CourseData(int pCourseSessions_ID, DateTime pAddDt, string pAddByWhom,
+        public CourseData(int pCourses_ID, DateTime pAddDt, string pAddByWhom,
                            DateTime pModDt, string pModByWhom, DateTime pDelDt, string pDelByWhom,
                            int pModToken, bool pIsDeletable)
         {
             // Set the field variables.
-            ID = pCourseSessions_ID;
+            ID = pCourses_ID;
             // These assignments replace the initializer values with whatever the caller passes,
             // including empty strings.
             AddDt = pAddDt;

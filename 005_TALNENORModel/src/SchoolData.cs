@@ -79,7 +79,7 @@ namespace TALNENOR.Model
 		/// <summary>
 		/// Constructor for setting the fields of the class.
 		/// </summary>
-		/// <param name="pSchoolSessions_ID"></param>
+		/// <param name="pSchools_ID"></param>
 		/// <param name="pAddDt"></param>
 		/// <param name="pAddByWhom"></param>
 		/// <param name="pModDt"></param>
@@ -89,14 +89,14 @@ namespace TALNENOR.Model
 		/// <param name="pModToken"></param>
 		/// <param name="pIsDeletable"></param>
         public SchoolData(
-            int pSchoolSessions_ID,
+            int pSchools_ID,
             DateTime pAddDt, string pAddByWhom, 
             DateTime pModDt, string pModByWhom, DateTime pDelDt, string pDelByWhom, 
             int pModToken, bool pIsDeletable
             )
 		{
             // Set the field variables.
-			ID = pSchoolSessions_ID;
+			ID = pSchools_ID;
 			// These assignments replace the initializer values with whatever the caller passes,
 			// including empty strings.
 			AddDt = pAddDt;
