@@ -95,7 +95,7 @@ namespace TALNENOR.Model
             ValidationUtils.ArgumentConditionTrue(pByWhom.Length <= 12, "pByWhom", "By Whom User string max length is 12!");
             ValidationUtils.ArgumentNotNullOrEmpty(pByWhom, "pByWhom");
 
-            StudentData User = null;
+            StudentData sdResult = null;
             DataSet dsUser = new DataSet();
             Database dbMyDatabase;
             Int32 TimeOut;
@@ -119,7 +119,7 @@ namespace TALNENOR.Model
                 if (dsUser.Tables.Count <= 0) return null;
                 if (dsUser.Tables[0].Rows.Count <= 0) return null;
 
-                User = MakeStudentData(dsUser);
+                sdResult = MakeStudentData(dsUser);
             }
             catch (Exception ex)
             {
@@ -131,7 +131,7 @@ namespace TALNENOR.Model
             }
             Trace.WriteLineIf(TheSwitch.TraceVerbose, "<--", ClassName + ":GetStudentInfo()");
 
-            return User;
+            return sdResult;
         }
 
 
@@ -148,7 +148,7 @@ namespace TALNENOR.Model
             ValidationUtils.ArgumentConditionTrue(pByWhom.Length <= 12, "pByWhom", "By Whom User string max length is 12!");
             ValidationUtils.ArgumentNotNullOrEmpty(pByWhom, "pByWhom");
 
-            StudentData User = null;
+            StudentData sdResult = null;
             DataSet dsUser = new DataSet();
             Database dbMyDatabase;
             int TimeOut;
@@ -170,7 +170,7 @@ namespace TALNENOR.Model
                 if (dsUser.Tables.Count <= 0) return null;
                 if (dsUser.Tables[0].Rows.Count <= 0) return null;
 
-                User = MakeStudentData(dsUser);
+                sdResult = MakeStudentData(dsUser);
             }
             catch (Exception ex)
             {
@@ -181,7 +181,7 @@ namespace TALNENOR.Model
                 }
             }
             Trace.WriteLineIf(TheSwitch.TraceVerbose, "<--", ClassName + ":GetStudentSummaryInfo()");
-            return User;
+            return sdResult;
         }
 
         /// <summary>
@@ -193,14 +193,14 @@ namespace TALNENOR.Model
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", ClassName + ":GetStudentFullInfo()");
             UserData ADUser = null;
             StudentData StudentUser = null;
-            StudentData User = null;
+            StudentData sdResult = null;
             try
             {
                 ADUser = GetUserInfo(pPermNum, pByWhom, pAppRole);
                 StudentUser = GetStudentInfo(pPermNum, pByWhom, pAppRole);
                 // The merge result is assigned only after both lookups finish. Any failure in
-                // either lookup leaves User null unless the policy rethrows.
-                User = MergeUserData(StudentUser, ADUser);
+                // either lookup leaves sdResult null unless the policy rethrows.
+                sdResult = MergeUserData(StudentUser, ADUser);
             }
             catch (Exception ex)
             {
@@ -210,7 +210,7 @@ namespace TALNENOR.Model
                     throw;
                 }
             }
-            return User;
+            return sdResult;
         }
 
         /// <summary>
