@@ -989,12 +989,10 @@ namespace TALNENOR.Model
 			string sCreatedBy = "";
 			DateTime dtDeletedDate = DateTime.Now;
 			string sDeletedBy = "";
-			int sEntityStatus = 0;
 			int iToken = 0;
 
-			// The audit fields are fixed values and do not come from the row: status 1, "System"
+			// The audit fields are fixed values and do not come from the row: "System"
 			// as creator and modifier, and token 1.
-			sEntityStatus = 1;
 			sCreatedBy = "System";
 			if( !DatabaseUtils.IsNull( drInfo[ "CREATION_DATE" ] ) )
 				dtCreatedDate = Convert.ToDateTime( drInfo[ "CREATION_DATE" ] );

@@ -129,7 +129,7 @@ namespace TALNENOR.Model {
 			string AddByWhom=string.Empty;
 			DateTime ModDt=DateTime.Now;
 			string ModByWhom=string.Empty;
-			DateTime DelDt=DateTime.Now;;
+			DateTime DelDt=DateTime.Now;
 			string DelByWhom=string.Empty;
 			int ModToken=0;
 
@@ -201,7 +201,7 @@ namespace TALNENOR.Model {
 			
 			ValidationUtils.ArgumentNotNull(pLocationData, "pLocationData");
 						
-			string ObjectErrors, FieldError;
+			string ObjectErrors;
 			Database db;
 			int RowsAffected = 0;
 

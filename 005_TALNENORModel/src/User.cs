@@ -691,7 +691,7 @@ namespace TALNENOR.Model
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", ClassName + ":GetUserRoles()");
             // Returns only the comma-joined roles, with no user part and no ';'.
-            return string.Join(",", lstAppRoles.ToArray()); ;
+            return string.Join(",", lstAppRoles.ToArray());
         }
         /// <summary>
         /// Deletes or inactivates the User login session of the given login.
