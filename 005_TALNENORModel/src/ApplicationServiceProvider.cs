@@ -231,13 +231,13 @@ namespace TALNENOR.Model
 			{
 				// The parameterless constructor stamps AddByWhom with the current Windows
 				// identity, not the database value.
-				ApplicationServiceData TheCP = new ApplicationServiceData();
-				TheCP.ID = Convert.ToInt32(r["ApplicationService_ID"]);
-				if (!DatabaseUtils.IsNull(r["Name"])) TheCP.Name = r["Name"].ToString();
-				if (!DatabaseUtils.IsNull(r["Code"])) TheCP.Code = r["Code"].ToString();
-				if (!DatabaseUtils.IsNull(r["AuthorizedRoles"])) TheCP.AuthorizedRoles = r["AuthorizedRoles"].ToString();
-				if (!DatabaseUtils.IsNull(r["RelatedRoles"])) TheCP.RelatedRoles = r["RelatedRoles"].ToString();
-				theData.ApplicationServices.Add(TheCP);
+				ApplicationServiceData TheService = new ApplicationServiceData();
+				TheService.ID = Convert.ToInt32(r["ApplicationService_ID"]);
+				if (!DatabaseUtils.IsNull(r["Name"])) TheService.Name = r["Name"].ToString();
+				if (!DatabaseUtils.IsNull(r["Code"])) TheService.Code = r["Code"].ToString();
+				if (!DatabaseUtils.IsNull(r["AuthorizedRoles"])) TheService.AuthorizedRoles = r["AuthorizedRoles"].ToString();
+				if (!DatabaseUtils.IsNull(r["RelatedRoles"])) TheService.RelatedRoles = r["RelatedRoles"].ToString();
+				theData.ApplicationServices.Add(TheService);
 			}
 			return theData;
 		}

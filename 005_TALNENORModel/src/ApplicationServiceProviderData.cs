@@ -106,7 +106,7 @@ namespace TALNENOR.Model
 		/// Constructor.
 		/// Initializes a new ApplicationServiceData object
 		/// </summary>
-		/// <param name="ApplicationServiceProviderID"></param>
+		/// <param name="ApplicationServiceID"></param>
 		/// <param name="AddUID"></param>
 		/// <param name="AddDate"></param>
 		/// <param name="EditUID"></param>
@@ -115,14 +115,14 @@ namespace TALNENOR.Model
 		/// <param name="DelDate"></param>
 		/// <param name="Token"></param>
 		/// <param name="IsDeletable"></param>
-		public ApplicationServiceData(int ApplicationServiceProviderID, 
+		public ApplicationServiceData(int ApplicationServiceID, 
 			string AddUID, DateTime AddDate, 
 			string EditUID, DateTime EditDate, 
 			string DelUID, DateTime DelDate, 
 			int Token, bool IsDeletable)
 		{
-			// Stores the first argument as this service's own ID, despite the parameter name.
-			ID = ApplicationServiceProviderID;
+			// Stores the first argument as this service's own ID.
+			ID = ApplicationServiceID;
 			AddByWhom = AddUID;
 			AddDt     = AddDate;
 			ModByWhom = EditUID;
