@@ -37,8 +37,8 @@ namespace TALNENOR.Model {
 		/// </summary>
 		ApplicationServiceProviderData GetApplicationServiceProviderByID(int ApplicationServiceProviderid);
 		ApplicationServiceProviderData GetApplicationServiceProviderByCode(string ApplicationServiceProviderCode);
-		void AddNewApplicationServiceProvider(ApplicationServiceProviderData ApplicationServiceProvider);
-		void UpdateApplicationServiceProvider(ApplicationServiceProviderData ApplicationServiceProvider);
+		void AddNewApplicationServiceProvider(ApplicationServiceProviderData pApplicationServiceProviderData);
+		void UpdateApplicationServiceProvider(ApplicationServiceProviderData pApplicationServiceProviderData);
 		void DeleteApplicationServiceProvider(int ApplicationServiceProviderid);
 	}
 	#endregion
@@ -351,7 +351,7 @@ namespace TALNENOR.Model {
 		/// <summary>
 		/// Report handles AddReport by calling UpdateReport.
 		/// </summary>
-		void AddReport(ReportData pDomReport);
+		void AddReport(ReportData pReportData);
 		
 		void UpdateReport(ReportData pReportData);
 

@@ -19,8 +19,8 @@ namespace TALNENOR.Model
         /// as well as pByWhom.
         /// </summary>
         DataSet GetAllUsers(string pFirstName, string pLastName, string pEmployeeID, string pLoginName, string pEmailAddress, string pPhone, string pByWhom);
-        void AddNewUser(UserData User);
-        void UpdateUser(UserData User);
+        void AddNewUser(UserData pUserData);
+        void UpdateUser(UserData pUserData);
         void DeleteUser(int Userid);
         UserData GetUserInfo(string pUserLogin, string pByWhom, string pAppRole);
         /// <summary>
