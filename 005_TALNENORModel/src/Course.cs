@@ -26,7 +26,7 @@ namespace TALNENOR.Model
         { }
 
 				/// <summary>
-				/// Constructor that accepts a database connection string
+				/// Constructor that accepts a database connection key
 				/// </summary>
 				/// <param name="pDBConnectionKey"></param>
 				public Course(string pDBConnectionKey)

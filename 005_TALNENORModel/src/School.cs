@@ -25,7 +25,7 @@ namespace TALNENOR.Model
 		public School() : base("School", School._ObjectVersion, "TALNENOR.Model.Switch") {}
 
 		/// <summary>
-		/// Constructor that accepts a database connection string
+		/// Constructor that accepts a database connection key
 		/// </summary>
 		/// <param name="pDBConnectionKey"></param>
 		public School(string pDBConnectionKey) : base("School", _ObjectVersion, "TALNENOR.Model.Switch", pDBConnectionKey) {}
