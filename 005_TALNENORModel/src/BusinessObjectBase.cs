@@ -225,20 +225,20 @@ namespace TALNENOR.Model
 		/// Copies values from SP return dataset into 
 		/// the m_Fields collection
 		/// </summary>
-		/// <param name="TinkerDs"></param>
-		protected void UpdateFieldsCollection(DataSet TinkerDs)
+		/// <param name="pDataSet"></param>
+		protected void UpdateFieldsCollection(DataSet pDataSet)
 		{
 			// Copies only the first row of the first table; extra rows and tables are ignored.
 			string pkey = null;
 			string pval = null;
 			// Throws if the DataSet has no tables or the first table has no rows, since Rows[0] is
 			// read for each column.
-			for (int i = 0; i <= TinkerDs.Tables[0].Columns.Count-1; i++)
+			for (int i = 0; i <= pDataSet.Tables[0].Columns.Count-1; i++)
 			{
-				pkey = TinkerDs.Tables[0].Columns[i].ColumnName;
+				pkey = pDataSet.Tables[0].Columns[i].ColumnName;
 				// DBNull becomes an empty string through ToString(), so null and empty values
 				// cannot be told apart afterwards.
-				pval = TinkerDs.Tables[0].Rows[0][i].ToString();
+				pval = pDataSet.Tables[0].Rows[0][i].ToString();
 				// Set replaces any earlier value for the column instead of appending, so a column
 				// name repeated in the result keeps only the last value.
 				Fields.Set(pkey,pval);
@@ -316,8 +316,7 @@ namespace TALNENOR.Model
 		protected Database GetDefaultDatabase()
 		{
 			// Uses the database marked as default in configuration, ignoring DBConnectionKey.
-			Database TheDB = DatabaseFactory.CreateDatabase();
-			return TheDB;
+			return DatabaseFactory.CreateDatabase();
 		}
 
 		/// <summary>
@@ -327,20 +326,18 @@ namespace TALNENOR.Model
 		protected Database GetDatabase()
 		{
 			// Resolves DBConnectionKey, which is set once in the constructor.
-			Database TheDB = DatabaseFactory.CreateDatabase(DBConnectionKey);
-			return TheDB;
+			return DatabaseFactory.CreateDatabase(DBConnectionKey);
 		}
 
 		/// <summary>
 		/// Get a database connection using DAAB
 		/// </summary>
 		/// <returns></returns>
-		protected Database GetDatabase(string DBConnectionString)
+		protected Database GetDatabase(string pDBConnectionKey)
 		{
-			// Despite the parameter name, DAAB treats this value as a connection-string name from
+			// DAAB treats this value as a connection-string name from
 			// configuration, not a raw connection string.
-			Database TheDB = DatabaseFactory.CreateDatabase(DBConnectionString);
-			return TheDB;
+			return DatabaseFactory.CreateDatabase(pDBConnectionKey);
 		}
 		/// <summary>
 		/// Method: GetDataSet
@@ -360,12 +357,12 @@ namespace TALNENOR.Model
 		/// Method: GetDataSetFrom
 		/// Executes stored proc and returns DataSet
 		/// </summary>
-		/// <param name="pDBConnString"></param>
+		/// <param name="pDBConnectionKey"></param>
 		/// <param name="pStoredProcName"></param>
 		/// <param name="pMethodName"></param>
 		/// <param name="pParameterValues"></param>
 		/// <returns></returns>
-		public DataSet GetDataSetFrom(string pDBConnString, string pStoredProcName, string pMethodName, params object[] pParameterValues ) 
+		public DataSet GetDataSetFrom(string pDBConnectionKey, string pStoredProcName, string pMethodName, params object[] pParameterValues ) 
 		{
 			// If the policy handles an error without asking for a rethrow, callers receive this
 			// empty DataSet rather than null.
@@ -374,8 +371,8 @@ namespace TALNENOR.Model
 			{
 				Database TheDB;
 				// Null or empty means "use this object's DBConnectionKey".
-				TheDB = string.IsNullOrEmpty(pDBConnString) ? 
-					GetDatabase() : GetDatabase(pDBConnString);
+				TheDB = string.IsNullOrEmpty(pDBConnectionKey) ? 
+					GetDatabase() : GetDatabase(pDBConnectionKey);
 				// DAAB matches the parameter values to the procedure's parameters by position, so
 				// their order must follow the stored procedure signature.
 				TheDataSet = TheDB.ExecuteDataSet(pStoredProcName,pParameterValues);
@@ -413,12 +410,12 @@ namespace TALNENOR.Model
 		/// <summary>
 		/// Method: ExecuteNonQueryOn
 		/// </summary>
-		/// <param name="pDBConnString"></param>
+		/// <param name="pDBConnectionKey"></param>
 		/// <param name="pStoredProcName"></param>
 		/// <param name="pMethodName"></param>
 		/// <param name="pParameterValues"></param>
 		/// <returns></returns>
-		public int ExecuteNonQueryOn( string pDBConnString, string pStoredProcName, string pMethodName, params object[] pParameterValues ) 
+		public int ExecuteNonQueryOn( string pDBConnectionKey, string pStoredProcName, string pMethodName, params object[] pParameterValues ) 
 		{
 			// Returned as 0 when the policy swallows an error, which looks the same as "no rows
 			// affected".
@@ -426,8 +423,8 @@ namespace TALNENOR.Model
 			try
 			{
 				Database TheDB;
-				TheDB = string.IsNullOrEmpty(pDBConnString) ?
-					GetDatabase() : GetDatabase(pDBConnString);
+				TheDB = string.IsNullOrEmpty(pDBConnectionKey) ?
+					GetDatabase() : GetDatabase(pDBConnectionKey);
 				// The count depends on the procedure; with SET NOCOUNT ON, SQL Server reports -1.
 				iret = TheDB.ExecuteNonQuery(pStoredProcName,pParameterValues);
 				Debug.WriteLineIf(TheSwitch.TraceInfo,"Rows Affected = " + iret,

@@ -26,8 +26,8 @@ namespace TALNENOR.Model
 		/// The caller-supplied string replaces the default connection key used by the parameterless
 		/// constructor.
 		/// </summary>
-		public Employee( string DBConnectionString )
-            : base( "Employee", "1.0", "TALNENOR.Model.Employee.Switch", DBConnectionString )
+		public Employee( string pDBConnectionKey )
+            : base( "Employee", "1.0", "TALNENOR.Model.Employee.Switch", pDBConnectionKey )
 		{
 		}
 
@@ -79,11 +79,11 @@ namespace TALNENOR.Model
 			ValidationUtils.ArgumentNotNullOrEmpty( pByWhom, "pByWhom" );
 
 			DataSet ds = null;
-			var dbname = "";
+			var connectionString = "";
 			try
 			{
 				var db = GetDatabase();
-				dbname = db.ConnectionString;
+				connectionString = db.ConnectionString;
 				// The arguments are matched to the procedure's parameters by position, so their
 				// order must follow the procedure's declaration.
 				ds = db.ExecuteDataSet( "p_GetAllEmployees", pFirstName, pLastName, pEmployeeID, pSSN, pAddress, pByWhom );
@@ -92,10 +92,10 @@ namespace TALNENOR.Model
 			}
 			catch( Exception ex )
 			{
-				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, dbname, DBConnectionKey ), ClassName + ":GetAllEmployees()" );
+				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, connectionString, DBConnectionKey ), ClassName + ":GetAllEmployees()" );
 				// Data.Add throws if the key already exists, so this relies on the exception not
 				// having passed through a handler that added "Connection String" before.
-				ex.Data.Add( "Connection String", dbname );
+				ex.Data.Add( "Connection String", connectionString );
 				// HandleException returns true when the configured policy asks for a rethrow.
 				// Otherwise the exception is swallowed and the method returns whatever ds held,
 				// which may be null.
@@ -303,14 +303,14 @@ namespace TALNENOR.Model
 			ValidationUtils.ArgumentConditionTrue( pUserLogin == null || pUserLogin.Length <= 10, "pUserLogin", "Employee Login string max length is 10!" );
 
 			DataSet dsCustomRoles = null;
-			var dbname = "";
+			var connectionString = "";
 			try
 			{
 				// The custom roles, groups and sites come from the database under the
 				// "TALNENOR.Model.Custom.DBConn" key, not the class's own key. The DBConnectionKey
 				// logged on failure is still the class key.
 				var db = GetDatabase( "TALNENOR.Model.Custom.DBConn" );
-				dbname = db.ConnectionString;
+				connectionString = db.ConnectionString;
 				if( pUserLogin != null )
 				{
 					// A login given here takes precedence. The caller's pUser_ID is replaced by
@@ -328,8 +328,8 @@ namespace TALNENOR.Model
 			}
 			catch( Exception ex )
 			{
-				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, dbname, DBConnectionKey ), ClassName + ":GetAssignedCustomRoles()" );
-				ex.Data.Add( "Connection String", dbname );
+				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, connectionString, DBConnectionKey ), ClassName + ":GetAssignedCustomRoles()" );
+				ex.Data.Add( "Connection String", connectionString );
 				if( ExceptionPolicy.HandleException( ex, DefaultExceptionPolicyName ) )
 				{
 					throw;
@@ -359,11 +359,11 @@ namespace TALNENOR.Model
 			ValidationUtils.ArgumentConditionTrue( pUserLogin == null || pUserLogin.Length <= 10, "pUserLogin", "Employee Login string max length is 10!" );
 
 			DataSet dsCustomGroups = null;
-			var dbname = "";
+			var connectionString = "";
 			try
 			{
 				var db = GetDatabase( "TALNENOR.Model.Custom.DBConn" );
-				dbname = db.ConnectionString;
+				connectionString = db.ConnectionString;
 				if( pUserLogin != null )
 				{
 					// A non-null login overrides pUser_ID with the looked-up user_key, which is 0
@@ -379,8 +379,8 @@ namespace TALNENOR.Model
 			}
 			catch( Exception ex )
 			{
-				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, dbname, DBConnectionKey ), ClassName + ":GetAssignedCustomGroups()" );
-				ex.Data.Add( "Connection String", dbname );
+				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, connectionString, DBConnectionKey ), ClassName + ":GetAssignedCustomGroups()" );
+				ex.Data.Add( "Connection String", connectionString );
 				if( ExceptionPolicy.HandleException( ex, DefaultExceptionPolicyName ) )
 				{
 					throw;
@@ -406,12 +406,12 @@ namespace TALNENOR.Model
 			ValidationUtils.ArgumentNotNegative( pUser_ID, "pUser_ID" );
 			ValidationUtils.ArgumentConditionTrue( pUserLogin == null || pUserLogin.Length <= 10, "pUserLogin", "Employee Login string max length is 10!" );
 
-			DataSet dsCustomGroups = null;
-			var dbname = "";
+			DataSet dsCustomSites = null;
+			var connectionString = "";
 			try
 			{
 				var db = GetDatabase( "TALNENOR.Model.Custom.DBConn" );
-				dbname = db.ConnectionString;
+				connectionString = db.ConnectionString;
 				if( pUserLogin != null )
 				{
 					// A non-null login overrides pUser_ID with the looked-up user_key, which is 0
@@ -421,14 +421,14 @@ namespace TALNENOR.Model
 					pUser_ID = Convert.ToInt32( db.ExecuteScalar( cmdUser ) );
 				}
 				// The "Sites" section is requested for the resolved user key.
-				dsCustomGroups = db.ExecuteDataSet( "p_SC_SelectSectionByUserkey", "Sites", pUser_ID );
-				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table Count = " + dsCustomGroups.Tables.Count.ToString(), ClassName + ":GetAssignedCustomSites()" );
-				Debug.WriteLineIf( TheSwitch.TraceInfo, "Row Count = " + dsCustomGroups.Tables[ 0 ].Rows.Count.ToString(), ClassName + ":GetAssignedCustomSites()" );
+				dsCustomSites = db.ExecuteDataSet( "p_SC_SelectSectionByUserkey", "Sites", pUser_ID );
+				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table Count = " + dsCustomSites.Tables.Count.ToString(), ClassName + ":GetAssignedCustomSites()" );
+				Debug.WriteLineIf( TheSwitch.TraceInfo, "Row Count = " + dsCustomSites.Tables[ 0 ].Rows.Count.ToString(), ClassName + ":GetAssignedCustomSites()" );
 			}
 			catch( Exception ex )
 			{
-				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, dbname, DBConnectionKey ), ClassName + ":GetAssignedCustomSites()" );
-				ex.Data.Add( "Connection String", dbname );
+				Debug.WriteLineIf( TheSwitch.TraceError, string.Format( "{0}\nConnection String is '{1}'.\nDBKey is '{2}'.", ex.Message, connectionString, DBConnectionKey ), ClassName + ":GetAssignedCustomSites()" );
+				ex.Data.Add( "Connection String", connectionString );
 				if( ExceptionPolicy.HandleException( ex, DefaultExceptionPolicyName ) )
 				{
 					throw;
@@ -436,7 +436,7 @@ namespace TALNENOR.Model
 			}
 
 			Trace.WriteLineIf( TheSwitch.TraceVerbose, "<--", ClassName + ":GetAssignedCustomSites()" );
-			return dsCustomGroups;
+			return dsCustomSites;
 		}
 
 		/// <summary>
@@ -983,29 +983,27 @@ namespace TALNENOR.Model
 			// The caller must have checked that table 0 has at least one row. Only that first row
 			// is read.
 			DataRow drInfo = dsUser.Tables[ 0 ].Rows[ 0 ];
-			DateTime dtModifiedDate = DateTime.Now;
-			string sModifiedBy = "";
 			DateTime dtCreatedDate = DateTime.Now;
+			string sModifiedBy = "";
+			DateTime dtModifiedDate = DateTime.Now;
 			string sCreatedBy = "";
-			DateTime dtWebCreatedDate = DateTime.Now;
-			string sWebCreatedBy = "";
-			int sEntityStatus = 0;
-			int iUserKey = 0;
+			DateTime dtDeletedDate = DateTime.Now;
+			string sDeletedBy = "";
+			int iToken = 0;
 
-			// The audit fields are fixed values and do not come from the row: status 1, "System"
-			// as creator and modifier, and user key 1.
-			sEntityStatus = 1;
+			// The audit fields are fixed values and do not come from the row: "System"
+			// as creator and modifier, and token 1.
 			sCreatedBy = "System";
 			if( !DatabaseUtils.IsNull( drInfo[ "CREATION_DATE" ] ) )
-				dtModifiedDate = Convert.ToDateTime( drInfo[ "CREATION_DATE" ] );
+				dtCreatedDate = Convert.ToDateTime( drInfo[ "CREATION_DATE" ] );
 			sModifiedBy = "System";
-			iUserKey = 1;
-			bool bIsModified = false;
+			iToken = 1;
+			bool bIsDeletable = false;
 
 
-			// The constructor receives sWebCreatedBy as "" and the created and web-created dates
+			// The constructor receives sDeletedBy as "" and the modified and deleted dates
 			// as the time of the call.
-			EmployeeData edResult = new EmployeeData( Convert.ToInt32( drInfo[ "EMPLOYEE" ] ), sCreatedBy, dtModifiedDate, sModifiedBy, dtCreatedDate, sWebCreatedBy, dtWebCreatedDate, iUserKey, bIsModified );
+			EmployeeData edResult = new EmployeeData( Convert.ToInt32( drInfo[ "EMPLOYEE" ] ), sCreatedBy, dtCreatedDate, sModifiedBy, dtModifiedDate, sDeletedBy, dtDeletedDate, iToken, bIsDeletable );
 
 			edResult.EmployeeID = Convert.ToInt32( drInfo[ "EMPLOYEE" ].ToString() );
 			edResult.EmployeeFirstName = drInfo[ "FIRST_NAME" ].ToString().Trim();

@@ -15,12 +15,12 @@ namespace TALNENOR.Model
     {
         DataSet GetAllUsers(string pByWhom);
         /// <summary>
-        /// Overload of GetAllUsers that narrows the list by name, employee ID, SSN, email and phone
+        /// Overload of GetAllUsers that narrows the list by name, employee ID, login, email and phone
         /// as well as pByWhom.
         /// </summary>
-        DataSet GetAllUsers(string pFirstName, string pLastName, string pEmployeeID, string pSSN, string pEmailAddress, string pPhone, string pByWhom);
-        void AddNewUser(UserData User);
-        void UpdateUser(UserData User);
+        DataSet GetAllUsers(string pFirstName, string pLastName, string pEmployeeID, string pLoginName, string pEmailAddress, string pPhone, string pByWhom);
+        void AddNewUser(UserData pUserData);
+        void UpdateUser(UserData pUserData);
         void DeleteUser(int Userid);
         UserData GetUserInfo(string pUserLogin, string pByWhom, string pAppRole);
         /// <summary>

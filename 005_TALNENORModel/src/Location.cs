@@ -41,7 +41,7 @@ namespace TALNENOR.Model {
 
 		public Location() : base("Location",_ObjectVersion,"TALNENOR.Model.Switch"){}
 
-		public Location(string DBConnectionString) : base("Location",_ObjectVersion,"TALNENOR.Model.Switch",DBConnectionString){}
+		public Location(string pDBConnectionKey) : base("Location",_ObjectVersion,"TALNENOR.Model.Switch",pDBConnectionKey){}
 		#endregion
 
 		#region Public Methods (DA Layer) Calls to Server
@@ -129,7 +129,7 @@ namespace TALNENOR.Model {
 			string AddByWhom=string.Empty;
 			DateTime ModDt=DateTime.Now;
 			string ModByWhom=string.Empty;
-			DateTime DelDt=DateTime.Now;;
+			DateTime DelDt=DateTime.Now;
 			string DelByWhom=string.Empty;
 			int ModToken=0;
 
@@ -201,7 +201,7 @@ namespace TALNENOR.Model {
 			
 			ValidationUtils.ArgumentNotNull(pLocationData, "pLocationData");
 						
-			string ObjectErrors, FieldError;
+			string ObjectErrors;
 			Database db;
 			int RowsAffected = 0;
 

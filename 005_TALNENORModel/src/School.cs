@@ -25,10 +25,10 @@ namespace TALNENOR.Model
 		public School() : base("School", School._ObjectVersion, "TALNENOR.Model.Switch") {}
 
 		/// <summary>
-		/// Constructor that accepts a database connection string
+		/// Constructor that accepts a database connection key
 		/// </summary>
-		/// <param name="DBConnectionString"></param>
-		public School(string DBConnectionString) : base("School", _ObjectVersion, "TALNENOR.Model.Switch", DBConnectionString) {}
+		/// <param name="pDBConnectionKey"></param>
+		public School(string pDBConnectionKey) : base("School", _ObjectVersion, "TALNENOR.Model.Switch", pDBConnectionKey) {}
 
         //*** GET ALL SCHOOLS (CURRENT SESSION) ***
         public DataSet GetAllSchools()
