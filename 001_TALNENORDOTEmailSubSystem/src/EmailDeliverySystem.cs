@@ -49,7 +49,7 @@ namespace TALNENOR.DOT.EmailSubSystem
                     // below fails on any other type.
                     if (settings["Port"] == null)
                     {
-                        _Port = Convert.ToInt32(Mask.NullObject(settings["Port"], (Int16)0));
+                        _Port = Convert.ToInt32(Mask.NullObject(settings["Port"], 0));
                     }
                     else
                     {
@@ -61,7 +61,7 @@ namespace TALNENOR.DOT.EmailSubSystem
                     if (settings["Port"] == null)
                     {
                         // The timeout is in milliseconds.
-                        _SendTimeOut = Convert.ToInt32(Mask.NullObject(settings["SendTimeOut"], (Int16)0));
+                        _SendTimeOut = Convert.ToInt32(Mask.NullObject(settings["SendTimeOut"], 0));
                     }
                     else
                     {
@@ -107,7 +107,7 @@ namespace TALNENOR.DOT.EmailSubSystem
 
         public virtual void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat, bool IsHighPriority) {}
         
-        public virtual void SendMail(MailMessage Msg) {}
+        public virtual void SendMail(MailMessage pMsg) {}
     }
 
     public sealed class SMTPEmailDeliverySystem : EmailDeliverySystemBase
@@ -116,7 +116,7 @@ namespace TALNENOR.DOT.EmailSubSystem
 
         public SMTPEmailDeliverySystem(IDictionary settings) : base(settings) { }
         
-        #region IDeliverySystem Members
+        #region IEmailDeliverySystem Members
 
         public override void SendMail(MailMessage pMsg)
         {
@@ -183,21 +183,21 @@ namespace TALNENOR.DOT.EmailSubSystem
             SendMail(pFrom, pTo, null, null, pSubject, pBody, pBodyFormat);
         }
 
-        public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCTo, string pSubject, string pBody, string pBodyFormat)
+        public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pSubject, string pBody, string pBodyFormat)
         {
             // This passes an empty reply-to and normal priority.
-            SendMail(pFrom, pTo, pCCTo, pBCTo, "", pSubject, pBody, pBodyFormat, false);
+            SendMail(pFrom, pTo, pCCTo, pBCCTo, "", pSubject, pBody, pBodyFormat, false);
         }
 
-        public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat)
+        public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat)
         {
-            SendMail(pFrom, pTo, pCCTo, pBCTo, pReplyTo, pSubject, pBody, pBodyFormat, false);
+            SendMail(pFrom, pTo, pCCTo, pBCCTo, pReplyTo, pSubject, pBody, pBodyFormat, false);
         }
 
         /// <summary>
         /// pReplyTo, when given, becomes the message's reply-to address.
         /// </summary>
-        public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCTo,  string pReplyTo,  string pSubject, string pBody, string pBodyFormat,bool IsHighPriority)
+        public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo,  string pReplyTo,  string pSubject, string pBody, string pBodyFormat,bool IsHighPriority)
         {
             try
             {
@@ -214,10 +214,10 @@ namespace TALNENOR.DOT.EmailSubSystem
                     msg.CC.Add(cc);
                 }
 
-                if (!string.IsNullOrEmpty(pBCTo))
+                if (!string.IsNullOrEmpty(pBCCTo))
                 {
-                    MailAddress bc = new MailAddress(pBCTo);
-                    msg.Bcc.Add(bc);
+                    MailAddress bcc = new MailAddress(pBCCTo);
+                    msg.Bcc.Add(bcc);
                 }
 
                 if (!string.IsNullOrEmpty(pReplyTo))

@@ -229,20 +229,12 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
 
         public DataSet GetEmailsInQue(bool pIncludeProcessed)
         {
-            DataSet _EmailsInQue;
-
-            _EmailsInQue = GetDataSet("p_GetQuedEmailMessages", "GetEmailsInQue", pIncludeProcessed);
-
-            return _EmailsInQue;
+            return GetDataSet("p_GetQuedEmailMessages", "GetEmailsInQue", pIncludeProcessed);
         }
 
         public DataSet GetEmailRecipientsForEmail(int pEmailID)
         {
-            DataSet _EmailRecipients;
-
-            _EmailRecipients = GetDataSet("p_GetQuedEmailRecipients", "GetEmailRecipientsForEmail", pEmailID);
-
-            return _EmailRecipients;
+            return GetDataSet("p_GetQuedEmailRecipients", "GetEmailRecipientsForEmail", pEmailID);
         }
 
         /// <summary>
