@@ -28,7 +28,7 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
         {             
         }
 
-        public EmailManager(string DBConnectionString) : base("EmailManager", _ObjectVersion, "TALNENOR.DOT.EmailSubSystem.Model.Switch",DBConnectionString) 
+        public EmailManager(string pDBConnectionKey) : base("EmailManager", _ObjectVersion, "TALNENOR.DOT.EmailSubSystem.Model.Switch",pDBConnectionKey) 
         {             
         }
         
