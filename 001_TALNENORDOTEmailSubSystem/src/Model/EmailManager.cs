@@ -28,7 +28,7 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
         {             
         }
 
-        public EmailManager(string DBConnectionString) : base("EmailManager", _ObjectVersion, "TALNENOR.DOT.EmailSubSystem.Model.Switch",DBConnectionString) 
+        public EmailManager(string pDBConnectionKey) : base("EmailManager", _ObjectVersion, "TALNENOR.DOT.EmailSubSystem.Model.Switch",pDBConnectionKey) 
         {             
         }
         
@@ -229,20 +229,12 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
 
         public DataSet GetEmailsInQue(bool pIncludeProcessed)
         {
-            DataSet _EmailsInQue;
-
-            _EmailsInQue = GetDataSet("p_GetQuedEmailMessages", "GetEmailsInQue", pIncludeProcessed);
-
-            return _EmailsInQue;
+            return GetDataSet("p_GetQuedEmailMessages", "GetEmailsInQue", pIncludeProcessed);
         }
 
         public DataSet GetEmailRecipientsForEmail(int pEmailID)
         {
-            DataSet _EmailRecipients;
-
-            _EmailRecipients = GetDataSet("p_GetQuedEmailRecipients", "GetEmailRecipientsForEmail", pEmailID);
-
-            return _EmailRecipients;
+            return GetDataSet("p_GetQuedEmailRecipients", "GetEmailRecipientsForEmail", pEmailID);
         }
 
         /// <summary>
