@@ -33,7 +33,7 @@ namespace TALNENOR.DOT.WRS.Model
         {
         }
 
-        public Report(string pDefaultDBKey) : base("Report", "1.0", "TALNENOR.DOT.WRS.Model.Report.Switch", pDefaultDBKey)
+        public Report(string pDBConnectionKey) : base("Report", "1.0", "TALNENOR.DOT.WRS.Model.Report.Switch", pDBConnectionKey)
         {
         }
 

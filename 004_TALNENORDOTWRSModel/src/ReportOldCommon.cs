@@ -25,9 +25,9 @@ namespace TALNENOR.DOT.WRS.Model
         {
         }
 
-        public ReportOldCommon(string pDefaultDBKey) : base("ReportOldCommon", "1.0",
-                                                       "TALNENOR.DOT.WRS.Model.ReportOldCommon.Switch",
-                                                       pDefaultDBKey)
+        public ReportOldCommon(string pDBConnectionKey) : base("ReportOldCommon", "1.0",
+                                                          "TALNENOR.DOT.WRS.Model.ReportOldCommon.Switch",
+                                                          pDBConnectionKey)
         {
         }
 

@@ -28,11 +28,11 @@ namespace TALNENOR.DOT.WRS.Model
 		{
 		}
 
-		public ReportParameter(string pDefaultDBKey)
+		public ReportParameter(string pDBConnectionKey)
 			: base("ReportParameter", 
 			"1.0", 
 			"TALNENOR.DOT.WRS.Model.ReportParameter.Switch",
-			pDefaultDBKey)
+			pDBConnectionKey)
 		{
 		}
 

@@ -27,8 +27,8 @@ namespace TALNENOR.DOT.WRS.Model
         {
         }
 
-        public ReportParameterOldCommon(string pDefaultDBKey)
-            : base("ReportParameterOldCommon", "1.0", "TALNENOR.DOT.WRS.Model.ReportParameterOldCommon.Switch", pDefaultDBKey)
+        public ReportParameterOldCommon(string pDBConnectionKey)
+            : base("ReportParameterOldCommon", "1.0", "TALNENOR.DOT.WRS.Model.ReportParameterOldCommon.Switch", pDBConnectionKey)
         {
         }
 
