@@ -172,7 +172,7 @@ namespace TALNENOR.DOT.EmailSubSystem
 
         public override void SendMail(string pTo, string pSubject, string pBody)
         {
-            SendMail(FromEmailAddr, pTo, null, null , pSubject, pBody, "TEXT");
+            SendMail(FromEmailAddr, pTo, null, null, pSubject, pBody, "TEXT");
         }
         public override void SendMail(string pTo, string pSubject, string pBody, string pBodyFormat)
         {
@@ -197,7 +197,7 @@ namespace TALNENOR.DOT.EmailSubSystem
         /// <summary>
         /// pReplyTo, when given, becomes the message's reply-to address.
         /// </summary>
-        public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo,  string pReplyTo,  string pSubject, string pBody, string pBodyFormat,bool IsHighPriority)
+        public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat, bool IsHighPriority)
         {
             try
             {

@@ -74,10 +74,10 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
             return GetAllEmailTemplates(Type, "", pShowAll);
         }
 
-        public DataSet GetAllEmailTemplates(string[] Type, string SearchFor )
-		{
+        public DataSet GetAllEmailTemplates(string[] Type, string SearchFor)
+        {
             return GetAllEmailTemplates(Type, SearchFor, false);
-		}
+        }
 
         public DataSet GetAllEmailTemplates(string[] Type, string SearchFor, bool pShowAll)
         {
@@ -250,7 +250,7 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
                 errorMsg = pErrMsg.Substring(0,4000);
             }
             ExecuteNonQuery("p_UpdateEmailRecipStatus", "UpdateEmailRecipientStatus", pEmailRecpID, pStatus, errorMsg);
-       }
+        }
 
         public void UpdateEmailRecipientStatus(int pEmailRecpID, bool pStatus)
         {
@@ -281,7 +281,7 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
 
         public void SendEmailDirect(string pEmailServer, int pPort, int pSendTimeOut, string pSystemUserID, string pSystemUserPassword, string pFrom, string pFromDisplayName, string pTo, string pSubject, string pBody, bool pIsHTML)
         {
-            SendEmailDirect(pEmailServer, pPort, pSendTimeOut, pSystemUserID, pSystemUserPassword, pFrom, pFromDisplayName, pTo,"" , pSubject, pBody, pIsHTML);
+            SendEmailDirect(pEmailServer, pPort, pSendTimeOut, pSystemUserID, pSystemUserPassword, pFrom, pFromDisplayName, pTo, "", pSubject, pBody, pIsHTML);
         }
         public void SendEmailDirect(string pEmailServer, int pPort, int pSendTimeOut, string pSystemUserID, string pSystemUserPassword, string pFrom, string pFromDisplayName, string pTo, string pReplyTo, string pSubject, string pBody, bool pIsHTML)
         {
@@ -318,7 +318,7 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
         /// An empty server name falls back to the SmtpClient settings in the application
         /// configuration.
         /// </summary>
-        public void SendEmailDirect(string pEmailServer, int pPort, int pSendTimeOut, string pSystemUserID, string pSystemUserPassword,  MailMessage pMsg)
+        public void SendEmailDirect(string pEmailServer, int pPort, int pSendTimeOut, string pSystemUserID, string pSystemUserPassword, MailMessage pMsg)
         {
 
             SmtpClient smtpClient;
