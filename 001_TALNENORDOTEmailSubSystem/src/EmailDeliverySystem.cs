@@ -105,7 +105,7 @@ namespace TALNENOR.DOT.EmailSubSystem
         
         public virtual void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat) {}
 
-        public virtual void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat, bool IsHighPriority) {}
+        public virtual void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat, bool pIsHighPriority) {}
         
         public virtual void SendMail(MailMessage pMsg) {}
     }
@@ -197,7 +197,7 @@ namespace TALNENOR.DOT.EmailSubSystem
         /// <summary>
         /// pReplyTo, when given, becomes the message's reply-to address.
         /// </summary>
-        public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat, bool IsHighPriority)
+        public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat, bool pIsHighPriority)
         {
             try
             {
@@ -228,7 +228,7 @@ namespace TALNENOR.DOT.EmailSubSystem
                 msg.Subject = pSubject;
                 msg.Body = pBody;
 
-                if (IsHighPriority)
+                if (pIsHighPriority)
                 {
                     msg.Priority = MailPriority.High;
                 }

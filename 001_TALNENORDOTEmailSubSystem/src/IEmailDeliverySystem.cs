@@ -127,7 +127,7 @@ namespace TALNENOR.DOT.EmailSubSystem
         /// <param name="pSubject">Mail Subject</param>
         /// <param name="pBody">Message Body</param>
         /// <param name="pBodyFormat">The body format, usually either this.EmailFormat or  "H" for HTML.</param>
-        /// <param name="IsHighPriority">Whether to flag this message as high priority</param>
-        void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat, bool IsHighPriority);
+        /// <param name="pIsHighPriority">Whether to flag this message as high priority</param>
+        void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat, bool pIsHighPriority);
     }
 }
