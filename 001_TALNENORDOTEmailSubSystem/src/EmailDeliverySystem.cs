@@ -280,13 +280,13 @@ namespace TALNENOR.DOT.EmailSubSystem
         {
             if (_EmailSystem == null)
             {
-                IEmailDeliverySystem e = (IEmailDeliverySystem)ServiceProviderFactory.CreateFromConfigSection(ConfigSection, "provider");
+                IEmailDeliverySystem emailSystem = (IEmailDeliverySystem)ServiceProviderFactory.CreateFromConfigSection(ConfigSection, "provider");
                 // When configuration is missing, a stub is cached that throws on every send.
-                if (e == null)
+                if (emailSystem == null)
                 {
-                    e = _nullEmailSystem;
+                    emailSystem = _nullEmailSystem;
                 }
-                _EmailSystem = e;
+                _EmailSystem = emailSystem;
             }
             return _EmailSystem;
         }
