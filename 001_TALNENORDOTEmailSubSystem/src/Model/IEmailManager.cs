@@ -25,7 +25,7 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
         /// <summary>
         /// Returns email template from application
         /// </summary>
-        /// <param name="pshowAll">to show all templates</param>
+        /// <param name="pShowAll">to show all templates</param>
         /// <returns>Dataset containing Email template tables</returns>
         /// <remarks>EmailTemplate</remarks>
         DataSet GetAllEmailTemplates(Boolean pShowAll);
@@ -105,7 +105,7 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
         /// <summary>
         /// Returns a single email template row
         /// </summary>
-        /// <param name="pemailTemplateID">Identity of the email template record</param>
+        /// <param name="pEmailTemplateID">Identity of the email template record</param>
         /// <returns>EmailTemplateData</returns>
         /// <remarks>EmailTemplate</remarks>
         EmailTemplateData GetEmailTemplate(int pEmailTemplateID);
