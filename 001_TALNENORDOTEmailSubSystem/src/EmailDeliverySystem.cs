@@ -105,7 +105,7 @@ namespace TALNENOR.DOT.EmailSubSystem
         
         public virtual void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat) {}
 
-        public virtual void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat, bool IsHighPriority) {}
+        public virtual void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat, bool pIsHighPriority) {}
         
         public virtual void SendMail(MailMessage pMsg) {}
     }
@@ -172,7 +172,7 @@ namespace TALNENOR.DOT.EmailSubSystem
 
         public override void SendMail(string pTo, string pSubject, string pBody)
         {
-            SendMail(FromEmailAddr, pTo, null, null , pSubject, pBody, "TEXT");
+            SendMail(FromEmailAddr, pTo, null, null, pSubject, pBody, "TEXT");
         }
         public override void SendMail(string pTo, string pSubject, string pBody, string pBodyFormat)
         {
@@ -197,7 +197,7 @@ namespace TALNENOR.DOT.EmailSubSystem
         /// <summary>
         /// pReplyTo, when given, becomes the message's reply-to address.
         /// </summary>
-        public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo,  string pReplyTo,  string pSubject, string pBody, string pBodyFormat,bool IsHighPriority)
+        public override void SendMail(string pFrom, string pTo, string pCCTo, string pBCCTo, string pReplyTo, string pSubject, string pBody, string pBodyFormat, bool pIsHighPriority)
         {
             try
             {
@@ -228,7 +228,7 @@ namespace TALNENOR.DOT.EmailSubSystem
                 msg.Subject = pSubject;
                 msg.Body = pBody;
 
-                if (IsHighPriority)
+                if (pIsHighPriority)
                 {
                     msg.Priority = MailPriority.High;
                 }
@@ -280,13 +280,13 @@ namespace TALNENOR.DOT.EmailSubSystem
         {
             if (_EmailSystem == null)
             {
-                IEmailDeliverySystem e = (IEmailDeliverySystem)ServiceProviderFactory.CreateFromConfigSection(ConfigSection, "provider");
+                IEmailDeliverySystem emailSystem = (IEmailDeliverySystem)ServiceProviderFactory.CreateFromConfigSection(ConfigSection, "provider");
                 // When configuration is missing, a stub is cached that throws on every send.
-                if (e == null)
+                if (emailSystem == null)
                 {
-                    e = _nullEmailSystem;
+                    emailSystem = _nullEmailSystem;
                 }
-                _EmailSystem = e;
+                _EmailSystem = emailSystem;
             }
             return _EmailSystem;
         }
