@@ -343,7 +343,7 @@ namespace TALNENOR.Model
             ValidationUtils.ArgumentNotNullOrEmpty(pUserLogin, "pUserLogin");
             ValidationUtils.ArgumentNotNullOrEmpty(pUserPassword, "pUserPassword");
 
-            #region 01 : Initializations : Determine Domain Name
+            #region Initializations : Determine Domain Name
             var wMembershipProvider = "TALNENOR.DOT.ADMembershipProvider";
             var wRoleProvider = "TALNENOR.DOT.ADRoleProvider";
             var wDomain = "EXAMPLEDOM";
@@ -479,7 +479,7 @@ namespace TALNENOR.Model
             ValidationUtils.ArgumentConditionTrue((pUserPassword.Length <= 50), "pUserPassword", "pUserPassword string max length is 50!");
 
             //validate vendor codes
-            #region 01 : User Validation
+            #region User Validation
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Validating Vendor Code...", ClassName + ":ValidateUser()");
             ApplicationServiceProviderData asp = new ApplicationServiceProvider().GetApplicationServiceProviderByCode(pVendorCode);
             // The vendor must exist before its application list is searched. An unknown code
@@ -539,7 +539,7 @@ namespace TALNENOR.Model
             string[] userRoles = rp.GetRolesForUser(pUserLogin);
             List<string> lstAppRoles = new List<string>(userRoles);
 
-            #region 03 : User Authorization Check
+            #region User Authorization Check
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Checking User Access... for " + userAppService.AuthorizedRoles, ClassName + ":ValidateUser()");
             var isUserAuthorized = false;
             // "All" is compared ordinally and is case-sensitive. Only that exact text skips the
@@ -567,7 +567,7 @@ namespace TALNENOR.Model
             else isUserAuthorized = true;
             #endregion
 
-            #region 04 : User Related Role Filters
+            #region User Related Role Filters
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Filtering User Roles... based on " + userAppService.RelatedRoles, ClassName + ":ValidateUser()");
             // Same "All" rule as the authorisation check. Otherwise only roles listed in
             // RelatedRoles stay in the returned list. This filter runs after authorisation, so a
@@ -626,7 +626,7 @@ namespace TALNENOR.Model
             ValidationUtils.ArgumentConditionTrue((pAppCode.Length <= 50), "pAppCode", "pAppCode string max length is 50!");
             ValidationUtils.ArgumentConditionTrue((pUserLogin.Length <= 50), "pUserLogin", "pUserLogin string max length is 50!");
 
-            #region 01 : User Validation
+            #region User Validation
             ApplicationServiceProviderData asp = new ApplicationServiceProvider().GetApplicationServiceProviderByCode(pVendorCode);
             if (asp == null) throw new ApplicationException("Invalid Vendor Code");
 
@@ -651,7 +651,7 @@ namespace TALNENOR.Model
             List<string> lstAppRoles = new List<string>(userRoles);
             #endregion
 
-            #region 03 : User Authorization Check
+            #region User Authorization Check
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Checking User Access... for " + userAppService.AuthorizedRoles, ClassName + ":GetUserRoles()");
             var isUserAuthorized = false;
             if (!userAppService.AuthorizedRoles.Equals("All"))
@@ -672,7 +672,7 @@ namespace TALNENOR.Model
             else isUserAuthorized = true;
             #endregion
 
-            #region 04 : User Related Role Filters
+            #region User Related Role Filters
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Filtering User Roles... based on " + userAppService.RelatedRoles, ClassName + ":GetUserRoles()");
             if (!userAppService.RelatedRoles.Equals("All"))
             {
