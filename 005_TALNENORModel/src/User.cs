@@ -350,28 +350,28 @@ namespace TALNENOR.Model
 
             System.Diagnostics.Trace.WriteLine(string.Format("pUserLogin = {0}", pUserLogin));
 
-            var _p1 = pUserLogin.IndexOf("\\");
-            System.Diagnostics.Trace.WriteLine(string.Format("_p1 = {0}", _p1));
+            var separatorIndex = pUserLogin.IndexOf("\\");
+            System.Diagnostics.Trace.WriteLine(string.Format("_p1 = {0}", separatorIndex));
 
-            if (_p1 > 0)
+            if (separatorIndex > 0)
             {
-                wDomain = pUserLogin.Substring(0, _p1);
+                wDomain = pUserLogin.Substring(0, separatorIndex);
                 System.Diagnostics.Trace.WriteLine(string.Format("_Domain(1) = {0}", wDomain));
             }
             else
             {
-                _p1 = pUserLogin.IndexOf("@");
-                System.Diagnostics.Trace.WriteLine(string.Format("_p1 = {0}", _p1));
+                separatorIndex = pUserLogin.IndexOf("@");
+                System.Diagnostics.Trace.WriteLine(string.Format("_p1 = {0}", separatorIndex));
 
-                if (_p1 > 0)
+                if (separatorIndex > 0)
                 {
-                    _p1 = _p1 + 1;
-                    var _p2 = pUserLogin.IndexOf(".", _p1);
-                    if (_p2 < 0) _p2 = pUserLogin.Length;
-                    _p2 = _p2 - _p1;
-                    System.Diagnostics.Trace.WriteLine(string.Format("_p2 = {0}", _p2));
+                    separatorIndex = separatorIndex + 1;
+                    var domainLength = pUserLogin.IndexOf(".", separatorIndex);
+                    if (domainLength < 0) domainLength = pUserLogin.Length;
+                    domainLength = domainLength - separatorIndex;
+                    System.Diagnostics.Trace.WriteLine(string.Format("_p2 = {0}", domainLength));
 
-                    wDomain = pUserLogin.Substring(_p1, _p2);
+                    wDomain = pUserLogin.Substring(separatorIndex, domainLength);
                     System.Diagnostics.Trace.WriteLine(string.Format("_Domain(2) = {0}", wDomain));
                 }
             }
