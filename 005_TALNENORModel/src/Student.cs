@@ -109,7 +109,7 @@ namespace TALNENOR.Model
                 // present but not numeric makes Convert.ToInt32 throw, and that goes to the
                 // exception policy like any database failure.
                 if (ConfigurationManager.AppSettings["SQLTimeout"] != null) TimeOut = Convert.ToInt32(ConfigurationManager.AppSettings["SQLTimeout"]);
-                var dbcmdUser = (dbMyDatabase.GetStoredProcCommand("p_GetStudent", pPermNum, pByWhom, pAppRole));
+                var dbcmdUser = dbMyDatabase.GetStoredProcCommand("p_GetStudent", pPermNum, pByWhom, pAppRole);
                 dbcmdUser.CommandTimeout = TimeOut;
                 dsUser = dbMyDatabase.ExecuteDataSet(dbcmdUser);
                 Trace.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dsUser.Tables.Count.ToString(), ClassName + ":GetStudentInfo()");
@@ -161,7 +161,7 @@ namespace TALNENOR.Model
                 // Create db Object
                 TimeOut = 300;
                 if (ConfigurationManager.AppSettings["SQLTimeout"] != null) TimeOut = Convert.ToInt32(ConfigurationManager.AppSettings["SQLTimeout"]);
-                var dbcmdUser = (dbMyDatabase.GetStoredProcCommand("p_GetStudentSummary", pPermNum, pByWhom, pAppRole));
+                var dbcmdUser = dbMyDatabase.GetStoredProcCommand("p_GetStudentSummary", pPermNum, pByWhom, pAppRole);
                 dbcmdUser.CommandTimeout = TimeOut;
                 dsUser = dbMyDatabase.ExecuteDataSet(dbcmdUser);
                 Trace.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dsUser.Tables.Count.ToString(), ClassName + ":GetStudentSummaryInfo()");

@@ -262,12 +262,12 @@ namespace TALNENOR.Model {
                 // A null or empty UserMI both take the short form, which avoids a stray ". " in
                 // the name.
                 if (string.IsNullOrEmpty(this.UserMI)) {
-                    return (this.UserFirstName + " " + this.UserLastName);
+                    return this.UserFirstName + " " + this.UserLastName;
                 }
                 else {
-                    return ((this.UserFirstName + " ") 
-                                + (this.UserMI + ". ") 
-                                + this.UserLastName);
+                    return this.UserFirstName + " "
+                                + this.UserMI + ". "
+                                + this.UserLastName;
                 }
             }
         }
