@@ -185,7 +185,7 @@ namespace TALNENOR.Model {
 		
 		EmployeeData GetEmployeeFullInfo(string pUserLogin, string pByWhom, string pAppRole);
 
-		EmployeeData  GetEmployeeFullInfo(int pEmployeeID, string pByWhom, string pAppRole);
+		EmployeeData GetEmployeeFullInfo(int pEmployeeID, string pByWhom, string pAppRole);
 
 		/// <summary>
 		/// Each leave figure can be looked up by login or by employee ID, with or without caller
