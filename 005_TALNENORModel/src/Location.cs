@@ -239,7 +239,6 @@ namespace TALNENOR.Model {
 				try{
 					db = GetDatabase();
 
-					RowsAffected = 0;
 					// The modifier sent is the current Windows account, not the ModByWhom field.
 					// The token is sent back so the procedure can reject a stale update.
 					RowsAffected = db.ExecuteNonQuery("p_UpdateLocation",pLocationData.ID, pLocationData.Code, pLocationData.Name,pLocationData.Description,pLocationData.Type,pLocationData.SchoolType,pLocationData.SchoolNum,pLocationData.Address, System.Security.Principal.WindowsIdentity.GetCurrent().Name, pLocationData.RcdState, pLocationData.IsDeletable, pLocationData.ModToken);
