@@ -419,15 +419,15 @@ namespace TALNENOR.Model
 		{
 			// Returned as 0 when the policy swallows an error, which looks the same as "no rows
 			// affected".
-			int iret = 0;
+			int RowsAffected = 0;
 			try
 			{
 				Database TheDB;
 				TheDB = string.IsNullOrEmpty(pDBConnectionKey) ?
 					GetDatabase() : GetDatabase(pDBConnectionKey);
 				// The count depends on the procedure; with SET NOCOUNT ON, SQL Server reports -1.
-				iret = TheDB.ExecuteNonQuery(pStoredProcName,pParameterValues);
-				Debug.WriteLineIf(TheSwitch.TraceInfo,"Rows Affected = " + iret,
+				RowsAffected = TheDB.ExecuteNonQuery(pStoredProcName,pParameterValues);
+				Debug.WriteLineIf(TheSwitch.TraceInfo,"Rows Affected = " + RowsAffected,
 					ClassName + ":" + pMethodName + "()");
 			}
 			catch (Exception ex)
@@ -440,7 +440,7 @@ namespace TALNENOR.Model
 					throw;
 				}
 			}
-			return iret;
+			return RowsAffected;
 		}
 		/// <summary>
 		/// Method: LogFieldErrors
