@@ -229,19 +229,19 @@ namespace TALNENOR.Model
 		protected void UpdateFieldsCollection(DataSet pDataSet)
 		{
 			// Copies only the first row of the first table; extra rows and tables are ignored.
-			string pkey = null;
-			string pval = null;
+			string columnName = null;
+			string columnValue = null;
 			// Throws if the DataSet has no tables or the first table has no rows, since Rows[0] is
 			// read for each column.
 			for (int i = 0; i <= pDataSet.Tables[0].Columns.Count-1; i++)
 			{
-				pkey = pDataSet.Tables[0].Columns[i].ColumnName;
+				columnName = pDataSet.Tables[0].Columns[i].ColumnName;
 				// DBNull becomes an empty string through ToString(), so null and empty values
 				// cannot be told apart afterwards.
-				pval = pDataSet.Tables[0].Rows[0][i].ToString();
+				columnValue = pDataSet.Tables[0].Rows[0][i].ToString();
 				// Set replaces any earlier value for the column instead of appending, so a column
 				// name repeated in the result keeps only the last value.
-				Fields.Set(pkey,pval);
+				Fields.Set(columnName,columnValue);
 			}
 			return;
 		}
