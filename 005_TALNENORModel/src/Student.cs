@@ -226,19 +226,19 @@ namespace TALNENOR.Model
             Trace.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dsUser.Tables.Count.ToString(), ClassName + ":MakeStudentData()");
 
             DataRow DR = dsUser.Tables[0].Rows[0];
-            DateTime InitDateTime = DateTime.Now;
-            string InitString = "System";
-            DateTime EditDateTime = DateTime.Now;
-            string EditString = "System";
-            DateTime DelDateTime = DateTime.Now;
-            string DelString = "";
+            DateTime whenCreated = DateTime.Now;
+            string whoCreated = "System";
+            DateTime whenChanged = DateTime.Now;
+            string whoChanged = "System";
+            DateTime whenDeleted = DateTime.Now;
+            string whoDeleted = "";
             int Token = 1;
 
             // The audit fields are filled with the current time, "System" and an empty delete
             // user, and Token is 1, because the row carries no audit columns. PERMNUM is converted
             // without a null check here, so a null PERMNUM throws before the guarded block below
             // is reached.
-            StudentData thisStudent = new StudentData(Convert.ToInt32(DR["PERMNUM"]), InitString, InitDateTime, EditString, EditDateTime, DelString, DelDateTime, Token, false);
+            StudentData thisStudent = new StudentData(Convert.ToInt32(DR["PERMNUM"]), whoCreated, whenCreated, whoChanged, whenChanged, whoDeleted, whenDeleted, Token, false);
             thisStudent.StudentFirstName = DR["FIRSTNAME"].ToString();
             thisStudent.StudentLastName = DR["LASTNAME"].ToString();
             thisStudent.StudentMiddleName = DR["MIDDLENAME"].ToString();
