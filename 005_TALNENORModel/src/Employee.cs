@@ -124,31 +124,31 @@ namespace TALNENOR.Model
 			//Validate Input.
 			ValidationUtils.ArgumentNotNullOrEmpty( pUserLogin, "pUserLogin" );
 			EmployeeData edResult = null;
-			DataSet dsUser = new DataSet();
+			DataSet dsEmployee = new DataSet();
 
 			try
 			{
 				Database db = GetDatabase();
 				// Passing 0 as the employee number leaves the login as the selector for the
 				// procedure.
-				dsUser = db.ExecuteDataSet( "p_GetEmployee", pUserLogin, 0, pByWhom, pAppRole );
-				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table Count = " + dsUser.Tables.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
-				if( dsUser.Tables.Count > 0 ) Debug.WriteLineIf( TheSwitch.TraceInfo, "Table[0] Row Count = " + dsUser.Tables[0].Rows.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
+				dsEmployee = db.ExecuteDataSet( "p_GetEmployee", pUserLogin, 0, pByWhom, pAppRole );
+				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table Count = " + dsEmployee.Tables.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
+				if( dsEmployee.Tables.Count > 0 ) Debug.WriteLineIf( TheSwitch.TraceInfo, "Table[0] Row Count = " + dsEmployee.Tables[0].Rows.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
 
 				// The procedure returning no table, or a table with no rows, means no such
 				// employee, and null is returned rather than an exception.
-				if( dsUser.Tables.Count <= 0 )
+				if( dsEmployee.Tables.Count <= 0 )
 				{
 					return null;
 				}
-				if( dsUser.Tables[ 0 ].Rows.Count <= 0 )
+				if( dsEmployee.Tables[ 0 ].Rows.Count <= 0 )
 				{
 					return null;
 				}
 
 				// Only the first row is mapped. Any further rows returned for the same login are
 				// ignored.
-				edResult = MakeEmployeeData( dsUser );
+				edResult = MakeEmployeeData( dsEmployee );
 			}
 
 			catch( Exception ex )
@@ -176,26 +176,26 @@ namespace TALNENOR.Model
 			//Validate Input.
 			ValidationUtils.ArgumentIsPositive( pEmployeeID, "pEmployeeID" );
 			EmployeeData edResult = null;
-			DataSet dsUser = new DataSet();
+			DataSet dsEmployee = new DataSet();
 			try
 			{
 				Database db = GetDatabase();
 				// An empty login tells the procedure to select by employee number instead.
-				dsUser = db.ExecuteDataSet( "p_GetEmployee", "", pEmployeeID, pByWhom, pAppRole );
-				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table Count = " + dsUser.Tables.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
-				if( dsUser.Tables.Count > 0 ) Debug.WriteLineIf( TheSwitch.TraceInfo, "Table[0] Row Count = " + dsUser.Tables[0].Rows.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
+				dsEmployee = db.ExecuteDataSet( "p_GetEmployee", "", pEmployeeID, pByWhom, pAppRole );
+				Debug.WriteLineIf( TheSwitch.TraceInfo, "Table Count = " + dsEmployee.Tables.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
+				if( dsEmployee.Tables.Count > 0 ) Debug.WriteLineIf( TheSwitch.TraceInfo, "Table[0] Row Count = " + dsEmployee.Tables[0].Rows.Count.ToString(), ClassName + ":GetEmployeeInfo()" );
 
 				// A missing table or an empty result means no such employee, and null is returned.
-				if( dsUser.Tables.Count <= 0 )
+				if( dsEmployee.Tables.Count <= 0 )
 				{
 					return null;
 				}
-				if( dsUser.Tables[ 0 ].Rows.Count <= 0 )
+				if( dsEmployee.Tables[ 0 ].Rows.Count <= 0 )
 				{
 					return null;
 				}
 
-				edResult = MakeEmployeeData( dsUser );
+				edResult = MakeEmployeeData( dsEmployee );
 			}
 
 			catch( Exception ex )
@@ -975,14 +975,14 @@ namespace TALNENOR.Model
 		/// Helper method that takes the the DataSet returned by GetEmpoyeeInfo stored procedure,
 		/// and creates a single EmployeeData object.
 		/// </summary>
-		/// <param name="dsUser">DataSet returned by the GetEmployeeInfo stored procedure. Should have at least 1 Table,
+		/// <param name="dsEmployee">DataSet returned by the GetEmployeeInfo stored procedure. Should have at least 1 Table,
 		/// with at least one Row, with useful inforamtion.</param>
 		/// <returns>EmployeeData class.</returns>
-		private EmployeeData MakeEmployeeData( DataSet dsUser )
+		private EmployeeData MakeEmployeeData( DataSet dsEmployee )
 		{
 			// The caller must have checked that table 0 has at least one row. Only that first row
 			// is read.
-			DataRow drInfo = dsUser.Tables[ 0 ].Rows[ 0 ];
+			DataRow drInfo = dsEmployee.Tables[ 0 ].Rows[ 0 ];
 			DateTime dtCreatedDate = DateTime.Now;
 			string sModifiedBy = "";
 			DateTime dtModifiedDate = DateTime.Now;
