@@ -52,7 +52,7 @@ namespace TALNENOR.Model
             // fails here.
             ValidationUtils.ArgumentNotNullOrEmpty(pByWhom, "pByWhom");
 
-            DataSet dsUser = null;
+            DataSet dsStudents = null;
             Database dbMyDatabase;
             //Execute the procedure
             try
@@ -61,9 +61,9 @@ namespace TALNENOR.Model
                 dbMyDatabase = GetDatabase();
                 // Values are bound to the stored procedure's parameters by position, so this
                 // argument order must match the procedure's signature exactly.
-                dsUser = dbMyDatabase.ExecuteDataSet("p_GetAllStudents", pStuFirstName, pStuLastName, pStuPermNum, pStuSSN, pStuAddress, pPntFirstName, pPntLastName, pPntAddress, pPhone, pStuTestID, pByWhom);
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dsUser.Tables.Count.ToString(), ClassName + ":GetAllStudents()");
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Row Count = " + dsUser.Tables[0].Rows.Count.ToString(), ClassName + ":GetAllStudents()");
+                dsStudents = dbMyDatabase.ExecuteDataSet("p_GetAllStudents", pStuFirstName, pStuLastName, pStuPermNum, pStuSSN, pStuAddress, pPntFirstName, pPntLastName, pPntAddress, pPhone, pStuTestID, pByWhom);
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dsStudents.Tables.Count.ToString(), ClassName + ":GetAllStudents()");
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "Row Count = " + dsStudents.Tables[0].Rows.Count.ToString(), ClassName + ":GetAllStudents()");
             }
             catch (Exception ex)
             {
@@ -77,7 +77,7 @@ namespace TALNENOR.Model
                 }
             }
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", ClassName + ":GetAllStudents()");
-            return dsUser;
+            return dsStudents;
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace TALNENOR.Model
             ValidationUtils.ArgumentNotNullOrEmpty(pByWhom, "pByWhom");
 
             StudentData sdResult = null;
-            DataSet dsUser = new DataSet();
+            DataSet dsStudent = new DataSet();
             Database dbMyDatabase;
             Int32 TimeOut;
             //Execute the procedure
@@ -109,17 +109,17 @@ namespace TALNENOR.Model
                 // present but not numeric makes Convert.ToInt32 throw, and that goes to the
                 // exception policy like any database failure.
                 if (ConfigurationManager.AppSettings["SQLTimeout"] != null) TimeOut = Convert.ToInt32(ConfigurationManager.AppSettings["SQLTimeout"]);
-                var dbcmdUser = dbMyDatabase.GetStoredProcCommand("p_GetStudent", pPermNum, pByWhom, pAppRole);
-                dbcmdUser.CommandTimeout = TimeOut;
-                dsUser = dbMyDatabase.ExecuteDataSet(dbcmdUser);
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dsUser.Tables.Count.ToString(), ClassName + ":GetStudentInfo()");
-                if (dsUser.Tables.Count > 0) Trace.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + dsUser.Tables[0].Rows.Count.ToString(), ClassName + ":GetStudentInfo()");
+                var dbcmdStudent = dbMyDatabase.GetStoredProcCommand("p_GetStudent", pPermNum, pByWhom, pAppRole);
+                dbcmdStudent.CommandTimeout = TimeOut;
+                dsStudent = dbMyDatabase.ExecuteDataSet(dbcmdStudent);
+                Trace.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dsStudent.Tables.Count.ToString(), ClassName + ":GetStudentInfo()");
+                if (dsStudent.Tables.Count > 0) Trace.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + dsStudent.Tables[0].Rows.Count.ToString(), ClassName + ":GetStudentInfo()");
 
                 // No result set or no row means no such student.
-                if (dsUser.Tables.Count <= 0) return null;
-                if (dsUser.Tables[0].Rows.Count <= 0) return null;
+                if (dsStudent.Tables.Count <= 0) return null;
+                if (dsStudent.Tables[0].Rows.Count <= 0) return null;
 
-                sdResult = MakeStudentData(dsUser);
+                sdResult = MakeStudentData(dsStudent);
             }
             catch (Exception ex)
             {
@@ -149,7 +149,7 @@ namespace TALNENOR.Model
             ValidationUtils.ArgumentNotNullOrEmpty(pByWhom, "pByWhom");
 
             StudentData sdResult = null;
-            DataSet dsUser = new DataSet();
+            DataSet dsStudent = new DataSet();
             Database dbMyDatabase;
             int TimeOut;
 
@@ -161,16 +161,16 @@ namespace TALNENOR.Model
                 // Create db Object
                 TimeOut = 300;
                 if (ConfigurationManager.AppSettings["SQLTimeout"] != null) TimeOut = Convert.ToInt32(ConfigurationManager.AppSettings["SQLTimeout"]);
-                var dbcmdUser = dbMyDatabase.GetStoredProcCommand("p_GetStudentSummary", pPermNum, pByWhom, pAppRole);
-                dbcmdUser.CommandTimeout = TimeOut;
-                dsUser = dbMyDatabase.ExecuteDataSet(dbcmdUser);
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dsUser.Tables.Count.ToString(), ClassName + ":GetStudentSummaryInfo()");
-                if (dsUser.Tables.Count > 0) Trace.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + dsUser.Tables[0].Rows.Count.ToString(), ClassName + ":GetStudentSummaryInfo()");
+                var dbcmdStudent = dbMyDatabase.GetStoredProcCommand("p_GetStudentSummary", pPermNum, pByWhom, pAppRole);
+                dbcmdStudent.CommandTimeout = TimeOut;
+                dsStudent = dbMyDatabase.ExecuteDataSet(dbcmdStudent);
+                Trace.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dsStudent.Tables.Count.ToString(), ClassName + ":GetStudentSummaryInfo()");
+                if (dsStudent.Tables.Count > 0) Trace.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + dsStudent.Tables[0].Rows.Count.ToString(), ClassName + ":GetStudentSummaryInfo()");
 
-                if (dsUser.Tables.Count <= 0) return null;
-                if (dsUser.Tables[0].Rows.Count <= 0) return null;
+                if (dsStudent.Tables.Count <= 0) return null;
+                if (dsStudent.Tables[0].Rows.Count <= 0) return null;
 
-                sdResult = MakeStudentData(dsUser);
+                sdResult = MakeStudentData(dsStudent);
             }
             catch (Exception ex)
             {
@@ -219,13 +219,13 @@ namespace TALNENOR.Model
         /// the procedure's result-set order is a contract. Callers must ensure Tables[0] has at
         /// least one row; only that first row is read.
         /// </summary>
-        private StudentData MakeStudentData(DataSet dsUser)
+        private StudentData MakeStudentData(DataSet dsStudent)
         {
             Trace.WriteLineIf(TheSwitch.TraceVerbose, "-->", ClassName + ":MakeStudentData()");
 
-            Trace.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dsUser.Tables.Count.ToString(), ClassName + ":MakeStudentData()");
+            Trace.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + dsStudent.Tables.Count.ToString(), ClassName + ":MakeStudentData()");
 
-            DataRow DR = dsUser.Tables[0].Rows[0];
+            DataRow DR = dsStudent.Tables[0].Rows[0];
             DateTime whenCreated = DateTime.Now;
             string whoCreated = "System";
             DateTime whenChanged = DateTime.Now;
@@ -281,64 +281,64 @@ namespace TALNENOR.Model
 
             // Each detail table is optional. A shorter result, such as from the summary procedure,
             // leaves the later DataTable fields null rather than empty.
-            if (dsUser.Tables.Count > 1)
+            if (dsStudent.Tables.Count > 1)
             {
-                thisStudent.ContactInformation = dsUser.Tables[1];
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "ContactInformation Row Count = " + dsUser.Tables[1].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
+                thisStudent.ContactInformation = dsStudent.Tables[1];
+                Trace.WriteLineIf(TheSwitch.TraceInfo, "ContactInformation Row Count = " + dsStudent.Tables[1].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
             }
 
-            if (dsUser.Tables.Count > 2)
+            if (dsStudent.Tables.Count > 2)
             {
-                thisStudent.EntryWithdraw = dsUser.Tables[2];
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "EntryWithdraw Row Count = " + dsUser.Tables[2].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
+                thisStudent.EntryWithdraw = dsStudent.Tables[2];
+                Trace.WriteLineIf(TheSwitch.TraceInfo, "EntryWithdraw Row Count = " + dsStudent.Tables[2].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
             }
 
-            if (dsUser.Tables.Count > 3)
+            if (dsStudent.Tables.Count > 3)
             {
-                thisStudent.CurrentMarks = dsUser.Tables[3];
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "CurrentMarks Row Count = " + dsUser.Tables[3].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
+                thisStudent.CurrentMarks = dsStudent.Tables[3];
+                Trace.WriteLineIf(TheSwitch.TraceInfo, "CurrentMarks Row Count = " + dsStudent.Tables[3].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
             }
 
-            if (dsUser.Tables.Count > 4)
+            if (dsStudent.Tables.Count > 4)
             {
-                thisStudent.HistoricalMarks = dsUser.Tables[4];
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "HistoricalMarks Row Count = " + dsUser.Tables[4].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
+                thisStudent.HistoricalMarks = dsStudent.Tables[4];
+                Trace.WriteLineIf(TheSwitch.TraceInfo, "HistoricalMarks Row Count = " + dsStudent.Tables[4].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
             }
 
-            if (dsUser.Tables.Count > 5)
+            if (dsStudent.Tables.Count > 5)
             {
-                thisStudent.SOLScores = dsUser.Tables[5];
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "SOLScores Row Count = " + dsUser.Tables[5].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
+                thisStudent.SOLScores = dsStudent.Tables[5];
+                Trace.WriteLineIf(TheSwitch.TraceInfo, "SOLScores Row Count = " + dsStudent.Tables[5].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
             }
 
-            if (dsUser.Tables.Count > 6)
+            if (dsStudent.Tables.Count > 6)
             {
-                thisStudent.Discipline = dsUser.Tables[6];
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "Discipline Row Count = " + dsUser.Tables[6].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
+                thisStudent.Discipline = dsStudent.Tables[6];
+                Trace.WriteLineIf(TheSwitch.TraceInfo, "Discipline Row Count = " + dsStudent.Tables[6].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
             }
 
-            if (dsUser.Tables.Count > 7)
+            if (dsStudent.Tables.Count > 7)
             {
-                thisStudent.Vaccinations = dsUser.Tables[7];
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "Vaccinations Row Count = " + dsUser.Tables[7].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
+                thisStudent.Vaccinations = dsStudent.Tables[7];
+                Trace.WriteLineIf(TheSwitch.TraceInfo, "Vaccinations Row Count = " + dsStudent.Tables[7].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
             }
 
-            if (dsUser.Tables.Count > 8)
+            if (dsStudent.Tables.Count > 8)
             {
-                thisStudent.ClassSchedule = dsUser.Tables[8];
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "ClassSchedule Row Count = " + dsUser.Tables[8].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
+                thisStudent.ClassSchedule = dsStudent.Tables[8];
+                Trace.WriteLineIf(TheSwitch.TraceInfo, "ClassSchedule Row Count = " + dsStudent.Tables[8].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
             }
 
-            if (dsUser.Tables.Count > 9)
+            if (dsStudent.Tables.Count > 9)
             {
-                thisStudent.CurrentYearAbsences = dsUser.Tables[9];
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "CurrentYearAbsences Row Count = " + dsUser.Tables[9].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
+                thisStudent.CurrentYearAbsences = dsStudent.Tables[9];
+                Trace.WriteLineIf(TheSwitch.TraceInfo, "CurrentYearAbsences Row Count = " + dsStudent.Tables[9].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
             }
 
-            if (dsUser.Tables.Count > 10)
+            if (dsStudent.Tables.Count > 10)
             {
-                thisStudent.IEPPlans = dsUser.Tables[10];
-                Trace.WriteLineIf(TheSwitch.TraceInfo, "IEPPlans Row Count = " + dsUser.Tables[10].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
+                thisStudent.IEPPlans = dsStudent.Tables[10];
+                Trace.WriteLineIf(TheSwitch.TraceInfo, "IEPPlans Row Count = " + dsStudent.Tables[10].Rows.Count.ToString(), ClassName + ":MakeStudentData()");
             }
 
             return thisStudent;
