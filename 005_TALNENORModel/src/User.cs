@@ -133,7 +133,7 @@ namespace TALNENOR.Model
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", ClassName + ":GetUserADInfo()");
 
-            UserData u = null;
+            UserData udResult = null;
             DataSet ds = new DataSet();
             Database db;
             try
@@ -153,7 +153,7 @@ namespace TALNENOR.Model
                 if (ds.Tables[0].Rows.Count <= 0) return null;
 
                 // Only the first row is read, so duplicates from the procedure are ignored.
-                u = MakeUserData(ds);
+                udResult = MakeUserData(ds);
             }
             catch (Exception ex)
             {
@@ -163,11 +163,11 @@ namespace TALNENOR.Model
                 //returns false if the exception should not be propagated up and handled by the default .NET exception handling mechanism.
                 //returns true if the original exception should be rethrown.
                 bool rethrown = ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
-                // When the policy does not rethrow, u stays null, the same result as "not found".
+                // When the policy does not rethrow, udResult stays null, the same result as "not found".
                 if (rethrown) { throw; }
             }
 
-            return u;
+            return udResult;
         }
         /// <summary>
         /// Identifies and reads information for a User based on either the User's Full Name or User's Login.
@@ -179,7 +179,7 @@ namespace TALNENOR.Model
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", ClassName + ":GetUserADInfo()");
 
-            UserData u = null;
+            UserData udResult = null;
             DataSet ds = new DataSet();
             Database db;
             try
@@ -196,7 +196,7 @@ namespace TALNENOR.Model
                 if (ds.Tables.Count <= 0) return null;
                 if (ds.Tables[0].Rows.Count <= 0) return null;
 
-                u = MakeUserData(ds);
+                udResult = MakeUserData(ds);
             }
             catch (Exception ex)
             {
@@ -209,7 +209,7 @@ namespace TALNENOR.Model
                 if (rethrown) { throw; }
             }
 
-            return u;
+            return udResult;
         }
         /// <summary>
         /// Updates a Matching User with the given pUser information.
