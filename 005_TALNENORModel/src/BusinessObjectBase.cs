@@ -229,19 +229,19 @@ namespace TALNENOR.Model
 		protected void UpdateFieldsCollection(DataSet pDataSet)
 		{
 			// Copies only the first row of the first table; extra rows and tables are ignored.
-			string pkey = null;
-			string pval = null;
+			string columnName = null;
+			string columnValue = null;
 			// Throws if the DataSet has no tables or the first table has no rows, since Rows[0] is
 			// read for each column.
 			for (int i = 0; i <= pDataSet.Tables[0].Columns.Count-1; i++)
 			{
-				pkey = pDataSet.Tables[0].Columns[i].ColumnName;
+				columnName = pDataSet.Tables[0].Columns[i].ColumnName;
 				// DBNull becomes an empty string through ToString(), so null and empty values
 				// cannot be told apart afterwards.
-				pval = pDataSet.Tables[0].Rows[0][i].ToString();
+				columnValue = pDataSet.Tables[0].Rows[0][i].ToString();
 				// Set replaces any earlier value for the column instead of appending, so a column
 				// name repeated in the result keeps only the last value.
-				Fields.Set(pkey,pval);
+				Fields.Set(columnName,columnValue);
 			}
 			return;
 		}
@@ -419,15 +419,15 @@ namespace TALNENOR.Model
 		{
 			// Returned as 0 when the policy swallows an error, which looks the same as "no rows
 			// affected".
-			int iret = 0;
+			int RowsAffected = 0;
 			try
 			{
 				Database TheDB;
 				TheDB = string.IsNullOrEmpty(pDBConnectionKey) ?
 					GetDatabase() : GetDatabase(pDBConnectionKey);
 				// The count depends on the procedure; with SET NOCOUNT ON, SQL Server reports -1.
-				iret = TheDB.ExecuteNonQuery(pStoredProcName,pParameterValues);
-				Debug.WriteLineIf(TheSwitch.TraceInfo,"Rows Affected = " + iret,
+				RowsAffected = TheDB.ExecuteNonQuery(pStoredProcName,pParameterValues);
+				Debug.WriteLineIf(TheSwitch.TraceInfo,"Rows Affected = " + RowsAffected,
 					ClassName + ":" + pMethodName + "()");
 			}
 			catch (Exception ex)
@@ -440,7 +440,7 @@ namespace TALNENOR.Model
 					throw;
 				}
 			}
-			return iret;
+			return RowsAffected;
 		}
 		/// <summary>
 		/// Method: LogFieldErrors

@@ -133,7 +133,7 @@ namespace TALNENOR.Model
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", ClassName + ":GetUserADInfo()");
 
-            UserData u = null;
+            UserData udResult = null;
             DataSet ds = new DataSet();
             Database db;
             try
@@ -153,7 +153,7 @@ namespace TALNENOR.Model
                 if (ds.Tables[0].Rows.Count <= 0) return null;
 
                 // Only the first row is read, so duplicates from the procedure are ignored.
-                u = MakeUserData(ds);
+                udResult = MakeUserData(ds);
             }
             catch (Exception ex)
             {
@@ -163,11 +163,11 @@ namespace TALNENOR.Model
                 //returns false if the exception should not be propagated up and handled by the default .NET exception handling mechanism.
                 //returns true if the original exception should be rethrown.
                 bool rethrown = ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
-                // When the policy does not rethrow, u stays null, the same result as "not found".
+                // When the policy does not rethrow, udResult stays null, the same result as "not found".
                 if (rethrown) { throw; }
             }
 
-            return u;
+            return udResult;
         }
         /// <summary>
         /// Identifies and reads information for a User based on either the User's Full Name or User's Login.
@@ -179,7 +179,7 @@ namespace TALNENOR.Model
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", ClassName + ":GetUserADInfo()");
 
-            UserData u = null;
+            UserData udResult = null;
             DataSet ds = new DataSet();
             Database db;
             try
@@ -196,7 +196,7 @@ namespace TALNENOR.Model
                 if (ds.Tables.Count <= 0) return null;
                 if (ds.Tables[0].Rows.Count <= 0) return null;
 
-                u = MakeUserData(ds);
+                udResult = MakeUserData(ds);
             }
             catch (Exception ex)
             {
@@ -209,7 +209,7 @@ namespace TALNENOR.Model
                 if (rethrown) { throw; }
             }
 
-            return u;
+            return udResult;
         }
         /// <summary>
         /// Updates a Matching User with the given pUser information.
@@ -343,35 +343,35 @@ namespace TALNENOR.Model
             ValidationUtils.ArgumentNotNullOrEmpty(pUserLogin, "pUserLogin");
             ValidationUtils.ArgumentNotNullOrEmpty(pUserPassword, "pUserPassword");
 
-            #region 01 : Initializations : Determine Domain Name
+            #region Initializations : Determine Domain Name
             var wMembershipProvider = "TALNENOR.DOT.ADMembershipProvider";
             var wRoleProvider = "TALNENOR.DOT.ADRoleProvider";
             var wDomain = "EXAMPLEDOM";
 
             System.Diagnostics.Trace.WriteLine(string.Format("pUserLogin = {0}", pUserLogin));
 
-            var _p1 = pUserLogin.IndexOf("\\");
-            System.Diagnostics.Trace.WriteLine(string.Format("_p1 = {0}", _p1));
+            var separatorIndex = pUserLogin.IndexOf("\\");
+            System.Diagnostics.Trace.WriteLine(string.Format("_p1 = {0}", separatorIndex));
 
-            if (_p1 > 0)
+            if (separatorIndex > 0)
             {
-                wDomain = pUserLogin.Substring(0, _p1);
+                wDomain = pUserLogin.Substring(0, separatorIndex);
                 System.Diagnostics.Trace.WriteLine(string.Format("_Domain(1) = {0}", wDomain));
             }
             else
             {
-                _p1 = pUserLogin.IndexOf("@");
-                System.Diagnostics.Trace.WriteLine(string.Format("_p1 = {0}", _p1));
+                separatorIndex = pUserLogin.IndexOf("@");
+                System.Diagnostics.Trace.WriteLine(string.Format("_p1 = {0}", separatorIndex));
 
-                if (_p1 > 0)
+                if (separatorIndex > 0)
                 {
-                    _p1 = _p1 + 1;
-                    var _p2 = pUserLogin.IndexOf(".", _p1);
-                    if (_p2 < 0) _p2 = pUserLogin.Length;
-                    _p2 = _p2 - _p1;
-                    System.Diagnostics.Trace.WriteLine(string.Format("_p2 = {0}", _p2));
+                    separatorIndex = separatorIndex + 1;
+                    var domainLength = pUserLogin.IndexOf(".", separatorIndex);
+                    if (domainLength < 0) domainLength = pUserLogin.Length;
+                    domainLength = domainLength - separatorIndex;
+                    System.Diagnostics.Trace.WriteLine(string.Format("_p2 = {0}", domainLength));
 
-                    wDomain = pUserLogin.Substring(_p1, _p2);
+                    wDomain = pUserLogin.Substring(separatorIndex, domainLength);
                     System.Diagnostics.Trace.WriteLine(string.Format("_Domain(2) = {0}", wDomain));
                 }
             }
@@ -479,7 +479,7 @@ namespace TALNENOR.Model
             ValidationUtils.ArgumentConditionTrue((pUserPassword.Length <= 50), "pUserPassword", "pUserPassword string max length is 50!");
 
             //validate vendor codes
-            #region 01 : User Validation
+            #region User Validation
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Validating Vendor Code...", ClassName + ":ValidateUser()");
             ApplicationServiceProviderData asp = new ApplicationServiceProvider().GetApplicationServiceProviderByCode(pVendorCode);
             // The vendor must exist before its application list is searched. An unknown code
@@ -539,7 +539,7 @@ namespace TALNENOR.Model
             string[] userRoles = rp.GetRolesForUser(pUserLogin);
             List<string> lstAppRoles = new List<string>(userRoles);
 
-            #region 03 : User Authorization Check
+            #region User Authorization Check
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Checking User Access... for " + userAppService.AuthorizedRoles, ClassName + ":ValidateUser()");
             var isUserAuthorized = false;
             // "All" is compared ordinally and is case-sensitive. Only that exact text skips the
@@ -567,7 +567,7 @@ namespace TALNENOR.Model
             else isUserAuthorized = true;
             #endregion
 
-            #region 04 : User Related Role Filters
+            #region User Related Role Filters
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Filtering User Roles... based on " + userAppService.RelatedRoles, ClassName + ":ValidateUser()");
             // Same "All" rule as the authorisation check. Otherwise only roles listed in
             // RelatedRoles stay in the returned list. This filter runs after authorisation, so a
@@ -626,7 +626,7 @@ namespace TALNENOR.Model
             ValidationUtils.ArgumentConditionTrue((pAppCode.Length <= 50), "pAppCode", "pAppCode string max length is 50!");
             ValidationUtils.ArgumentConditionTrue((pUserLogin.Length <= 50), "pUserLogin", "pUserLogin string max length is 50!");
 
-            #region 01 : User Validation
+            #region User Validation
             ApplicationServiceProviderData asp = new ApplicationServiceProvider().GetApplicationServiceProviderByCode(pVendorCode);
             if (asp == null) throw new ApplicationException("Invalid Vendor Code");
 
@@ -651,7 +651,7 @@ namespace TALNENOR.Model
             List<string> lstAppRoles = new List<string>(userRoles);
             #endregion
 
-            #region 03 : User Authorization Check
+            #region User Authorization Check
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Checking User Access... for " + userAppService.AuthorizedRoles, ClassName + ":GetUserRoles()");
             var isUserAuthorized = false;
             if (!userAppService.AuthorizedRoles.Equals("All"))
@@ -672,7 +672,7 @@ namespace TALNENOR.Model
             else isUserAuthorized = true;
             #endregion
 
-            #region 04 : User Related Role Filters
+            #region User Related Role Filters
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Filtering User Roles... based on " + userAppService.RelatedRoles, ClassName + ":GetUserRoles()");
             if (!userAppService.RelatedRoles.Equals("All"))
             {
