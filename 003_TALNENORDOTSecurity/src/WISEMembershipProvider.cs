@@ -343,8 +343,8 @@ namespace TALNENOR.DOT.Security
         public override bool ChangePassword(string username, string oldPwd, string newPwd)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:ChangePassword()");
-            throw (new NotSupportedException("Unable to change password.  For security and management purposes, " +
-                "MembershipProvider only supports read operations against WISE."));
+            throw new NotSupportedException("Unable to change password.  For security and management purposes, " +
+                "MembershipProvider only supports read operations against WISE.");
         }
 
 
@@ -359,8 +359,8 @@ namespace TALNENOR.DOT.Security
         public override bool ChangePasswordQuestionAndAnswer(string username, string password, string newPwdQuestion, string newPwdAnswer)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:ChangePasswordQuestionAndAnswer()");
-            throw (new NotSupportedException("Unable to change password Question and Answer.  For security and management purposes, " +
-                "MembershipProvider only supports read operations against WISE."));
+            throw new NotSupportedException("Unable to change password Question and Answer.  For security and management purposes, " +
+                "MembershipProvider only supports read operations against WISE.");
         }
 
 
@@ -379,8 +379,8 @@ namespace TALNENOR.DOT.Security
         public override MembershipUser CreateUser(string username, string password, string email, string passwordQuestion, string passwordAnswer, bool isApproved, object providerUserKey, out MembershipCreateStatus status)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:CreateUser()");
-            throw (new NotSupportedException("Unable to create user.  For security and management purposes, " +
-                "MembershipProvider only supports read operations against WISE."));
+            throw new NotSupportedException("Unable to create user.  For security and management purposes, " +
+                "MembershipProvider only supports read operations against WISE.");
         }
 
 
@@ -393,8 +393,8 @@ namespace TALNENOR.DOT.Security
         public override bool DeleteUser(string username, bool deleteAllRelatedData)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:DeleteUser()");
-            throw (new NotSupportedException("Unable to delete user.  For security and management purposes, " +
-                "MembershipProvider only supports read operations against WISE."));
+            throw new NotSupportedException("Unable to delete user.  For security and management purposes, " +
+                "MembershipProvider only supports read operations against WISE.");
         }
 
 
@@ -853,8 +853,8 @@ namespace TALNENOR.DOT.Security
         public override void UpdateUser(MembershipUser membershipUser)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:UpdateUser()");
-            throw (new NotSupportedException("Unable to update user.  For security and management purposes, " +
-                "MembershipProvider only supports read operations against WISE."));
+            throw new NotSupportedException("Unable to update user.  For security and management purposes, " +
+                "MembershipProvider only supports read operations against WISE.");
 
         }
 
