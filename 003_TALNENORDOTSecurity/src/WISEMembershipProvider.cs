@@ -544,7 +544,7 @@ namespace TALNENOR.DOT.Security
 
             if (RequiresQuestionAndAnswer && !CheckPassword(answer, passwordAnswer))
             {
-                UpdateFailureCount(username, WISEMembershipProvider.FailureType.PasswordAnswer);
+                UpdateFailureCount(username, FailureType.PasswordAnswer);
                 throw new MembershipPasswordException("Incorrect password answer.");
             }
 
@@ -765,7 +765,7 @@ namespace TALNENOR.DOT.Security
 
             if (answer == null && RequiresQuestionAndAnswer)
             {
-                UpdateFailureCount(username, WISEMembershipProvider.FailureType.PasswordAnswer);
+                UpdateFailureCount(username, FailureType.PasswordAnswer);
                 throw new ProviderException("Password answer required for password Reset.");
             }
 
@@ -812,7 +812,7 @@ namespace TALNENOR.DOT.Security
 
                 if (RequiresQuestionAndAnswer && !CheckPassword(answer, passwordAnswer))
                 {
-                    UpdateFailureCount(username, WISEMembershipProvider.FailureType.PasswordAnswer);
+                    UpdateFailureCount(username, FailureType.PasswordAnswer);
                     throw new MembershipPasswordException("Incorrect password answer.");
                 }
 
@@ -909,7 +909,7 @@ namespace TALNENOR.DOT.Security
                 }
                 else
                 {
-                    UpdateFailureCount(username, WISEMembershipProvider.FailureType.Password);
+                    UpdateFailureCount(username, FailureType.Password);
                 }
 
             }
@@ -1111,7 +1111,7 @@ namespace TALNENOR.DOT.Security
         /// </summary>
         /// <param name="username">The user whose attempt failed.</param>
         /// <param name="failureType">The kind of failed attempt.</param>
-        private void UpdateFailureCount(string username, WISEMembershipProvider.FailureType failureType)
+        private void UpdateFailureCount(string username, FailureType failureType)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:UpdateFailureCount()");
             try
