@@ -259,13 +259,13 @@ namespace TALNENOR.DOT.Security
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Done", "WiseMembershipProvider:Initialize()");
 
 
-            String tempFormat = config["passwordFormat"];
-            if (tempFormat == null)
+            String pwdFormat = config["passwordFormat"];
+            if (pwdFormat == null)
             {
-                tempFormat = "Hashed";
+                pwdFormat = "Hashed";
             }
 
-            switch (tempFormat)
+            switch (pwdFormat)
             {
                 case "Hashed":
                     _PasswordFormat = MembershipPasswordFormat.Hashed;
