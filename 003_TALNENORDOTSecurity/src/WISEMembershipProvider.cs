@@ -288,8 +288,8 @@ namespace TALNENOR.DOT.Security
                 throw new ProviderException("The attribute 'connectionStringName' is missing or empty.");
             }
 
-            ConnectionStringSettings ConnObj = ConfigurationManager.ConnectionStrings[config["connectionStringName"]];
-            if (ConnObj == null || ConnObj.ConnectionString.Trim() == string.Empty)
+            ConnectionStringSettings ConnectionStringSettings = ConfigurationManager.ConnectionStrings[config["connectionStringName"]];
+            if (ConnectionStringSettings == null || ConnectionStringSettings.ConnectionString.Trim() == string.Empty)
             {
                 throw new ProviderException("Connection string cannot be blank.");
             }
