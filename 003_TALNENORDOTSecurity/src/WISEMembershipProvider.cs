@@ -674,7 +674,7 @@ namespace TALNENOR.DOT.Security
         public override bool UnlockUser(string username)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:UnlockUser()");
-            int numberOfRecords = 0;
+            int numberOfRecords;
             Database DB;
 
             if (_UsersToBlock.Contains(username))
