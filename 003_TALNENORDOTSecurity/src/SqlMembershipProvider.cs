@@ -1194,8 +1194,7 @@ namespace TALNENOR.DOT.Security
                 {
                     if (index >= startIndex && index <= endIndex)	//Create User
                     {
-                        MembershipUser u = GetUserFromReader(sqlDataReader);
-                        users.Add(u);			//Add to the collection
+                        users.Add(GetUserFromReader(sqlDataReader));			//Add to the collection
                     }
                     index++;				//For MembershipCollection count
                 }
@@ -1248,8 +1247,7 @@ namespace TALNENOR.DOT.Security
 				{
 					if (index >= startIndex && index <= endIndex)			//Create User
 					{
-						MembershipUser u = GetUserFromReader(sqlDataReader);
-						users.Add(u);		//Add to the collection
+						users.Add(GetUserFromReader(sqlDataReader));		//Add to the collection
 					} // if
 					index++;			//For MembershipCollection count
 				} //while

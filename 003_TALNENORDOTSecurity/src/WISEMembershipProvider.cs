@@ -960,8 +960,7 @@ namespace TALNENOR.DOT.Security
                 {
                     if (counter >= startIndex && counter <= endIndex)
                     {
-                        MembershipUser u = GetUserFromReader(sqlDataReader);
-                        members.Add(u);
+                        members.Add(GetUserFromReader(sqlDataReader));
                     }
                     counter++;
                 }
@@ -1010,8 +1009,7 @@ namespace TALNENOR.DOT.Security
                 {
                     if (counter >= startIndex && counter <= endIndex)
                     {
-                        MembershipUser u = GetUserFromReader(sqlDataReader);
-                        members.Add(u);
+                        members.Add(GetUserFromReader(sqlDataReader));
                     }
                     counter++;
                 }
