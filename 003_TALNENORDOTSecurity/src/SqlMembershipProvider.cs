@@ -191,22 +191,22 @@ namespace TALNENOR.DOT.Security
 		/// </remarks>
 		private bool CheckPassword(string password, string dbpassword)
 		{
-			string pass1 = password;
-			string pass2 = dbpassword;
+			string givenPassword = password;
+			string storedPassword = dbpassword;
 
 			switch (PasswordFormat)
 			{
 				case MembershipPasswordFormat.Encrypted:
-					pass2 = UnEncodePassword(dbpassword);
+					storedPassword = UnEncodePassword(dbpassword);
 					break;
 				case MembershipPasswordFormat.Hashed:
-					pass1 = EncodePassword(password);
+					givenPassword = EncodePassword(password);
 					break;
 				default:
 					break;
 			}
 
-			if (pass1 == pass2)
+			if (givenPassword == storedPassword)
 			{
 				return true;
 			}

@@ -1139,16 +1139,16 @@ namespace TALNENOR.DOT.Security
         private bool CheckPassword(string password, string dbpassword)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Before compare", "WiseMembershipProvider:CheckPassword()");
-            string pass1 = password;
-            string pass2 = dbpassword;
+            string givenPassword = password;
+            string storedPassword = dbpassword;
 
             switch (PasswordFormat)
             {
                 case MembershipPasswordFormat.Encrypted:
-                    pass2 = UnEncodePassword(dbpassword);
+                    storedPassword = UnEncodePassword(dbpassword);
                     break;
                 case MembershipPasswordFormat.Hashed:
-                    pass1 = EncodePassword(password);
+                    givenPassword = EncodePassword(password);
                     break;
                 default:
                     break;
@@ -1156,7 +1156,7 @@ namespace TALNENOR.DOT.Security
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "After compare", "WiseMembershipProvider:CheckPassword()");
 
-            if (pass1.Equals(pass2))
+            if (givenPassword.Equals(storedPassword))
             {
                 return true;
             }
