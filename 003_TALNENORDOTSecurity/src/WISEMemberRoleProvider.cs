@@ -297,25 +297,25 @@ namespace TALNENOR.DOT.Security
         {
             try
             {
-                string s = HostingEnvironment.ApplicationVirtualPath;
-                if (String.IsNullOrEmpty(s))
+                string defaultAppName = HostingEnvironment.ApplicationVirtualPath;
+                if (String.IsNullOrEmpty(defaultAppName))
                 {
                     // Outside a hosted web application the executable name is used up to its first
                     // dot, e.g. "w3wp.exe" becomes "w3wp".
-                    s = Process.GetCurrentProcess().MainModule.ModuleName;
-                    int i = s.IndexOf('.');
-                    if (i != -1)
+                    defaultAppName = Process.GetCurrentProcess().MainModule.ModuleName;
+                    int indexOfDot = defaultAppName.IndexOf('.');
+                    if (indexOfDot != -1)
                     {
-                        s = s.Remove(i);
+                        defaultAppName = defaultAppName.Remove(indexOfDot);
                     }
                 }
-                if (String.IsNullOrEmpty(s))
+                if (String.IsNullOrEmpty(defaultAppName))
                 {
                     return "/";
                 }
                 else
                 {
-                    return s;
+                    return defaultAppName;
                 }
             }
             catch
