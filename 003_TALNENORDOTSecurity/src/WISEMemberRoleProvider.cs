@@ -330,11 +330,11 @@ namespace TALNENOR.DOT.Security
         {
             // GetConfig returns null when the "TALNENOR/RoleProvider" section is absent, which
             // makes this loop throw NullReferenceException.
-            foreach (RoleConfigurationRoleUpRole x in RoleConfiguration.GetConfig().RolesToRoleUp)
+            foreach (RoleConfigurationRoleUpRole item in RoleConfiguration.GetConfig().RolesToRoleUp)
             {
                 // Names match case-sensitively, and the first match wins; GetElementKey keys the
                 // collection by name anyway.
-                if (x.Name.Equals(name)) return x;
+                if (item.Name.Equals(name)) return item;
             }
             return null;
         }
