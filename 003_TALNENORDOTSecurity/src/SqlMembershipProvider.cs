@@ -555,7 +555,6 @@ namespace TALNENOR.DOT.Security
 
 			if (u == null)
 			{
-				DateTime createDate = DateTime.Now;
 				int result = 0;
 
 				try
