@@ -551,9 +551,9 @@ namespace TALNENOR.DOT.Security
 				return null;
 			} //if
 
-			MembershipUser u = GetUser(username, false);
+			MembershipUser membershipUser = GetUser(username, false);
 
-			if (u == null)
+			if (membershipUser == null)
 			{
 				int result = 0;
 
@@ -802,7 +802,7 @@ namespace TALNENOR.DOT.Security
 				return null;
 			} //if
 
-			MembershipUser u = null;
+			MembershipUser membershipUser = null;
 			DbDataReader sqlDataReader = null;
 
 			try
@@ -813,7 +813,7 @@ namespace TALNENOR.DOT.Security
 				if (sqlDataReader.HasRows)
 				{
 					sqlDataReader.Read();
-					u = GetUserFromReader(sqlDataReader);
+					membershipUser = GetUserFromReader(sqlDataReader);
 
 					if (userIsOnline)
 					{
@@ -833,7 +833,7 @@ namespace TALNENOR.DOT.Security
 				} //if
 			} //finally
 		    Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", "SqlMembershipProvider:GetUser()");
-		    return u;
+		    return membershipUser;
 		} //GetUser
 
 
@@ -847,7 +847,7 @@ namespace TALNENOR.DOT.Security
 		{
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "SqlMembershipProvider:GetUser()");
 
-			MembershipUser u = null;
+			MembershipUser membershipUser = null;
 			DbDataReader sqlDataReader = null;
 
 			try
@@ -858,9 +858,9 @@ namespace TALNENOR.DOT.Security
 				if (sqlDataReader.HasRows)
 				{
 					sqlDataReader.Read();
-					u = GetUserFromReader(sqlDataReader);
+					membershipUser = GetUserFromReader(sqlDataReader);
 
-					if (_UsersToBlock.Contains(u.UserName))
+					if (_UsersToBlock.Contains(membershipUser.UserName))
 					{
 						return null;
 					} //if
@@ -883,7 +883,7 @@ namespace TALNENOR.DOT.Security
 				} //if
 			} //finally
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", "SqlMembershipProvider:GetUser()");
-            return u;
+            return membershipUser;
 		} //GetUser
 
 
