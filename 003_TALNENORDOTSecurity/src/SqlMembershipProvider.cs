@@ -191,22 +191,22 @@ namespace TALNENOR.DOT.Security
 		/// </remarks>
 		private bool CheckPassword(string password, string dbpassword)
 		{
-			string pass1 = password;
-			string pass2 = dbpassword;
+			string givenPassword = password;
+			string storedPassword = dbpassword;
 
 			switch (PasswordFormat)
 			{
 				case MembershipPasswordFormat.Encrypted:
-					pass2 = UnEncodePassword(dbpassword);
+					storedPassword = UnEncodePassword(dbpassword);
 					break;
 				case MembershipPasswordFormat.Hashed:
-					pass1 = EncodePassword(password);
+					givenPassword = EncodePassword(password);
 					break;
 				default:
 					break;
 			}
 
-			if (pass1 == pass2)
+			if (givenPassword == storedPassword)
 			{
 				return true;
 			}
@@ -551,11 +551,10 @@ namespace TALNENOR.DOT.Security
 				return null;
 			} //if
 
-			MembershipUser u = GetUser(username, false);
+			MembershipUser membershipUser = GetUser(username, false);
 
-			if (u == null)
+			if (membershipUser == null)
 			{
-				DateTime createDate = DateTime.Now;
 				int result = 0;
 
 				try
@@ -803,7 +802,7 @@ namespace TALNENOR.DOT.Security
 				return null;
 			} //if
 
-			MembershipUser u = null;
+			MembershipUser membershipUser = null;
 			DbDataReader sqlDataReader = null;
 
 			try
@@ -814,7 +813,7 @@ namespace TALNENOR.DOT.Security
 				if (sqlDataReader.HasRows)
 				{
 					sqlDataReader.Read();
-					u = GetUserFromReader(sqlDataReader);
+					membershipUser = GetUserFromReader(sqlDataReader);
 
 					if (userIsOnline)
 					{
@@ -834,7 +833,7 @@ namespace TALNENOR.DOT.Security
 				} //if
 			} //finally
 		    Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", "SqlMembershipProvider:GetUser()");
-		    return u;
+		    return membershipUser;
 		} //GetUser
 
 
@@ -848,7 +847,7 @@ namespace TALNENOR.DOT.Security
 		{
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "SqlMembershipProvider:GetUser()");
 
-			MembershipUser u = null;
+			MembershipUser membershipUser = null;
 			DbDataReader sqlDataReader = null;
 
 			try
@@ -859,9 +858,9 @@ namespace TALNENOR.DOT.Security
 				if (sqlDataReader.HasRows)
 				{
 					sqlDataReader.Read();
-					u = GetUserFromReader(sqlDataReader);
+					membershipUser = GetUserFromReader(sqlDataReader);
 
-					if (_UsersToBlock.Contains(u.UserName))
+					if (_UsersToBlock.Contains(membershipUser.UserName))
 					{
 						return null;
 					} //if
@@ -884,7 +883,7 @@ namespace TALNENOR.DOT.Security
 				} //if
 			} //finally
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", "SqlMembershipProvider:GetUser()");
-            return u;
+            return membershipUser;
 		} //GetUser
 
 
@@ -1194,8 +1193,7 @@ namespace TALNENOR.DOT.Security
                 {
                     if (index >= startIndex && index <= endIndex)	//Create User
                     {
-                        MembershipUser u = GetUserFromReader(sqlDataReader);
-                        users.Add(u);			//Add to the collection
+                        users.Add(GetUserFromReader(sqlDataReader));			//Add to the collection
                     }
                     index++;				//For MembershipCollection count
                 }
@@ -1248,8 +1246,7 @@ namespace TALNENOR.DOT.Security
 				{
 					if (index >= startIndex && index <= endIndex)			//Create User
 					{
-						MembershipUser u = GetUserFromReader(sqlDataReader);
-						users.Add(u);		//Add to the collection
+						users.Add(GetUserFromReader(sqlDataReader));		//Add to the collection
 					} // if
 					index++;			//For MembershipCollection count
 				} //while

@@ -259,13 +259,13 @@ namespace TALNENOR.DOT.Security
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Done", "WiseMembershipProvider:Initialize()");
 
 
-            String tempFormat = config["passwordFormat"];
-            if (tempFormat == null)
+            String pwdFormat = config["passwordFormat"];
+            if (pwdFormat == null)
             {
-                tempFormat = "Hashed";
+                pwdFormat = "Hashed";
             }
 
-            switch (tempFormat)
+            switch (pwdFormat)
             {
                 case "Hashed":
                     _PasswordFormat = MembershipPasswordFormat.Hashed;
@@ -288,8 +288,8 @@ namespace TALNENOR.DOT.Security
                 throw new ProviderException("The attribute 'connectionStringName' is missing or empty.");
             }
 
-            ConnectionStringSettings ConnObj = ConfigurationManager.ConnectionStrings[config["connectionStringName"]];
-            if (ConnObj == null || ConnObj.ConnectionString.Trim() == string.Empty)
+            ConnectionStringSettings ConnectionStringSettings = ConfigurationManager.ConnectionStrings[config["connectionStringName"]];
+            if (ConnectionStringSettings == null || ConnectionStringSettings.ConnectionString.Trim() == string.Empty)
             {
                 throw new ProviderException("Connection string cannot be blank.");
             }
@@ -343,8 +343,8 @@ namespace TALNENOR.DOT.Security
         public override bool ChangePassword(string username, string oldPwd, string newPwd)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:ChangePassword()");
-            throw (new NotSupportedException("Unable to change password.  For security and management purposes, " +
-                "MembershipProvider only supports read operations against WISE."));
+            throw new NotSupportedException("Unable to change password.  For security and management purposes, " +
+                "MembershipProvider only supports read operations against WISE.");
         }
 
 
@@ -359,8 +359,8 @@ namespace TALNENOR.DOT.Security
         public override bool ChangePasswordQuestionAndAnswer(string username, string password, string newPwdQuestion, string newPwdAnswer)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:ChangePasswordQuestionAndAnswer()");
-            throw (new NotSupportedException("Unable to change password Question and Answer.  For security and management purposes, " +
-                "MembershipProvider only supports read operations against WISE."));
+            throw new NotSupportedException("Unable to change password Question and Answer.  For security and management purposes, " +
+                "MembershipProvider only supports read operations against WISE.");
         }
 
 
@@ -379,8 +379,8 @@ namespace TALNENOR.DOT.Security
         public override MembershipUser CreateUser(string username, string password, string email, string passwordQuestion, string passwordAnswer, bool isApproved, object providerUserKey, out MembershipCreateStatus status)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:CreateUser()");
-            throw (new NotSupportedException("Unable to create user.  For security and management purposes, " +
-                "MembershipProvider only supports read operations against WISE."));
+            throw new NotSupportedException("Unable to create user.  For security and management purposes, " +
+                "MembershipProvider only supports read operations against WISE.");
         }
 
 
@@ -393,8 +393,8 @@ namespace TALNENOR.DOT.Security
         public override bool DeleteUser(string username, bool deleteAllRelatedData)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:DeleteUser()");
-            throw (new NotSupportedException("Unable to delete user.  For security and management purposes, " +
-                "MembershipProvider only supports read operations against WISE."));
+            throw new NotSupportedException("Unable to delete user.  For security and management purposes, " +
+                "MembershipProvider only supports read operations against WISE.");
         }
 
 
@@ -544,7 +544,7 @@ namespace TALNENOR.DOT.Security
 
             if (RequiresQuestionAndAnswer && !CheckPassword(answer, passwordAnswer))
             {
-                UpdateFailureCount(username, WISEMembershipProvider.FailureType.PasswordAnswer);
+                UpdateFailureCount(username, FailureType.PasswordAnswer);
                 throw new MembershipPasswordException("Incorrect password answer.");
             }
 
@@ -674,7 +674,7 @@ namespace TALNENOR.DOT.Security
         public override bool UnlockUser(string username)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:UnlockUser()");
-            int numberOfRecords = 0;
+            int numberOfRecords;
             Database DB;
 
             if (_UsersToBlock.Contains(username))
@@ -765,7 +765,7 @@ namespace TALNENOR.DOT.Security
 
             if (answer == null && RequiresQuestionAndAnswer)
             {
-                UpdateFailureCount(username, WISEMembershipProvider.FailureType.PasswordAnswer);
+                UpdateFailureCount(username, FailureType.PasswordAnswer);
                 throw new ProviderException("Password answer required for password Reset.");
             }
 
@@ -812,7 +812,7 @@ namespace TALNENOR.DOT.Security
 
                 if (RequiresQuestionAndAnswer && !CheckPassword(answer, passwordAnswer))
                 {
-                    UpdateFailureCount(username, WISEMembershipProvider.FailureType.PasswordAnswer);
+                    UpdateFailureCount(username, FailureType.PasswordAnswer);
                     throw new MembershipPasswordException("Incorrect password answer.");
                 }
 
@@ -853,8 +853,8 @@ namespace TALNENOR.DOT.Security
         public override void UpdateUser(MembershipUser membershipUser)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:UpdateUser()");
-            throw (new NotSupportedException("Unable to update user.  For security and management purposes, " +
-                "MembershipProvider only supports read operations against WISE."));
+            throw new NotSupportedException("Unable to update user.  For security and management purposes, " +
+                "MembershipProvider only supports read operations against WISE.");
 
         }
 
@@ -909,7 +909,7 @@ namespace TALNENOR.DOT.Security
                 }
                 else
                 {
-                    UpdateFailureCount(username, WISEMembershipProvider.FailureType.Password);
+                    UpdateFailureCount(username, FailureType.Password);
                 }
 
             }
@@ -960,8 +960,7 @@ namespace TALNENOR.DOT.Security
                 {
                     if (counter >= startIndex && counter <= endIndex)
                     {
-                        MembershipUser u = GetUserFromReader(sqlDataReader);
-                        members.Add(u);
+                        members.Add(GetUserFromReader(sqlDataReader));
                     }
                     counter++;
                 }
@@ -1010,8 +1009,7 @@ namespace TALNENOR.DOT.Security
                 {
                     if (counter >= startIndex && counter <= endIndex)
                     {
-                        MembershipUser u = GetUserFromReader(sqlDataReader);
-                        members.Add(u);
+                        members.Add(GetUserFromReader(sqlDataReader));
                     }
                     counter++;
                 }
@@ -1111,7 +1109,7 @@ namespace TALNENOR.DOT.Security
         /// </summary>
         /// <param name="username">The user whose attempt failed.</param>
         /// <param name="failureType">The kind of failed attempt.</param>
-        private void UpdateFailureCount(string username, WISEMembershipProvider.FailureType failureType)
+        private void UpdateFailureCount(string username, FailureType failureType)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "WiseMembershipProvider:UpdateFailureCount()");
             try
@@ -1141,16 +1139,16 @@ namespace TALNENOR.DOT.Security
         private bool CheckPassword(string password, string dbpassword)
         {
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Before compare", "WiseMembershipProvider:CheckPassword()");
-            string pass1 = password;
-            string pass2 = dbpassword;
+            string givenPassword = password;
+            string storedPassword = dbpassword;
 
             switch (PasswordFormat)
             {
                 case MembershipPasswordFormat.Encrypted:
-                    pass2 = UnEncodePassword(dbpassword);
+                    storedPassword = UnEncodePassword(dbpassword);
                     break;
                 case MembershipPasswordFormat.Hashed:
-                    pass1 = EncodePassword(password);
+                    givenPassword = EncodePassword(password);
                     break;
                 default:
                     break;
@@ -1158,7 +1156,7 @@ namespace TALNENOR.DOT.Security
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "After compare", "WiseMembershipProvider:CheckPassword()");
 
-            if (pass1.Equals(pass2))
+            if (givenPassword.Equals(storedPassword))
             {
                 return true;
             }
