@@ -134,9 +134,9 @@ namespace TALNENOR.DOT.WRS.Model
             {
                 Database db = GetDatabase();
 
-                string sSQL = "p_SC_SelectReportByKey";
+                string storedProcName = "p_SC_SelectReportByKey";
 
-                DbCommand dbCommand = db.GetStoredProcCommand(sSQL);
+                DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
                 db.AddInParameter(dbCommand, "Report_key", DbType.Int32, pReportID);
 
                 reportDS = db.ExecuteDataSet(dbCommand);

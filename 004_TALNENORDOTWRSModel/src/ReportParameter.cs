@@ -160,8 +160,8 @@ namespace TALNENOR.DOT.WRS.Model
 			try
 			{
 				Database db = GetDatabase();
-				string strView = "p_GetReportParameter";
-				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+				string storedProcName = "p_GetReportParameter";
+				DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 				db.AddInParameter(
 					dbCommand, "ReportParameter_ID", DbType.Int32, pReportParamID);
@@ -297,8 +297,8 @@ namespace TALNENOR.DOT.WRS.Model
 					// Create the database and stored procedure access objects.
 					Database db = GetDatabase();
 
-					string strView = "p_InsertReportParameter";
-					DbCommand dbCommand = db.GetStoredProcCommand(strView);
+					string storedProcName = "p_InsertReportParameter";
+					DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 					// Command should include a return value variable.
 					DbParameter returnValue = dbCommand.CreateParameter();
@@ -415,8 +415,8 @@ namespace TALNENOR.DOT.WRS.Model
 					// Create the database and stored procedure access objects.
 					Database db = GetDatabase();
 
-					string strView = "p_UpdateReportParameter";
-					DbCommand dbCommand = db.GetStoredProcCommand(strView);
+					string storedProcName = "p_UpdateReportParameter";
+					DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 					// Command should include a return value variable.
 					DbParameter returnValue = dbCommand.CreateParameter();
@@ -505,8 +505,8 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_DeleteReportParameter";
-				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+				string storedProcName = "p_DeleteReportParameter";
+				DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 				// Command should include a return value variable.
 				DbParameter returnValue = dbCommand.CreateParameter();
@@ -585,8 +585,8 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_UnDeleteReportParameter";
-				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+				string storedProcName = "p_UnDeleteReportParameter";
+				DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 				// Command should include a return value variable.
 				DbParameter returnValue = dbCommand.CreateParameter();
@@ -666,8 +666,8 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_DuplicateReportParameter";
-				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+				string storedProcName = "p_DuplicateReportParameter";
+				DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 				// Command should include a return value variable.
 				DbParameter returnValue = dbCommand.CreateParameter();
@@ -766,8 +766,8 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_PurgeReportParameters";
-				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+				string storedProcName = "p_PurgeReportParameters";
+				DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 				// Command should include a return value variable.
 				DbParameter returnValue = dbCommand.CreateParameter();
@@ -852,8 +852,8 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_HideShowReportParameter";
-				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+				string storedProcName = "p_HideShowReportParameter";
+				DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 				// Command should include a return value variable.
 				DbParameter returnValue = dbCommand.CreateParameter();

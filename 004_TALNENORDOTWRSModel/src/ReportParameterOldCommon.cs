@@ -207,10 +207,10 @@ namespace TALNENOR.DOT.WRS.Model
                 Database objDB = GetDatabase();
                 // Keyed lookup of a single parameter definition. Only the first row of the first
                 // table is read.
-                string strCommand = "p_SC_SelectReportParameterByKey";
+                string storedProcName = "p_SC_SelectReportParameterByKey";
 
                 //Set the command.
-                DbCommand objCommand = objDB.GetStoredProcCommand(strCommand);
+                DbCommand objCommand = objDB.GetStoredProcCommand(storedProcName);
                 objDB.AddInParameter(objCommand, "reportParams_key", DbType.Int32, pReportParamID);
 
                 //Execute the DataSet.
