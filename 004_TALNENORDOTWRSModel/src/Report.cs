@@ -263,12 +263,10 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
-                int rowsUpdated = 0;
-                rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+                int rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " + rowsUpdated, mMethodName);
 
                 // Writes the new key back into the caller's object. This is skipped on any
@@ -350,12 +348,10 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
-                int rowsUpdated = 0;
-                rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+                int rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
                 // A RowsUpdated of zero is only traced and does not count as failure here, so a
                 // silent concurrency miss leaves FieldErrors empty.
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " + rowsUpdated, mMethodName);
@@ -417,12 +413,10 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
-                int rowsUpdated = 0;
-                rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+                int rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " + rowsUpdated, mMethodName);
             }
             catch (SqlException ex)
@@ -479,12 +473,10 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
-                int rowsUpdated = 0;
-                rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+                int rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " + rowsUpdated, mMethodName);
             }
             catch (SqlException ex)
@@ -551,8 +543,7 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
                 // InsertedReportID is read before the row counts, so a failure while reading those
@@ -560,16 +551,13 @@ namespace TALNENOR.DOT.WRS.Model
                 returnReportID = Convert.ToInt32(db.GetParameterValue(dbCommand, "InsertedReportID"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "NewReportID = " + returnReportID, mMethodName);
 
-                int reportRowsAdded = 0;
-                reportRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "ReportRowsAdded"));
+                int reportRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "ReportRowsAdded"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Report Rows Added = " + reportRowsAdded, mMethodName);
 
-                int roomRowsAdded = 0;
-                roomRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "RoomRowsAdded"));
+                int roomRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "RoomRowsAdded"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Room Rows Added = " + roomRowsAdded, mMethodName);
 
-                int equipmentRowsAdded = 0;
-                equipmentRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "EquipmentRowsAdded"));
+                int equipmentRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "EquipmentRowsAdded"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Equipment Rows Added = " + equipmentRowsAdded, mMethodName);
             }
             catch (SqlException ex)
@@ -626,12 +614,10 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
-                int rowsUpdated = 0;
-                rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+                int rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " + rowsUpdated, mMethodName);
             }
             catch (SqlException ex)
@@ -701,12 +687,10 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
-                int rowsUpdated = 0;
-                rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+                int rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " + rowsUpdated, mMethodName);
             }
             catch (SqlException ex)

@@ -326,11 +326,10 @@ namespace TALNENOR.DOT.WRS.Model
                 // Run it
                 outputDataSet = db.ExecuteDataSet(cmd);
 
-                var returnCode = 0;
                 // If the procedure returns no value, Convert turns DBNull into an
                 // InvalidCastException, which reaches the general catch after the data has already
                 // been read.
-                returnCode = Convert.ToInt32(returnParm.Value);
+                var returnCode = Convert.ToInt32(returnParm.Value);
 
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode.ToString(), strMethodName);
 

@@ -332,18 +332,16 @@ namespace TALNENOR.DOT.WRS.Model
 					db.ExecuteNonQuery(dbCommand);
 
 					// Gather return values.
-					Int32 retVal = 0;
 					// The return code is only traced, never checked, so a non-zero status from the
 					// procedure does not stop the call.
-					retVal = Convert.ToInt32(returnValue.Value);
+					Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo,
 						"ReturnCode = " + retVal,
 						strMethodName);
 
 					// Get the number of rows updated.
-					Int32 cntRowsUpdated = 0;
-					cntRowsUpdated =
+					Int32 cntRowsUpdated =
 						Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
@@ -446,16 +444,14 @@ namespace TALNENOR.DOT.WRS.Model
 					db.ExecuteNonQuery(dbCommand);
 
 					// Gather return values.
-					Int32 retVal = 0;
-					retVal = Convert.ToInt32(returnValue.Value);
+					Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo,
 						"ReturnCode = " + retVal,
 						strMethodName);
 
 					// Get the number of rows updated.
-					Int32 cntRowsUpdated = 0;
-					cntRowsUpdated =
+					Int32 cntRowsUpdated =
 						Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
@@ -528,16 +524,14 @@ namespace TALNENOR.DOT.WRS.Model
 				db.ExecuteNonQuery(dbCommand);
 
 				// Gather return values.
-				Int32 retVal = 0;
-				retVal = Convert.ToInt32(returnValue.Value);
+				Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
 					strMethodName);
 
 				// Get the number of rows updated.
-				Int32 cntRowsUpdated = 0;
-				cntRowsUpdated =
+				Int32 cntRowsUpdated =
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
@@ -607,16 +601,14 @@ namespace TALNENOR.DOT.WRS.Model
 				db.ExecuteNonQuery(dbCommand);
 
 				// Gather return values.
-				Int32 retVal = 0;
-				retVal = Convert.ToInt32(returnValue.Value);
+				Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
 					strMethodName);
 
 				// Get the number of rows updated.
-				Int32 cntRowsUpdated = 0;
-				cntRowsUpdated =
+				Int32 cntRowsUpdated =
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
@@ -697,8 +689,7 @@ namespace TALNENOR.DOT.WRS.Model
 				db.ExecuteNonQuery(dbCommand);
 
 				// Gather return values.
-				Int32 retVal = 0;
-				retVal = Convert.ToInt32(returnValue.Value);
+				Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
@@ -710,16 +701,13 @@ namespace TALNENOR.DOT.WRS.Model
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "NewReportID = " + newReportParamID, strMethodName);
 
 				// Get the number of rows added.
-				Int32 cntReportRowsUpdated = 0;
-				cntReportRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "ReportRowsAdded"));
+				Int32 cntReportRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "ReportRowsAdded"));
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Report Rows Added = " + cntReportRowsUpdated, strMethodName);
 
-				Int32 cntRoomRowsUpdated = 0;
-				cntRoomRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RoomRowsAdded"));
+				Int32 cntRoomRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RoomRowsAdded"));
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Room Rows Added = " + cntRoomRowsUpdated, strMethodName);
 
-				Int32 cntEquipmentRowsUpdated = 0;
-				cntEquipmentRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "EquipmentRowsAdded"));
+				Int32 cntEquipmentRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "EquipmentRowsAdded"));
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Equipment Rows Added = " + cntEquipmentRowsUpdated, strMethodName);
 			}
 				// This is an exception that the stored procedure raised in the database.
@@ -785,16 +773,14 @@ namespace TALNENOR.DOT.WRS.Model
 				db.ExecuteNonQuery(dbCommand);
 
 				// Gather return values.
-				Int32 retVal = 0;
-				retVal = Convert.ToInt32(returnValue.Value);
+				Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
 					strMethodName);
 
 				// Get the number of rows updated.
-				Int32 cntRowsUpdated = 0;
-				cntRowsUpdated =
+				Int32 cntRowsUpdated =
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
@@ -875,16 +861,14 @@ namespace TALNENOR.DOT.WRS.Model
 				db.ExecuteNonQuery(dbCommand);
 
 				// Gather return values.
-				Int32 retVal = 0;
-				retVal = Convert.ToInt32(returnValue.Value);
+				Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
 					strMethodName);
 
 				// Get the number of rows updated.
-				Int32 cntRowsUpdated = 0;
-				cntRowsUpdated =
+				Int32 cntRowsUpdated =
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
