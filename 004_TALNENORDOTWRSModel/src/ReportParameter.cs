@@ -701,14 +701,14 @@ namespace TALNENOR.DOT.WRS.Model
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "NewReportID = " + newReportParamID, strMethodName);
 
 				// Get the number of rows added.
-				Int32 cntReportRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "ReportRowsAdded"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "Report Rows Added = " + cntReportRowsUpdated, strMethodName);
+				Int32 cntReportRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "ReportRowsAdded"));
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Report Rows Added = " + cntReportRowsAdded, strMethodName);
 
-				Int32 cntRoomRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RoomRowsAdded"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "Room Rows Added = " + cntRoomRowsUpdated, strMethodName);
+				Int32 cntRoomRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "RoomRowsAdded"));
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Room Rows Added = " + cntRoomRowsAdded, strMethodName);
 
-				Int32 cntEquipmentRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "EquipmentRowsAdded"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "Equipment Rows Added = " + cntEquipmentRowsUpdated, strMethodName);
+				Int32 cntEquipmentRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "EquipmentRowsAdded"));
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Equipment Rows Added = " + cntEquipmentRowsAdded, strMethodName);
 			}
 				// This is an exception that the stored procedure raised in the database.
 			catch (SqlException sqlException)
