@@ -181,7 +181,7 @@ namespace TALNENOR.DOT.WRS.Model
                 // same way, sending the call to the exception policy.
                 _reportData.Cacheable = Convert.ToInt32(dataRow["Cacheable"]);
                 _reportData.Comments = dataRow["Comments"].ToString();
-                _reportData.RecordState = 1;
+                _reportData.RecordState = RecordState.Current;
 
                 reportData = _reportData;
             }
