@@ -27,8 +27,8 @@ namespace TALNENOR.DOT.WRS.Model
                 WorkbookPart workbookPart = spreadSheet.WorkbookPart;
                 // The last worksheet part is taken as the data sheet, which relies on the part
                 // order CreatePackage produces.
-                WorksheetPart worksheet = workbookPart.WorksheetParts.Last();
-                SheetData sheet = worksheet.Worksheet.GetFirstChild<SheetData>();
+                WorksheetPart worksheetPart = workbookPart.WorksheetParts.Last();
+                SheetData sheet = worksheetPart.Worksheet.GetFirstChild<SheetData>();
 
                 Row excelRow = new Row();
                 excelRow.RowIndex = 1;
@@ -72,7 +72,7 @@ namespace TALNENOR.DOT.WRS.Model
                 }
 
                 //make sure to insert the columns definitions before the data
-                worksheet.Worksheet.InsertBefore(columns, sheet);
+                worksheetPart.Worksheet.InsertBefore(columns, sheet);
 
 
                 // A null report name keeps the sheet called "Sheet1".
@@ -88,26 +88,26 @@ namespace TALNENOR.DOT.WRS.Model
                     SheetData settingsSheet = settingsWorksheet.GetFirstChild<SheetData>();
 
 
-                    Row excelRow2 = new Row();
-                    excelRow2.RowIndex = 1;
-                    excelRow2.StyleIndex = 1;
+                    Row settingsHeaderRow = new Row();
+                    settingsHeaderRow.RowIndex = 1;
+                    settingsHeaderRow.StyleIndex = 1;
 
-                    Cell cell2 = createTextCell(1, 1, "Variable Name");
-                    cell2.StyleIndex = 1;
-                    excelRow2.AppendChild(cell2);
+                    Cell settingsHeaderCell = createTextCell(1, 1, "Variable Name");
+                    settingsHeaderCell.StyleIndex = 1;
+                    settingsHeaderRow.AppendChild(settingsHeaderCell);
 
-                    cell2 = createTextCell(2, 1, "Actual Value");
-                    cell2.StyleIndex = 1;
+                    settingsHeaderCell = createTextCell(2, 1, "Actual Value");
+                    settingsHeaderCell.StyleIndex = 1;
 
-                    excelRow2.AppendChild(cell2);
+                    settingsHeaderRow.AppendChild(settingsHeaderCell);
 
-                    cell2 = createTextCell(3, 1, "GUI Value");
-                    cell2.StyleIndex = 1;
+                    settingsHeaderCell = createTextCell(3, 1, "GUI Value");
+                    settingsHeaderCell.StyleIndex = 1;
 
-                    excelRow2.AppendChild(cell2);
+                    settingsHeaderRow.AppendChild(settingsHeaderCell);
 
 
-                    settingsSheet.AppendChild(excelRow2);
+                    settingsSheet.AppendChild(settingsHeaderRow);
 
                     // Parameters are sorted by key, so the settings sheet has a stable order
                     // whatever the dictionary order is.
@@ -167,10 +167,10 @@ namespace TALNENOR.DOT.WRS.Model
 
             excelCell.CellReference = getColumnName(columnIndex) + rowIndex;
             var inlineString = new InlineString();
-            var t = new Text();
+            var text = new Text();
 
-            t.Text = cellValue.ToString();
-            inlineString.AppendChild(t);
+            text.Text = cellValue.ToString();
+            inlineString.AppendChild(text);
             excelCell.AppendChild(inlineString);
             return excelCell;
         }
@@ -194,20 +194,20 @@ namespace TALNENOR.DOT.WRS.Model
         }
 
 
-        private Row createContentRow(ReportParam dataRow, int rowIndex)
+        private Row createContentRow(ReportParam reportParam, int rowIndex)
         {
             var excelRow = new Row();
             excelRow.RowIndex = Convert.ToUInt32(rowIndex);
 
-            Cell cell = createTextCell(1, rowIndex, dataRow.ParamName);
+            Cell cell = createTextCell(1, rowIndex, reportParam.ParamName);
             cell.StyleIndex = 2;
             excelRow.AppendChild(cell);
 
-            cell = createTextCell(2, rowIndex, dataRow.ParamValue);
+            cell = createTextCell(2, rowIndex, reportParam.ParamValue);
             cell.StyleIndex = 2;
             excelRow.AppendChild(cell);
 
-            cell = createTextCell(3, rowIndex, dataRow.ParamDisplayValue);
+            cell = createTextCell(3, rowIndex, reportParam.ParamDisplayValue);
             cell.StyleIndex = 2;
             excelRow.AppendChild(cell);
 
