@@ -148,7 +148,7 @@ namespace TALNENOR.DOT.WRS.Model
                 columnName = Convert.ToChar(65 + remainder) + columnName;
                 // Subtracting the remainder before dividing makes this a base-26 system with no
                 // zero digit, so 26 stays "Z" and does not become "A@".
-                dividend = ((dividend - remainder)/26);
+                dividend = (dividend - remainder)/26;
             }
 
             return columnName;

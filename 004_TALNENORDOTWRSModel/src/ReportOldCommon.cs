@@ -65,7 +65,7 @@ namespace TALNENOR.DOT.WRS.Model
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 
-            ValidationUtils.ArgumentConditionTrue((pSearchFor.Length <= 100), "SearchFor",
+            ValidationUtils.ArgumentConditionTrue(pSearchFor.Length <= 100, "SearchFor",
                                                   "SearchFor string max length is 100!");
 
             if (string.IsNullOrEmpty(pView)) pView = "p_WRSDOTNET_SelectReportsByUserID";

@@ -88,7 +88,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 			// Validation.
 			ValidationUtils.ArgumentConditionTrue(
-				(pSearchFor.Length <= 100),
+				pSearchFor.Length <= 100,
 				"SearchFor",
 				"SearchFor string max length is 100!");
 

@@ -96,7 +96,7 @@ namespace TALNENOR.DOT.WRS.Model
         /// Returns a new table with only the listed columns and one row per distinct combination of
         /// their values, e.g. rows (A,1),(A,1),(B,2) become (A,1),(B,2).
         /// </summary>
-        public DataTable GetDistinctValues(DataTable pTable,  string[] pColumns)
+        public DataTable GetDistinctValues(DataTable pTable, string[] pColumns)
         {
             string strMethodName = ClassName + ":GetDistinctValues()";
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
