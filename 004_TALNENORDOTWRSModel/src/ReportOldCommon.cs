@@ -35,8 +35,8 @@ namespace TALNENOR.DOT.WRS.Model
         {
             // An empty user ID is passed, so the rows returned depend on how the procedure treats
             // that value.
-            DataSet reportData = GetAllReports("");
-            return reportData == null ? null : reportData.Tables[0];
+            DataSet ds = GetAllReports("");
+            return ds == null ? null : ds.Tables[0];
         }
 
         public DataSet GetAllReports(string pUserID)
@@ -70,7 +70,7 @@ namespace TALNENOR.DOT.WRS.Model
 
             if (string.IsNullOrEmpty(pView)) pView = "p_WRSDOTNET_SelectReportsByUserID";
 
-            DataSet reportData = null;
+            DataSet ds = null;
 
             try
             {
@@ -80,10 +80,10 @@ namespace TALNENOR.DOT.WRS.Model
 
                 db.AddInParameter(dbCommand, "UserID", DbType.String, pUserID);
 
-                reportData = db.ExecuteDataSet(dbCommand);
+                ds = db.ExecuteDataSet(dbCommand);
 
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + reportData.Tables.Count.ToString(), strMethodName);
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + reportData.Tables[0].Rows.Count.ToString(),
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count.ToString(), strMethodName);
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(),
                                   strMethodName);
             }
             catch (Exception ex)
@@ -100,7 +100,7 @@ namespace TALNENOR.DOT.WRS.Model
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 
-            return reportData;
+            return ds;
         }
 
 
