@@ -125,7 +125,7 @@ namespace TALNENOR.DOT.WRS.Model
             System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", mMethodName);
 
             DataSet ds = null;
-            ReportData d = null;
+            ReportData reportData = null;
 
             try
             {
@@ -201,7 +201,7 @@ namespace TALNENOR.DOT.WRS.Model
                 lReportData.Comments = row["Comments"].ToString();
                 lReportData.RecordState = Convert.ToInt32(ds.Tables[0].Rows[0]["RcdState"]);
 
-                d = lReportData;
+                reportData = lReportData;
             }
             catch (Exception ex)
             {
@@ -211,7 +211,7 @@ namespace TALNENOR.DOT.WRS.Model
             }
 
             System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", mMethodName);
-            return d;
+            return reportData;
         }
 
         /// <summary>
