@@ -20,14 +20,14 @@ namespace TALNENOR.DOT.WRS.Model
 		void AddReport(ReportParameterData pReportData, string ByWhom);
 		void UpdateReport(ReportParameterData pReportData, string ByWhom);
 		void DeleteReport(ReportParameterData pReportData, string ByWhom);
-    void UnDeleteReport(int pReportID, string ByWhom);
+    void UnDeleteReport(int pReportParamID, string ByWhom);
     /// <summary>
     /// The int result is the only value a write member returns here.
     /// </summary>
     int DuplicateReport(ReportParameterData pReportData, string ByWhom);
       void PurgeReports(string ByWhom);
-    void HideReport(int pReportID, string ByWhom);
-    void ShowReport(int pReportID, string ByWhom);
-    void HideShowReport(int pReportID, bool pShow, string ByWhom);
+    void HideReport(int pReportParamID, string ByWhom);
+    void ShowReport(int pReportParamID, string ByWhom);
+    void HideShowReport(int pReportParamID, bool pShow, string ByWhom);
   }
 }

@@ -569,7 +569,7 @@ namespace TALNENOR.DOT.WRS.Model
 		/// <summary>
 		/// Only the ID and caller are sent; unlike DeleteReport, no ModToken is passed.
 		/// </summary>
-		public void UnDeleteReport(Int32 pReportID, string ByWhom)
+		public void UnDeleteReport(Int32 pReportParamID, string ByWhom)
 		{
 			string strMethodName = ClassName + ":UnDeleteReport()";
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
@@ -591,7 +591,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 				// Add required input parameters.
 				db.AddInParameter(dbCommand, "ReportParameterID", DbType.Int32,
-					pReportID);
+					pReportParamID);
 				db.AddInParameter(dbCommand, "ByWhom", DbType.String,
 					ByWhom);
 
@@ -815,20 +815,20 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 		}
-		public void HideReport(Int32 pReportID, string ByWhom)
+		public void HideReport(Int32 pReportParamID, string ByWhom)
 		{
-			HideShowReport(pReportID, false, ByWhom);
+			HideShowReport(pReportParamID, false, ByWhom);
 		}
 
-		public void ShowReport(Int32 pReportID, string ByWhom)
+		public void ShowReport(Int32 pReportParamID, string ByWhom)
 		{
-			HideShowReport(pReportID, true, ByWhom);
+			HideShowReport(pReportParamID, true, ByWhom);
 		}
 
 		/// <summary>
 		/// pShow true means show and false means hide, sent as ShowHide to the procedure.
 		/// </summary>
-		public void HideShowReport(Int32 pReportID, bool pShow, string ByWhom)
+		public void HideShowReport(Int32 pReportParamID, bool pShow, string ByWhom)
 		{
 			string strMethodName = ClassName + ":HideShowReport()";
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
@@ -850,7 +850,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 				// Add required input parameters.
 				db.AddInParameter(dbCommand, "ReportParameterID", DbType.Int32,
-					pReportID);
+					pReportParamID);
 				db.AddInParameter(dbCommand, "ShowHide", DbType.Boolean,
 					pShow);
 				db.AddInParameter(dbCommand, "ByWhom", DbType.String,

@@ -301,7 +301,7 @@ namespace TALNENOR.DOT.WRS.Model
         {
         }
 
-        public void UnDeleteReport(int pReportID, string ByWhom)
+        public void UnDeleteReport(int pReportParamID, string ByWhom)
         {
         }
 
@@ -314,18 +314,18 @@ namespace TALNENOR.DOT.WRS.Model
         {
         }
 
-        public void HideReport(int pReportID, string ByWhom)
+        public void HideReport(int pReportParamID, string ByWhom)
         {
             // Hiding is HideShowReport with pShow false. ShowReport passes true.
-            this.HideShowReport(pReportID, false, ByWhom);
+            this.HideShowReport(pReportParamID, false, ByWhom);
         }
 
-        public void ShowReport(int pReportID, string ByWhom)
+        public void ShowReport(int pReportParamID, string ByWhom)
         {
-            this.HideShowReport(pReportID, true, ByWhom);
+            this.HideShowReport(pReportParamID, true, ByWhom);
         }
 
-        public void HideShowReport(int pReportID, bool pShow, string ByWhom)
+        public void HideShowReport(int pReportParamID, bool pShow, string ByWhom)
         {
         }
 
