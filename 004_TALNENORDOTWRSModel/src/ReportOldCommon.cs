@@ -166,24 +166,24 @@ namespace TALNENOR.DOT.WRS.Model
                 if (!DatabaseUtils.IsNull(reportDS.Tables[0].Rows[0]["ChangedBy"]))
                     changedBy = reportDS.Tables[0].Rows[0]["ChangedBy"].ToString();
 
-                ReportData _reportData = new ReportData(reportKey, createDate, createdBy, changedDate, changedBy,
+                ReportData lReportData = new ReportData(reportKey, createDate, createdBy, changedDate, changedBy,
                                                         deletedDate,
                                                         deletedBy, modToken, isDeletable);
 
                 DataRow dataRow = reportDS.Tables[0].Rows[0];
-                _reportData.Name = dataRow["Name"].ToString();
-                _reportData.Description = dataRow["Description"].ToString();
-                _reportData.Category = dataRow["Category"].ToString();
-                _reportData.GetData = dataRow["GetData"].ToString();
-                _reportData.ReportConnectionString = dataRow["ConnectionString"].ToString();
-                _reportData.ReportPath = dataRow["Path"].ToString();
+                lReportData.Name = dataRow["Name"].ToString();
+                lReportData.Description = dataRow["Description"].ToString();
+                lReportData.Category = dataRow["Category"].ToString();
+                lReportData.GetData = dataRow["GetData"].ToString();
+                lReportData.ReportConnectionString = dataRow["ConnectionString"].ToString();
+                lReportData.ReportPath = dataRow["Path"].ToString();
                 // Convert.ToInt32 throws on a DBNull Cacheable, and a null Report_key fails the
                 // same way, sending the call to the exception policy.
-                _reportData.Cacheable = Convert.ToInt32(dataRow["Cacheable"]);
-                _reportData.Comments = dataRow["Comments"].ToString();
-                _reportData.RecordState = RecordState.Current;
+                lReportData.Cacheable = Convert.ToInt32(dataRow["Cacheable"]);
+                lReportData.Comments = dataRow["Comments"].ToString();
+                lReportData.RecordState = RecordState.Current;
 
-                reportData = _reportData;
+                reportData = lReportData;
             }
             catch (Exception ex)
             {
