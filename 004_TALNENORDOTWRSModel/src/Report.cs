@@ -151,41 +151,41 @@ namespace TALNENOR.DOT.WRS.Model
                 // Audit dates default to the current time, not to a sentinel value. A null AddDt,
                 // ModDt or DelDt in the database therefore becomes "now", so callers cannot tell a
                 // missing date from a real one.
-                int _reportId = 0;
-                DateTime _addDt = DateTime.Now;
-                string _addBW = "";
-                DateTime _modDt = DateTime.Now;
-                string _modBW = "";
-                DateTime _delDt = DateTime.Now;
-                string _delBW = "";
-                int _modToken = 0;
+                int reportId = 0;
+                DateTime addDt = DateTime.Now;
+                string addBW = "";
+                DateTime modDt = DateTime.Now;
+                string modBW = "";
+                DateTime delDt = DateTime.Now;
+                string delBW = "";
+                int modToken = 0;
                 // A null IsDeletable column is read as deletable.
-                bool _isDeletable = true;
+                bool isDeletable = true;
 
 
                 // Report_ID has no null check, so a null value throws and is handled by the catch.
-                _reportId = Convert.ToInt32(ds.Tables[0].Rows[0]["Report_ID"]);
+                reportId = Convert.ToInt32(ds.Tables[0].Rows[0]["Report_ID"]);
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["AddDt"]))
-                    _addDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["AddDt"]);
+                    addDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["AddDt"]);
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["AddByWhom"]))
-                    _addBW = ds.Tables[0].Rows[0]["AddByWhom"].ToString();
+                    addBW = ds.Tables[0].Rows[0]["AddByWhom"].ToString();
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["ModDt"]))
-                    _modDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["ModDt"]);
+                    modDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["ModDt"]);
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["ModByWhom"]))
-                    _modBW = ds.Tables[0].Rows[0]["ModByWhom"].ToString();
+                    modBW = ds.Tables[0].Rows[0]["ModByWhom"].ToString();
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["DelDt"]))
-                    _delDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["DelDt"]);
+                    delDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["DelDt"]);
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["DelByWhom"]))
-                    _delBW = ds.Tables[0].Rows[0]["DelByWhom"].ToString();
+                    delBW = ds.Tables[0].Rows[0]["DelByWhom"].ToString();
 
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["ModToken"]))
-                    _modToken = Convert.ToInt32(ds.Tables[0].Rows[0]["ModToken"]);
+                    modToken = Convert.ToInt32(ds.Tables[0].Rows[0]["ModToken"]);
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["IsDeletable"]))
-                    _isDeletable = Convert.ToBoolean(ds.Tables[0].Rows[0]["IsDeletable"]);
+                    isDeletable = Convert.ToBoolean(ds.Tables[0].Rows[0]["IsDeletable"]);
 
                 // The audit fields and ModToken are readonly on ReportData, so they can only be
                 // set through this constructor.
-                ReportData lReportData = new ReportData(_reportId, _addDt, _addBW, _modDt, _modBW, _delDt, _delBW, _modToken, _isDeletable);
+                ReportData lReportData = new ReportData(reportId, addDt, addBW, modDt, modBW, delDt, delBW, modToken, isDeletable);
 
                 DataRow row = ds.Tables[0].Rows[0];
                 // ToString turns a DBNull text column into an empty string, never null.
