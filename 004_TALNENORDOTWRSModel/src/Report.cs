@@ -125,7 +125,7 @@ namespace TALNENOR.DOT.WRS.Model
             System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", mMethodName);
 
             DataSet ds = null;
-            ReportData d = null;
+            ReportData reportData = null;
 
             try
             {
@@ -151,41 +151,41 @@ namespace TALNENOR.DOT.WRS.Model
                 // Audit dates default to the current time, not to a sentinel value. A null AddDt,
                 // ModDt or DelDt in the database therefore becomes "now", so callers cannot tell a
                 // missing date from a real one.
-                int _reportId = 0;
-                DateTime _addDt = DateTime.Now;
-                string _addBW = "";
-                DateTime _modDt = DateTime.Now;
-                string _modBW = "";
-                DateTime _delDt = DateTime.Now;
-                string _delBW = "";
-                int _modToken = 0;
+                int reportId = 0;
+                DateTime addDt = DateTime.Now;
+                string addBW = "";
+                DateTime modDt = DateTime.Now;
+                string modBW = "";
+                DateTime delDt = DateTime.Now;
+                string delBW = "";
+                int modToken = 0;
                 // A null IsDeletable column is read as deletable.
-                bool _isDeletable = true;
+                bool isDeletable = true;
 
 
                 // Report_ID has no null check, so a null value throws and is handled by the catch.
-                _reportId = Convert.ToInt32(ds.Tables[0].Rows[0]["Report_ID"]);
+                reportId = Convert.ToInt32(ds.Tables[0].Rows[0]["Report_ID"]);
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["AddDt"]))
-                    _addDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["AddDt"]);
+                    addDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["AddDt"]);
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["AddByWhom"]))
-                    _addBW = ds.Tables[0].Rows[0]["AddByWhom"].ToString();
+                    addBW = ds.Tables[0].Rows[0]["AddByWhom"].ToString();
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["ModDt"]))
-                    _modDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["ModDt"]);
+                    modDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["ModDt"]);
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["ModByWhom"]))
-                    _modBW = ds.Tables[0].Rows[0]["ModByWhom"].ToString();
+                    modBW = ds.Tables[0].Rows[0]["ModByWhom"].ToString();
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["DelDt"]))
-                    _delDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["DelDt"]);
+                    delDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["DelDt"]);
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["DelByWhom"]))
-                    _delBW = ds.Tables[0].Rows[0]["DelByWhom"].ToString();
+                    delBW = ds.Tables[0].Rows[0]["DelByWhom"].ToString();
 
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["ModToken"]))
-                    _modToken = Convert.ToInt32(ds.Tables[0].Rows[0]["ModToken"]);
+                    modToken = Convert.ToInt32(ds.Tables[0].Rows[0]["ModToken"]);
                 if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["IsDeletable"]))
-                    _isDeletable = Convert.ToBoolean(ds.Tables[0].Rows[0]["IsDeletable"]);
+                    isDeletable = Convert.ToBoolean(ds.Tables[0].Rows[0]["IsDeletable"]);
 
                 // The audit fields and ModToken are readonly on ReportData, so they can only be
                 // set through this constructor.
-                ReportData lReportData = new ReportData(_reportId, _addDt, _addBW, _modDt, _modBW, _delDt, _delBW, _modToken, _isDeletable);
+                ReportData lReportData = new ReportData(reportId, addDt, addBW, modDt, modBW, delDt, delBW, modToken, isDeletable);
 
                 DataRow row = ds.Tables[0].Rows[0];
                 // ToString turns a DBNull text column into an empty string, never null.
@@ -201,7 +201,7 @@ namespace TALNENOR.DOT.WRS.Model
                 lReportData.Comments = row["Comments"].ToString();
                 lReportData.RecordState = Convert.ToInt32(ds.Tables[0].Rows[0]["RcdState"]);
 
-                d = lReportData;
+                reportData = lReportData;
             }
             catch (Exception ex)
             {
@@ -211,7 +211,7 @@ namespace TALNENOR.DOT.WRS.Model
             }
 
             System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", mMethodName);
-            return d;
+            return reportData;
         }
 
         /// <summary>
@@ -263,12 +263,10 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
-                int rowsUpdated = 0;
-                rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+                int rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " + rowsUpdated, mMethodName);
 
                 // Writes the new key back into the caller's object. This is skipped on any
@@ -350,12 +348,10 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
-                int rowsUpdated = 0;
-                rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+                int rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
                 // A RowsUpdated of zero is only traced and does not count as failure here, so a
                 // silent concurrency miss leaves FieldErrors empty.
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " + rowsUpdated, mMethodName);
@@ -417,12 +413,10 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
-                int rowsUpdated = 0;
-                rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+                int rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " + rowsUpdated, mMethodName);
             }
             catch (SqlException ex)
@@ -479,12 +473,10 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
-                int rowsUpdated = 0;
-                rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+                int rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " + rowsUpdated, mMethodName);
             }
             catch (SqlException ex)
@@ -551,8 +543,7 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
                 // InsertedReportID is read before the row counts, so a failure while reading those
@@ -560,16 +551,13 @@ namespace TALNENOR.DOT.WRS.Model
                 returnReportID = Convert.ToInt32(db.GetParameterValue(dbCommand, "InsertedReportID"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "NewReportID = " + returnReportID, mMethodName);
 
-                int reportRowsAdded = 0;
-                reportRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "ReportRowsAdded"));
+                int reportRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "ReportRowsAdded"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Report Rows Added = " + reportRowsAdded, mMethodName);
 
-                int roomRowsAdded = 0;
-                roomRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "RoomRowsAdded"));
+                int roomRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "RoomRowsAdded"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Room Rows Added = " + roomRowsAdded, mMethodName);
 
-                int equipmentRowsAdded = 0;
-                equipmentRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "EquipmentRowsAdded"));
+                int equipmentRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "EquipmentRowsAdded"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Equipment Rows Added = " + equipmentRowsAdded, mMethodName);
             }
             catch (SqlException ex)
@@ -626,12 +614,10 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
-                int rowsUpdated = 0;
-                rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+                int rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " + rowsUpdated, mMethodName);
             }
             catch (SqlException ex)
@@ -701,12 +687,10 @@ namespace TALNENOR.DOT.WRS.Model
                 db.ExecuteNonQuery(dbCommand);
 
 
-                int returnCode = 0;
-                returnCode = Convert.ToInt32(paramSqlCode.Value);
+                int returnCode = Convert.ToInt32(paramSqlCode.Value);
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode, mMethodName);
 
-                int rowsUpdated = 0;
-                rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
+                int rowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
                 System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " + rowsUpdated, mMethodName);
             }
             catch (SqlException ex)

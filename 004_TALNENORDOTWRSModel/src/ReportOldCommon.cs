@@ -35,8 +35,8 @@ namespace TALNENOR.DOT.WRS.Model
         {
             // An empty user ID is passed, so the rows returned depend on how the procedure treats
             // that value.
-            DataSet reportData = GetAllReports("");
-            return reportData == null ? null : reportData.Tables[0];
+            DataSet ds = GetAllReports("");
+            return ds == null ? null : ds.Tables[0];
         }
 
         public DataSet GetAllReports(string pUserID)
@@ -65,12 +65,12 @@ namespace TALNENOR.DOT.WRS.Model
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
 
-            ValidationUtils.ArgumentConditionTrue((pSearchFor.Length <= 100), "SearchFor",
+            ValidationUtils.ArgumentConditionTrue(pSearchFor.Length <= 100, "SearchFor",
                                                   "SearchFor string max length is 100!");
 
             if (string.IsNullOrEmpty(pView)) pView = "p_WRSDOTNET_SelectReportsByUserID";
 
-            DataSet reportData = null;
+            DataSet ds = null;
 
             try
             {
@@ -80,10 +80,10 @@ namespace TALNENOR.DOT.WRS.Model
 
                 db.AddInParameter(dbCommand, "UserID", DbType.String, pUserID);
 
-                reportData = db.ExecuteDataSet(dbCommand);
+                ds = db.ExecuteDataSet(dbCommand);
 
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + reportData.Tables.Count.ToString(), strMethodName);
-                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + reportData.Tables[0].Rows.Count.ToString(),
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table Count = " + ds.Tables.Count.ToString(), strMethodName);
+                Debug.WriteLineIf(TheSwitch.TraceInfo, "Table[0] Row Count = " + ds.Tables[0].Rows.Count.ToString(),
                                   strMethodName);
             }
             catch (Exception ex)
@@ -100,7 +100,7 @@ namespace TALNENOR.DOT.WRS.Model
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 
-            return reportData;
+            return ds;
         }
 
 
@@ -134,9 +134,9 @@ namespace TALNENOR.DOT.WRS.Model
             {
                 Database db = GetDatabase();
 
-                string sSQL = "p_SC_SelectReportByKey";
+                string storedProcName = "p_SC_SelectReportByKey";
 
-                DbCommand dbCommand = db.GetStoredProcCommand(sSQL);
+                DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
                 db.AddInParameter(dbCommand, "Report_key", DbType.Int32, pReportID);
 
                 reportDS = db.ExecuteDataSet(dbCommand);
@@ -166,24 +166,24 @@ namespace TALNENOR.DOT.WRS.Model
                 if (!DatabaseUtils.IsNull(reportDS.Tables[0].Rows[0]["ChangedBy"]))
                     changedBy = reportDS.Tables[0].Rows[0]["ChangedBy"].ToString();
 
-                ReportData _reportData = new ReportData(reportKey, createDate, createdBy, changedDate, changedBy,
+                ReportData lReportData = new ReportData(reportKey, createDate, createdBy, changedDate, changedBy,
                                                         deletedDate,
                                                         deletedBy, modToken, isDeletable);
 
                 DataRow dataRow = reportDS.Tables[0].Rows[0];
-                _reportData.Name = dataRow["Name"].ToString();
-                _reportData.Description = dataRow["Description"].ToString();
-                _reportData.Category = dataRow["Category"].ToString();
-                _reportData.GetData = dataRow["GetData"].ToString();
-                _reportData.ReportConnectionString = dataRow["ConnectionString"].ToString();
-                _reportData.ReportPath = dataRow["Path"].ToString();
+                lReportData.Name = dataRow["Name"].ToString();
+                lReportData.Description = dataRow["Description"].ToString();
+                lReportData.Category = dataRow["Category"].ToString();
+                lReportData.GetData = dataRow["GetData"].ToString();
+                lReportData.ReportConnectionString = dataRow["ConnectionString"].ToString();
+                lReportData.ReportPath = dataRow["Path"].ToString();
                 // Convert.ToInt32 throws on a DBNull Cacheable, and a null Report_key fails the
                 // same way, sending the call to the exception policy.
-                _reportData.Cacheable = Convert.ToInt32(dataRow["Cacheable"]);
-                _reportData.Comments = dataRow["Comments"].ToString();
-                _reportData.RecordState = 1;
+                lReportData.Cacheable = Convert.ToInt32(dataRow["Cacheable"]);
+                lReportData.Comments = dataRow["Comments"].ToString();
+                lReportData.RecordState = RecordState.Current;
 
-                reportData = _reportData;
+                reportData = lReportData;
             }
             catch (Exception ex)
             {
@@ -326,11 +326,10 @@ namespace TALNENOR.DOT.WRS.Model
                 // Run it
                 outputDataSet = db.ExecuteDataSet(cmd);
 
-                var returnCode = 0;
                 // If the procedure returns no value, Convert turns DBNull into an
                 // InvalidCastException, which reaches the general catch after the data has already
                 // been read.
-                returnCode = Convert.ToInt32(returnParm.Value);
+                var returnCode = Convert.ToInt32(returnParm.Value);
 
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "ReturnCode = " + returnCode.ToString(), strMethodName);
 

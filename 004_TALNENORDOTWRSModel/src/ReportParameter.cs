@@ -88,7 +88,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 			// Validation.
 			ValidationUtils.ArgumentConditionTrue(
-				(pSearchFor.Length <= 100),
+				pSearchFor.Length <= 100,
 				"SearchFor",
 				"SearchFor string max length is 100!");
 
@@ -160,8 +160,8 @@ namespace TALNENOR.DOT.WRS.Model
 			try
 			{
 				Database db = GetDatabase();
-				string strView = "p_GetReportParameter";
-				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+				string storedProcName = "p_GetReportParameter";
+				DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 				db.AddInParameter(
 					dbCommand, "ReportParameter_ID", DbType.Int32, pReportParamID);
@@ -297,8 +297,8 @@ namespace TALNENOR.DOT.WRS.Model
 					// Create the database and stored procedure access objects.
 					Database db = GetDatabase();
 
-					string strView = "p_InsertReportParameter";
-					DbCommand dbCommand = db.GetStoredProcCommand(strView);
+					string storedProcName = "p_InsertReportParameter";
+					DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 					// Command should include a return value variable.
 					DbParameter returnValue = dbCommand.CreateParameter();
@@ -332,18 +332,16 @@ namespace TALNENOR.DOT.WRS.Model
 					db.ExecuteNonQuery(dbCommand);
 
 					// Gather return values.
-					Int32 retVal = 0;
 					// The return code is only traced, never checked, so a non-zero status from the
 					// procedure does not stop the call.
-					retVal = Convert.ToInt32(returnValue.Value);
+					Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo,
 						"ReturnCode = " + retVal,
 						strMethodName);
 
 					// Get the number of rows updated.
-					Int32 cntRowsUpdated = 0;
-					cntRowsUpdated =
+					Int32 cntRowsUpdated =
 						Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
@@ -415,8 +413,8 @@ namespace TALNENOR.DOT.WRS.Model
 					// Create the database and stored procedure access objects.
 					Database db = GetDatabase();
 
-					string strView = "p_UpdateReportParameter";
-					DbCommand dbCommand = db.GetStoredProcCommand(strView);
+					string storedProcName = "p_UpdateReportParameter";
+					DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 					// Command should include a return value variable.
 					DbParameter returnValue = dbCommand.CreateParameter();
@@ -446,16 +444,14 @@ namespace TALNENOR.DOT.WRS.Model
 					db.ExecuteNonQuery(dbCommand);
 
 					// Gather return values.
-					Int32 retVal = 0;
-					retVal = Convert.ToInt32(returnValue.Value);
+					Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo,
 						"ReturnCode = " + retVal,
 						strMethodName);
 
 					// Get the number of rows updated.
-					Int32 cntRowsUpdated = 0;
-					cntRowsUpdated =
+					Int32 cntRowsUpdated =
 						Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 					Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
@@ -505,8 +501,8 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_DeleteReportParameter";
-				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+				string storedProcName = "p_DeleteReportParameter";
+				DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 				// Command should include a return value variable.
 				DbParameter returnValue = dbCommand.CreateParameter();
@@ -528,16 +524,14 @@ namespace TALNENOR.DOT.WRS.Model
 				db.ExecuteNonQuery(dbCommand);
 
 				// Gather return values.
-				Int32 retVal = 0;
-				retVal = Convert.ToInt32(returnValue.Value);
+				Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
 					strMethodName);
 
 				// Get the number of rows updated.
-				Int32 cntRowsUpdated = 0;
-				cntRowsUpdated =
+				Int32 cntRowsUpdated =
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
@@ -575,7 +569,7 @@ namespace TALNENOR.DOT.WRS.Model
 		/// <summary>
 		/// Only the ID and caller are sent; unlike DeleteReport, no ModToken is passed.
 		/// </summary>
-		public void UnDeleteReport(Int32 pReportID, string ByWhom)
+		public void UnDeleteReport(Int32 pReportParamID, string ByWhom)
 		{
 			string strMethodName = ClassName + ":UnDeleteReport()";
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
@@ -585,8 +579,8 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_UnDeleteReportParameter";
-				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+				string storedProcName = "p_UnDeleteReportParameter";
+				DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 				// Command should include a return value variable.
 				DbParameter returnValue = dbCommand.CreateParameter();
@@ -597,7 +591,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 				// Add required input parameters.
 				db.AddInParameter(dbCommand, "ReportParameterID", DbType.Int32,
-					pReportID);
+					pReportParamID);
 				db.AddInParameter(dbCommand, "ByWhom", DbType.String,
 					ByWhom);
 
@@ -607,16 +601,14 @@ namespace TALNENOR.DOT.WRS.Model
 				db.ExecuteNonQuery(dbCommand);
 
 				// Gather return values.
-				Int32 retVal = 0;
-				retVal = Convert.ToInt32(returnValue.Value);
+				Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
 					strMethodName);
 
 				// Get the number of rows updated.
-				Int32 cntRowsUpdated = 0;
-				cntRowsUpdated =
+				Int32 cntRowsUpdated =
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
@@ -666,8 +658,8 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_DuplicateReportParameter";
-				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+				string storedProcName = "p_DuplicateReportParameter";
+				DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 				// Command should include a return value variable.
 				DbParameter returnValue = dbCommand.CreateParameter();
@@ -697,8 +689,7 @@ namespace TALNENOR.DOT.WRS.Model
 				db.ExecuteNonQuery(dbCommand);
 
 				// Gather return values.
-				Int32 retVal = 0;
-				retVal = Convert.ToInt32(returnValue.Value);
+				Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
@@ -710,17 +701,14 @@ namespace TALNENOR.DOT.WRS.Model
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "NewReportID = " + newReportParamID, strMethodName);
 
 				// Get the number of rows added.
-				Int32 cntReportRowsUpdated = 0;
-				cntReportRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "ReportRowsAdded"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "Report Rows Added = " + cntReportRowsUpdated, strMethodName);
+				Int32 cntReportRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "ReportRowsAdded"));
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Report Rows Added = " + cntReportRowsAdded, strMethodName);
 
-				Int32 cntRoomRowsUpdated = 0;
-				cntRoomRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "RoomRowsAdded"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "Room Rows Added = " + cntRoomRowsUpdated, strMethodName);
+				Int32 cntRoomRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "RoomRowsAdded"));
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Room Rows Added = " + cntRoomRowsAdded, strMethodName);
 
-				Int32 cntEquipmentRowsUpdated = 0;
-				cntEquipmentRowsUpdated = Convert.ToInt32(db.GetParameterValue(dbCommand, "EquipmentRowsAdded"));
-				Debug.WriteLineIf(TheSwitch.TraceInfo, "Equipment Rows Added = " + cntEquipmentRowsUpdated, strMethodName);
+				Int32 cntEquipmentRowsAdded = Convert.ToInt32(db.GetParameterValue(dbCommand, "EquipmentRowsAdded"));
+				Debug.WriteLineIf(TheSwitch.TraceInfo, "Equipment Rows Added = " + cntEquipmentRowsAdded, strMethodName);
 			}
 				// This is an exception that the stored procedure raised in the database.
 			catch (SqlException sqlException)
@@ -766,8 +754,8 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_PurgeReportParameters";
-				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+				string storedProcName = "p_PurgeReportParameters";
+				DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 				// Command should include a return value variable.
 				DbParameter returnValue = dbCommand.CreateParameter();
@@ -785,16 +773,14 @@ namespace TALNENOR.DOT.WRS.Model
 				db.ExecuteNonQuery(dbCommand);
 
 				// Gather return values.
-				Int32 retVal = 0;
-				retVal = Convert.ToInt32(returnValue.Value);
+				Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
 					strMethodName);
 
 				// Get the number of rows updated.
-				Int32 cntRowsUpdated = 0;
-				cntRowsUpdated =
+				Int32 cntRowsUpdated =
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
@@ -829,20 +815,20 @@ namespace TALNENOR.DOT.WRS.Model
 			}
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", strMethodName);
 		}
-		public void HideReport(Int32 pReportID, string ByWhom)
+		public void HideReport(Int32 pReportParamID, string ByWhom)
 		{
-			HideShowReport(pReportID, false, ByWhom);
+			HideShowReport(pReportParamID, false, ByWhom);
 		}
 
-		public void ShowReport(Int32 pReportID, string ByWhom)
+		public void ShowReport(Int32 pReportParamID, string ByWhom)
 		{
-			HideShowReport(pReportID, true, ByWhom);
+			HideShowReport(pReportParamID, true, ByWhom);
 		}
 
 		/// <summary>
 		/// pShow true means show and false means hide, sent as ShowHide to the procedure.
 		/// </summary>
-		public void HideShowReport(Int32 pReportID, bool pShow, string ByWhom)
+		public void HideShowReport(Int32 pReportParamID, bool pShow, string ByWhom)
 		{
 			string strMethodName = ClassName + ":HideShowReport()";
 			Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", strMethodName);
@@ -852,8 +838,8 @@ namespace TALNENOR.DOT.WRS.Model
 				// Create the database and stored procedure access objects.
 				Database db = GetDatabase();
 
-				string strView = "p_HideShowReportParameter";
-				DbCommand dbCommand = db.GetStoredProcCommand(strView);
+				string storedProcName = "p_HideShowReportParameter";
+				DbCommand dbCommand = db.GetStoredProcCommand(storedProcName);
 
 				// Command should include a return value variable.
 				DbParameter returnValue = dbCommand.CreateParameter();
@@ -864,7 +850,7 @@ namespace TALNENOR.DOT.WRS.Model
 
 				// Add required input parameters.
 				db.AddInParameter(dbCommand, "ReportParameterID", DbType.Int32,
-					pReportID);
+					pReportParamID);
 				db.AddInParameter(dbCommand, "ShowHide", DbType.Boolean,
 					pShow);
 				db.AddInParameter(dbCommand, "ByWhom", DbType.String,
@@ -875,16 +861,14 @@ namespace TALNENOR.DOT.WRS.Model
 				db.ExecuteNonQuery(dbCommand);
 
 				// Gather return values.
-				Int32 retVal = 0;
-				retVal = Convert.ToInt32(returnValue.Value);
+				Int32 retVal = Convert.ToInt32(returnValue.Value);
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo,
 					"ReturnCode = " + retVal,
 					strMethodName);
 
 				// Get the number of rows updated.
-				Int32 cntRowsUpdated = 0;
-				cntRowsUpdated =
+				Int32 cntRowsUpdated =
 					Convert.ToInt32(db.GetParameterValue(dbCommand, "RowsUpdated"));
 
 				Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Updated = " +
