@@ -3,7 +3,7 @@ using System.Collections.Specialized;
 using System.Diagnostics;
 
 
-namespace  TALNENOR.DOT.TaskService.Task
+namespace TALNENOR.DOT.TaskService.Task
 {
     /// <summary>
     /// Common base for background service tasks. It holds the trace switches, the keys for
