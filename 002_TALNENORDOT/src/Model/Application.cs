@@ -246,11 +246,10 @@ namespace TALNENOR.DOT.Model
 				try
 				{
 					Database db = GetDatabase();
-					int rowsAffected = 0;
 					// Arguments are bound to the procedure's parameters by position. Adding,
 					// removing or reordering an entry here must match p_UpdateApplication exactly,
 					// with ID first and ModToken last.
-					rowsAffected = db.ExecuteNonQuery(
+					int rowsAffected = db.ExecuteNonQuery(
 													"p_UpdateApplication",
 													pApplicationData.ID,
 													pApplicationData.Name,
@@ -335,10 +334,9 @@ namespace TALNENOR.DOT.Model
 				try
 				{
 					Database db = GetDatabase();
-					int rowsAffected = 0;
 					// Positional arguments must match p_AddApplication. No ID or ModToken is
 					// passed, and the adder is the current Windows identity.
-					rowsAffected = db.ExecuteNonQuery(
+					int rowsAffected = db.ExecuteNonQuery(
 													"p_AddApplication",
 													pApplicationData.Name,
 													pApplicationData.Description,
@@ -494,10 +492,9 @@ namespace TALNENOR.DOT.Model
 			try
 			{
 				Database db = GetDatabase();
-				int cnt = 0;
 				// The procedure takes the application ID first and the login second, the reverse
 				// of this method's parameter order.
-				cnt = db.ExecuteNonQuery("p_UpdateUserPresence", applicationID, userLogin);
+				int cnt = db.ExecuteNonQuery("p_UpdateUserPresence", applicationID, userLogin);
 				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Affected = " + cnt.ToString(), this.ClassName + ":UpdateUserPresence()");
 			}
 			catch (Exception e)
@@ -519,10 +516,9 @@ namespace TALNENOR.DOT.Model
 			try
 			{
 				Database db = GetDatabase();
-				int cnt = 0;
 				// Removes the presence row for this login and application. Zero rows affected is
 				// not treated as an error.
-				cnt = db.ExecuteNonQuery("p_DeleteUserPresence", applicationID, userLogin);
+				int cnt = db.ExecuteNonQuery("p_DeleteUserPresence", applicationID, userLogin);
 				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Affected = " + cnt.ToString(), this.ClassName + ":LogoutUser()");
 			}
 			catch (Exception e)

@@ -220,9 +220,8 @@ namespace TALNENOR.DOT.Model
                 // This path and the other write paths call GetDatabase() with no name, while the
                 // reads and HideShow ask for "DataViewStore", so they may reach different
                 // databases.
-                int theRowsAffected = 0;
                 // Execute Stored Procedure
-                theRowsAffected = theDB.ExecuteNonQuery("p_UpdateDataView", pDataViewData.ID, pDataViewData.Type, pDataViewData.Title, pDataViewData.ProcName, pDataViewData.Description, WindowsIdentity.GetCurrent().Name, pDataViewData.ModToken);
+                int theRowsAffected = theDB.ExecuteNonQuery("p_UpdateDataView", pDataViewData.ID, pDataViewData.Type, pDataViewData.Title, pDataViewData.ProcName, pDataViewData.Description, WindowsIdentity.GetCurrent().Name, pDataViewData.ModToken);
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Affected = " + theRowsAffected.ToString(), ClassName + ":UpdateDataView()");
             }
             catch (SqlException e)
@@ -409,9 +408,8 @@ namespace TALNENOR.DOT.Model
             {
                 // Create Instance of Database
                 Database theDB = GetDatabase("DataViewStore");
-                int theRowsAffected = 0;
                 // Execute Stored Procedure
-                theRowsAffected = theDB.ExecuteNonQuery("p_HideShowDataView", pDataViewID, pShow, WindowsIdentity.GetCurrent().Name);
+                int theRowsAffected = theDB.ExecuteNonQuery("p_HideShowDataView", pDataViewID, pShow, WindowsIdentity.GetCurrent().Name);
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Affected = " + theRowsAffected.ToString(), ClassName + ":HideShowDataView()");
             }
             catch (Exception e)

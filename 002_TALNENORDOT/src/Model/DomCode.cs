@@ -609,13 +609,12 @@ namespace TALNENOR.DOT.Model
                 try
                 {
                     Database db = GetDatabase();
-                    int RowsAffected = 0;
 
                     // The Data Access Block assigns these values to the procedure's parameters by
                     // position, so this argument order must match the procedure's parameter list
                     // exactly. ModToken goes last so the procedure can detect an edit made since
                     // the record was read.
-                    RowsAffected = db.ExecuteNonQuery("p_UpdateDomCode",
+                    int RowsAffected = db.ExecuteNonQuery("p_UpdateDomCode",
                                                             pDomCodeData.ID,
                                                             pDomCodeData.Type, pDomCodeData.Key,
                                                             pDomCodeData.Value, pDomCodeData.Description,
@@ -831,12 +830,11 @@ namespace TALNENOR.DOT.Model
                 try
                 {
                     Database db = GetDatabase("TALNENOR.DBConn");
-                    int RowsAffected = 0;
 
                     // The values are matched to p_UpdateCity's parameters by position. Reordering
                     // them, or the procedure's parameters, will silently shift the values into the
                     // wrong columns.
-                    RowsAffected = db.ExecuteNonQuery("p_UpdateCity",
+                    int RowsAffected = db.ExecuteNonQuery("p_UpdateCity",
                                                             pCityData.ID,
                                                             pCityData.Type, pCityData.Key,
                                                             pCityData.Value, pCityData.Description,
@@ -977,9 +975,8 @@ namespace TALNENOR.DOT.Model
             try
             {
                 Database db = GetDatabase("TALNENOR.DBConn");
-                int RowsAffected = 0;
 
-                RowsAffected = db.ExecuteNonQuery("p_PurgeCites", WindowsIdentity.GetCurrent().Name);
+                int RowsAffected = db.ExecuteNonQuery("p_PurgeCites", WindowsIdentity.GetCurrent().Name);
 
                 Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Rows Affected = " + RowsAffected.ToString(), this.ClassName + ":PurgeCities()");
             }
@@ -1042,11 +1039,10 @@ namespace TALNENOR.DOT.Model
                 try
                 {
                     Database db = GetDatabase("TALNENOR.DBConn");
-                    int RowsAffected = 0;
 
                     // The arguments are matched to the parameters by position. The user name and
                     // ModToken must stay in the sixth and seventh places.
-                    RowsAffected = db.ExecuteNonQuery("p_UpdateState",
+                    int RowsAffected = db.ExecuteNonQuery("p_UpdateState",
                                                             pStateData.ID,
                                                             pStateData.Type, pStateData.Key,
                                                             pStateData.Value, pStateData.Description,
@@ -1268,11 +1264,10 @@ namespace TALNENOR.DOT.Model
                 try
                 {
                     Database db = GetDatabase("TALNENOR.DBConn");
-                    int RowsAffected = 0;
 
                     // These are positional parameter values. The same order (ID, type, key, value,
                     // description, user, token) is used by every update procedure in this class.
-                    RowsAffected = db.ExecuteNonQuery("p_UpdateCountry",
+                    int RowsAffected = db.ExecuteNonQuery("p_UpdateCountry",
                                                             pCountryData.ID,
                                                             pCountryData.Type, pCountryData.Key,
                                                             pCountryData.Value, pCountryData.Description,
@@ -1409,9 +1404,8 @@ namespace TALNENOR.DOT.Model
             try
             {
                 Database db = GetDatabase("TALNENOR.DBConn");
-                int RowsAffected = 0;
 
-                RowsAffected = db.ExecuteNonQuery("p_PurgeCountries", WindowsIdentity.GetCurrent().Name);
+                int RowsAffected = db.ExecuteNonQuery("p_PurgeCountries", WindowsIdentity.GetCurrent().Name);
 
                 Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Rows Affected = " + RowsAffected.ToString(), this.ClassName + ":PurgeCountries()");
             }
@@ -1456,10 +1450,9 @@ namespace TALNENOR.DOT.Model
             try
             {
                 Database db = GetDatabase("TALNENOR.DOT.DBConn");
-                int RowsAffected = 0;
 
                 // The values bind positionally as ID, show flag and user.
-                RowsAffected = db.ExecuteNonQuery("p_HideShowDomCode", pDomCodeID, pShow, WindowsIdentity.GetCurrent().Name);
+                int RowsAffected = db.ExecuteNonQuery("p_HideShowDomCode", pDomCodeID, pShow, WindowsIdentity.GetCurrent().Name);
 
                 Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Rows Affected = " + RowsAffected.ToString(), this.ClassName + ":HideShowDomCode()");
             }
@@ -1504,9 +1497,8 @@ namespace TALNENOR.DOT.Model
             try
             {
                 Database db = GetDatabase("TALNENOR.DBConn");
-                int RowsAffected = 0;
 
-                RowsAffected = db.ExecuteNonQuery("p_HideShowCity", pCityID, pShow, WindowsIdentity.GetCurrent().Name);
+                int RowsAffected = db.ExecuteNonQuery("p_HideShowCity", pCityID, pShow, WindowsIdentity.GetCurrent().Name);
 
                 Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Rows Affected = " + RowsAffected.ToString(), this.ClassName + ":HideShowCity()");
             }
@@ -1551,9 +1543,8 @@ namespace TALNENOR.DOT.Model
             try
             {
                 Database db = GetDatabase("TALNENOR.DBConn");
-                int RowsAffected = 0;
 
-                RowsAffected = db.ExecuteNonQuery("p_HideShowState", pStateID, pShow, WindowsIdentity.GetCurrent().Name);
+                int RowsAffected = db.ExecuteNonQuery("p_HideShowState", pStateID, pShow, WindowsIdentity.GetCurrent().Name);
 
                 Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Rows Affected = " + RowsAffected.ToString(), this.ClassName + ":HideShowState()");
             }
@@ -1598,9 +1589,8 @@ namespace TALNENOR.DOT.Model
             try
             {
                 Database db = GetDatabase("TALNENOR.DBConn");
-                int RowsAffected = 0;
 
-                RowsAffected = db.ExecuteNonQuery("p_HideShowCountry", pCountryID, pShow, WindowsIdentity.GetCurrent().Name);
+                int RowsAffected = db.ExecuteNonQuery("p_HideShowCountry", pCountryID, pShow, WindowsIdentity.GetCurrent().Name);
 
                 Debug.WriteLineIf(this.TheSwitch.TraceInfo, "Rows Affected = " + RowsAffected.ToString(), this.ClassName + ":HideShowCountry()");
             }

@@ -231,10 +231,9 @@ namespace TALNENOR.DOT.Model
             try
             {
                 Database db = GetDatabase();
-                int rowsAffected = 0;
                 // One procedure serves both add and update. The current Windows account is sent as
                 // the user, and ModToken goes last so the procedure can reject a stale record.
-                rowsAffected = db.ExecuteNonQuery("p_AddUpdateServer", pServerData.ID, pServerData.Name, pServerData.Description, pServerData.Type, pServerData.Version, pServerData.RcdState, WindowsIdentity.GetCurrent().Name, pServerData.Note, pServerData.ModToken);
+                int rowsAffected = db.ExecuteNonQuery("p_AddUpdateServer", pServerData.ID, pServerData.Name, pServerData.Description, pServerData.Type, pServerData.Version, pServerData.RcdState, WindowsIdentity.GetCurrent().Name, pServerData.Note, pServerData.ModToken);
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Affected = " + rowsAffected.ToString(), ClassName + ":UpdateServer()");
             }
             catch (System.Data.SqlClient.SqlException sqlEx)

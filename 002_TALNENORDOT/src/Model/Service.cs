@@ -208,10 +208,9 @@ namespace TALNENOR.DOT.Model
 				try
 				{
 					Database db = GetDatabase();
-					int rows = 0;
 					// Argument order must match the procedure's parameter order, because values
 					// are bound by position.
-					rows = db.ExecuteNonQuery("p_AddUpdateService",
+					int rows = db.ExecuteNonQuery("p_AddUpdateService",
 							pServiceData.ID, pServiceData.Name, pServiceData.Description, pServiceData.Type,
 							pServiceData.Version, pServiceData.RcdState, System.Security.Principal.WindowsIdentity.GetCurrent().Name,
 							pServiceData.Note, pServiceData.ModToken);

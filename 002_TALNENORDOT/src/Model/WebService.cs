@@ -217,11 +217,9 @@ namespace TALNENOR.DOT.Model
       {
         Database db = GetDatabase();
 
-        int RowsAffected = 0;
-
         // Positional arguments must match p_UpdateWebService. The current Windows user is recorded
         // as modifier, and ModToken is passed back for the concurrency check.
-        RowsAffected = db.ExecuteNonQuery
+        int RowsAffected = db.ExecuteNonQuery
         (
          "p_UpdateWebService", pWebServiceData.ID, pWebServiceData.Name,
          pWebServiceData.Description, pWebServiceData.Type,

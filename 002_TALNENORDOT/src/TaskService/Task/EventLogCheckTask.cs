@@ -163,8 +163,7 @@ namespace TALNENOR.DOT.TaskService.Task
                     if (ReturnCount > ReturnLimit) EmailInfo = TheMgr.GetEmailTemplate(28); else EmailInfo = TheMgr.GetEmailTemplate(27);
                     Debug.WriteLineIf(TheSwitch.TraceVerbose, "Email Template = " + EmailInfo.Title, "EventLogCheckTask:ExecuteTask()");
 
-                    System.Net.Mail.MailMessage Email;
-                    Email = new System.Net.Mail.MailMessage();
+                    System.Net.Mail.MailMessage Email = new System.Net.Mail.MailMessage();
 
                     // Set From Address
                     if (!String.IsNullOrEmpty(EmailInfo.FromAddress))
