@@ -92,8 +92,8 @@ namespace TALNENOR.DOT.Model
 
 				// An empty result, whether no tables or no rows, yields null rather than an
 				// exception, so callers must check for null.
-				if (dss.Tables.Count <= 0) return (null);
-				if (dss.Tables[0].Rows.Count <= 0) return (null);
+				if (dss.Tables.Count <= 0) return null;
+				if (dss.Tables[0].Rows.Count <= 0) return null;
 
 				// These dates default to the current time. A NULL AddDt, ModDt or DelDt therefore
 				// comes back as "now", not as an empty value.
@@ -208,7 +208,7 @@ namespace TALNENOR.DOT.Model
 				}
 			}
 
-			return (aData);
+			return aData;
 		}
 
 		public void UpdateApplication(ApplicationData pApplicationData)

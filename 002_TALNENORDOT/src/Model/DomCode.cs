@@ -61,7 +61,7 @@ namespace TALNENOR.DOT.Model
             Debug.WriteLineIf(this.TheSwitch.TraceVerbose, "-->", this.ClassName + ":GetAllDomCodes()");
 
             // Check validity of parameters
-            ValidationUtils.ArgumentConditionTrue((SearchFor.Length <= 100), "SearchFor", "SearchFor string max length is 100!");
+            ValidationUtils.ArgumentConditionTrue(SearchFor.Length <= 100, "SearchFor", "SearchFor string max length is 100!");
 
             DataSet DS = null;
             // Call the sproc
@@ -210,7 +210,7 @@ namespace TALNENOR.DOT.Model
             Debug.WriteLineIf(this.TheSwitch.TraceVerbose, "-->", this.ClassName + ":GetAllCitiesForState()");
 
             // Check validity of parameters
-            ValidationUtils.ArgumentConditionTrue((SearchFor.Length <= 100), "SearchFor", "SearchFor string max length is 100!");
+            ValidationUtils.ArgumentConditionTrue(SearchFor.Length <= 100, "SearchFor", "SearchFor string max length is 100!");
 
             DataSet DS = null;
             // Call the sproc
@@ -347,7 +347,7 @@ namespace TALNENOR.DOT.Model
             Debug.WriteLineIf(this.TheSwitch.TraceVerbose, "-->", this.ClassName + ":GetAllStatesForCountry()");
 
             // Check validity of parameters
-            ValidationUtils.ArgumentConditionTrue((SearchFor.Length <= 100), "SearchFor", "SearchFor string max length is 100!");
+            ValidationUtils.ArgumentConditionTrue(SearchFor.Length <= 100, "SearchFor", "SearchFor string max length is 100!");
 
             DataSet DS = null;
             // Call the sproc
@@ -462,7 +462,7 @@ namespace TALNENOR.DOT.Model
             Debug.WriteLineIf(this.TheSwitch.TraceVerbose, "-->", this.ClassName + ":GetAllCountries()");
 
             // Check validity of parameters
-            ValidationUtils.ArgumentConditionTrue((SearchFor.Length <= 100), "SearchFor", "SearchFor string max length is 100!");
+            ValidationUtils.ArgumentConditionTrue(SearchFor.Length <= 100, "SearchFor", "SearchFor string max length is 100!");
 
             DataSet DS = null;
             // Call the sproc

@@ -48,7 +48,7 @@ namespace TALNENOR.DOT.Model
         {
             // An empty type and empty search text with showAll false ask the procedure for the
             // default list.
-            return (this.GetAllServers("", "", false));
+            return this.GetAllServers("", "", false);
         }
 
 
@@ -94,7 +94,7 @@ namespace TALNENOR.DOT.Model
             }
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", ClassName + ":GetAllServers()");
-            return (ds);
+            return ds;
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace TALNENOR.DOT.TaskService.Task
             GetSettingsFromMap(pSettings);
 
             if (string.IsNullOrEmpty(TaskSettings["APPPOOLS"]) || string.IsNullOrEmpty(TaskSettings["SERVER"]) || string.IsNullOrEmpty(TaskSettings["EMAIL"]))
-                throw (new ApplicationException("One or more required settings are missing; AppPools, Server, or Email.  Optional settings are:  FromEmail, EmailServer "));
+                throw new ApplicationException("One or more required settings are missing; AppPools, Server, or Email.  Optional settings are:  FromEmail, EmailServer ");
 
             try
             {

@@ -118,7 +118,7 @@ namespace TALNENOR.DOT.TaskService.Task
                     TimeSpan ts = DateTime.Now.Subtract(ent.TimeWritten);
                     Debug.WriteLineIf(TheSwitch.TraceVerbose, "TimeSpan.TotalHours =  " + ts.TotalHours.ToString(), "EventLogCheckTask:ExecuteTask()");
                     if (ts.TotalHours > TimeFrame) break;
-                    if (Source != null && !Source.Equals("Any") && !(SourceList.Contains(ent.Source)))
+                    if (Source != null && !Source.Equals("Any") && !SourceList.Contains(ent.Source))
                     {
                         Debug.WriteLineIf(TheSwitch.TraceVerbose, "Source " + ent.Source + " not in Source List.", "EventLogCheckTask:ExecuteTask()");
                         continue;
@@ -129,13 +129,13 @@ namespace TALNENOR.DOT.TaskService.Task
                         continue;
                     }
 
-                    if (Type != null && !Type.Equals("Any") && !(TypeList.Contains(ent.EntryType.ToString())))
+                    if (Type != null && !Type.Equals("Any") && !TypeList.Contains(ent.EntryType.ToString()))
                     {
                         Debug.WriteLineIf(TheSwitch.TraceVerbose, "Type " + ent.EntryType.ToString() + " not in Type List.", "EventLogCheckTask:ExecuteTask()");
                         continue;
                     }
 
-                    if (Category != null && !Category.Equals("Any") && !(CategoryList.Contains(ent.Category)))
+                    if (Category != null && !Category.Equals("Any") && !CategoryList.Contains(ent.Category))
                     {
                         Debug.WriteLineIf(TheSwitch.TraceVerbose, "Category " + ent.Category + " not in Category List.", "EventLogCheckTask:ExecuteTask()");
                         continue;

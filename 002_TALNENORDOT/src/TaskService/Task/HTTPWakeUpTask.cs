@@ -47,7 +47,7 @@ namespace TALNENOR.DOT.TaskService.Task
             if (LogSwitch.TraceInfo) Logger.Write("WakeUp Task Executed", "BackgroundTask", 3, 1, TraceEventType.Information, "Background Task Executed");
 
             if (string.IsNullOrEmpty(pUrl))
-                throw (new ApplicationException("URL command string is missing"));
+                throw new ApplicationException("URL command string is missing");
 
             HttpWebResponse response = null;
             try

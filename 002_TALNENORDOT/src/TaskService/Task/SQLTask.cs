@@ -64,7 +64,7 @@ namespace TALNENOR.DOT.TaskService.Task
                 // Exception.Data.Add throws on a duplicate key, so when SQLString is already
                 // present the SQL text goes under a fresh GUID key instead. It is attached before
                 // HandleException so policy handlers can see it.
-                if (!(ex.Data.Contains("SQLString"))) ex.Data.Add("SQLString", strSQL);
+                if (!ex.Data.Contains("SQLString")) ex.Data.Add("SQLString", strSQL);
                 else ex.Data.Add(Guid.NewGuid().ToString(), strSQL);
 
                 rethrow = Microsoft.Practices.EnterpriseLibrary.ExceptionHandling.ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);

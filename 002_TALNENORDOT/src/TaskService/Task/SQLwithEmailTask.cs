@@ -50,7 +50,7 @@ namespace TALNENOR.DOT.TaskService.Task
             GetSettingsFromMap(pSettings);
 
             if (string.IsNullOrEmpty(TaskSettings["SQL"]) || string.IsNullOrEmpty(TaskSettings["EMAIL"]))
-                throw (new ApplicationException("One ore more required settings are missing; SQL, Email"));
+                throw new ApplicationException("One ore more required settings are missing; SQL, Email");
 
             try
             {

@@ -51,7 +51,7 @@ namespace TALNENOR.DOT.TaskService.Task
             GetSettingsFromMap(pSettings);
 
             if (string.IsNullOrEmpty(TaskSettings["SERVER"]) || string.IsNullOrEmpty(TaskSettings["SERVICES"]) || string.IsNullOrEmpty(TaskSettings["EMAIL"]))
-                throw (new ApplicationException("One or more required setting are missing; Server, Services, Email"));
+                throw new ApplicationException("One or more required setting are missing; Server, Services, Email");
 
             try
             {
