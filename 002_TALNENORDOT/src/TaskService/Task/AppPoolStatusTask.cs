@@ -68,7 +68,7 @@ namespace TALNENOR.DOT.TaskService.Task
                 // string. The exclude list is only built here; the loop below never reads it.
                 if (myExcludePools == null) myExcludePools = "None";
                 string[] mySplitExcludePools = myExcludePools.Split(',');
-                List<string> myXAppPools = new List<string>(mySplitExcludePools);
+                List<string> myExcludeAppPools = new List<string>(mySplitExcludePools);
 
                 string myEmails = TaskSettings["EMAIL"];
                 string[] mySplitEmails = myEmails.Split(',');

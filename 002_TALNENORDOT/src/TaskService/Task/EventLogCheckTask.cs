@@ -180,8 +180,8 @@ namespace TALNENOR.DOT.TaskService.Task
 
                     if (!String.IsNullOrEmpty(EmailInfo.ToAddress))
                     {
-                        List<string> EmailList2 = new List<string>(EmailInfo.ToAddress.Split(','));
-                        foreach (string s in EmailList2)
+                        List<string> TemplateEmailList = new List<string>(EmailInfo.ToAddress.Split(','));
+                        foreach (string s in TemplateEmailList)
                         {
                             Email.To.Add(s);
                         }

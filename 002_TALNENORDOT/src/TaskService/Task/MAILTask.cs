@@ -80,13 +80,13 @@ namespace TALNENOR.DOT.TaskService.Task
 
                         dsEmailRecps = TheMgr.GetEmailRecipientsForEmail(Email_ID);
                         Debug.WriteLineIf(TheSwitch.TraceVerbose, "Got " + dsEmailRecps.Tables[0].Rows.Count.ToString() + " Recipients!", "MAILTask:ExecuteTask()");
-                        foreach (DataRow TheRow2 in dsEmailRecps.Tables[0].Rows)
+                        foreach (DataRow TheRecpRow in dsEmailRecps.Tables[0].Rows)
                         {
                             MsgError = false;
                             ErrorMsg = string.Empty;
-                            EmailRecp_ID = Convert.ToInt32(TheRow2["EmailRecp_ID"]);
-                            ToEmail = TheRow2["EmailAddress"].ToString();
-                            RetryCount = Convert.ToInt32(TheRow2["RetryCount"]);
+                            EmailRecp_ID = Convert.ToInt32(TheRecpRow["EmailRecp_ID"]);
+                            ToEmail = TheRecpRow["EmailAddress"].ToString();
+                            RetryCount = Convert.ToInt32(TheRecpRow["RetryCount"]);
 
 
                             if (ToEmail != "")
