@@ -158,16 +158,16 @@ namespace TALNENOR.DOT.TaskService.Task
                             // Placeholders are plain, case-sensitive text replacements. Any
                             // placeholder the template uses but is not listed here stays in the mail
                             // unchanged.
-                            string s = msgtemplate.Subject;
+                            string Subject = msgtemplate.Subject;
 
-                            s = s.Replace("{Server}", myServer);
-                            s = s.Replace("{AppPools}", myPools);
-                            s = s.Replace("{pool.Name}", myPool);
-                            s = s.Replace("{pool.State}", GetStateDescription(myAppPoolStatus));
-                            s = s.Replace("{TaskServerID}", TServerID);
-                            s = s.Replace("{ComputerName}", SystemInformation.ComputerName);
+                            Subject = Subject.Replace("{Server}", myServer);
+                            Subject = Subject.Replace("{AppPools}", myPools);
+                            Subject = Subject.Replace("{pool.Name}", myPool);
+                            Subject = Subject.Replace("{pool.State}", GetStateDescription(myAppPoolStatus));
+                            Subject = Subject.Replace("{TaskServerID}", TServerID);
+                            Subject = Subject.Replace("{ComputerName}", SystemInformation.ComputerName);
 
-                            msgout.Subject = s;
+                            msgout.Subject = Subject;
 
                             Debug.WriteLineIf(TheSwitch.TraceVerbose, "FormatCode = '" + msgtemplate.FormatCode + "'", "AppPoolStatusTask:ExecuteTask()");
 

@@ -119,17 +119,17 @@ namespace TALNENOR.DOT.TaskService.Task
                                     }
                                 }
 
-                                string s = msgtemplate.Subject;
+                                string Subject = msgtemplate.Subject;
 
-                                s = s.Replace("{Service}", myService);
-                                s = s.Replace("{Service.Status}", serviceToCheck.Status.ToString());
-                                s = s.Replace("{Service.Status}", serviceToCheck.Status.ToString());
-                                s = s.Replace("{Service.DisplayName}", serviceToCheck.DisplayName);
-                                s = s.Replace("{Service.ServiceName}", serviceToCheck.ServiceName);
-                                s = s.Replace("{TaskServerID}", TServerID);
-                                s = s.Replace("{ComputerName}", SystemInformation.ComputerName);
+                                Subject = Subject.Replace("{Service}", myService);
+                                Subject = Subject.Replace("{Service.Status}", serviceToCheck.Status.ToString());
+                                Subject = Subject.Replace("{Service.Status}", serviceToCheck.Status.ToString());
+                                Subject = Subject.Replace("{Service.DisplayName}", serviceToCheck.DisplayName);
+                                Subject = Subject.Replace("{Service.ServiceName}", serviceToCheck.ServiceName);
+                                Subject = Subject.Replace("{TaskServerID}", TServerID);
+                                Subject = Subject.Replace("{ComputerName}", SystemInformation.ComputerName);
 
-                                msgout.Subject = s;
+                                msgout.Subject = Subject;
 
                                 Debug.WriteLineIf(TheSwitch.TraceVerbose, "FormatCode = '" + msgtemplate.FormatCode + "'", "EventLogCheckTask:ExecuteTask()");
 
