@@ -215,9 +215,9 @@ namespace TALNENOR.DOT.Model
             {
                 string errors = "";
 
-                foreach (string _key in FieldErrors.Keys)
+                foreach (string key in FieldErrors.Keys)
                 {
-                    errors = errors + _key + " - " + FieldErrors[_key] + System.Environment.NewLine;
+                    errors = errors + key + " - " + FieldErrors[key] + System.Environment.NewLine;
 
                 }
                 // The log call uses category "Field Validation", priority 1, event id 10 and

@@ -197,10 +197,10 @@ namespace TALNENOR.DOT.Model
 
 			if (FieldErrors.Count > 0)
 			{
-				String strField = "";
+				String errors = "";
 				foreach (String key in FieldErrors.Keys)
-					strField += key + " - " + FieldErrors[key] + System.Environment.NewLine;
-				Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Write("Service data field validation failure!" + System.Environment.NewLine + strField,
+					errors += key + " - " + FieldErrors[key] + System.Environment.NewLine;
+				Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Write("Service data field validation failure!" + System.Environment.NewLine + errors,
 					"Field Validation", 1, 10, System.Diagnostics.TraceEventType.Warning, "Service Field Validation");
 			}
 			else
