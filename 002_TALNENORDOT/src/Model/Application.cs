@@ -100,7 +100,7 @@ namespace TALNENOR.DOT.Model
 				DateTime dtAdd = System.DateTime.Now;
 				string addByWhom = "";
 				DateTime dtMod = System.DateTime.Now;
-				string modBywhom = "";
+				string modByWhom = "";
 				DateTime dtDel = System.DateTime.Now;
 				string delByWhom = "";
 				string description = "";
@@ -159,7 +159,7 @@ namespace TALNENOR.DOT.Model
 				rcdState = Convert.ToInt32(dss.Tables[0].Rows[0]["RcdState"]);
 				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["AddByWhom"])) addByWhom = dss.Tables[0].Rows[0]["AddByWhom"].ToString();
 				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["AddDt"])) dtAdd = Convert.ToDateTime(dss.Tables[0].Rows[0]["AddDt"]);
-				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["ModByWhom"])) modBywhom = dss.Tables[0].Rows[0]["ModByWhom"].ToString();
+				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["ModByWhom"])) modByWhom = dss.Tables[0].Rows[0]["ModByWhom"].ToString();
 				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["ModDt"])) dtMod = Convert.ToDateTime(dss.Tables[0].Rows[0]["ModDt"]);
 				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["DelByWhom"])) delByWhom = dss.Tables[0].Rows[0]["DelByWhom"].ToString();
 				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["DelDt"])) dtDel = Convert.ToDateTime(dss.Tables[0].Rows[0]["DelDt"]);
@@ -169,7 +169,7 @@ namespace TALNENOR.DOT.Model
 
 				// The audit fields, token and deletability go through the constructor. The
 				// remaining fields are set as properties afterwards.
-				aData = new ApplicationData(Convert.ToInt32(dss.Tables[0].Rows[0]["Application_ID"]), addByWhom, dtAdd, modBywhom, dtMod, delByWhom, dtDel, modToken, isDeletable);
+				aData = new ApplicationData(Convert.ToInt32(dss.Tables[0].Rows[0]["Application_ID"]), addByWhom, dtAdd, modByWhom, dtMod, delByWhom, dtDel, modToken, isDeletable);
 				aData.Name = dss.Tables[0].Rows[0]["Name"].ToString();
 				aData.Description = description;
 				aData.Type = appType;
