@@ -28,10 +28,6 @@ namespace TALNENOR.DOT.TaskService.Task
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", "SQLTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "pDBConnectionKey=" + pDBConnectionKey, "SQLTask:ExecuteTask()");
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "strSQL=" + strSQL, "SQLTask:ExecuteTask()");
-            int CommandTimeout;
-            Database db;
-            System.Data.Common.DbCommand dbCommand;
-            bool rethrow;
 
             if (LogSwitch.TraceInfo)
                 Logger.Write("SQL Task Executed", "BackgroundTask", 3, 1, System.Diagnostics.TraceEventType.Information, "Background Task Executed");
@@ -43,12 +39,12 @@ namespace TALNENOR.DOT.TaskService.Task
             {
                 // Timeout in seconds is 300 unless SQLTimeout is set, so SQLTimeout="60" gives 60.
                 // A non-numeric value fails inside the try and goes through the policy.
-                CommandTimeout = 300;
+                int CommandTimeout = 300;
                 if (System.Configuration.ConfigurationManager.AppSettings["SQLTimeout"] != null)
                     CommandTimeout = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SQLTimeout"]);
 
-                db = DatabaseFactory.CreateDatabase(pDBConnectionKey);
-                dbCommand = db.GetSqlStringCommand(strSQL);
+                Database db = DatabaseFactory.CreateDatabase(pDBConnectionKey);
+                System.Data.Common.DbCommand dbCommand = db.GetSqlStringCommand(strSQL);
                 dbCommand.CommandTimeout = CommandTimeout;
 
                 db.ExecuteNonQuery(dbCommand);
@@ -67,7 +63,7 @@ namespace TALNENOR.DOT.TaskService.Task
                 if (!ex.Data.Contains("SQLString")) ex.Data.Add("SQLString", strSQL);
                 else ex.Data.Add(Guid.NewGuid().ToString(), strSQL);
 
-                rethrow = Microsoft.Practices.EnterpriseLibrary.ExceptionHandling.ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
+                bool rethrow = Microsoft.Practices.EnterpriseLibrary.ExceptionHandling.ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
                 // throw; keeps the original stack trace. When the policy returns false, the
                 // failure goes no further and only ErrorMsg records it.
                 if (rethrow) throw;
