@@ -31,7 +31,8 @@ namespace TALNENOR.DOT.Model
 		/// <param name="codeType">Type of the code.</param>
 		/// <param name="searchFor">The search for.</param>
 		/// <param name="showAll">if set to <c>true</c> [show all].</param>
-		DataSet GetAllServiceTypes(string codeType, string searchFor, bool showAll);		/// <summary>
+		DataSet GetAllServiceTypes(string codeType, string searchFor, bool showAll);
+		/// <summary>
 		/// Gets the service.
 		/// </summary>
 		/// <param name="Serviceid">The Serviceid.</param>
