@@ -79,7 +79,7 @@ namespace TALNENOR.DOT.TaskService.Task
                 // Pipes the stream to a higher level stream reader with the required encoding format.
                 StreamReader readStream = new StreamReader(receiveStream, Encoding.UTF8);
 
-                string Responsebuffer = readStream.ReadToEnd();
+                string ResponseBuffer = readStream.ReadToEnd();
 
                 TraceSwitch ResponseSwitch = new TraceSwitch("TALNENOR.DOT.TaskService.HTTPWakeUpTask.Response.LogSwitch", "Switch to turn on/off logging of response content.");
 
@@ -89,7 +89,7 @@ namespace TALNENOR.DOT.TaskService.Task
                 // When enabled, at most the first 2000 characters of the body are logged. For
                 // example, a 5000-character page logs characters 0 to 1999.
                 if (ResponseSwitch.TraceWarning || ResponseSwitch.TraceVerbose)
-                    Logger.Write(Responsebuffer.Substring(0, Math.Min(2000, Responsebuffer.Length)), "TALNENOR.DOT.Model.TaskService.Task.HTTPWakeUpTask", 1, 1, TraceEventType.Information, "HTTPWakeUpTask Response");
+                    Logger.Write(ResponseBuffer.Substring(0, Math.Min(2000, ResponseBuffer.Length)), "TALNENOR.DOT.Model.TaskService.Task.HTTPWakeUpTask", 1, 1, TraceEventType.Information, "HTTPWakeUpTask Response");
 
                 // If anything above throws, the finally below closes the response.
                 response.Close();
