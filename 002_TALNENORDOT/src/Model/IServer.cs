@@ -30,13 +30,13 @@ namespace TALNENOR.DOT.Model
 		/// <summary>
 		/// Adds the new Server.
 		/// </summary>
-		/// <param name="server">The server.</param>
-		void AddNewServer(ServerData server);
+		/// <param name="pServerData">The server.</param>
+		void AddNewServer(ServerData pServerData);
 		/// <summary>
 		/// Updates the Server.
 		/// </summary>
-		/// <param name="server">The server.</param>
-		void UpdateServer(ServerData server);
+		/// <param name="pServerData">The server.</param>
+		void UpdateServer(ServerData pServerData);
 		/// <summary>
 		/// Deletes the Server.
 		/// </summary>

@@ -40,13 +40,13 @@ namespace TALNENOR.DOT.Model
 		/// <summary>
 		/// Adds a New Service.
 		/// </summary>
-		/// <param name="Service">The service.</param>
-		void AddNewService(ServiceData Service);
+		/// <param name="pServiceData">The service.</param>
+		void AddNewService(ServiceData pServiceData);
 		/// <summary>
 		/// Updates the Service.
 		/// </summary>
-		/// <param name="Service">The service.</param>
-		void UpdateService(ServiceData Service);
+		/// <param name="pServiceData">The service.</param>
+		void UpdateService(ServiceData pServiceData);
 		/// <summary>
 		/// Deletes the Service.
 		/// </summary>
