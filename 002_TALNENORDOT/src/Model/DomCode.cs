@@ -138,20 +138,20 @@ namespace TALNENOR.DOT.Model
 
                 // DomCode_ID and ModToken are converted directly without a DBNull check, so both
                 // must be non-null in the returned row.
-                DomCodeData DomCode = new DomCodeData(Convert.ToInt32(DS.Tables[0].Rows[0]["DomCode_ID"]),
+                DomCodeData Code = new DomCodeData(Convert.ToInt32(DS.Tables[0].Rows[0]["DomCode_ID"]),
                                                         AddDt, AddByWhom, ModDt, ModByWhom,
                                                         DelDt, DelByWhom,
                                                         Convert.ToInt32(DS.Tables[0].Rows[0]["ModToken"]));
 
                 // ToString on a DBNull column yields an empty string, so null text columns arrive
                 // as "".
-                DomCode.Type = DS.Tables[0].Rows[0]["CodeType"].ToString();
-                DomCode.Key = DS.Tables[0].Rows[0]["CodeKey"].ToString();
-                DomCode.Value = DS.Tables[0].Rows[0]["CodeValue"].ToString();
-                DomCode.Description = DS.Tables[0].Rows[0]["Descr"].ToString();
-                DomCode.RcdState = Convert.ToInt32(DS.Tables[0].Rows[0]["RcdState"]);
+                Code.Type = DS.Tables[0].Rows[0]["CodeType"].ToString();
+                Code.Key = DS.Tables[0].Rows[0]["CodeKey"].ToString();
+                Code.Value = DS.Tables[0].Rows[0]["CodeValue"].ToString();
+                Code.Description = DS.Tables[0].Rows[0]["Descr"].ToString();
+                Code.RcdState = Convert.ToInt32(DS.Tables[0].Rows[0]["RcdState"]);
 
-                retDomCode = DomCode;
+                retDomCode = Code;
             }
             catch (Exception ex)
             {

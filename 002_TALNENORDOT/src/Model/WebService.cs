@@ -66,7 +66,7 @@ namespace TALNENOR.DOT.Model
     {
       Debug.WriteLineIf(TheSwitch.TraceVerbose, "-->", ClassName + ":GetWebServiceByID()");
 
-      WebServiceData WebServiceData = null;
+      WebServiceData webServiceData = null;
       DataSet ds = new DataSet();
 
       try
@@ -145,28 +145,28 @@ namespace TALNENOR.DOT.Model
         Token = System.Convert.ToInt32(ds.Tables[0].Rows[0]["ModToken"]);
         IsDeletable = System.Convert.ToBoolean(ds.Tables[0].Rows[0]["IsDeletable"]);
 
-        WebServiceData = new WebServiceData(System.Convert.ToInt32(ds.Tables[0].Rows[0]["WebService_ID"]), AddUID, AddDate,
+        webServiceData = new WebServiceData(System.Convert.ToInt32(ds.Tables[0].Rows[0]["WebService_ID"]), AddUID, AddDate,
                                                              ModUID, ModDate, DelUID, DelDate, Token, IsDeletable);
 
-        WebServiceData.Name = ds.Tables[0].Rows[0]["Name"].ToString();
-        WebServiceData.Description = description;
-        WebServiceData.Type = type;
+        webServiceData.Name = ds.Tables[0].Rows[0]["Name"].ToString();
+        webServiceData.Description = description;
+        webServiceData.Type = type;
 
-        WebServiceData.URL = url;
-        WebServiceData.ProductionUrl = productionUrl;
+        webServiceData.URL = url;
+        webServiceData.ProductionUrl = productionUrl;
         
-        WebServiceData.DevVersion = devVersion;
-        WebServiceData.DevReleaseDate = devReleaseDt;
+        webServiceData.DevVersion = devVersion;
+        webServiceData.DevReleaseDate = devReleaseDt;
         
-        WebServiceData.TestVersion = testVersion;
-        WebServiceData.TestReleaseDate = testReleaseDt;
+        webServiceData.TestVersion = testVersion;
+        webServiceData.TestReleaseDate = testReleaseDt;
         
-        WebServiceData.ProdVersion = prodVersion;
-        WebServiceData.ProdReleaseDate = prodReleaseDt;
+        webServiceData.ProdVersion = prodVersion;
+        webServiceData.ProdReleaseDate = prodReleaseDt;
         
-        WebServiceData.MaintMsg = maintMsg;
-        WebServiceData.MaintDate = maintDate;
-        WebServiceData.RcdState = RcdState;
+        webServiceData.MaintMsg = maintMsg;
+        webServiceData.MaintDate = maintDate;
+        webServiceData.RcdState = RcdState;
       }
       catch (Exception ex)
       {
@@ -180,7 +180,7 @@ namespace TALNENOR.DOT.Model
           throw;
       }
 
-      return WebServiceData;
+      return webServiceData;
     }
 
 
