@@ -92,15 +92,15 @@ namespace TALNENOR.DOT.Model
 
 				// An empty result, whether no tables or no rows, yields null rather than an
 				// exception, so callers must check for null.
-				if (dss.Tables.Count <= 0) return (null);
-				if (dss.Tables[0].Rows.Count <= 0) return (null);
+				if (dss.Tables.Count <= 0) return null;
+				if (dss.Tables[0].Rows.Count <= 0) return null;
 
 				// These dates default to the current time. A NULL AddDt, ModDt or DelDt therefore
 				// comes back as "now", not as an empty value.
 				DateTime dtAdd = System.DateTime.Now;
 				string addByWhom = "";
 				DateTime dtMod = System.DateTime.Now;
-				string modBywhom = "";
+				string modByWhom = "";
 				DateTime dtDel = System.DateTime.Now;
 				string delByWhom = "";
 				string description = "";
@@ -159,7 +159,7 @@ namespace TALNENOR.DOT.Model
 				rcdState = Convert.ToInt32(dss.Tables[0].Rows[0]["RcdState"]);
 				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["AddByWhom"])) addByWhom = dss.Tables[0].Rows[0]["AddByWhom"].ToString();
 				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["AddDt"])) dtAdd = Convert.ToDateTime(dss.Tables[0].Rows[0]["AddDt"]);
-				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["ModByWhom"])) modBywhom = dss.Tables[0].Rows[0]["ModByWhom"].ToString();
+				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["ModByWhom"])) modByWhom = dss.Tables[0].Rows[0]["ModByWhom"].ToString();
 				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["ModDt"])) dtMod = Convert.ToDateTime(dss.Tables[0].Rows[0]["ModDt"]);
 				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["DelByWhom"])) delByWhom = dss.Tables[0].Rows[0]["DelByWhom"].ToString();
 				if (!DatabaseUtils.IsNull(dss.Tables[0].Rows[0]["DelDt"])) dtDel = Convert.ToDateTime(dss.Tables[0].Rows[0]["DelDt"]);
@@ -169,7 +169,7 @@ namespace TALNENOR.DOT.Model
 
 				// The audit fields, token and deletability go through the constructor. The
 				// remaining fields are set as properties afterwards.
-				aData = new ApplicationData(Convert.ToInt32(dss.Tables[0].Rows[0]["Application_ID"]), addByWhom, dtAdd, modBywhom, dtMod, delByWhom, dtDel, modToken, isDeletable);
+				aData = new ApplicationData(Convert.ToInt32(dss.Tables[0].Rows[0]["Application_ID"]), addByWhom, dtAdd, modByWhom, dtMod, delByWhom, dtDel, modToken, isDeletable);
 				aData.Name = dss.Tables[0].Rows[0]["Name"].ToString();
 				aData.Description = description;
 				aData.Type = appType;
@@ -208,7 +208,7 @@ namespace TALNENOR.DOT.Model
 				}
 			}
 
-			return (aData);
+			return aData;
 		}
 
 		public void UpdateApplication(ApplicationData pApplicationData)
@@ -246,11 +246,10 @@ namespace TALNENOR.DOT.Model
 				try
 				{
 					Database db = GetDatabase();
-					int rowsAffected = 0;
 					// Arguments are bound to the procedure's parameters by position. Adding,
 					// removing or reordering an entry here must match p_UpdateApplication exactly,
 					// with ID first and ModToken last.
-					rowsAffected = db.ExecuteNonQuery(
+					int rowsAffected = db.ExecuteNonQuery(
 													"p_UpdateApplication",
 													pApplicationData.ID,
 													pApplicationData.Name,
@@ -335,10 +334,9 @@ namespace TALNENOR.DOT.Model
 				try
 				{
 					Database db = GetDatabase();
-					int rowsAffected = 0;
 					// Positional arguments must match p_AddApplication. No ID or ModToken is
 					// passed, and the adder is the current Windows identity.
-					rowsAffected = db.ExecuteNonQuery(
+					int rowsAffected = db.ExecuteNonQuery(
 													"p_AddApplication",
 													pApplicationData.Name,
 													pApplicationData.Description,
@@ -494,10 +492,9 @@ namespace TALNENOR.DOT.Model
 			try
 			{
 				Database db = GetDatabase();
-				int cnt = 0;
 				// The procedure takes the application ID first and the login second, the reverse
 				// of this method's parameter order.
-				cnt = db.ExecuteNonQuery("p_UpdateUserPresence", applicationID, userLogin);
+				int cnt = db.ExecuteNonQuery("p_UpdateUserPresence", applicationID, userLogin);
 				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Affected = " + cnt.ToString(), this.ClassName + ":UpdateUserPresence()");
 			}
 			catch (Exception e)
@@ -519,10 +516,9 @@ namespace TALNENOR.DOT.Model
 			try
 			{
 				Database db = GetDatabase();
-				int cnt = 0;
 				// Removes the presence row for this login and application. Zero rows affected is
 				// not treated as an error.
-				cnt = db.ExecuteNonQuery("p_DeleteUserPresence", applicationID, userLogin);
+				int cnt = db.ExecuteNonQuery("p_DeleteUserPresence", applicationID, userLogin);
 				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Affected = " + cnt.ToString(), this.ClassName + ":LogoutUser()");
 			}
 			catch (Exception e)

@@ -31,7 +31,8 @@ namespace TALNENOR.DOT.Model
 		/// <param name="codeType">Type of the code.</param>
 		/// <param name="searchFor">The search for.</param>
 		/// <param name="showAll">if set to <c>true</c> [show all].</param>
-		DataSet GetAllServiceTypes(string codeType, string searchFor, bool showAll);		/// <summary>
+		DataSet GetAllServiceTypes(string codeType, string searchFor, bool showAll);
+		/// <summary>
 		/// Gets the service.
 		/// </summary>
 		/// <param name="Serviceid">The Serviceid.</param>
@@ -39,13 +40,13 @@ namespace TALNENOR.DOT.Model
 		/// <summary>
 		/// Adds a New Service.
 		/// </summary>
-		/// <param name="Service">The service.</param>
-		void AddNewService(ServiceData Service);
+		/// <param name="pServiceData">The service.</param>
+		void AddNewService(ServiceData pServiceData);
 		/// <summary>
 		/// Updates the Service.
 		/// </summary>
-		/// <param name="Service">The service.</param>
-		void UpdateService(ServiceData Service);
+		/// <param name="pServiceData">The service.</param>
+		void UpdateService(ServiceData pServiceData);
 		/// <summary>
 		/// Deletes the Service.
 		/// </summary>

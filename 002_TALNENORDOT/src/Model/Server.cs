@@ -48,7 +48,7 @@ namespace TALNENOR.DOT.Model
         {
             // An empty type and empty search text with showAll false ask the procedure for the
             // default list.
-            return (this.GetAllServers("", "", false));
+            return this.GetAllServers("", "", false);
         }
 
 
@@ -94,7 +94,7 @@ namespace TALNENOR.DOT.Model
             }
 
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", ClassName + ":GetAllServers()");
-            return (ds);
+            return ds;
         }
 
         /// <summary>
@@ -215,9 +215,9 @@ namespace TALNENOR.DOT.Model
             {
                 string errors = "";
 
-                foreach (string _key in FieldErrors.Keys)
+                foreach (string key in FieldErrors.Keys)
                 {
-                    errors = errors + _key + " - " + FieldErrors[_key] + System.Environment.NewLine;
+                    errors = errors + key + " - " + FieldErrors[key] + System.Environment.NewLine;
 
                 }
                 // The log call uses category "Field Validation", priority 1, event id 10 and
@@ -231,10 +231,9 @@ namespace TALNENOR.DOT.Model
             try
             {
                 Database db = GetDatabase();
-                int rowsAffected = 0;
                 // One procedure serves both add and update. The current Windows account is sent as
                 // the user, and ModToken goes last so the procedure can reject a stale record.
-                rowsAffected = db.ExecuteNonQuery("p_AddUpdateServer", pServerData.ID, pServerData.Name, pServerData.Description, pServerData.Type, pServerData.Version, pServerData.RcdState, WindowsIdentity.GetCurrent().Name, pServerData.Note, pServerData.ModToken);
+                int rowsAffected = db.ExecuteNonQuery("p_AddUpdateServer", pServerData.ID, pServerData.Name, pServerData.Description, pServerData.Type, pServerData.Version, pServerData.RcdState, WindowsIdentity.GetCurrent().Name, pServerData.Note, pServerData.ModToken);
                 Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Affected = " + rowsAffected.ToString(), ClassName + ":UpdateServer()");
             }
             catch (System.Data.SqlClient.SqlException sqlEx)

@@ -197,10 +197,10 @@ namespace TALNENOR.DOT.Model
 
 			if (FieldErrors.Count > 0)
 			{
-				String strField = "";
+				String errors = "";
 				foreach (String key in FieldErrors.Keys)
-					strField += key + " - " + FieldErrors[key] + System.Environment.NewLine;
-				Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Write("Service data field validation failure!" + System.Environment.NewLine + strField,
+					errors += key + " - " + FieldErrors[key] + System.Environment.NewLine;
+				Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Write("Service data field validation failure!" + System.Environment.NewLine + errors,
 					"Field Validation", 1, 10, System.Diagnostics.TraceEventType.Warning, "Service Field Validation");
 			}
 			else
@@ -208,10 +208,9 @@ namespace TALNENOR.DOT.Model
 				try
 				{
 					Database db = GetDatabase();
-					int rows = 0;
 					// Argument order must match the procedure's parameter order, because values
 					// are bound by position.
-					rows = db.ExecuteNonQuery("p_AddUpdateService",
+					int rows = db.ExecuteNonQuery("p_AddUpdateService",
 							pServiceData.ID, pServiceData.Name, pServiceData.Description, pServiceData.Type,
 							pServiceData.Version, pServiceData.RcdState, System.Security.Principal.WindowsIdentity.GetCurrent().Name,
 							pServiceData.Note, pServiceData.ModToken);

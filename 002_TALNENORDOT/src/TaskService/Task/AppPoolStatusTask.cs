@@ -53,7 +53,7 @@ namespace TALNENOR.DOT.TaskService.Task
             GetSettingsFromMap(pSettings);
 
             if (string.IsNullOrEmpty(TaskSettings["APPPOOLS"]) || string.IsNullOrEmpty(TaskSettings["SERVER"]) || string.IsNullOrEmpty(TaskSettings["EMAIL"]))
-                throw (new ApplicationException("One or more required settings are missing; AppPools, Server, or Email.  Optional settings are:  FromEmail, EmailServer "));
+                throw new ApplicationException("One or more required settings are missing; AppPools, Server, or Email.  Optional settings are:  FromEmail, EmailServer ");
 
             try
             {
@@ -68,7 +68,7 @@ namespace TALNENOR.DOT.TaskService.Task
                 // string. The exclude list is only built here; the loop below never reads it.
                 if (myExcludePools == null) myExcludePools = "None";
                 string[] mySplitExcludePools = myExcludePools.Split(',');
-                List<string> myXAppPools = new List<string>(mySplitExcludePools);
+                List<string> myExcludeAppPools = new List<string>(mySplitExcludePools);
 
                 string myEmails = TaskSettings["EMAIL"];
                 string[] mySplitEmails = myEmails.Split(',');
@@ -158,16 +158,16 @@ namespace TALNENOR.DOT.TaskService.Task
                             // Placeholders are plain, case-sensitive text replacements. Any
                             // placeholder the template uses but is not listed here stays in the mail
                             // unchanged.
-                            string s = msgtemplate.Subject;
+                            string Subject = msgtemplate.Subject;
 
-                            s = s.Replace("{Server}", myServer);
-                            s = s.Replace("{AppPools}", myPools);
-                            s = s.Replace("{pool.Name}", myPool);
-                            s = s.Replace("{pool.State}", GetStateDescription(myAppPoolStatus));
-                            s = s.Replace("{TaskServerID}", TServerID);
-                            s = s.Replace("{ComputerName}", SystemInformation.ComputerName);
+                            Subject = Subject.Replace("{Server}", myServer);
+                            Subject = Subject.Replace("{AppPools}", myPools);
+                            Subject = Subject.Replace("{pool.Name}", myPool);
+                            Subject = Subject.Replace("{pool.State}", GetStateDescription(myAppPoolStatus));
+                            Subject = Subject.Replace("{TaskServerID}", TServerID);
+                            Subject = Subject.Replace("{ComputerName}", SystemInformation.ComputerName);
 
-                            msgout.Subject = s;
+                            msgout.Subject = Subject;
 
                             Debug.WriteLineIf(TheSwitch.TraceVerbose, "FormatCode = '" + msgtemplate.FormatCode + "'", "AppPoolStatusTask:ExecuteTask()");
 
