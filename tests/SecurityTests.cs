@@ -11,7 +11,7 @@ using Xunit;
 namespace TALNENOR.Tests
 {
 	/// <summary>
-	/// Part 003 through System.Web's Membership and Roles, as the example program configures them
+	/// The TALNENOR.DOT.Security providers through System.Web's Membership and Roles, as the example program configures them
 	/// (tests/App.config holds the same registrations, plus a Clear SqlMembershipProvider that
 	/// requires a question and answer, an Encrypted one, and two on a pool of two connections).
 	/// </summary>

@@ -1,4 +1,4 @@
--- Part 003: the user store of SqlMembershipProvider and the UspMembership_* procedures it calls.
+-- TALNENOR.DOT.Security: the user store of SqlMembershipProvider and the UspMembership_* procedures it calls.
 -- A user row is read by ordinal (GetUserFromReader): UserID, UserName, Email, PasswordQuestion,
 -- Comment, IsApproved, IsLockedOut, CreationDate, LastLoginDate, LastActivityDate,
 -- LastPasswordChangedDate, LastLockedOutDate. Passwords and answers are stored as the provider

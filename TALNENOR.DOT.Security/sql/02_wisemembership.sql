@@ -1,4 +1,4 @@
--- Part 003: the WISE user store that WISEMembershipProvider reads, and the UspWiseMembership_*
+-- TALNENOR.DOT.Security: the WISE user store that WISEMembershipProvider reads, and the UspWiseMembership_*
 -- procedures it calls. The provider adds, changes and deletes no user (its write calls throw): the
 -- rows come from WISE. Rows and scalars as in 01_membership.sql.
 
