@@ -9,7 +9,7 @@ using static TALNENOR.Tests.DotModelTests;
 namespace TALNENOR.Tests
 {
 	/// <summary>
-	/// Part 002's data views and code tables (DomCode, City, State, Country).
+	/// TALNENOR.DOT.Model's data views and code tables (DomCode, City, State, Country).
 	/// </summary>
 	[Collection("DOT model")]
 	public class DotCodeTableTests

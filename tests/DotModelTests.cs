@@ -9,7 +9,7 @@ using Xunit;
 namespace TALNENOR.Tests
 {
 	/// <summary>
-	/// Part 002's model: applications and user presence, servers, services and web services.
+	/// TALNENOR.DOT.Model: applications and user presence, servers, services and web services.
 	/// </summary>
 	[Collection("DOT model")]
 	public class DotModelTests

@@ -1,4 +1,4 @@
--- Part 002: the application catalogue and the user presence rows (TALNENOR.DOT.Model.Application,
+-- TALNENOR.DOT.Model: the application catalogue and the user presence rows (TALNENOR.DOT.Model.Application,
 -- ApplicationBase). Values come by position, in the order the code passes them.
 -- Release and maintenance dates travel as the strings the code holds, so they are kept as text.
 -- Deleted rows (DelDt set) stay out of lists; hidden rows only show with showAll.

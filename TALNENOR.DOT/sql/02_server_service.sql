@@ -1,4 +1,4 @@
--- Part 002: servers and services (TALNENOR.DOT.Model.Server, Service). One procedure adds (ID 0) or
+-- TALNENOR.DOT.Model: servers and services (TALNENOR.DOT.Model.Server, Service). One procedure adds (ID 0) or
 -- updates (ID and the row's ModToken) a row; delete is logical. The service types list reads the
 -- code table (DomCode, 04_domcode.sql).
 DROP TABLE IF EXISTS Server;

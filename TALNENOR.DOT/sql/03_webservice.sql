@@ -1,4 +1,4 @@
--- Part 002: web services (TALNENOR.DOT.Model.WebService). Values come by position, in the order
+-- TALNENOR.DOT.Model: web services (TALNENOR.DOT.Model.WebService). Values come by position, in the order
 -- the code passes them; release and maintenance dates are kept as the text the code holds.
 DROP TABLE IF EXISTS WebService;
 CREATE TABLE WebService (

@@ -1,4 +1,4 @@
--- Part 002: the domain code table (DomCode): codes of a type, such as the service types that
+-- TALNENOR.DOT.Model: the domain code table (DomCode): codes of a type, such as the service types that
 -- Service.GetAllServiceTypes lists (TALNENOR.DOT.Model.DomCode). Values come by position, in the
 -- order the code passes them. Deleted rows stay out of lists, hidden rows unless showAll.
 DROP TABLE IF EXISTS DomCode;

@@ -1,4 +1,4 @@
--- Part 002: data views (TALNENOR.DOT.Model.DataView). Values come by position, in the order the
+-- TALNENOR.DOT.Model: data views (TALNENOR.DOT.Model.DataView). Values come by position, in the order the
 -- code passes them. Deleted rows stay out of lists, hidden rows unless showAll; purge removes the
 -- rows that the caller deleted.
 DROP TABLE IF EXISTS DataView;

@@ -1,4 +1,4 @@
--- Part 002: cities, states and countries (TALNENOR.DOT.Model.DomCode), code tables of the DomCode shape.
+-- TALNENOR.DOT.Model: cities, states and countries (TALNENOR.DOT.Model.DomCode), code tables of the DomCode shape.
 -- A city's CodeType is its state's CodeKey, and a state's CodeType its country's CodeKey: the lists
 -- by state and by country follow that link (0 lists all). Deleted rows stay out of lists, hidden
 -- rows unless showAll; purge removes the rows that the caller deleted.
