@@ -1,4 +1,4 @@
--- Part 001, e-mail subsystem: e-mail templates, the outgoing queue (messages and their recipients)
+-- TALNENOR.DOT.EmailSubSystem: e-mail templates, the outgoing queue (messages and their recipients)
 -- and the procedures EmailManager calls. Re-runnable: drops and creates only its own objects.
 
 DROP TABLE IF EXISTS EmailRecipient;
