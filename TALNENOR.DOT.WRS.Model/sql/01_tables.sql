@@ -1,4 +1,4 @@
--- Part 004 (WRS report model): tables. Re-runnable.
+-- TALNENOR.DOT.WRS.Model (WRS report model): tables. Re-runnable.
 -- RcdState of reports and parameters: 1 shown, 2 hidden, 3 deleted (restorable until purged).
 DROP TABLE IF EXISTS ReportParameter;
 DROP TABLE IF EXISTS ReportUser;

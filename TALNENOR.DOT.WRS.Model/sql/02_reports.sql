@@ -1,4 +1,4 @@
--- Part 004: procedures of Report (catalogue, read, add, update, delete, undelete, duplicate,
+-- TALNENOR.DOT.WRS.Model: procedures of Report (catalogue, read, add, update, delete, undelete, duplicate,
 -- purge, hide and show). Parameters are named as Report.cs adds them; columns are always
 -- qualified, since a bare name means the parameter. User errors raise 50000.
 DROP PROCEDURE IF EXISTS p_GetAllReports;

@@ -1,4 +1,4 @@
--- Part 004: procedures of ReportParameter, named as ReportParameter.cs adds them (Description
+-- TALNENOR.DOT.WRS.Model: procedures of ReportParameter, named as ReportParameter.cs adds them (Description
 -- carries the Label; NewProjName/NewProjDescr the copy's Name and Label). A parameter's name is
 -- unique within its report. User errors raise 50000.
 DROP PROCEDURE IF EXISTS p_GetAllReportParameters;

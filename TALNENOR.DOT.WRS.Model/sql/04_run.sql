@@ -1,4 +1,4 @@
--- Part 004: procedures of ReportOldCommon and ReportParameterOldCommon (a user's reports, a
+-- TALNENOR.DOT.WRS.Model: procedures of ReportOldCommon and ReportParameterOldCommon (a user's reports, a
 -- report or parameter by key, a report's parameters, the run log) over the same tables, under the
 -- column names those classes read.
 DROP PROCEDURE IF EXISTS p_WRSDOTNET_SelectReportsByUserID;

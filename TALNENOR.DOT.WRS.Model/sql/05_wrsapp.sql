@@ -1,4 +1,4 @@
--- Part 004: WRSApp's lists. ShowAll adds the hidden rows (RcdState other than 1).
+-- TALNENOR.DOT.WRS.Model: WRSApp's lists. ShowAll adds the hidden rows (RcdState other than 1).
 DROP PROCEDURE IF EXISTS p_GetAllBidCategories;
 DROP PROCEDURE IF EXISTS p_GetAllBuyers;
 
