@@ -13,7 +13,7 @@ using Xunit;
 namespace TALNENOR.Tests
 {
 	/// <summary>
-	/// Rows for the 005 schools, courses, locations and providers tests, inserted with parameters.
+	/// Rows for the TALNENOR.Model schools, courses, locations and providers tests, inserted with parameters.
 	/// </summary>
 	internal static class SchoolsDb
 	{

@@ -54,7 +54,7 @@ namespace TALNENOR.Tests
 	}
 
 	/// <summary>
-	/// 005 User sign-in and roles over the 003 providers that tests/App.config registers under the names
+	/// TALNENOR.Model User sign-in and roles over the TALNENOR.DOT.Security providers that tests/App.config registers under the names
 	/// User asks for, and the directory stand-in.
 	/// </summary>
 	public class SignInTests : IClassFixture<SignInFixture>

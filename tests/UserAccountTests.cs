@@ -9,7 +9,7 @@ using Xunit;
 
 namespace TALNENOR.Tests
 {
-	/// <summary>Rows of the 005 user, employee and student tables, each test with its own keys.</summary>
+	/// <summary>Rows of the TALNENOR.Model user, employee and student tables, each test with its own keys.</summary>
 	internal static class PeopleRows
 	{
 		private static readonly Random random = new Random();

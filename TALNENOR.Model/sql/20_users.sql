@@ -1,4 +1,4 @@
--- 005 TALNENOR.Model: user accounts (User.GetAllUsers, User.GetUserInfo). UserInfo holds one row per
+-- TALNENOR.Model: user accounts (User.GetAllUsers, User.GetUserInfo). UserInfo holds one row per
 -- login (userid) with its directory attributes under the names User.MakeUserData reads; its user_key
 -- is also the key of the custom sections (21_employees.sql, Employee.GetAssignedCustom*).
 -- UserSession holds the sessions that User.ValidateUser opens and User.LogoutUser ends.

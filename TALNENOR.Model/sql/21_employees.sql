@@ -1,4 +1,4 @@
--- 005 TALNENOR.Model: employees (Employee). Employees holds the HR record under the column names
+-- TALNENOR.Model: employees (Employee). Employees holds the HR record under the column names
 -- Employee.MakeEmployeeData reads, with the employee's login in LOGIN_NAME.
 -- Columns the code converts without a null check are NOT NULL (dates not set are 1753-01-01).
 -- UserSections holds the custom roles, groups and sites of a UserInfo.user_key.

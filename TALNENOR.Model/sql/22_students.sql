@@ -1,4 +1,4 @@
--- 005 TALNENOR.Model: students (Student). Students holds the demographics under the column names
+-- TALNENOR.Model: students (Student). Students holds the demographics under the column names
 -- Student.MakeStudentData reads; the detail tables come back after it as result sets 1 to 10, in the
 -- order MakeStudentData maps them. A student's account is the UserInfo row whose userid is the PERM number.
 
