@@ -44,63 +44,63 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
             return GetAllEmailTemplates(new string[] { "" }, "", pShowAll);
         } 
  
-        public DataSet GetAllEmailTemplates(string Type)
+        public DataSet GetAllEmailTemplates(string type)
         {
-            return GetAllEmailTemplates(new string[] { Type }, false);
+            return GetAllEmailTemplates(new string[] { type }, false);
         } 
 
-        public DataSet GetAllEmailTemplates(string Type, bool pShowAll)
+        public DataSet GetAllEmailTemplates(string type, bool pShowAll)
         {
-            return GetAllEmailTemplates(new string[] { Type }, "", pShowAll);
+            return GetAllEmailTemplates(new string[] { type }, "", pShowAll);
         } 
 
-        public DataSet GetAllEmailTemplates(string Type,string SearchFor)
+        public DataSet GetAllEmailTemplates(string type,string SearchFor)
         {
-            return GetAllEmailTemplates(new string[] { Type }, SearchFor, false);
+            return GetAllEmailTemplates(new string[] { type }, SearchFor, false);
         }
 
-        public DataSet GetAllEmailTemplates(string Type, string SearchFor, bool pShowAll)
+        public DataSet GetAllEmailTemplates(string type, string SearchFor, bool pShowAll)
         {
-            return GetAllEmailTemplates(new string[] { Type }, SearchFor, pShowAll);
+            return GetAllEmailTemplates(new string[] { type }, SearchFor, pShowAll);
         }
 
-        public DataSet GetAllEmailTemplates(string[] Type)
+        public DataSet GetAllEmailTemplates(string[] type)
         {
-            return GetAllEmailTemplates(Type, "", false);
+            return GetAllEmailTemplates(type, "", false);
         }
 
-        public DataSet GetAllEmailTemplates(string[] Type, bool pShowAll)
+        public DataSet GetAllEmailTemplates(string[] type, bool pShowAll)
         {
-            return GetAllEmailTemplates(Type, "", pShowAll);
+            return GetAllEmailTemplates(type, "", pShowAll);
         }
 
-        public DataSet GetAllEmailTemplates(string[] Type, string SearchFor)
+        public DataSet GetAllEmailTemplates(string[] type, string SearchFor)
         {
-            return GetAllEmailTemplates(Type, SearchFor, false);
+            return GetAllEmailTemplates(type, SearchFor, false);
         }
 
-        public DataSet GetAllEmailTemplates(string[] Type, string SearchFor, bool pShowAll)
+        public DataSet GetAllEmailTemplates(string[] type, string SearchFor, bool pShowAll)
         {
-            // Type is an array here, so this limits the number of type codes to 200, not the
+            // Here type is an array, so this limits the number of type codes to 200, not the
             // length of any one code.
-            ValidationUtils.ArgumentConditionTrue(Type.Length <= 200, "Type", "Type string max length is 200!");
+            ValidationUtils.ArgumentConditionTrue(type.Length <= 200, "Type", "Type string max length is 200!");
 
-            DataSet _DataSet = null;
+            DataSet ds = null;
             // Several type codes go to the procedure's second parameter and leave the first empty;
             // a single code goes to the first and leaves the second empty. The parameter order
             // must match p_GetAllEmailTemplates.
-            if (Type.Length > 1)
+            if (type.Length > 1)
             {
                 // The codes go to the procedure as one comma-separated list.
-                _DataSet = GetDataSet("p_GetAllEmailTemplates", "GetAllEmailTemplates", new object[] { "", string.Join(",", Type), SearchFor, pShowAll });
+                ds = GetDataSet("p_GetAllEmailTemplates", "GetAllEmailTemplates", new object[] { "", string.Join(",", type), SearchFor, pShowAll });
             }
             else
             {
                 // An empty array has no element 0 and throws here; the string-only overloads
                 // always pass a one-element array holding an empty string.
-                _DataSet = GetDataSet("p_GetAllEmailTemplates", "GetAllEmailTemplates", new object[] { Type[0], "", SearchFor, pShowAll });
+                ds = GetDataSet("p_GetAllEmailTemplates", "GetAllEmailTemplates", new object[] { type[0], "", SearchFor, pShowAll });
             }
-            return _DataSet;
+            return ds;
         }
 
         /// <summary>
@@ -109,17 +109,17 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
         /// </summary>
         public EmailTemplateData GetEmailTemplate(int pEmailTemplateID)
         {
-            DataSet _DataSet = null;
-            EmailTemplateData _EmailTemplate = null;
+            DataSet ds = null;
+            EmailTemplateData emailTemplate = null;
 
             try
             {
-                Database _Database = GetDatabase();
-                _DataSet = _Database.ExecuteDataSet("p_GetEmailTemplate", pEmailTemplateID);
+                Database db = GetDatabase();
+                ds = db.ExecuteDataSet("p_GetEmailTemplate", pEmailTemplateID);
 
-                if (_DataSet.Tables.Count > 0)
+                if (ds.Tables.Count > 0)
                 {
-                    if (_DataSet.Tables[0].Rows.Count > 0)
+                    if (ds.Tables[0].Rows.Count > 0)
                     {
                         // Audit fields default to the current time or an empty string, and the
                         // token to 0, so a NULL column still produces a usable object.
@@ -130,37 +130,37 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
                         string ModByWhom = "";
                         DateTime DelDt = DateTime.Now;
                         string DelByWhom = "";
-                        int _modToken = 0;
-                        bool _IsDeletable = false;
+                        int modToken = 0;
+                        bool isDeletable = false;
 
                         // EmailTemplate_ID is read without a null check; a NULL here makes
                         // Convert.ToInt32 return 0.
-                        EmailTemplate_ID = Convert.ToInt32(_DataSet.Tables[0].Rows[0]["EmailTemplate_ID"]);
-                        if (!DatabaseUtils.IsNull(_DataSet.Tables[0].Rows[0]["AddDt"])) AddDt = Convert.ToDateTime(_DataSet.Tables[0].Rows[0]["AddDt"]);
-                        if (!DatabaseUtils.IsNull(_DataSet.Tables[0].Rows[0]["AddByWhom"])) AddByWhom = _DataSet.Tables[0].Rows[0]["AddByWhom"].ToString();
-                        if (!DatabaseUtils.IsNull(_DataSet.Tables[0].Rows[0]["ModDt"])) ModDt = Convert.ToDateTime(_DataSet.Tables[0].Rows[0]["ModDt"]);
-                        if (!DatabaseUtils.IsNull(_DataSet.Tables[0].Rows[0]["ModByWhom"])) ModByWhom = _DataSet.Tables[0].Rows[0]["ModByWhom"].ToString();
-                        if (!DatabaseUtils.IsNull(_DataSet.Tables[0].Rows[0]["DelDt"])) DelDt = Convert.ToDateTime(_DataSet.Tables[0].Rows[0]["DelDt"]);
-                        if (!DatabaseUtils.IsNull(_DataSet.Tables[0].Rows[0]["DelByWhom"])) DelByWhom = _DataSet.Tables[0].Rows[0]["DelByWhom"].ToString();
-                        if (!DatabaseUtils.IsNull(_DataSet.Tables[0].Rows[0]["ModToken"])) _modToken = Convert.ToInt32(_DataSet.Tables[0].Rows[0]["ModToken"]);
-                        if (!DatabaseUtils.IsNull(_DataSet.Tables[0].Rows[0]["IsDeletable"])) _IsDeletable = Convert.ToBoolean(_DataSet.Tables[0].Rows[0]["IsDeletable"]);
+                        EmailTemplate_ID = Convert.ToInt32(ds.Tables[0].Rows[0]["EmailTemplate_ID"]);
+                        if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["AddDt"])) AddDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["AddDt"]);
+                        if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["AddByWhom"])) AddByWhom = ds.Tables[0].Rows[0]["AddByWhom"].ToString();
+                        if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["ModDt"])) ModDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["ModDt"]);
+                        if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["ModByWhom"])) ModByWhom = ds.Tables[0].Rows[0]["ModByWhom"].ToString();
+                        if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["DelDt"])) DelDt = Convert.ToDateTime(ds.Tables[0].Rows[0]["DelDt"]);
+                        if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["DelByWhom"])) DelByWhom = ds.Tables[0].Rows[0]["DelByWhom"].ToString();
+                        if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["ModToken"])) modToken = Convert.ToInt32(ds.Tables[0].Rows[0]["ModToken"]);
+                        if (!DatabaseUtils.IsNull(ds.Tables[0].Rows[0]["IsDeletable"])) isDeletable = Convert.ToBoolean(ds.Tables[0].Rows[0]["IsDeletable"]);
 
-                        _EmailTemplate = new EmailTemplateData(EmailTemplate_ID, AddDt, AddByWhom, ModDt, ModByWhom, DelDt, DelByWhom,
-                                                            _modToken, _IsDeletable);
+                        emailTemplate = new EmailTemplateData(EmailTemplate_ID, AddDt, AddByWhom, ModDt, ModByWhom, DelDt, DelByWhom,
+                                                            modToken, isDeletable);
                         // These columns use ToString() with no null check; a DBNull becomes an
                         // empty string.
-                        _EmailTemplate.Title = _DataSet.Tables[0].Rows[0]["Title"].ToString();
+                        emailTemplate.Title = ds.Tables[0].Rows[0]["Title"].ToString();
                         // Type holds the display name from TypeName, while TypeCode holds the raw
                         // Type column.
-                        _EmailTemplate.Type = _DataSet.Tables[0].Rows[0]["TypeName"].ToString();
-                        _EmailTemplate.TypeCode = _DataSet.Tables[0].Rows[0]["Type"].ToString();
-                        _EmailTemplate.Description = _DataSet.Tables[0].Rows[0]["Descr"].ToString();
-                        _EmailTemplate.FormatCode = _DataSet.Tables[0].Rows[0]["Format"].ToString();
-                        _EmailTemplate.ToAddress = _DataSet.Tables[0].Rows[0]["ToAddress"].ToString();
-                        _EmailTemplate.FromAddress = _DataSet.Tables[0].Rows[0]["FromAddress"].ToString();
-                        _EmailTemplate.Subject = _DataSet.Tables[0].Rows[0]["SubjectText"].ToString();
-                        _EmailTemplate.Body = _DataSet.Tables[0].Rows[0]["BodyText"].ToString();
-                        _EmailTemplate.BodyHTML = _DataSet.Tables[0].Rows[0]["BodyHTML"].ToString();
+                        emailTemplate.Type = ds.Tables[0].Rows[0]["TypeName"].ToString();
+                        emailTemplate.TypeCode = ds.Tables[0].Rows[0]["Type"].ToString();
+                        emailTemplate.Description = ds.Tables[0].Rows[0]["Descr"].ToString();
+                        emailTemplate.FormatCode = ds.Tables[0].Rows[0]["Format"].ToString();
+                        emailTemplate.ToAddress = ds.Tables[0].Rows[0]["ToAddress"].ToString();
+                        emailTemplate.FromAddress = ds.Tables[0].Rows[0]["FromAddress"].ToString();
+                        emailTemplate.Subject = ds.Tables[0].Rows[0]["SubjectText"].ToString();
+                        emailTemplate.Body = ds.Tables[0].Rows[0]["BodyText"].ToString();
+                        emailTemplate.BodyHTML = ds.Tables[0].Rows[0]["BodyHTML"].ToString();
 
                     }
                 }
@@ -169,7 +169,7 @@ namespace TALNENOR.DOT.EmailSubSystem.Model
             {
                 throw;
             }
-            return _EmailTemplate;
+            return emailTemplate;
         }
 
         public void UpdateEmailTemplate(EmailTemplateData pEmailTemplateData)
