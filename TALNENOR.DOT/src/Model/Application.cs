@@ -494,8 +494,8 @@ namespace TALNENOR.DOT.Model
 				Database db = GetDatabase();
 				// The procedure takes the application ID first and the login second, the reverse
 				// of this method's parameter order.
-				int cnt = db.ExecuteNonQuery("p_UpdateUserPresence", applicationID, userLogin);
-				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Affected = " + cnt.ToString(), this.ClassName + ":UpdateUserPresence()");
+				int rowsAffected = db.ExecuteNonQuery("p_UpdateUserPresence", applicationID, userLogin);
+				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Affected = " + rowsAffected.ToString(), this.ClassName + ":UpdateUserPresence()");
 			}
 			catch (Exception e)
 			{
@@ -518,8 +518,8 @@ namespace TALNENOR.DOT.Model
 				Database db = GetDatabase();
 				// Removes the presence row for this login and application. Zero rows affected is
 				// not treated as an error.
-				int cnt = db.ExecuteNonQuery("p_DeleteUserPresence", applicationID, userLogin);
-				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Affected = " + cnt.ToString(), this.ClassName + ":LogoutUser()");
+				int rowsAffected = db.ExecuteNonQuery("p_DeleteUserPresence", applicationID, userLogin);
+				System.Diagnostics.Debug.WriteLineIf(TheSwitch.TraceInfo, "Rows Affected = " + rowsAffected.ToString(), this.ClassName + ":LogoutUser()");
 			}
 			catch (Exception e)
 			{

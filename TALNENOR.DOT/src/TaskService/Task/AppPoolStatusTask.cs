@@ -86,8 +86,8 @@ namespace TALNENOR.DOT.TaskService.Task
 
                 // "All" is only the text put into the {TaskServerID} placeholder when the setting
                 // is absent or empty.
-                string TServerID = ConfigManager.GetSetting("TaskServerID");
-                if (string.IsNullOrEmpty(TServerID)) TServerID = "All";
+                string TaskServerID = ConfigManager.GetSetting("TaskServerID");
+                if (string.IsNullOrEmpty(TaskServerID)) TaskServerID = "All";
 
                 // Null credentials make WMI connect as the service's own account. PacketPrivacy
                 // encrypts the traffic to the remote WebAdministration namespace.
@@ -103,7 +103,7 @@ namespace TALNENOR.DOT.TaskService.Task
 
                 ManagementScope scope = new ManagementScope(@"\\" + myServer + @"\root\WebAdministration", options);
 
-                string WMIObjClassPath = string.Empty;
+                string WMIObjPath = string.Empty;
 
                 foreach (string myPool in myAppPools)
                 {
@@ -113,15 +113,15 @@ namespace TALNENOR.DOT.TaskService.Task
                     {
                         // The pool name goes into the WMI path as written, so a name containing a
                         // single quote breaks the path.
-                        WMIObjClassPath = string.Format("ApplicationPool.Name='{0}'", myPool);
-                        using (ManagementObject WMIMainPool = new ManagementObject(WMIObjClassPath))
+                        WMIObjPath = string.Format("ApplicationPool.Name='{0}'", myPool);
+                        using (ManagementObject WMIPool = new ManagementObject(WMIObjPath))
                         {
                             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Opened Management Object!", "AppPoolStatusTask:ExecuteTask()");
 
                             // The scope is set before the first method call, so the object binds to
                             // the remote server rather than the local machine.
-                            WMIMainPool.Scope = scope;
-                            myAppPoolStatus = (uint)WMIMainPool.InvokeMethod("GetState", TheArgs);
+                            WMIPool.Scope = scope;
+                            myAppPoolStatus = (uint)WMIPool.InvokeMethod("GetState", TheArgs);
                             Debug.WriteLineIf(TheSwitch.TraceInfo, string.Format("App State = {0}", myAppPoolStatus), "AppPoolStatusTask:ExecuteTask()");
 
                             // States 0 (Starting) and 1 (Started) count as healthy. Only 2, 3, 4 or
@@ -164,7 +164,7 @@ namespace TALNENOR.DOT.TaskService.Task
                             Subject = Subject.Replace("{AppPools}", myPools);
                             Subject = Subject.Replace("{pool.Name}", myPool);
                             Subject = Subject.Replace("{pool.State}", GetStateDescription(myAppPoolStatus));
-                            Subject = Subject.Replace("{TaskServerID}", TServerID);
+                            Subject = Subject.Replace("{TaskServerID}", TaskServerID);
                             Subject = Subject.Replace("{ComputerName}", SystemInformation.ComputerName);
 
                             msgout.Subject = Subject;
@@ -192,7 +192,7 @@ namespace TALNENOR.DOT.TaskService.Task
                             Body = Body.Replace("{pool.Name}", myPool);
                             Body = Body.Replace("{pool.State}", GetStateDescription(myAppPoolStatus));
 
-                            Body = Body.Replace("{TaskServerID}", TServerID);
+                            Body = Body.Replace("{TaskServerID}", TaskServerID);
                             Body = Body.Replace("{ComputerName}", SystemInformation.ComputerName);
 
                             Debug.WriteLineIf(TheSwitch.TraceVerbose, "Body = " + Body, "AppPoolStatusTask:ExecuteTask()");
@@ -204,8 +204,7 @@ namespace TALNENOR.DOT.TaskService.Task
                     }
                     catch (Exception ex)
                     {
-                        string[] messageParts = { "An Error was encountered checking application pool status: ", myPool, Environment.NewLine, "Error was:", Environment.NewLine, ex.Message };
-                        Logger.Write(string.Concat(messageParts), "BackgroundTask", 1, 1, TraceEventType.Error, "App Pool Status Task Error");
+                        Logger.Write("An Error was encountered checking application pool status: " + myPool + Environment.NewLine + "Error was:" + Environment.NewLine + ex.Message, "BackgroundTask", 1, 1, TraceEventType.Error, "App Pool Status Task Error");
                     }
                 }
             }

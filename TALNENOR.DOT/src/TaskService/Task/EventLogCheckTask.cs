@@ -65,7 +65,7 @@ namespace TALNENOR.DOT.TaskService.Task
             string FromEmail = "";
             string EmailServer = "webmail.district.example";
 
-            string ServerID;
+            string TaskServerID;
             EventLog TheEvents = null;
 
             if (LogSwitch.TraceInfo)  Logger.Write("EventLog Check Executed", "BackgroundTask", 3, 1, TraceEventType.Information, "Background Task Executed");
@@ -105,8 +105,8 @@ namespace TALNENOR.DOT.TaskService.Task
                 if (FromEmail == "") FromEmail = TALNENOR.DOT.EmailSubSystem.EmailDeliverySystem.FromConfig().FromEmailAddr;
                 if (TaskSettings["EMAILSERVER"] != null) EmailServer = TaskSettings["EMAILSERVER"];
 
-                ServerID = ConfigManager.GetSetting("TaskServerID");
-                if (String.IsNullOrEmpty(ServerID)) ServerID = "All";
+                TaskServerID = ConfigManager.GetSetting("TaskServerID");
+                if (String.IsNullOrEmpty(TaskServerID)) TaskServerID = "All";
 
                 TheEvents = new EventLog(EventLogName, Server);
                 Debug.WriteLineIf(TheSwitch.TraceVerbose, "Opened Event Log!", "EventLogCheckTask:ExecuteTask()");
@@ -194,7 +194,7 @@ namespace TALNENOR.DOT.TaskService.Task
                     Subject = Subject.Replace("{ent.Source}", ent.Source);
                     Subject = Subject.Replace("{ent.EntryType}", ent.EntryType.ToString());
                     Subject = Subject.Replace("{ent.Category}", ent.Category);
-                    Subject = Subject.Replace("{TaskServerID}", ServerID);
+                    Subject = Subject.Replace("{TaskServerID}", TaskServerID);
                     Subject = Subject.Replace("{ComputerName}", System.Windows.Forms.SystemInformation.ComputerName);
                     Subject = Subject.Replace("{EventLimit}", ReturnLimit.ToString());
                     Email.Subject = Subject;
@@ -217,7 +217,7 @@ namespace TALNENOR.DOT.TaskService.Task
                     Debug.WriteLineIf(TheSwitch.TraceVerbose, "Body = " + Body, "EventLogCheckTask:ExecuteTask()");
                     Body = Body.Replace("{Server}", Server);
                     Body = Body.Replace("{ComputerName}", System.Windows.Forms.SystemInformation.ComputerName);
-                    Body = Body.Replace("{TaskServerID}", ServerID);
+                    Body = Body.Replace("{TaskServerID}", TaskServerID);
                     Body = Body.Replace("{EventLog}", EventLogName);
                     Body = Body.Replace("{Source}", Source);
                     Body = Body.Replace("{Type}", Type);

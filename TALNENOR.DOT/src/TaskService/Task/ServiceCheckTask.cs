@@ -71,8 +71,8 @@ namespace TALNENOR.DOT.TaskService.Task
                 string myEmailServer = "mail.district.example";
                 if (TaskSettings["EMAILSERVER"] != null) myEmailServer = TaskSettings["EMAILSERVER"];
 
-                string TServerID = ConfigManager.GetSetting("TaskServerID");
-                if (string.IsNullOrEmpty(TServerID)) TServerID = "All";
+                string TaskServerID = ConfigManager.GetSetting("TaskServerID");
+                if (string.IsNullOrEmpty(TaskServerID)) TaskServerID = "All";
 
 
                 foreach (string myService in myServicesToCheck)
@@ -126,7 +126,7 @@ namespace TALNENOR.DOT.TaskService.Task
                                 Subject = Subject.Replace("{Service.Status}", serviceToCheck.Status.ToString());
                                 Subject = Subject.Replace("{Service.DisplayName}", serviceToCheck.DisplayName);
                                 Subject = Subject.Replace("{Service.ServiceName}", serviceToCheck.ServiceName);
-                                Subject = Subject.Replace("{TaskServerID}", TServerID);
+                                Subject = Subject.Replace("{TaskServerID}", TaskServerID);
                                 Subject = Subject.Replace("{ComputerName}", SystemInformation.ComputerName);
 
                                 msgout.Subject = Subject;
@@ -153,7 +153,7 @@ namespace TALNENOR.DOT.TaskService.Task
                                 Body = Body.Replace("{Service.DisplayName}", serviceToCheck.DisplayName);
                                 Body = Body.Replace("{Service.ServiceName}", serviceToCheck.ServiceName);
                                 Body = Body.Replace("{ComputerName}", SystemInformation.ComputerName);
-                                Body = Body.Replace("{TaskServerID}", TServerID);
+                                Body = Body.Replace("{TaskServerID}", TaskServerID);
 
                                 msgout.Body = Body;
 
@@ -163,8 +163,7 @@ namespace TALNENOR.DOT.TaskService.Task
                     }
                     catch (Exception ex)
                     {
-                        string[] messageParts = { "An Error was encountered checking service status: ", myService, Environment.NewLine, "Error was:", Environment.NewLine, ex.Message };
-                        Logger.Write(string.Concat(messageParts), "TALNENOR.DOT.TaskService.Task.ServiceCheckTask", 1, 1, TraceEventType.Error, "Service Check Task Error");
+                        Logger.Write("An Error was encountered checking service status: " + myService + Environment.NewLine + "Error was:" + Environment.NewLine + ex.Message, "TALNENOR.DOT.TaskService.Task.ServiceCheckTask", 1, 1, TraceEventType.Error, "Service Check Task Error");
                     }
                 }
             }
@@ -172,8 +171,7 @@ namespace TALNENOR.DOT.TaskService.Task
             {
                 ErrorMsg = ex.Message;
 
-                string[] messageParts = { "An Error was encountered in Service Check Task" , Environment.NewLine, "Error was:", Environment.NewLine, ex.Message };
-                Debug.WriteLineIf(TheSwitch.TraceVerbose, string.Concat(messageParts), "ServiceCheckTask:ExecuteTask()");
+                Debug.WriteLineIf(TheSwitch.TraceVerbose, "An Error was encountered in Service Check Task" + Environment.NewLine + "Error was:" + Environment.NewLine + ex.Message, "ServiceCheckTask:ExecuteTask()");
 
                 // Only failures outside the per-service loop get here, such as errors from
                 // splitting or reading the settings.
