@@ -242,20 +242,20 @@ namespace TALNENOR.DOT.Security
         /// </summary>
         private string ArrayListToCSString(ArrayList inArray)
         {
-            String out_str = "";
+            String results = "";
             // Every item must be a string or the loop throws InvalidCastException.
-            foreach (String userRole in inArray)
+            foreach (String item in inArray)
             {
-                out_str += userRole + ",";
+                results += item + ",";
             }
 
-            if (!String.IsNullOrEmpty(out_str))
+            if (!String.IsNullOrEmpty(results))
             {
                 //Remove the final ','
-                out_str = out_str.Substring(0, out_str.Length - 1);
+                results = results.Substring(0, results.Length - 1);
             }
 
-            return out_str;
+            return results;
         }
 
         /// <summary>

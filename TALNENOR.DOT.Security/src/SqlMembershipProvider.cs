@@ -1106,7 +1106,7 @@ namespace TALNENOR.DOT.Security
 			// time of function call.
 			DbDataReader sqlDataReader = null;
 			bool isApproved = false;
-			string pwd = string.Empty;
+			string storedPassword = string.Empty;
 
             try
             {
@@ -1116,7 +1116,7 @@ namespace TALNENOR.DOT.Security
                 if (sqlDataReader.HasRows)
                 {
                     sqlDataReader.Read();
-                    pwd = sqlDataReader.GetString(0);
+                    storedPassword = sqlDataReader.GetString(0);
                     isApproved = sqlDataReader.GetBoolean(1);
                 } 
                 else                                        
@@ -1126,10 +1126,10 @@ namespace TALNENOR.DOT.Security
 
                 sqlDataReader.Close();							// Close data reader.
 
-				// Compare the password we got (pwd) to the one they entered upon
+				// Compare the password we got (storedPassword) to the one they entered upon
 				// login (password); Check to make sure the user is approved
 				// (isApproved)
-                if (CheckPassword(password, pwd))
+                if (CheckPassword(password, storedPassword))
                 {
                     if (isApproved)
                     {
