@@ -81,8 +81,8 @@ namespace TALNENOR.DOT.WRS.Model
                 if (!string.IsNullOrEmpty(ReportPath))
                 {
                     string adjustedDir = ReportPath.Substring(0, Math.Max(ReportPath.LastIndexOf('\\'), 0)).ToUpper();
-                    string replaceable = "C:\\REPORTS\\";
-                    string adjustedPath = (adjustedDir + "\\").Replace(replaceable, "").TrimEnd('\\') + "\\" + ReportPath.Substring(ReportPath.LastIndexOf('\\') + 1);
+                    string reportsRoot = "C:\\REPORTS\\";
+                    string adjustedPath = (adjustedDir + "\\").Replace(reportsRoot, "").TrimEnd('\\') + "\\" + ReportPath.Substring(ReportPath.LastIndexOf('\\') + 1);
                     return adjustedPath;
                 }
                 else

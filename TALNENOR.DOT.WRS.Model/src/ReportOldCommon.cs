@@ -402,9 +402,9 @@ namespace TALNENOR.DOT.WRS.Model
             exData.Add("ConnString: ", pConnectionString);
             exData.Add("StoredProc: ", pStoredProcName);
 
-            foreach (string ParamName in pParamColl.Keys)
+            foreach (string paramKey in pParamColl.Keys)
             {
-                ReportParam paramIn = pParamColl[ParamName];
+                ReportParam paramIn = pParamColl[paramKey];
                 // IDictionary.Add throws on a duplicate key, so two parameters with the same
                 // ParamName replace the original exception during handling.
                 exData.Add("ParamName: " + paramIn.ParamName, paramIn.ParamValue);

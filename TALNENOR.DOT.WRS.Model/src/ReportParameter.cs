@@ -236,29 +236,29 @@ namespace TALNENOR.DOT.WRS.Model
 				}
 				// Audit fields and ModToken are readonly on the data class, so they can only be
 				// set through this constructor.
-				ReportParameterData reportData = new ReportParameterData(reportParamID, addDt, addBy, modDt, modBy, delDt, delBy, modToken, bIsDeletable);
+				ReportParameterData lReportParamData = new ReportParameterData(reportParamID, addDt, addBy, modDt, modBy, delDt, delBy, modToken, bIsDeletable);
 
 				DataRow row = dsReportParams.Tables[0].Rows[0];
-				reportData.ReportID = Convert.ToInt32(row["Report_ID"]);
+				lReportParamData.ReportID = Convert.ToInt32(row["Report_ID"]);
 				// Unlike the audit columns, these columns have no null check; a NULL in an Int32
 				// column makes Convert throw, while a NULL string column becomes an empty string.
-				reportData.ParentParameterID = Convert.ToInt32(row["Parent_Param_ID"]);
-				reportData.Name = row["Name"].ToString();
-				reportData.Label = row["Label"].ToString();
-				reportData.UnCheckedLabel = row["UncheckedLabel"].ToString();
-				reportData.InputControlType = row["InputControlType"].ToString();
-				reportData.DataType = row["DataType"].ToString();
-				reportData.RowSequence = Convert.ToInt32(row["RowSequence"]);
-				reportData.ColSequence = Convert.ToInt32(row["ColSequence"]);
-				reportData.SQLString = row["SQLString"].ToString();
-				reportData.ParamConnectionString = row["ConnectionString"].ToString();
-				reportData.DefaultValue = row["DefaultValue"].ToString();
+				lReportParamData.ParentParameterID = Convert.ToInt32(row["Parent_Param_ID"]);
+				lReportParamData.Name = row["Name"].ToString();
+				lReportParamData.Label = row["Label"].ToString();
+				lReportParamData.UnCheckedLabel = row["UncheckedLabel"].ToString();
+				lReportParamData.InputControlType = row["InputControlType"].ToString();
+				lReportParamData.DataType = row["DataType"].ToString();
+				lReportParamData.RowSequence = Convert.ToInt32(row["RowSequence"]);
+				lReportParamData.ColSequence = Convert.ToInt32(row["ColSequence"]);
+				lReportParamData.SQLString = row["SQLString"].ToString();
+				lReportParamData.ParamConnectionString = row["ConnectionString"].ToString();
+				lReportParamData.DefaultValue = row["DefaultValue"].ToString();
 
-				reportData.RecordState =
+				lReportParamData.RecordState =
 					Convert.ToInt32(dsReportParams.Tables[0].Rows[0]["RcdState"]);
 
 				// Return the data class.
-				reportParamData = reportData;
+				reportParamData = lReportParamData;
 			}
 			catch (Exception e)
 			{
