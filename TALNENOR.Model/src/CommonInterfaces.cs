@@ -31,7 +31,7 @@ namespace TALNENOR.Model {
 		/// In the longer overloads, showAll and pShowAll include hidden or deleted rows, by the
 		/// pattern Location uses where the flag is sent to the procedure as 1 or 0.
 		/// </summary>
-		DataSet GetAllApplicationServiceProviders(string type, string filter, bool showAll);
+		DataSet GetAllApplicationServiceProviders(string type, string searchFor, bool showAll);
 		/// <summary>
 		/// There are two lookups, one by numeric ID and one by code string.
 		/// </summary>
@@ -193,11 +193,11 @@ namespace TALNENOR.Model {
 		/// </summary>
 		DataSet GetLeaveBalances(string pUserLogin);
 		
-		DataSet GetLeaveBalances(int pUserEmpID);
+		DataSet GetLeaveBalances(int pEmployeeID);
 		
 		DataSet GetLeaveBalances(string pUserLogin, string pByWhom, string pAppRole);
 		
-		DataSet GetLeaveBalances(int pUserEmpID, string pByWhom, string pAppRole);
+		DataSet GetLeaveBalances(int pEmployeeID, string pByWhom, string pAppRole);
 
 		double GetAnnualLeaveBalance(string pUserLogin);
 

@@ -22,7 +22,7 @@ namespace TALNENOR.Model
 				/// Default constructor
 				/// </summary>
         public Course()
-            : base("Course", Course._ObjectVersion, "TALNENOR.Model.Switch")
+            : base("Course", _ObjectVersion, "TALNENOR.Model.Switch")
         { }
 
 				/// <summary>
@@ -30,7 +30,7 @@ namespace TALNENOR.Model
 				/// </summary>
 				/// <param name="pDBConnectionKey"></param>
 				public Course(string pDBConnectionKey)
-            : base("Course", Course._ObjectVersion, "TALNENOR.Model.Switch", pDBConnectionKey)
+            : base("Course", _ObjectVersion, "TALNENOR.Model.Switch", pDBConnectionKey)
         { }
 
         //***************************************

@@ -22,7 +22,7 @@ namespace TALNENOR.Model
 		/// <summary>
 		/// Default constructor
 		/// </summary>
-		public School() : base("School", School._ObjectVersion, "TALNENOR.Model.Switch") {}
+		public School() : base("School", _ObjectVersion, "TALNENOR.Model.Switch") {}
 
 		/// <summary>
 		/// Constructor that accepts a database connection key

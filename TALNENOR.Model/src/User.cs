@@ -115,8 +115,8 @@ namespace TALNENOR.Model
 
                 // If the policy swallows the exception, the method returns null rather than a
                 // DataSet.
-                bool rethrown = ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
-                if (rethrown) { throw; }
+                bool rethrow = ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
+                if (rethrow) { throw; }
             }
             Debug.WriteLineIf(TheSwitch.TraceVerbose, "<--", ClassName + ":GetAllUsers()");
 
@@ -162,9 +162,9 @@ namespace TALNENOR.Model
                 //now let the policy figure out to do
                 //returns false if the exception should not be propagated up and handled by the default .NET exception handling mechanism.
                 //returns true if the original exception should be rethrown.
-                bool rethrown = ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
+                bool rethrow = ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
                 // When the policy does not rethrow, udResult stays null, the same result as "not found".
-                if (rethrown) { throw; }
+                if (rethrow) { throw; }
             }
 
             return udResult;
@@ -205,8 +205,8 @@ namespace TALNENOR.Model
                 //now let the policy figure out to do
                 //returns false if the exception should not be propagated up and handled by the default .NET exception handling mechanism.
                 //returns true if the original exception should be rethrown.
-                bool rethrown = ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
-                if (rethrown) { throw; }
+                bool rethrow = ExceptionPolicy.HandleException(ex, DefaultExceptionPolicyName);
+                if (rethrow) { throw; }
             }
 
             return udResult;
@@ -344,9 +344,9 @@ namespace TALNENOR.Model
             ValidationUtils.ArgumentNotNullOrEmpty(pUserPassword, "pUserPassword");
 
             #region Initializations : Determine Domain Name
-            var wMembershipProvider = "TALNENOR.DOT.ADMembershipProvider";
-            var wRoleProvider = "TALNENOR.DOT.ADRoleProvider";
-            var wDomain = "EXAMPLEDOM";
+            var membershipProvider = "TALNENOR.DOT.ADMembershipProvider";
+            var roleProvider = "TALNENOR.DOT.ADRoleProvider";
+            var domain = "EXAMPLEDOM";
 
             System.Diagnostics.Trace.WriteLine(string.Format("pUserLogin = {0}", pUserLogin));
 
@@ -355,8 +355,8 @@ namespace TALNENOR.Model
 
             if (separatorIndex > 0)
             {
-                wDomain = pUserLogin.Substring(0, separatorIndex);
-                System.Diagnostics.Trace.WriteLine(string.Format("_Domain(1) = {0}", wDomain));
+                domain = pUserLogin.Substring(0, separatorIndex);
+                System.Diagnostics.Trace.WriteLine(string.Format("_Domain(1) = {0}", domain));
             }
             else
             {
@@ -371,8 +371,8 @@ namespace TALNENOR.Model
                     domainLength = domainLength - separatorIndex;
                     System.Diagnostics.Trace.WriteLine(string.Format("_p2 = {0}", domainLength));
 
-                    wDomain = pUserLogin.Substring(separatorIndex, domainLength);
-                    System.Diagnostics.Trace.WriteLine(string.Format("_Domain(2) = {0}", wDomain));
+                    domain = pUserLogin.Substring(separatorIndex, domainLength);
+                    System.Diagnostics.Trace.WriteLine(string.Format("_Domain(2) = {0}", domain));
                 }
             }
             #endregion
@@ -380,13 +380,13 @@ namespace TALNENOR.Model
             // Provider names are built from the upper-cased domain, so every domain that can
             // appear in a login needs a matching "AD<DOMAIN>MembershipProvider" and
             // "AD<DOMAIN>RoleProvider" entry in configuration.
-            wMembershipProvider = string.Format("TALNENOR.DOT.AD{0}MembershipProvider", wDomain.ToUpper());
-            wRoleProvider = string.Format("TALNENOR.DOT.AD{0}RoleProvider", wDomain.ToUpper());
+            membershipProvider = string.Format("TALNENOR.DOT.AD{0}MembershipProvider", domain.ToUpper());
+            roleProvider = string.Format("TALNENOR.DOT.AD{0}RoleProvider", domain.ToUpper());
             // Removes the domain as the caller typed it: everything from "@" on, or the "DOMAIN\" prefix.
             if (pUserLogin.IndexOf("@") > 0) pUserLogin = pUserLogin.Substring(0, pUserLogin.IndexOf("@"));
-            pUserLogin = pUserLogin.Replace(string.Format("{0}\\", wDomain), "");
+            pUserLogin = pUserLogin.Replace(string.Format("{0}\\", domain), "");
 
-            return ValidateUser(wMembershipProvider, wRoleProvider, pVendorCode, pAppCode, pUserLogin, pUserPassword, wDomain);
+            return ValidateUser(membershipProvider, roleProvider, pVendorCode, pAppCode, pUserLogin, pUserPassword, domain);
         }
         /// <summary>
         /// Authenticates a user based on user login and password.  Creates a User authorization session and returns
